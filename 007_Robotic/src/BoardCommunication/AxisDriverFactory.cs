@@ -1,0 +1,99 @@
+using GalvoTro.Injection.Containers;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Robotic.BoardCommunication
+{
+    /// <summary>
+    /// Caches one driver per axis ID for the lifetime of the factory; the list is not synchronized,
+    /// so concurrent first calls for the same axis can create two drivers.
+    /// </summary>
+    public class AxisDriverFactory: IAxisDriverFactory
+    {
+        #region Fields
+        private IInjectionContainer _container;
+        private List<IAxisDriver> _axisDrivers = new List<IAxisDriver>();
+        #endregion
+
+        public AxisDriverFactory(IInjectionContainer container)
+        {
+            _container = container;
+        }
+
+        /// <summary>
+        /// Returns the cached driver for the axis, creating and caching one on first use; returns
+        /// null for an axis ID the switch does not map.
+        /// </summary>
+        public IAxisDriver AxisDriver(CommonDataEnumTypes.RoboticAxisID axisId)
+        {
+            IAxisDriver axis = _axisDrivers.FirstOrDefault(a => a.AxisID == axisId);
+
+            if(axis == null)
+            {
+                axis = NewAxisDriver(axisId);
+            }
+            return axis;
+        }
+
+        /// <summary>
+        /// Always builds a fresh driver, and for a mapped ID appends it to the cache even if one
+        /// already exists, so a later AxisDriver lookup returns the first one added.
+        /// </summary>
+        public IAxisDriver NewAxisDriver(CommonDataEnumTypes.RoboticAxisID axisID)
+        {
+            // The container resolves a driver before the ID is checked, so an unmapped ID still
+            // costs a resolve whose result is dropped.
+            IAxisDriver newAxisDriver = _container.Resolve<IAxisDriver>();
+            string resolverSuffix = "";
+            CommonDataEnumTypes.RoboticAxisFirmRef setAxisRef = 0;
+            bool authorizedId = true;
+            switch (axisID)
+            {
+                case CommonDataEnumTypes.RoboticAxisID.ROBOT_X:
+                    resolverSuffix = "Robot.X";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M0;
+                    break;
+                case CommonDataEnumTypes.RoboticAxisID.ROBOT_Y:
+                    resolverSuffix = "Robot.Y";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M1;
+                    break;
+                case CommonDataEnumTypes.RoboticAxisID.ROBOT_Z:
+                    resolverSuffix = "Robot.Z";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M2;
+                    break;
+                case CommonDataEnumTypes.RoboticAxisID.OPTICAL_LIGHTS:
+                    resolverSuffix = "Optical.LedsAxis";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M3;
+                    break;
+                // Firmware references repeat across axes (LOADING_LIFT and ROBOT_Y both use M1),
+                // so the reference alone does not identify an axis; it is per board.
+                case CommonDataEnumTypes.RoboticAxisID.LOADING_LIFT:
+                    resolverSuffix = "Loading.LiftAxis";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M1;
+                    break;
+                case CommonDataEnumTypes.RoboticAxisID.LOADING_BASKET:
+                    resolverSuffix = "Loading.BasketAxis";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M0;
+                    break;
+                case CommonDataEnumTypes.RoboticAxisID.LOADING_RUNNING_LIFT:
+                    resolverSuffix = "Loading.ForkAxis";
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M2;
+                    break;
+                default:
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.NONE_AXIS;
+                    authorizedId = false;
+                    break;
+            }
+
+            if(authorizedId)
+            {
+                newAxisDriver.AxisName = resolverSuffix;
+                newAxisDriver.AxisID = axisID;
+                newAxisDriver.SetAxisFirmRef(setAxisRef);
+                _axisDrivers.Add(newAxisDriver);
+                return newAxisDriver;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,263 @@
+using System;
+using CommonData.Interfaces;
+using CommunicationPocos;
+using Simulation.Base.Helper;
+using Simulation.Base.Interfaces;
+using Simulation.Base.Mapping;
+using System.Runtime.CompilerServices;
+
+namespace Simulation.Base;
+
+/// <summary>
+/// Base for decorators that route each member through the invoker, which picks the real call or a
+/// configured alternative by type and member name.
+/// </summary>
+public abstract class SimulationDecoratorBase : ISimulationDecorator
+{
+    private readonly ISimulationInvoker _invoker;
+    private readonly Type _currentType;
+
+    protected SimulationDecoratorBase( ISimulationInvoker invoker)
+    {
+        _invoker = invoker;
+        // Taken from the runtime type, so the lookup key is the concrete decorator class, not this
+        // base.
+        _currentType = GetType();
+    }
+
+    #region SimulateMethod
+
+    /// <summary>
+    /// CallerMemberName fills the method name, so callers must not pass it; the overload value
+    /// keeps same-named methods apart in the configuration.
+    /// </summary>
+    protected void SimulateMethod(Action actionToInvoke, 
+        (SimulationReference availableAlternatives, Action action) alternativeAction,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            actionToInvoke,
+            alternativeAction);
+    }
+
+    protected void SimulateMethod(Action actionToInvoke, 
+        (SimulationReference availableAlternatives, Action action) alternativeAction1,
+        (SimulationReference availableAlternatives, Action action) alternativeAction2,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            actionToInvoke,
+            alternativeAction1,
+            alternativeAction2);
+    }
+
+    protected void SimulateMethod(Action actionToInvoke, 
+        (SimulationReference availableAlternatives, Action action) alternativeAction1,
+        (SimulationReference availableAlternatives, Action action) alternativeAction2,
+        (SimulationReference availableAlternatives, Action action) alternativeAction3,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            actionToInvoke,
+            alternativeAction1,
+            alternativeAction2,
+            alternativeAction3);
+    }
+
+    /// <summary>
+    /// Here the name is explicit because a params array cannot be followed by the caller-name
+    /// argument.
+    /// </summary>
+    protected void SimulateMethod(Action actionToInvoke,
+        string methodName,
+        OverloadDistinction? overload,
+        params (SimulationReference availableAlternatives, Action action)[] otherActions)
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            actionToInvoke,
+            otherActions);
+    }
+
+    /// <summary>
+    /// Setter keys go through AsSetName, so a property's setter and getter are configured
+    /// separately.
+    /// </summary>
+    protected void SimulateSetProperty(Action actionToInvoke,
+        (SimulationReference availableAlternatives, Action action) alternativeAction1,
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsSetName(methodName),
+            _currentType,
+            actionToInvoke,
+            alternativeAction1);
+    }
+
+    protected void SimulateSetProperty(Action actionToInvoke,
+        (SimulationReference availableAlternatives, Action action) alternativeAction1,
+        (SimulationReference availableAlternatives, Action action) alternativeAction2,
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsSetName(methodName),
+            _currentType,
+            actionToInvoke,
+            alternativeAction1,
+            alternativeAction2);
+    }
+
+    protected void SimulateSetProperty(Action actionToInvoke,
+        (SimulationReference availableAlternatives, Action action) alternativeAction1,
+        (SimulationReference availableAlternatives, Action action) alternativeAction2,
+        (SimulationReference availableAlternatives, Action action) alternativeAction3,
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsSetName(methodName),
+            _currentType,
+            actionToInvoke,
+            alternativeAction1,
+            alternativeAction2,
+            alternativeAction3);
+    }
+
+    protected void SimulateSetProperty(Action actionToInvoke,
+        string methodName,
+        params (SimulationReference availableAlternatives, Action action)[] otherActions)
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsSetName(methodName),
+            _currentType,
+            actionToInvoke,
+            otherActions);
+    }
+    #endregion
+    #region SimulateMethod
+
+    protected T SimulateMethod<T>(Func<T> functionToInvoke, (SimulationReference availableAlternatives, Func<T> action) alternativeFunction,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction);
+    }
+
+    protected T SimulateMethod<T>(Func<T> functionToInvoke, 
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction1,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction2,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction1,
+            alternativeFunction2);
+    }
+
+    protected T SimulateMethod<T>(Func<T> functionToInvoke, 
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction1,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction2,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction3,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction1,
+            alternativeFunction2,
+            alternativeFunction3);
+    }
+
+    /// <summary>
+    /// Unlike the other method forms this one keys by AsSetName and ignores both p and the
+    /// overload, so it shares its entry with a same-named property setter.
+    /// </summary>
+    protected T SimulateMethod<T>(object p, Func<T> functionToInvoke,
+        string methodName,
+        OverloadDistinction? overload,
+        params (SimulationReference availableAlternatives, Func<T> action)[] alternativesFunctions)
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsSetName(methodName),
+            _currentType,
+            functionToInvoke,
+            alternativesFunctions);
+    }
+
+    /// <summary>
+    /// Getter keys go through AsGetName; the name filled in is the property's name.
+    /// </summary>
+    protected T SimulateGetProperty<T>(Func<T> functionToInvoke,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction,
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsGetName(methodName),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction);
+    }
+
+    protected T SimulateGetProperty<T>(Func<T> functionToInvoke,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction1,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction2,
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsGetName(methodName),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction1,
+            alternativeFunction2);
+    }
+
+    protected T SimulateGetProperty<T>(Func<T> functionToInvoke,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction1,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction2,
+        (SimulationReference availableAlternatives, Func<T> action) alternativeFunction3,
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsGetName(methodName),
+            _currentType,
+            functionToInvoke,
+            alternativeFunction1,
+            alternativeFunction2,
+            alternativeFunction3);
+    }
+
+    protected T SimulateGetProperty<T>(Func<T> functionToInvoke,
+        string methodName,
+        params (SimulationReference availableAlternatives, Func<T> action)[] alternativesFunctions)
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.AsGetName(methodName),
+            _currentType,
+            functionToInvoke,
+            alternativesFunctions);
+    }
+    #endregion
+
+    public override string ToString()
+    {
+        return "Decorator " + GetType().Name;
+    }
+}

@@ -1,0 +1,31 @@
+using ErrorManager.Core.Behaviours;
+using ErrorManager.Core.Data;
+using CommonData.Datas;
+using CommonException;
+using CommonDataEnumTypes;
+using DalFacade.Library.Interfaces.SupervisionPoco;
+using FeaturesManagement;
+using Supervision.Management.Managers;
+
+namespace ErrorManager.Strategies.Behaviours
+{
+    // Puts the Two Nct inserted feature in loading module output feature in fault
+    internal class SetLoadingTwoNctInsertedInFault : IErrorBehaviour
+    {
+        private IFeaturesManager _featuresManager;
+
+        public SetLoadingTwoNctInsertedInFault(IFeaturesManager featuresManager)
+        {
+            _featuresManager = featuresManager;
+        }
+
+        /// <summary>
+        /// Ignores the error context entirely; the loading module output two NCT inserted feature
+        /// is always faulted.
+        /// </summary>
+        public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
+        {
+            _featuresManager.SetFeatureInFault(exception, Features.LoadingModuleOutputTwoNctInserted);
+        }
+    }
+}

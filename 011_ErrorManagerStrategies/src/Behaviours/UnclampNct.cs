@@ -1,0 +1,40 @@
+using ErrorManager.Core.Behaviours;
+using ErrorManager.Core.Data;
+using static CommonData.Tools.EnumTools;
+using Supervision.Management.Managers;
+using CommonData.Datas;
+using CommonData.Interfaces;
+using Supervision.Management.RequestAction;
+using CommonException;
+using CommonDataEnumTypes;
+using DalFacade.Library.Interfaces.SupervisionPoco;
+
+namespace ErrorManager.Strategies.Behaviours
+{
+    // Starts unclamp nct procedure
+    internal class UnclampNct : IErrorBehaviour
+    {
+        private readonly IManufacturingOrderDatasManager _manufacturingOrderDatasManager;
+        private readonly IManufacturingOrderGenerator _manufacturingOrderGenerator;
+
+        public UnclampNct(IManufacturingOrderDatasManager manufacturingOrderDatasManager, IManufacturingOrderGenerator manufacturingOrderGenerator)
+        {
+            _manufacturingOrderDatasManager = manufacturingOrderDatasManager;
+            _manufacturingOrderGenerator = manufacturingOrderGenerator;
+        }
+
+        /// <summary>
+        /// Only a missing manufacturing order stops the request; the NCT id is passed on without
+        /// its own check.
+        /// </summary>
+        public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
+        {
+            var mo = errorData.Context.ManufacturingOrder;
+            if (mo == null)
+                return;
+
+            var nctId = _manufacturingOrderDatasManager.GetNctId(mo);
+            new StartUnclampNct(_manufacturingOrderGenerator).Request((long)nctId!);
+        }
+    }
+}

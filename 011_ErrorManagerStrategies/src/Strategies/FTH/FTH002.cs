@@ -1,0 +1,17 @@
+namespace ErrorManager.Strategies.Strategies.FTH
+{
+    /// <summary>
+    /// Uses exactly the steps of FTH001.
+    /// </summary>
+    internal class FTH002 : FTH001
+    {
+        #region Overrides of FTH001
+
+        protected override void AddOrderedBehaviour()
+        {
+            base.AddOrderedBehaviour();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using GalvoTro.Communication.Grpc.Shared;
+using GalvoTro.Communication.Grpc.Tools;
+
+namespace GalvoTro.Communication.Grpc.Server
+{
+    /// <summary>
+    /// Answers UDP discovery requests on the given port until disposed.
+    /// </summary>
+    internal class BroadcastListener : IDisposable
+    {
+        private readonly CancellationTokenSource _cancellationToken;
+        private readonly int _port;
+
+        public BroadcastListener(int port)
+        {
+            _cancellationToken = new CancellationTokenSource();
+            _port = port;
+            // The token only keeps the task from starting; once the loop runs, it checks
+            // cancellation between receives only.
+            Task.Run(BroadcastLoop, _cancellationToken.Token);
+        }
+
+        public void Dispose()
+        {
+            _cancellationToken.Cancel();
+            _cancellationToken.Dispose();
+        }
+
+        private void BroadcastLoop()
+        {
+            var machineName = Environment.MachineName;
+            var ipAddress = NetworkHelper.GetLocalIpAddress();
+
+            string sendString = machineName + Constants.BroadcastSeparator + ipAddress;
+            // The reply is built once, so a change of local address while running is not
+            // reflected.
+            byte[] sendBuffer = Encoding.ASCII.GetBytes(sendString);
+
+            using (UdpClient listener = new UdpClient(_port))
+            {
+                while (!_cancellationToken.IsCancellationRequested)
+                {
+                    //Read request
+                    IPEndPoint senderEndPoint = new IPEndPoint(IPAddress.Any, 0);
+                    // Blocks until a datagram arrives, so a cancelled loop exits only after the
+                    // next request comes in.
+                    byte[] receiveBuffer = listener.Receive(ref senderEndPoint);
+                    string receivedString = Encoding.ASCII.GetString(receiveBuffer);
+
+                    //Answer request
+                    if (receivedString == Constants.BroadcastId)
+                    {
+                        listener.Send(sendBuffer, sendBuffer.Length, senderEndPoint);
+                    }
+                }
+            }
+        }
+    }
+}

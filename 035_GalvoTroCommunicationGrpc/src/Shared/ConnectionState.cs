@@ -1,0 +1,8 @@
+namespace GalvoTro.Communication.Grpc.Shared;
+
+public enum ConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

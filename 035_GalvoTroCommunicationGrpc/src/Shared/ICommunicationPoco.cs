@@ -1,0 +1,7 @@
+namespace GalvoTro.Communication.Grpc.Shared;
+
+public interface ICommunicationPoco
+{
+    string Serialize();
+    object Deserialize(string value);
+}

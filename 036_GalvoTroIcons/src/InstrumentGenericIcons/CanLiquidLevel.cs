@@ -1,0 +1,12 @@
+namespace GalvoTro.Icons.InstrumentGenericIcons
+{
+    public enum CanLiquidLevel
+    {
+        /// <summary>
+        /// Normal is the first member, so it is zero and the default value.
+        /// </summary>
+        Normal,
+        High,
+        Low
+    }
+}

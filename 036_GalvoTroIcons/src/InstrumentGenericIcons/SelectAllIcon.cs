@@ -1,0 +1,63 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Media;
+
+namespace GalvoTro.Icons.InstrumentGenericIcons
+{
+    /// <summary>
+    /// Follow steps 1a or 1b and then 2 to use this custom control in a XAML file.
+    ///
+    /// Step 1a) Using this custom control in a XAML file that exists in the current project.
+    /// Add this XmlNamespace attribute to the root element of the markup file where it is 
+    /// to be used:
+    ///
+    ///     xmlns:MyNamespace="clr-namespace:GalvoTro.Icons.InstrumentGenericIcons"
+    ///
+    ///
+    /// Step 1b) Using this custom control in a XAML file that exists in a different project.
+    /// Add this XmlNamespace attribute to the root element of the markup file where it is 
+    /// to be used:
+    ///
+    ///     xmlns:MyNamespace="clr-namespace:GalvoTro.Icons.InstrumentGenericIcons;assembly=GalvoTro.Icons"
+    ///
+    /// You will also need to add a project reference from the project where the XAML file lives
+    /// to this project and Rebuild to avoid compilation errors:
+    ///
+    ///     Right click on the target project in the Solution Explorer and
+    ///     "Add Reference"->"Projects"->[Browse to and select this project]
+    ///
+    ///
+    /// Step 2)
+    /// Go ahead and use your control in the XAML file.
+    ///
+    ///     <MyNamespace:SelectAllIcon/>
+    ///
+    /// </summary>
+    [Browsable(true)]
+    public class SelectAllIcon : MainStrokeBrushControl
+    {
+        /// <summary>
+        /// Uniform by default so the select-all glyph keeps its aspect ratio.
+        /// </summary>
+        public static readonly DependencyProperty StretchProperty =
+            DependencyProperty.Register("Stretch", typeof(Stretch), typeof(SelectAllIcon), new PropertyMetadata(Stretch.Uniform));
+
+        /// <summary>
+        /// Makes WPF resolve the default style keyed on SelectAllIcon; removing it drops the icon's
+        /// own template.
+        /// </summary>
+        static SelectAllIcon()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SelectAllIcon), new FrameworkPropertyMetadata(typeof(SelectAllIcon)));
+        }
+
+
+        [Category("Custom")]
+        [Browsable(true)]
+        public Stretch Stretch
+        {
+            get => (Stretch)GetValue(StretchProperty);
+            set => SetValue(StretchProperty, value);
+        }
+    }
+}

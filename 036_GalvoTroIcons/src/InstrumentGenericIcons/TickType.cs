@@ -1,0 +1,12 @@
+namespace GalvoTro.Icons.InstrumentGenericIcons
+{
+    public enum TickType
+    {
+        /// <summary>
+        /// Line is zero and therefore the default tick style.
+        /// </summary>
+        Line,
+        Markers,
+        LineAndMarkers
+    }
+}

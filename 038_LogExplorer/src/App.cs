@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace LogExplorer;
+
+/// <summary>
+/// Interaktionslogik für "App.xaml"
+/// </summary>
+public partial class App : Application
+{
+}
