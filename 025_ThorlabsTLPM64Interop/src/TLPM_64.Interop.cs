@@ -15,11 +15,6 @@ namespace Thorlabs.TLPM_64.Interop
         private HandleRef _handlePM100D;
         private uint tlPMDevsCount;
         private uint pm100DDevsCount;
-        /// <summary>
-        /// Static, so one check result is shared by every instance in the process. It starts at 0,
-        /// which matches neither constant above.
-        /// </summary>
-        private static int isPM100DDriverSupported = 0;
 
         //template for destructor
         ~TLPM()

@@ -755,6 +755,18 @@ namespace Thorlabs.TLPM_64.Interop
             [DllImport(@"TLPM_64.dll", EntryPoint = @"TLPM_errorMessage", CallingConvention = CallingConvention.StdCall)]
             public static extern Int32 errorMessage(System.Runtime.InteropServices.HandleRef Instrument_Handle, Int32 Status_Code, StringBuilder Description);
 
+            public static int TestForError(HandleRef handle, int status)
+            {
+                // As PInvokePM100D.TestForError: only negative codes fail, with the driver's text.
+                if (status < 0)
+                {
+                    StringBuilder message = new StringBuilder(256);
+                    errorMessage(handle, status, message);
+                    throw new ExternalException(message.ToString(), status);
+                }
+                return status;
+            }
+
         }
 
         #endregion P/Invoke Wrapper

@@ -1,4 +1,4 @@
-using CommonData.Enums;
+using CommonDataEnumTypes;
 using System;
 
 namespace CommonData.Managers.EnvironmentHelpers

@@ -1,7 +1,6 @@
-using CommonData.Enums;
+using CommonDataEnumTypes;
 using CommonException;
 using CommonException.Data;
-using CommonException.Factory;
 using System;
 using System.Collections.Generic;
 using System.IO;

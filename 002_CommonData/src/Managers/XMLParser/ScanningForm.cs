@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using static CommonData.Enums.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace CommonData.Managers.XMLParser
 {
