@@ -1190,6 +1190,11 @@ namespace CommonDataEnumTypes
     public enum FlashLedsID
     {
         /// <summary>
+        /// No consistent illumination id (the value an unset id takes)
+        /// </summary>
+        FlRSM = 0,
+
+        /// <summary>
         /// For blue
         /// </summary>
         [System.Xml.Serialization.XmlEnum("1")]

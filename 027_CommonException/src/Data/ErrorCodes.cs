@@ -220,6 +220,11 @@ namespace CommonException.Data
         ///     License has expired
         ///</summary>
         LicenseExpiration = 0xA0000618,
+
+        ///<summary>
+        ///     Internal application error (the licence file could not be read or checked)
+        ///</summary>
+        InternalApllicationError = 0xA0000619,
         #endregion
 
         #region XMS Software error code

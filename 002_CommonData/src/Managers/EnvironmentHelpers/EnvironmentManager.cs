@@ -77,13 +77,15 @@ namespace CommonData.Managers.EnvironmentHelpers
         }
         /// <summary>
         /// This is the parent of CommonDocuments, usually the Public profile folder. Parent is null
-        /// only when CommonDocuments is a drive root, and then this throws.
+        /// only when CommonDocuments is a drive root, and then this throws. Where the system has no
+        /// CommonDocuments (Linux), the public folder is the CommonApplicationData folder.
         /// </summary>
         public static string PublicFolder
         {
             get
             {
-                var documentFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments));
+                var commonDocuments = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+                var documentFolder = new DirectoryInfo(commonDocuments.Length > 0 ? commonDocuments : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Documents"));
                 return documentFolder.Parent.FullName;
             }
         }

@@ -51,7 +51,7 @@ namespace CommonData.Managers.XMLParser
             }
             catch (Exception ex)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\n{ex.InnerException?.Message}");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\n{ex.InnerException?.Message}");
             }
 
             CheckThermocyclingProgramContent(content);
@@ -87,7 +87,7 @@ namespace CommonData.Managers.XMLParser
             }
             catch (Exception ex)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\n{ex.InnerException?.Message}");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\n{ex.InnerException?.Message}");
             }
 
             CheckPressureProgramContent(content);
@@ -124,7 +124,7 @@ namespace CommonData.Managers.XMLParser
             }
             catch (Exception ex)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\n{ex.InnerException?.Message}");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\n{ex.InnerException?.Message}");
             }
 
             CheckScanningProgramContent(content);
@@ -158,12 +158,12 @@ namespace CommonData.Managers.XMLParser
 
             if (!content.Contains("<Duration>"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nDuration is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nDuration is missing");
             }
 
             if (!content.Contains("<TempHP>"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nTemperature is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nTemperature is missing");
             }
 
             string[] contentSplit = content.Split('<');
@@ -171,7 +171,7 @@ namespace CommonData.Managers.XMLParser
             int tempCount = contentSplit.Count(s => s.Contains("/TempHP>"));
             if (tempCount != stepCount)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA step temperature is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA step temperature is missing");
             }
         }
 
@@ -183,7 +183,7 @@ namespace CommonData.Managers.XMLParser
         {
             if (ThermocyclingProgram == null)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.");
             }
 
             if (ThermocyclingProgram.StepsList == null && ThermocyclingProgram.LoopsList == null)
@@ -193,53 +193,53 @@ namespace CommonData.Managers.XMLParser
 
             if (ThermocyclingProgram.StepsList == null)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nSteps list is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nSteps list is missing");
             }
             if (ThermocyclingProgram.StepsList.Count == 0)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nSteps list is empty");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nSteps list is empty");
             }
             if (ThermocyclingProgram.LoopsList == null)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nLoops list is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nLoops list is missing");
             }
             if (ThermocyclingProgram.LoopsList.Count == 0)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nLoops list is empty");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nLoops list is empty");
             }
 
 
 
             if (ThermocyclingProgram.StepsList.Select(s => s.Id).Distinct().Count() != ThermocyclingProgram.StepsList.Count)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA step Id is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA step Id is inconsistent");
             }
             if (ThermocyclingProgram.LoopsList.Select(l => l.Id).Distinct().Count() != ThermocyclingProgram.LoopsList.Count)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA loop Id is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA loop Id is inconsistent");
             }
 
             if (ThermocyclingProgram.StepsList.Any(s => s.SlopeHP < 0))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA slope is negative");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA slope is negative");
             }
 
             if (ThermocyclingProgram.LoopsList.Any(l => l.NbIter < 0))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA loop iteration is negative");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA loop iteration is negative");
             }
 
             if (ThermocyclingProgram.LoopsList.Any(l => l.IdEndLoop < l.IdStartLoop))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA loop order is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA loop order is inconsistent");
             }
             if (ThermocyclingProgram.LoopsList.Any(l => !ThermocyclingProgram.StepsList.Any(s => s.Id == l.IdStartLoop)))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA loop start is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA loop start is inconsistent");
             }
             if (ThermocyclingProgram.LoopsList.Any(l => !ThermocyclingProgram.StepsList.Any(s => s.Id == l.IdEndLoop)))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA loop end is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA loop end is inconsistent");
             }
         }
 
@@ -257,12 +257,12 @@ namespace CommonData.Managers.XMLParser
 
             if (!content.Contains("<Duration>"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nDuration is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nDuration is missing");
             }
 
             if (!content.Contains("<Pressure>"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nPressure is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nPressure is missing");
             }
 
             string[] contentSplit = content.Split('<');
@@ -270,7 +270,7 @@ namespace CommonData.Managers.XMLParser
             int pressureCount = contentSplit.Count(s => s.Contains("/Pressure>"));
             if (pressureCount != stepCount)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA pressure is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA pressure is missing");
             }
         }
 
@@ -282,26 +282,26 @@ namespace CommonData.Managers.XMLParser
         {
             if (PressureProgram == null)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.");
             }
 
             if (PressureProgram.Temperature == null || PressureProgram.Temperature.Value == 0)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nTemperature is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nTemperature is missing");
             }
             if (PressureProgram.StepsList.Count == 0)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nSteps list is empty");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nSteps list is empty");
             }
 
             if (PressureProgram.StepsList.Select(s => s.Id).Distinct().Count() != PressureProgram.StepsList.Count)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA step Id is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA step Id is inconsistent");
             }
 
             if (PressureProgram.StepsList.Any(s => s.Slope < 0))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA slope is negative");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA slope is negative");
             }
         }
 
@@ -319,12 +319,12 @@ namespace CommonData.Managers.XMLParser
 
             if (!content.Contains("IlluminationID"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nIllumination Id is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nIllumination Id is missing");
             }
 
             if (!content.Contains("ExposureTime"))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nExposure time is missing");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nExposure time is missing");
             }
         }
 
@@ -336,30 +336,30 @@ namespace CommonData.Managers.XMLParser
         {
             if (ScanningProgram == null)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.");
             }
 
             if (ScanningProgram.Channels.Count == 0)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nChannels list is empty");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nChannels list is empty");
             }
 
             if (ScanningProgram.Channels.Any(c => c.IlluminationID == CommonDataEnumTypes.FlashLedsID.FlRSM))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA illumination Id is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA illumination Id is inconsistent");
             }
             if (ScanningProgram.Channels.Select(c => c.IlluminationID).Distinct().Count() != ScanningProgram.Channels.Count)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nA illumination Id is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA illumination Id is inconsistent");
             }
 
             if (ScanningProgram.Channels.Any(c => c.ExposureTime < 0))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nAn exposure time is negative");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nAn exposure time is negative");
             }
             if (ScanningProgram.Channels.Any(c => c.ExposureTime == 0))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, "Invalid XML file content.\nAn exposure time is inconsistent");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nAn exposure time is inconsistent");
             }
         }
 
@@ -373,7 +373,7 @@ namespace CommonData.Managers.XMLParser
         {
             if (ScanningProgram.Channels.Any(c => c.ExposureTime < exposureMin || c.ExposureTime > exposureMax))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\nAn exposure time is out of range [{exposureMin} - {exposureMax}]");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\nAn exposure time is out of range [{exposureMin} - {exposureMax}]");
             }
         }
 
@@ -388,12 +388,12 @@ namespace CommonData.Managers.XMLParser
         {
             if (PressureProgram.Temperature.Value < tempMin || PressureProgram.Temperature.Value > tempMax)
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\nTemperature is out of range [{tempMin} - {tempMax}]");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\nTemperature is out of range [{tempMin} - {tempMax}]");
             }
 
             if (PressureProgram.StepsList.Any(s => s.Pressure > pressureMax))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\nPressure is out of range [0 - {pressureMax}]");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\nPressure is out of range [0 - {pressureMax}]");
             }
         }
 
@@ -407,7 +407,7 @@ namespace CommonData.Managers.XMLParser
         {
             if (ThermocyclingProgram.StepsList.Any(s => s.TempHP < tempMin || s.TempHP > tempMax))
             {
-                throw new ManagedException(ErrorCodes.XMLInvalidFile, $"Invalid XML file content.\nTemperature is out of range [{tempMin} - {tempMax}]");
+                throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, $"Invalid XML file content.\nTemperature is out of range [{tempMin} - {tempMax}]");
             }
         }
 
