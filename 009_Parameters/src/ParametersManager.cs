@@ -166,7 +166,7 @@ namespace Parameters
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns> a List of IParameter</returns>
-        public (List<IParameter>? ParameterList, string Key) ParseJsonData(byte[] bytes)
+        public (List<IParameter>? parameterList, string errorCode) ParseJsonData(byte[] bytes)
         {
             List<IParameter> ParameterList = new List<IParameter>();
             try
