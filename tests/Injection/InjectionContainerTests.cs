@@ -37,8 +37,8 @@ public class InjectionContainerTests
     public void SingletonIsSharedAndTransientIsNew()
     {
         var c = new InjectionContainer();
-        c.Register<IPart, Part>(LifeTime.SingleInstance);
-        c.RegisterType<Machine>();
+        c.Register<IPart, Part>();
+        c.RegisterType<Machine>(LifeTime.PerDependency);
         var parts = new IPart[8];
         Parallel.For(0, parts.Length, i => parts[i] = c.Resolve<IPart>());
         Assert.All(parts, p => Assert.Same(parts[0], p));

@@ -9,14 +9,16 @@ public interface IInjectionContainerRegister
 {
     /// <summary>
     /// Maps TService to TImpl. Registering a service again replaces it for Resolve; ResolveAll
-    /// returns every registration.
+    /// returns every registration. With no lifetime given the registration is a singleton: the
+    /// libraries share one instance of what another library registered (the server proxy, the
+    /// instrument, the features manager).
     /// </summary>
-    void Register<TService, TImpl>(LifeTime lifeTime = LifeTime.Transient) where TImpl : class, TService;
+    void Register<TService, TImpl>(LifeTime lifeTime = LifeTime.Singleton) where TImpl : class, TService;
 
     /// <summary>
     /// Registers a concrete type as itself.
     /// </summary>
-    void RegisterType<T>(LifeTime lifeTime = LifeTime.Transient) where T : class;
+    void RegisterType<T>(LifeTime lifeTime = LifeTime.Singleton) where T : class;
 
     /// <summary>
     /// Wraps TService: resolving it returns a TDecorator whose constructor receives the decorated

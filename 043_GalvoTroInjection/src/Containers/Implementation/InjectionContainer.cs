@@ -36,10 +36,10 @@ public sealed class InjectionContainer : IInjectionContainer
 
     #region Registration
 
-    public void Register<TService, TImpl>(LifeTime lifeTime = LifeTime.Transient) where TImpl : class, TService
+    public void Register<TService, TImpl>(LifeTime lifeTime = LifeTime.Singleton) where TImpl : class, TService
         => Add(typeof(TService), new Registration { Implementation = typeof(TImpl), IsSingleton = IsSingleton(lifeTime) });
 
-    public void RegisterType<T>(LifeTime lifeTime = LifeTime.Transient) where T : class
+    public void RegisterType<T>(LifeTime lifeTime = LifeTime.Singleton) where T : class
         => Register<T, T>(lifeTime);
 
     public void RegisterDecorator<TDecorator, TService>(LifeTime lifeTime) where TDecorator : class, TService
