@@ -1028,6 +1028,14 @@ namespace CommonDataEnumTypes
         Z1_WaitingPosition = 1
     }
 
+    /// <summary>
+    /// Yes flag of a board answer byte (write frames send 1 for true).
+    /// </summary>
+    public enum BoardDataRet : byte
+    {
+        YES = 1
+    }
+
     public enum BookingMode
     {
         ByItSelf = 0,
@@ -1064,6 +1072,7 @@ namespace CommonDataEnumTypes
         Scanning,
         Completed,
         Failed,
+        Ejected,
     }
 
     public enum ChipType
@@ -1414,6 +1423,11 @@ namespace CommonDataEnumTypes
     public enum JobStep
     {
         /// <summary>
+        /// No step (empty step string)
+        /// </summary>
+        NotDefined = 0,
+
+        /// <summary>
         /// Partition
         /// </summary>
         Partition = 1,
@@ -1431,7 +1445,12 @@ namespace CommonDataEnumTypes
         /// <summary>
         /// Scan
         /// </summary>
-        Scan = 8
+        Scan = 8,
+
+        /// <summary>
+        /// Save of the result file
+        /// </summary>
+        SaveResultFile = 16
     }
 
     /// <summary>
@@ -1626,7 +1645,11 @@ namespace CommonDataEnumTypes
         Not_Present,
         Not_Initialized,
         Initialized,
-        InFault
+        InFault,
+        /// <summary>
+        /// Idle and able to take a command: set by ModuleBase when no other status is active.
+        /// </summary>
+        READY
     }
 
     public enum MovementSet

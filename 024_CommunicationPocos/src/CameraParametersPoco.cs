@@ -1,4 +1,3 @@
-using CommonData.Recipe;
 using GalvoTro.Communication.Grpc.Shared;
 using GalvoTro.Communication.Grpc.Tools;
 

@@ -5,6 +5,26 @@ namespace CommonException.Data
     /// </summary>
     public enum ErrorCodes : uint
     {
+        ///<summary>
+        ///     No error (a feature that is available reports it)
+        ///</summary>
+        NoError = 0,
+
+        ///<summary>
+        ///     Mask keeping the error family (a board or axis base) and dropping the low byte index
+        ///</summary>
+        MaskClass = 0xFFFFFF00,
+
+        ///<summary>
+        ///     Mask keeping the kind byte of a hardware code (0x0A00 axis, 0x0B00 board)
+        ///</summary>
+        MaskDevicesLoadingHardwareMove = 0x0000FF00,
+
+        ///<summary>
+        ///     Kind byte of an axis (actuator movement) fault, as in the BaseErrorAxis* codes
+        ///</summary>
+        RoboticHwExceptionLoadingMoveActuatorFault = 0x00000A00,
+
         #region Xms Flow error codes
         #region BasicException
 
@@ -23,6 +43,26 @@ namespace CommonException.Data
         ///     and not reaching the target temperature value
         ///</summary>
         PumpOperationTimeout = 0xA0000203,
+
+        ///<summary>
+        ///     A pressure test value is out of range
+        ///</summary>
+        HardwarePressureTestValueOutOfRange = 0xA0000204,
+
+        ///<summary>
+        ///     The internal pressure test is outside the open cover limits
+        ///</summary>
+        OutsideOpenCoverLimitsInInternalPressureTest = 0xA0000205,
+
+        ///<summary>
+        ///     Pressure calibration failure
+        ///</summary>
+        Pressure_CALIBRATION = 0xA0000206,
+
+        ///<summary>
+        ///     Pressure calibration correction out of range
+        ///</summary>
+        Pressure_CALIBRATION_CORRECTION_OUT_OF_RANGE = 0xA0000207,
         #endregion
 
         #region Instrument errors
@@ -56,6 +96,16 @@ namespace CommonException.Data
         ///     The image is null or the corrupted CRC or image received size at zero
         ///</summary>
         NoImageReceived = 0xA0000403,
+
+        ///<summary>
+        ///     The optical module could not initialize after a hardware error
+        ///</summary>
+        OpticalModuleCouldntInitializeAfterHardwareError = 0xA0000404,
+
+        ///<summary>
+        ///     Optical module fan failure
+        ///</summary>
+        OpticalModuleFanError = 0xA0000405,
         #endregion
 
         #region Loader errors
@@ -94,6 +144,11 @@ namespace CommonException.Data
         ///     Chip plate insertion error : chip has been removed then, another still inserted after the user has requested the loading.
         ///</summary>
         NctInsertedAndReplaced = 0xA0000507,
+
+        ///<summary>
+        ///     Actuator failure of the loading module
+        ///</summary>
+        Loading_ACTUATORS_ERROR = 0xA0000508,
         #endregion
 
         #region Instrument specific error codes
@@ -225,6 +280,26 @@ namespace CommonException.Data
         ///     Internal application error (the licence file could not be read or checked)
         ///</summary>
         InternalApllicationError = 0xA0000619,
+
+        ///<summary>
+        ///     Door hardware error while opening the door
+        ///</summary>
+        HardwareDoorErrorWhileOpeningDoor = 0xA000061A,
+
+        ///<summary>
+        ///     Door hardware error while closing the door
+        ///</summary>
+        HardwareDoorErrorWhileClosingDoor = 0xA000061B,
+
+        ///<summary>
+        ///     A device is not available for the shutdown
+        ///</summary>
+        DeviceNotAvailableForShutDown = 0xA000061C,
+
+        ///<summary>
+        ///     A firmware device does not respond
+        ///</summary>
+        FwDeviceNotResponding = 0xA000061D,
         #endregion
 
         #region XMS Software error code
@@ -419,6 +494,11 @@ namespace CommonException.Data
         ///     The basket loading module is not at destacking position
         ///</summary>
         InitRobotWithChipInPinchWANotReady = 0xA0010303,
+
+        ///<summary>
+        ///     Floating tip failure: sample liquid level negative control lost
+        ///</summary>
+        Robotic_SAMPLE_LIQUID_LEVEL_NEGATIVE_CONTROL_LOST = 0xA0010304,
         #endregion
 
         #region Base Hardware errors
@@ -523,6 +603,16 @@ namespace CommonException.Data
         TC1ThermoPowerSupply = 0xA00A0105,
 
         ///<summary>
+        ///     TC1 over-temperature detected by the instrument temperature control
+        ///</summary>
+        InstrumentCtrlTempThermo1Overtemperature = 0xA00A0106,
+
+        ///<summary>
+        ///     TC1 protocol id failure
+        ///</summary>
+        Thermo1_PROTOCOL_ID = 0xA00A0107,
+
+        ///<summary>
         ///     Pressure error during partition
         ///</summary>
         TC1PressureErrorDuringPartition = 0xA00A0201,
@@ -591,6 +681,16 @@ namespace CommonException.Data
         ///     Thermoregulation (TCU) power supply control
         ///</summary>
         TC2ThermoPowerSupply = 0xA00B0105,
+
+        ///<summary>
+        ///     TC2 over-temperature detected by the instrument temperature control
+        ///</summary>
+        InstrumentCtrlTempThermo2Overtemperature = 0xA00B0106,
+
+        ///<summary>
+        ///     TC2 protocol id failure
+        ///</summary>
+        Thermo2_PROTOCOL_ID = 0xA00B0107,
 
         ///<summary>
         ///     Pressure error during partition
@@ -669,6 +769,11 @@ namespace CommonException.Data
         ///     Led temperature driver error
         /// </summary>
         AbnormalLedTemperature = 0xA0110402,
+
+        ///<summary>
+        ///     A led does not work (optical module failure)
+        ///</summary>
+        ErrorLedNotWork = 0xA0110403,
         #endregion Led driver errors
         #endregion General error codes
     }

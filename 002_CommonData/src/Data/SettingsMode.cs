@@ -1,0 +1,12 @@
+namespace CommonData.Data
+{
+    /// <summary>
+    /// Where a thermocycler check result is kept: module in storage (factory bench) or mounted
+    /// in the instrument.
+    /// </summary>
+    public enum SettingsMode
+    {
+        InStorage,
+        Instrument
+    }
+}
