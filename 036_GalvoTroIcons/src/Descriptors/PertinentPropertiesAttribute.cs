@@ -8,7 +8,7 @@ namespace GalvoTro.Icons.Descriptors;
 public class PertinentPropertiesAttribute:Attribute
 {
     public string[] Properties { get; set; }
-    public PertinentPropertiesAttribute(string[] properties)
+    public PertinentPropertiesAttribute(params string[] properties)
     {
         Properties = properties;
     }

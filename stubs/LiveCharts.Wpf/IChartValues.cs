@@ -1,0 +1,7 @@
+// Compile-only stand-in for LiveCharts.IChartValues (LiveCharts, core assembly of the LiveCharts.Wpf package).
+using System.Collections;
+
+namespace LiveCharts {
+    public interface IChartValues : IList {
+    }
+}

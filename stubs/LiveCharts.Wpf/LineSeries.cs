@@ -1,0 +1,7 @@
+// Compile-only stand-in for LiveCharts.Wpf.LineSeries (LiveCharts.Wpf package).
+namespace LiveCharts.Wpf {
+    public class LineSeries : Series {
+        public double PointGeometrySize { get; set; }
+        public double LineSmoothness { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+// Compile-only stand-in for MaterialDesignExtensions.Controls.OpenFileDialogArguments (MaterialDesignExtensions package).
+namespace MaterialDesignExtensions.Controls {
+    public class OpenFileDialogArguments : FileDialogArguments {
+    }
+}

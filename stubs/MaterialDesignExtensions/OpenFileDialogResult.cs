@@ -1,0 +1,9 @@
+// Compile-only stand-in for MaterialDesignExtensions.Controls.OpenFileDialogResult (MaterialDesignExtensions package).
+using System.IO;
+
+namespace MaterialDesignExtensions.Controls {
+    public class OpenFileDialogResult : FileDialogResult {
+        public OpenFileDialogResult(bool canceled, FileInfo fileInfo) : base(canceled, fileInfo) {
+        }
+    }
+}

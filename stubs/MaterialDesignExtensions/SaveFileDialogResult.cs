@@ -1,0 +1,9 @@
+// Compile-only stand-in for MaterialDesignExtensions.Controls.SaveFileDialogResult (MaterialDesignExtensions package).
+using System.IO;
+
+namespace MaterialDesignExtensions.Controls {
+    public class SaveFileDialogResult : FileDialogResult {
+        public SaveFileDialogResult(bool canceled, FileInfo fileInfo) : base(canceled, fileInfo) {
+        }
+    }
+}
