@@ -1397,7 +1397,8 @@ namespace CommonDataEnumTypes
         Mock_Up,        // 1: Mockup instrument
         Proto_Beta0,    // 2: First prototype with Beta0 hardware (diode teal not present and heating bloc with 3 plates)
         Proto_Beta1Plus,// 3: Second prototype with Beta1 hardware
-        PreSeries        // 4: PreSeries
+        PreSeries,       // 4: PreSeries
+        ExAnalyzer       // 5: instrument the LED board frames (O, l, o) are laid out for
     }
 
     /// <summary>
@@ -1649,7 +1650,11 @@ namespace CommonDataEnumTypes
         /// <summary>
         /// Idle and able to take a command: set by ModuleBase when no other status is active.
         /// </summary>
-        READY
+        READY,
+        /// <summary>
+        /// An axis of the module went free-wheel without an encoder: its position must be searched again.
+        /// </summary>
+        UnknownPosition
     }
 
     public enum MovementSet
@@ -1664,7 +1669,19 @@ namespace CommonDataEnumTypes
         LidMovement = 4,
         InitMovement = 5,
         WithNct = 6,
-        WithoutNct = 7
+        WithoutNct = 7,
+        /// <summary>
+        /// Loading axes: low acceleration and deceleration, for the delicate NCT landings.
+        /// </summary>
+        Fork_LowAccDec = 8,
+        /// <summary>
+        /// Loading axes: fast moves, so an NCT carried by the fork does not fall.
+        /// </summary>
+        Fork_190_190 = 9,
+        /// <summary>
+        /// LED wheel moves.
+        /// </summary>
+        Slow = 10
     }
 
     /// <summary>

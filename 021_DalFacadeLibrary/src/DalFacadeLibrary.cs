@@ -67,7 +67,7 @@ namespace DalFacade.Library
 
         #region Properties
 
-        public CommonDataEnumTypes.LibraryName Name => CommonDataEnumTypes.LibraryName.DalFacadeLibrary;
+        public CommonDataEnumTypes.LibraryName Name => CommonDataEnumTypes.LibraryName.DalFacade;
 
         #endregion Properties
     }

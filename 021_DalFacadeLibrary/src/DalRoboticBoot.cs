@@ -6,14 +6,14 @@ using GalvoTro.Injection.Containers;
 namespace DalFacade.Library
 {
     /// <summary>
-    /// Binds the robotic state loader and facade; both are transient, so each resolve gets a new
-    /// instance.
+    /// Binds the robotic state loader and facade; the loader is shared (loaded once by the
+    /// library), the facade is transient, so each resolve gets a new instance.
     /// </summary>
     public class DalRoboticBoot : BootStrapperCore
     {
         public override void Register(IInjectionContainerRegister container)
         {
-            container.Register<IDalRoboticLoader, DalRoboticLoader>(LifeTime.Transient);
+            container.Register<IDalRoboticLoader, DalRoboticLoader>(LifeTime.Singleton);
             container.Register<IDalRoboticFacade, DalRoboticFacade>(LifeTime.Transient);
         }
     }

@@ -33,9 +33,9 @@ namespace DalFacade.Library
                 // On a failed parse TryParse leaves the out value null, which falls through to
                 // InitializedQCMAM, the same default used when no row exists.
                 Enum.TryParse(typeof(InstrumentMode), (string)value, out var instrumentMode);
-                return instrumentMode != null ? (InstrumentMode)instrumentMode : InstrumentMode.InitializedQCMAM;
+                return instrumentMode != null ? (InstrumentMode)instrumentMode : InstrumentMode.Unknown;
             }
-            return InstrumentMode.InitializedQCMAM;
+            return InstrumentMode.Unknown;
         }
 
         public void SetInstrumentMode(InstrumentMode instrumentMode)

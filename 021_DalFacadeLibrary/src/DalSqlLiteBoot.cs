@@ -20,9 +20,9 @@ namespace DalFacade.Library
         /// <param name="container">The container.</param>
         public override void Register(IInjectionContainerRegister container)
         {
-            // Both registrations are transient; each facade resolved opens its own log connection
-            // and timer.
-            container.Register<IDalSqlLiteLoader, DalSqlLiteLoader>(LifeTime.Transient);
+            // The loader is shared (loaded once, its LogSource subscribed); each facade resolved
+            // opens its own log connection and timer.
+            container.Register<IDalSqlLiteLoader, DalSqlLiteLoader>(LifeTime.Singleton);
             container.Register<IDalSqlLiteFacade, DalSqlLiteFacade>(LifeTime.Transient);
         }
 

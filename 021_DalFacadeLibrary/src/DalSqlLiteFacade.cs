@@ -70,7 +70,7 @@ namespace DalFacade.Library
         /// Inserts the specified parameter.
         /// </summary>
         /// <param name="param">The parameter.</param>
-        public bool Insert(object[] param)
+        public bool Insert(params object[] param)
         {
             // The same lock covers the connection swap in Timer_Elapsed, so an insert never writes
             // through a connection that is being replaced.

@@ -20,8 +20,8 @@ namespace DalFacade.Library
         /// <param name="container">The container.</param>
         public override void Register(IInjectionContainerRegister container)
         {
-            // Both supervision types are transient, so each resolve gets a fresh instance.
-            container.Register<IDalSupervisionLoader, DalSupervisionLoader>(LifeTime.Transient);
+            // The loader is shared (loaded once by the library); each facade resolve is fresh.
+            container.Register<IDalSupervisionLoader, DalSupervisionLoader>(LifeTime.Singleton);
             container.Register<IDalSupervisionFacade, DalSupervisionFacade>(LifeTime.Transient);
         }
 

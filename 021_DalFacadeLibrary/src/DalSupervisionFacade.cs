@@ -177,11 +177,11 @@ namespace DalFacade.Library
                         // barcode is not unique in Chips.
                         if (count == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"DalSurfaceFacade.{nameof(KeepChipHistory)} error. Inserted{count} instead of 1 for BarCode={barCode}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"DalSurfaceFacade.{nameof(KeepChipHistory)} error. Inserted{count} instead of 1 for BarCode={barCode}");
                         }
                         else if (count != 1)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"DalSurfaceFacade.{nameof(KeepChipHistory)} error. Inserted{count} instead of 1 for BarCode={barCode}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"DalSurfaceFacade.{nameof(KeepChipHistory)} error. Inserted{count} instead of 1 for BarCode={barCode}");
                         }
                     }
                 }
@@ -224,11 +224,11 @@ namespace DalFacade.Library
                     //Check if nothing was touched
                     if (count == 0)
                     {
-                        throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"DalSurfaceFacade.{nameof(KeepNctHistory)} error. Inserted{count} instead of 1 for ChipPlateId={nctId}");
+                        throw new ManagedException(ErrorCodes.SoftwareDALError, $"DalSurfaceFacade.{nameof(KeepNctHistory)} error. Inserted{count} instead of 1 for ChipPlateId={nctId}");
                     }
                     else if (count != 1)
                     {
-                        throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"DalSurfaceFacade.{nameof(KeepNctHistory)} error. Inserted{count} instead of 1 for ChipPlateId={nctId}");
+                        throw new ManagedException(ErrorCodes.SoftwareDALError, $"DalSurfaceFacade.{nameof(KeepNctHistory)} error. Inserted{count} instead of 1 for ChipPlateId={nctId}");
                     }
                 }
             }
@@ -262,11 +262,11 @@ namespace DalFacade.Library
                     //Check if nothing was touched
                     if (count == 0)
                     {
-                        throw new ManagedException(ErrorCodes.EC_MANUFACTURING_ORDER_NOT_EXIST_EC, $"DalSurfaceFacade.{nameof(KeepManufacturingOrderHistory)} error. Inserted {count} instead of 1 for ManufacturingOrderId={manufacturingOrderId}");
+                        throw new ManagedException(ErrorCodes.ManufacturingOrderNotFound, $"DalSurfaceFacade.{nameof(KeepManufacturingOrderHistory)} error. Inserted {count} instead of 1 for ManufacturingOrderId={manufacturingOrderId}");
                     }
                     else if (count != 1)
                     {
-                        throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"DalSurfaceFacade.{nameof(KeepManufacturingOrderHistory)} error. Inserted {count} instead of 1 for ManufacturingOrderId={manufacturingOrderId}");
+                        throw new ManagedException(ErrorCodes.SoftwareDALError, $"DalSurfaceFacade.{nameof(KeepManufacturingOrderHistory)} error. Inserted {count} instead of 1 for ManufacturingOrderId={manufacturingOrderId}");
                     }
                 }
             }
@@ -331,7 +331,7 @@ namespace DalFacade.Library
                         chipBase.State != ChipState.Completed &&
                         chipBase.State != ChipState.Failed)
                     {
-                        throw new ManagedException(ErrorCodes.EC_JOB_ASSOCIATION_NOT_ALLOWED, "Job association is only allowed for NoJobDefined, Completed, or Failed chip status");
+                        throw new ManagedException(ErrorCodes.ForbiddenChipStatusForAssociation, "Job association is only allowed for NoJobDefined, Completed, or Failed chip status");
                     }
 
                     UpdateChipAndNctFieldsDuringAssociation(chip, nct, jobId);
@@ -361,7 +361,7 @@ namespace DalFacade.Library
                     {
                         return (long)reader["Id"];
                     }
-                    throw new ManagedException(ErrorCodes.EC_NO_ENTRY, "Run not found", string.Format("Job {0} not found in the database", jobId));
+                    throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", string.Format("Job {0} not found in the database", jobId));
                 }
             }
         }
@@ -391,12 +391,12 @@ namespace DalFacade.Library
                 command.Parameters.Add(new SQLiteParameter("jobSteps", chip.JobStepsToString));
                 command.Parameters.Add(new SQLiteParameter("amplificationProgram", chip.AmplificationProgram));
                 command.Parameters.Add(new SQLiteParameter("scanProgram", chip.ScanProgram));
-                command.Parameters.Add(new SQLiteParameter("chambersMaskToScan", chip.ChambersMaskToScan));
+                command.Parameters.Add(new SQLiteParameter("ChambersMaskToScan", chip.ChambersMaskToScan));
                 command.Parameters.Add(new SQLiteParameter("chipStateId", chip.State));
                 command.Parameters.Add(new SQLiteParameter("currentLocationId", chip.CurrentLocation));
                 command.Parameters.Add(new SQLiteParameter("originalLocationId", chip.OriginalLocation));
                 command.Parameters.Add(new SQLiteParameter("dateTimeAssociation", DalConstants.ToDBDateTime(chip.DateTimeAssociation)));
-                command.Parameters.Add(new SQLiteParameter("DateTimeModification", DalConstants.CurrentDateTime));
+                command.Parameters.Add(new SQLiteParameter("dateTimeModification", DalConstants.CurrentDateTime));
                 command.Parameters.Add(new SQLiteParameter("ETA", DalConstants.ToDBDateTime(chip.ETA)));
                 command.Parameters.Add(new SQLiteParameter("PartitionedFlag", chip.PartitionedFlag));
                 command.Parameters.Add(new SQLiteParameter("AmplifiedFlag", chip.AmplifiedFlag));
@@ -603,8 +603,8 @@ namespace DalFacade.Library
                     {
                         command.Parameters.Add(new SQLiteParameter("DateTimeLoadIntoInstrument", string.Empty));
                         command.Parameters.Add(new SQLiteParameter("DateTimeLastChipAssociation", string.Empty));
-                        command.Parameters.Add(new SQLiteParameter("DateTimeModification", DalConstants.CurrentDateTime));
-                        command.Parameters.Add(new SQLiteParameter("LoaderLocationId", LoaderLocation.Insert));
+                        command.Parameters.Add(new SQLiteParameter("dateTimeModification", DalConstants.CurrentDateTime));
+                        command.Parameters.Add(new SQLiteParameter("loaderLocationId", LoaderLocation.InsertPosition));
                         command.Parameters.Add(new SQLiteParameter("partitionProgram", string.Empty));
                         command.Parameters.Add(new SQLiteParameter("releaseProgram", string.Empty));
                         command.Parameters.Add(new SQLiteParameter("chipBarcodesReadMask", combinationInt));
@@ -617,7 +617,7 @@ namespace DalFacade.Library
                     transaction.Commit();
                     // The DateTime values stay null here, even though the row stores empty strings
                     // for them.
-                    return new NctDal(nctDbId.Value, LoaderLocation.Insert, null, InProcessNctRequestAction.NoActionInProcess, null, null, string.Empty, string.Empty, combinationInt);
+                    return new NctDal(nctDbId.Value, LoaderLocation.InsertPosition, null, InProcessNctRequestAction.NoProcess, null, null, string.Empty, string.Empty, combinationInt);
                 }
                 catch (Exception e)
                 {
@@ -711,7 +711,7 @@ namespace DalFacade.Library
                 // Only lift slots from LS_1 to LS_8 are accepted. The check and the booking test
                 // run before the try, so a throw here leaves the transaction open without
                 // committing or rolling it back.
-                if (((int)slot < (int)LoaderLocation.LS_1) || ((int)slot > (int)LoaderLocation.LS_8))
+                if (((int)slot < (int)LoaderLocation.Slot1) || ((int)slot > (int)LoaderLocation.Slot8))
                 {
                     throw new ManagedException($"DalSupervisionFacade.{nameof(SetNctLiftSlot)} - Slot {slot} invalid, ChipPlateId {nctId}");
                 }
@@ -1015,7 +1015,7 @@ namespace DalFacade.Library
                             $"   (select Jobs.Name " +
                             $"   from JOBS " +
                             $"   where ChipsHistory.JobId = Jobs.Id) as JobName " +
-                            $"from ChipsHistory where NctId = @nctId and CurrentLocationId = {((int)RoboticLocation.OutOfRobot)} ";
+                            $"from ChipsHistory where NctId = @nctId and CurrentLocationId = {((int)RoboticLocation.OutOfTheMachine)} ";
                         command.Parameters.AddWithValue("nctId", nctId);
                         using (var reader = command.ExecuteReader())
                         {
@@ -1206,7 +1206,7 @@ namespace DalFacade.Library
                         // Undefined counts as loaded. A location id missing from LoaderLocations
                         // is excluded.
                         command.CommandText = "select * from NCT WHERE LoaderLocationId IN (select Id from LoaderLocations WHERE Id != @id)";
-                        command.Parameters.AddWithValue("id", LoaderLocation.Undefined);
+                        command.Parameters.AddWithValue("id", LoaderLocation.OutOfTheMachine);
                         using (var reader = command.ExecuteReader())
                         {
                             while (reader.Read())
@@ -1291,7 +1291,7 @@ namespace DalFacade.Library
                         // history row is not written and the transaction is rolled back.
                         if (result == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipCurrentLocation)} (new roboticLocation: {roboticLocation}). NbUpdated:{result}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipCurrentLocation)} (new roboticLocation: {roboticLocation}). NbUpdated:{result}");
                         }
                         else if (result != 1)
                         {
@@ -1335,7 +1335,7 @@ namespace DalFacade.Library
                     // The original location may be set only while it is still OutOfRobot, which is
                     // the value of a chip that has not been placed yet. After that the original
                     // location is fixed.
-                    if (actualLocation != RoboticLocation.OutOfRobot)
+                    if (actualLocation != RoboticLocation.OutOfTheMachine)
                     {
                         throw new ManagedException("Impossible to modify OriginalLocation for the Chip " + barCode + ". Chip already moved");
                     }
@@ -1361,7 +1361,7 @@ namespace DalFacade.Library
 
                         if (result == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipCurrentLocation)} (new roboticLocation: {roboticLocation}). NbUpdated:{result}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipCurrentLocation)} (new roboticLocation: {roboticLocation}). NbUpdated:{result}");
                         }
                         else if (result != 1)
                         {
@@ -1395,13 +1395,13 @@ namespace DalFacade.Library
                         // in any other state, keeps its flags as they are.
                         switch ((ChipState)FromDbInt(reader["ChipStateId"]))
                         {
-                            case ChipState.ChipInDispensePosition:
+                            case ChipState.Partitioning:
                                 UpdateChipFlagWithoutTransaction(barCode, JobStep.Partition, ChipFlags.KO);
                                 break;
-                            case ChipState.ChipInAmplificationPosition:
+                            case ChipState.Amplifying:
                                 UpdateChipFlagWithoutTransaction(barCode, JobStep.Amplification, ChipFlags.KO);
                                 break;
-                            case ChipState.ChipInOpticalModule:
+                            case ChipState.Scanning:
                                 //NO FLAG FOR OTHER
                                 break;
                         }
@@ -1445,7 +1445,7 @@ namespace DalFacade.Library
 
                         if (result == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipStatus)} (new ChipState: {status}). NbUpdated:{result}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipStatus)} (new ChipState: {status}). NbUpdated:{result}");
                         }
                         else if (result != 1)
                         {
@@ -1501,16 +1501,16 @@ namespace DalFacade.Library
                "update Chips set " + fieldName + "=@" + char.ToLower(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 1) + " where BarCode = @barCode",
                _connection))
             {
-                // This parameter is registered under the column name with its original capital
-                // letter, while the SQL uses the lowercased form.
-                command.Parameters.Add(new SQLiteParameter(fieldName, flag));
+                // Parameter names are matched case-sensitively, so it takes the lowercased form
+                // the SQL uses.
+                command.Parameters.Add(new SQLiteParameter(char.ToLower(fieldName[0]) + fieldName.Substring(1), flag));
                 command.Parameters.Add(new SQLiteParameter("dateTimeModification", DalConstants.CurrentDateTime));
                 command.Parameters.Add(new SQLiteParameter("barCode", barcode));
                 var result = command.ExecuteNonQuery();
 
                 if (result == 0)
                 {
-                    throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barcode} not updated in DalSupervision.{nameof(UpdateChipFlagWithoutTransaction)} (new ChipFlag: {flag}). NbUpdated:{result}");
+                    throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barcode} not updated in DalSupervision.{nameof(UpdateChipFlagWithoutTransaction)} (new ChipFlag: {flag}). NbUpdated:{result}");
                 }
                 else if (result != 1)
                 {
@@ -1573,7 +1573,7 @@ namespace DalFacade.Library
 
                         if (result == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipChamberScanningStatus)}. NbUpdated:{result}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipChamberScanningStatus)}. NbUpdated:{result}");
                         }
                         else if (result != 1)
                         {
@@ -1623,7 +1623,7 @@ namespace DalFacade.Library
                         {
                             if (result == 0)
                             {
-                                throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipETA)} (new ChipETA: {eta}). NbUpdated:{result}");
+                                throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(UpdateChipETA)} (new ChipETA: {eta}). NbUpdated:{result}");
                             }
                             else if (result != 1)
                             {
@@ -1676,7 +1676,7 @@ namespace DalFacade.Library
 
                         if (result == 0)
                         {
-                            throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barCode} not updated in DalSupervision.{nameof(SetChipUnloadedBarcodes)} (new UnloadedBarCode: {unloadedBarCode}). NbUpdated:{result}");
+                            throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barCode} not updated in DalSupervision.{nameof(SetChipUnloadedBarcodes)} (new UnloadedBarCode: {unloadedBarCode}). NbUpdated:{result}");
                         }
                         else if (result != 1)
                         {
@@ -1695,7 +1695,7 @@ namespace DalFacade.Library
             }
         }
 
-        public void UpdateMoveNct(long nctIdToMove, LoaderLocation nctNewLocation, List<(string barcode, RoboticLocation newLocation)> chipsNewValues)
+        public void UpdateMoveNct(long nctIdToMove, LoaderLocation nctNewLocation, List<(string barCode, RoboticLocation currentLocation)> chipsNewValues)
         {
             lock (_lockObject)
             {
@@ -1737,7 +1737,7 @@ namespace DalFacade.Library
 
                                 if (result == 0)
                                 {
-                                    throw new ManagedException(ErrorCodes.EC_DATABASE_EXCEPTION, $"BarCode {barcode} not updated in DalSupervision.{nameof(UpdateMoveNct)} NbUpdated:{result}");
+                                    throw new ManagedException(ErrorCodes.SoftwareDALError, $"BarCode {barcode} not updated in DalSupervision.{nameof(UpdateMoveNct)} NbUpdated:{result}");
                                 }
                                 else if (result != 1)
                                 {
@@ -1757,13 +1757,13 @@ namespace DalFacade.Library
                     List<IChipDal> chipList = GetChipsByNct(nctIdToMove);
                     // Chips on this plate that were not in the move list still get a history row.
                     // This way every chip on the moved plate has a snapshot taken at the move.
-                    foreach (var chip in chipList.Select(c => c.BarCode).Except(chipsNewValues.Select(c => c.barcode)))
+                    foreach (var chip in chipList.Select(c => c.BarCode).Except(chipsNewValues.Select(c => c.barCode)))
                     {
                         KeepChipHistory(chip);
                     }
 
                     //remove the chips that not longer in the instrument
-                    RemoveChipsFromDatabase(chipList.Where(c => c.CurrentLocation == RoboticLocation.OutOfRobot).Select(a => a.BarCode).ToList());
+                    RemoveChipsFromDatabase(chipList.Where(c => c.CurrentLocation == RoboticLocation.OutOfTheMachine).Select(a => a.BarCode).ToList());
 
                     transaction.Commit();
                 }
@@ -1815,7 +1815,7 @@ namespace DalFacade.Library
                     }
                     if (throwIfError)
                     {
-                        throw new ManagedException(ErrorCodes.EC_CHIP_NOT_EXIST_EC, string.Format("Chip {0} not found", barCode), string.Format("Chip {0} not found in the database", barCode));
+                        throw new ManagedException(ErrorCodes.ChipNotFound, string.Format("Chip {0} not found", barCode), string.Format("Chip {0} not found in the database", barCode));
                     }
                     return null;
                 }
@@ -1842,7 +1842,7 @@ namespace DalFacade.Library
                     {
                         return new JobDal(FromDbStr(reader["Name"]));
                     }
-                    throw new ManagedException(ErrorCodes.EC_NO_ENTRY, "Run not found", string.Format("Job {0} not found in the database", jobId));
+                    throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", string.Format("Job {0} not found in the database", jobId));
                 }
             }
         }
@@ -1867,7 +1867,7 @@ namespace DalFacade.Library
                     }
                     if (throwIfError)
                     {
-                        throw new ManagedException(ErrorCodes.EC_NO_ENTRY, "Run not found", string.Format("Job {0} not found in the database", jobName));
+                        throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", string.Format("Job {0} not found in the database", jobName));
                     }
                     return null;
                 }
@@ -1876,13 +1876,13 @@ namespace DalFacade.Library
 
         public List<IChipDal> GetChipsByThermocycler(ThermoID thermocyclerId)
         {
-            if (thermocyclerId == ThermoID.BeforePurification)
+            if (thermocyclerId == ThermoID.TC1)
             {
-                return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.ThermoBefore11, RoboticLocation.ThermoBefore12, RoboticLocation.ThermoBefore13 });
+                return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.TC1_1, RoboticLocation.TC1_2, RoboticLocation.TC1_3 });
             }
-            else if (thermocyclerId == ThermoID.AfterPurification)
+            else if (thermocyclerId == ThermoID.TC2)
             {
-                return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.ThermoAfter14, RoboticLocation.ThermoAfter15, RoboticLocation.ThermoAfter16 });
+                return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.TC2_1, RoboticLocation.TC2_2, RoboticLocation.TC2_3 });
             }
             else
             {
@@ -1892,7 +1892,7 @@ namespace DalFacade.Library
 
         public List<IChipDal> GetChipsByWorkingArea()
         {
-            return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.WorkingTray7, RoboticLocation.WorkingTray8, RoboticLocation.WorkingTray9 });
+            return GetChipsByLocations(new RoboticLocation[] { RoboticLocation.WorkingTray_1, RoboticLocation.WorkingTray_2, RoboticLocation.WorkingTray_3 });
         }
 
         /// <summary>
@@ -2225,10 +2225,10 @@ namespace DalFacade.Library
                     {
                         using (var command = new SQLiteCommand(_connection))
                         {
-                            // ManufacturingOrderStatus.Done = 3
+                            // ManufacturingOrderStatus.DONE = 3
                             command.CommandText =
                             @"SELECT COUNT(*) FROM ManufacturingOrders
-                                                 WHERE StatusId < " + (int)ManufacturingOrderStatus.Done;
+                                                 WHERE StatusId < " + (int)ManufacturingOrderStatus.DONE;
 
                             var count = (long?)command.ExecuteScalar();
                             Trace.TraceInformation($"DalSupervisionFacade.{nameof(ManufacturingOrdersNotFinished)}", $"Count={count}");
@@ -2255,12 +2255,12 @@ namespace DalFacade.Library
 
                     using (var command = new SQLiteCommand(_connection))
                     {
-                        // ManufacturingOrderStatus.Canceled = 4
-                        // ManufacturingOrderStatus.Done = 3
+                        // ManufacturingOrderStatus.FAILED = 4
+                        // ManufacturingOrderStatus.DONE = 3
                         command.CommandText =
                             $@"UPDATE ManufacturingOrders
-                                             SET StatusId = { (int)ManufacturingOrderStatus.Canceled }
-                                             WHERE StatusId < { (int)ManufacturingOrderStatus.Done }";
+                                             SET StatusId = { (int)ManufacturingOrderStatus.FAILED }
+                                             WHERE StatusId < { (int)ManufacturingOrderStatus.DONE }";
 
                         command.ExecuteNonQuery();
                     }
@@ -2344,31 +2344,31 @@ namespace DalFacade.Library
                 // At startup, plates still in the Insert or Eject position are moved to Undefined,
                 // and their chips are marked OutOfRobot. All of those chips must be in the loader;
                 // otherwise initialization stops.
-                foreach (INctDal nct in GetNctLoaded().Where(n => n.LoaderLocationId == LoaderLocation.Insert || n.LoaderLocationId == LoaderLocation.Eject).ToList())
+                foreach (INctDal nct in GetNctLoaded().Where(n => n.LoaderLocationId == LoaderLocation.InsertPosition || n.LoaderLocationId == LoaderLocation.ReturnToUserPosition).ToList())
                 {
                     Trace.TraceWarning($"DalSupervisionFacade.{nameof(UpdateDatabaseDuringInitialization)}: Removing nct from database during init", $"nct={nct.Id}", $"location={nct.LoaderLocationId}");
                     var chipChipList = new List<(string barCode, RoboticLocation location)>();
                     foreach (var chip in GetChipsByNct(nct.Id))
                     {
-                        if (chip.CurrentLocation.Value != RoboticLocation.ChipInLoader)
+                        if (chip.CurrentLocation.Value != RoboticLocation.Loader)
                         {
                             //Not in the loader
                             throw new ManagedException($"Chip plate to be removed but a chip is not in the loader! Chip plate={nct.Id} with {chip.BarCode}");
                         }
-                        chipChipList.Add((chip.BarCode, RoboticLocation.OutOfRobot));
+                        chipChipList.Add((chip.BarCode, RoboticLocation.OutOfTheMachine));
                     }
                     // UpdateMoveNct takes the lock and begins its own transaction. This method is
                     // not wrapped in a transaction, so each plate is committed separately.
-                    UpdateMoveNct(nct.Id, LoaderLocation.Undefined, chipChipList);
+                    UpdateMoveNct(nct.Id, LoaderLocation.OutOfTheMachine, chipChipList);
                 }
 
                 //Chip is on robotic pinch in front of working tray, must be put in working tray
                 if (ChipInPinchGoBackWorkingTray != null)
                 {
-                    INctDal nctPlate = this.GetNct(LoaderLocation.WorkingTray);
+                    INctDal nctPlate = this.GetNct(LoaderLocation.WorkingArea);
                     if (nctPlate == null)
                     {
-                        throw new ManagedException(ErrorCodes.EC_CHIPPLATE_FLOW_EXCEPTION, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - chip in pinch - but no Chip plate on working tray");
+                        throw new ManagedException(ErrorCodes.ChipInPinchDuringSettings, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - chip in pinch - but no Chip plate on working tray");
                     }
 
                     RoboticLocation locationInWT;
@@ -2377,18 +2377,18 @@ namespace DalFacade.Library
                     // position.
                     switch (ChipInPinchGoBackWorkingTray)
                     {
-                        case RoboticLocation.WorkingTray7: locationInWT = RoboticLocation.WorkingTrack7; break;
-                        case RoboticLocation.WorkingTray8: locationInWT = RoboticLocation.WorkingTrack8; break;
-                        case RoboticLocation.WorkingTray9: locationInWT = RoboticLocation.WorkingTrack9; break;
+                        case RoboticLocation.WorkingTray_1: locationInWT = RoboticLocation.NCT_1; break;
+                        case RoboticLocation.WorkingTray_2: locationInWT = RoboticLocation.NCT_2; break;
+                        case RoboticLocation.WorkingTray_3: locationInWT = RoboticLocation.NCT_3; break;
                         default:
-                            throw new ManagedException(ErrorCodes.EC_CHIPPLATE_FLOW_EXCEPTION, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - back position incorrect: {ChipInPinchGoBackWorkingTray.ToString()}");
+                            throw new ManagedException(ErrorCodes.ChipInPinchDuringSettings, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - back position incorrect: {ChipInPinchGoBackWorkingTray.ToString()}");
                     }
 
                     //Find chip to put back
                     IChipDal chipToBackWT = GetChipsByNct(nctPlate.Id)?.Where(c => c.OriginalLocation == locationInWT)?.FirstOrDefault();
                     if (chipToBackWT == null)
                     {
-                        throw new ManagedException(ErrorCodes.EC_CHIPPLATE_FLOW_EXCEPTION, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - Chip not found for back position {ChipInPinchGoBackWorkingTray} and Chip plate {nctPlate.Id} on working tray");
+                        throw new ManagedException(ErrorCodes.ChipInPinchDuringSettings, $"DalSupervision.{nameof(UpdateDatabaseDuringInitialization)} - Chip not found for back position {ChipInPinchGoBackWorkingTray} and Chip plate {nctPlate.Id} on working tray");
                     }
 
                     UpdateChipCurrentLocation(chipToBackWT.BarCode, ChipInPinchGoBackWorkingTray.Value);
@@ -2403,14 +2403,14 @@ namespace DalFacade.Library
                 if (FBF007)
                 {
                     Trace.TraceInformation("Flag FBF007 is active, proceed with the FIN012 management...");
-                    List<IChipDal> chipInThermo = GetChipsByThermocycler(ThermoID.BeforePurification);
-                    chipInThermo.AddRange(GetChipsByThermocycler(ThermoID.AfterPurification));
+                    List<IChipDal> chipInThermo = GetChipsByThermocycler(ThermoID.TC1);
+                    chipInThermo.AddRange(GetChipsByThermocycler(ThermoID.TC2));
                     foreach (IChipDal chip in chipInThermo)
                     {
                         // This assumes every chip found in a thermocycler has a plate id and that
                         // the plate exists. A missing value throws.
                         INctDal nctPlate = GetNct(chip.NctId.Value);
-                        if (nctPlate.LoaderLocationId == LoaderLocation.WorkingTray)
+                        if (nctPlate.LoaderLocationId == LoaderLocation.WorkingArea)
                         {
                             //chip plate came from working tray
                             RoboticLocation locationInWT;
@@ -2420,9 +2420,9 @@ namespace DalFacade.Library
                             // initialization.
                             switch (chip.OriginalLocation.Value)
                             {
-                                case RoboticLocation.WorkingTrack7: locationInWT = RoboticLocation.WorkingTray7; break;
-                                case RoboticLocation.WorkingTrack8: locationInWT = RoboticLocation.WorkingTray8; break;
-                                case RoboticLocation.WorkingTrack9: locationInWT = RoboticLocation.WorkingTray9; break;
+                                case RoboticLocation.NCT_1: locationInWT = RoboticLocation.WorkingTray_1; break;
+                                case RoboticLocation.NCT_2: locationInWT = RoboticLocation.WorkingTray_2; break;
+                                case RoboticLocation.NCT_3: locationInWT = RoboticLocation.WorkingTray_3; break;
                                 default: throw new ManagedException("Original location not correct !");
                             }
 
@@ -2431,7 +2431,7 @@ namespace DalFacade.Library
                         else
                         {
                             //chip plate came from an original lift slot
-                            UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.ChipInLoader);
+                            UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.Loader);
                         }
                     }
                     Trace.TraceInformation("FIN012 completed");
@@ -2446,27 +2446,27 @@ namespace DalFacade.Library
 
         private void ManageChipInOpticalModule()
         {
-            INctDal nctPlate = this.GetNct(LoaderLocation.WorkingTray);
+            INctDal nctPlate = this.GetNct(LoaderLocation.WorkingArea);
 
             if (nctPlate != null)
             {
                 // Only the first chip found in an optical-module position, from 1 to 12, is moved
                 // back. An original location outside tracks 7 to 9 leaves that chip unchanged.
-                IChipDal chipOfNct = GetChipsByNct(nctPlate.Id)?.FirstOrDefault(c => c.CurrentLocation >= RoboticLocation.OpticalModulePosition1 && c.CurrentLocation <= RoboticLocation.OpticalModulePosition12);
+                IChipDal chipOfNct = GetChipsByNct(nctPlate.Id)?.FirstOrDefault(c => c.CurrentLocation >= RoboticLocation.RubyTile_A1_1 && c.CurrentLocation <= RoboticLocation.RubyTile_H2_3);
                 if (chipOfNct != null)
                 {
                     switch (chipOfNct.OriginalLocation)
                     {
-                        case RoboticLocation.WorkingTrack7://move the Chip plate back to the working tray but must be the 3 chips
-                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray7);
+                        case RoboticLocation.NCT_1://move the Chip plate back to the working tray but must be the 3 chips
+                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray_1);
                             break;
 
-                        case RoboticLocation.WorkingTrack8://move the Chip plate back to the working tray but must be the 3 chips
-                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray8);
+                        case RoboticLocation.NCT_2://move the Chip plate back to the working tray but must be the 3 chips
+                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray_2);
                             break;
 
-                        case RoboticLocation.WorkingTrack9://move the Chip plate back to the working tray but must be the 3 chips
-                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray9);
+                        case RoboticLocation.NCT_3://move the Chip plate back to the working tray but must be the 3 chips
+                            UpdateChipCurrentLocation(chipOfNct.BarCode, RoboticLocation.WorkingTray_3);
                             break;
                     }
                 }

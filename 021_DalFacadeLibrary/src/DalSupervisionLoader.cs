@@ -18,6 +18,12 @@ namespace DalFacade.Library
             FileInfo = new FileInfo(Path.Combine(parameter.DbPath.FullName, "Supervision.db"));
             // Uses the default configuration, which has journaling off, unlike the log databases.
             ConnectionStringBuilder = Helper.InitialConfiguration.GetDefaultDatabaseConfiguration(FileInfo);
+            // A new machine has no database yet: build an empty, valid one.
+            if (!FileInfo.Exists)
+            {
+                using var database = new SupervisionDatabase.SupervisionDatabase(ConnectionStringBuilder);
+                database.BuildDatabase();
+            }
         }
         public void Dispose()
         {

@@ -10,7 +10,7 @@ namespace DalFacade.Library.Interfaces
 	/// </summary>
 	public interface IDalSqlLiteFacade
 	{
-		bool Insert(object[] param);
+		bool Insert(params object[] param);
 	}
 
 	public interface IDalSqlLiteLoader : IDisposable

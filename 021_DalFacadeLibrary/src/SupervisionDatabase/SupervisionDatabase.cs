@@ -759,228 +759,228 @@ namespace DalFacade.Library.SupervisionDatabase
             // The request action and work action are held here in variables named step and
             // priority. They are cast back to their enums below, while the real Step and Priority
             // are 1 and 100.
-            int step = (int)CommonDataEnumTypes.RequestActionName.LoadNCTToLift;
-            int priority = (int)CommonDataEnumTypes.WorkActionName.GetNctFromLoader;
+            int step = (int)CommonDataEnumTypes.RequestActionName.StartLoadNctToLift;
+            int priority = (int)CommonDataEnumTypes.WorkActionName.MoveNCTFromInsertToLoader;
             int stepLoadNCTToLIft = 1;
             int priorityLoadNCTToLift = 100;
             string productPlan = string.Empty;
-            int? roboticBookingId = InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) });
-            int? featuresIdLoadNCTToLift = InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift, CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.ClampClosed });
+            int? roboticBookingId = InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) });
+            int? featuresIdLoadNCTToLift = InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading, CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.LidLockTC1 });
             InsertNomenclature(code, (CommonDataEnumTypes.RequestActionName)step, (CommonDataEnumTypes.WorkActionName)priority, stepLoadNCTToLIft, priorityLoadNCTToLift, productPlan, roboticBookingId, featuresIdLoadNCTToLift, null);
 
             // ProcessJob is a All action without ParentId
-            InsertNomenclature("ProcessJob", CommonDataEnumTypes.RequestActionName.ProcessJob, CommonDataEnumTypes.WorkActionName.ProcessJob, 1, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(null), null);
+            InsertNomenclature("ProcessJob", CommonDataEnumTypes.RequestActionName.StartProcessJob, CommonDataEnumTypes.WorkActionName.ProcessJob, 1, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(null), null);
 
             // The Id returned here becomes the ParentId of the four child rows that follow. Those
             // children use Steps 2 and 3, so they pass the same-step check.
-            int prepareThermocyclerId = InsertNomenclature("PrepareThermocycler", CommonDataEnumTypes.RequestActionName.PrepareThermocycler, CommonDataEnumTypes.WorkActionName.TakeNctFromTransporterWithThermocycler, 1, 10, string.Empty,
+            int prepareThermocyclerId = InsertNomenclature("PrepareThermocycler", CommonDataEnumTypes.RequestActionName.StartPrepareThermocycler, CommonDataEnumTypes.WorkActionName.BeginPrepareThermocycler, 1, 10, string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Forbidden),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2,CommonDataEnumTypes.BookingMode.Forbidden),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByParent),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot,CommonDataEnumTypes.BookingMode.ByParent),
                 }),
-            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> {   CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.HasOpenedDoorThermocycler}),
+            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> {   CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.LidTC1}),
             null);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.UnClampNCTToWorkTable, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler }), prepareThermocyclerId);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.OpenClampThermocycler, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler }), prepareThermocyclerId);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 10, string.Empty,
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.PrepareThermocycler, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), prepareThermocyclerId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.OpenThermocyclerAction, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1 }), prepareThermocyclerId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 10, string.Empty,
                     InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                     {
-                        new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader,CommonDataEnumTypes.BookingMode.Obligatory),
+                        new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading,CommonDataEnumTypes.BookingMode.ByItSelf),
                     }),
-            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler }), prepareThermocyclerId);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.PlaceNctFromWorkTableToThermocycler, 3, 10, string.Empty, InsertBookings(null),
-            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }), prepareThermocyclerId);
+            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), prepareThermocyclerId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.EndPrepareThermocycler, 3, 10, string.Empty, InsertBookings(null),
+            InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Robot }), prepareThermocyclerId);
 
 
             InsertNomenclature(
                 "LoadChipToThermocycler",
-                CommonDataEnumTypes.RequestActionName.LoadChipToThermocycler,
-                CommonDataEnumTypes.WorkActionName.PlaceChipToColdThermocyler,
+                CommonDataEnumTypes.RequestActionName.StartLoadChipToThermocycler,
+                CommonDataEnumTypes.WorkActionName.LoadChipToThermocycler,
                 1,
                 10,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2,CommonDataEnumTypes.BookingMode.Obligatory),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Obligatory)
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot,CommonDataEnumTypes.BookingMode.ByItSelf),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByItSelf)
                 }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Robot }),
                 null);
 
             // This holds the header Id for the release-wait child row inserted next with Step 2.
             int thermocyleChipsId = InsertNomenclature(
                 "ThermocyleChips",
-                CommonDataEnumTypes.RequestActionName.ThermocyleChips,
-                CommonDataEnumTypes.WorkActionName.WaitForTheColdThermocyclerToProcessPartition,
+                CommonDataEnumTypes.RequestActionName.StartThermocycling,
+                CommonDataEnumTypes.WorkActionName.RunThermocyclingProgram,
                 1,
                 10,
                 string.Empty,
-                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2, CommonDataEnumTypes.BookingMode.Obligatory) }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }),
+                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.Robot }),
                 null);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.WaitForTheColdThermocyclerToProcessRelease, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInERCC2 }), thermocyleChipsId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.EndThermocycling, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Robot }), thermocyleChipsId);
 
             // Despite its name, this holds the Id of the UnloadThermocycler header plan row. The
             // three child rows below use it as their ParentId.
             int bookingIdUnloadThermocycler = InsertNomenclature("UnloadThermocycler",
-                CommonDataEnumTypes.RequestActionName.UnloadThermocycler,
-                CommonDataEnumTypes.WorkActionName.GetNctFromColdThermocycler,
+                CommonDataEnumTypes.RequestActionName.StartUnloadThermocycler,
+                CommonDataEnumTypes.WorkActionName.BeginUnloadThermocycler,
                 1,
                 20,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2, CommonDataEnumTypes.BookingMode.Forbidden),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler, CommonDataEnumTypes.BookingMode.Forbidden),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Forbidden),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot, CommonDataEnumTypes.BookingMode.ByParent),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1, CommonDataEnumTypes.BookingMode.ByParent),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByParent),
                     }),
                 InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> {
-                    CommonDataEnumTypes.Features.HasTakenNctInLift,
-                    CommonDataEnumTypes.Features.HasTakenNctInLoader,
-                    CommonDataEnumTypes.Features.HasOpenedDoorThermocycler,
-                    CommonDataEnumTypes.Features.HasTakenNctInERCC2,
-                    CommonDataEnumTypes.Features.ClampClosed
+                    CommonDataEnumTypes.Features.Loading,
+                    CommonDataEnumTypes.Features.LoadingModuleInput,
+                    CommonDataEnumTypes.Features.LidTC1,
+                    CommonDataEnumTypes.Features.Robot,
+                    CommonDataEnumTypes.Features.LidLockTC1
                     }),
                 null);
 
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.PlaceNctFromThermocyclerToWorkTable, 2, 20, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }), bookingIdUnloadThermocycler);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 20, string.Empty, InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler }), bookingIdUnloadThermocycler);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.Unknow, CommonDataEnumTypes.WorkActionName.PlaceNctFromWorkTableToLoader, 3, 20, string.Empty, InsertBookings(null),
-                        InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }), bookingIdUnloadThermocycler);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.UnloadChipsToWorkingArea, 2, 20, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.Robot }), bookingIdUnloadThermocycler);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 20, string.Empty, InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), bookingIdUnloadThermocycler);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromWTToLoader, 3, 20, string.Empty, InsertBookings(null),
+                        InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Robot }), bookingIdUnloadThermocycler);
 
             // Priority 3 sorts this ahead of the headers with Priority 10 or 20 at Step 1.
             InsertNomenclature(
                 "UnloadChip",
-                CommonDataEnumTypes.RequestActionName.UnloadChip,
-                CommonDataEnumTypes.WorkActionName.UnloadChipFromColdThermocyler,
+                CommonDataEnumTypes.RequestActionName.StartUnloadChip,
+                CommonDataEnumTypes.WorkActionName.UnloadChipToWorkingArea,
                 1,
                 3,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2,CommonDataEnumTypes.BookingMode.Obligatory),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Obligatory)
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot,CommonDataEnumTypes.BookingMode.ByItSelf),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByItSelf)
                 }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Robot }),
                 null);
 
             InsertNomenclature(
                 "CloseThermocycler",
-                CommonDataEnumTypes.RequestActionName.CloseThermocycler,
-                CommonDataEnumTypes.WorkActionName.CloseThermocyclerClamp,
+                CommonDataEnumTypes.RequestActionName.StartCloseThermocycler,
+                CommonDataEnumTypes.WorkActionName.CloseThermocyclerAction,
                 1,
                 1,
                 string.Empty,
-                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2, CommonDataEnumTypes.BookingMode.Forbidden) }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler }),
+                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot, CommonDataEnumTypes.BookingMode.ByParent) }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1 }),
                 null);
 
             InsertNomenclature(
                 "ScanChip",
-                CommonDataEnumTypes.RequestActionName.ScanChip,
-                CommonDataEnumTypes.WorkActionName.ScanChipWithFluorescenceDetector,
+                CommonDataEnumTypes.RequestActionName.StartScanChip,
+                CommonDataEnumTypes.WorkActionName.ScanChip,
                 1,
                 100,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Ercc2,CommonDataEnumTypes.BookingMode.Obligatory),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Obligatory)
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot,CommonDataEnumTypes.BookingMode.ByItSelf),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByItSelf)
                 }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasOpenedDoorThermocycler, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.ColdThermocyclerBooked, CommonDataEnumTypes.Features.HasTakenNctInERCC2 }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Thermo1, CommonDataEnumTypes.Features.Robot }),
                 null);
 
             InsertNomenclature(
                 "MoveNCTFromLoaderToWT",
-                CommonDataEnumTypes.RequestActionName.MoveNCTFromLoaderToWT,
+                CommonDataEnumTypes.RequestActionName.StartMoveNctFromLoaderToWT,
                 CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT,
                 1,
                 1,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader,CommonDataEnumTypes.BookingMode.Obligatory),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Obligatory)
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading,CommonDataEnumTypes.BookingMode.ByItSelf),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByItSelf)
                 }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift, CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.ClampClosed }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading, CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.LidLockTC1 }),
                 null);
 
             InsertNomenclature(
                 "MoveNCTFromWTToLoader",
-                CommonDataEnumTypes.RequestActionName.MoveNCTFromWTToLoader,
+                CommonDataEnumTypes.RequestActionName.StartMoveNctFromWTToLoader,
                 CommonDataEnumTypes.WorkActionName.MoveNCTFromWTToLoader,
                 1,
                 1,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
                 {
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader,CommonDataEnumTypes.BookingMode.Obligatory),
-                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler,CommonDataEnumTypes.BookingMode.Obligatory)
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading,CommonDataEnumTypes.BookingMode.ByItSelf),
+                    new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Thermocycler1,CommonDataEnumTypes.BookingMode.ByItSelf)
                 }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift, CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.HoldHeatsinkOnTheThermocycler, CommonDataEnumTypes.Features.ClampClosed }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading, CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.LidLockTC1 }),
                 null);
 
             InsertNomenclature(
                 "EjectNCT",
-                CommonDataEnumTypes.RequestActionName.EjectNCT,
-                CommonDataEnumTypes.WorkActionName.EjectNCTFromLiftToLoader,
+                CommonDataEnumTypes.RequestActionName.StartEjectNCT,
+                CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderOrInsertToOutside,
                 1,
                 100,
                 string.Empty,
-                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift, CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.ClampClosed }),
+                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading, CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.LidLockTC1 }),
                 null
                 );
 
             // Priority 9999 puts this row last among the Step 1 rows. The view sorts by Priority
             // in ascending order, and lower numbers come first.
-            InsertNomenclature("SetInstrumentReady", CommonDataEnumTypes.RequestActionName.SetInstrumentReady, CommonDataEnumTypes.WorkActionName.SetInstrumentReady, 1, 9999, string.Empty, InsertBookings(null), InsertFeaturesNeeded(null), null);
+            InsertNomenclature("SetInstrumentReady", CommonDataEnumTypes.RequestActionName.StartSetInstrumentReady, CommonDataEnumTypes.WorkActionName.SetInstrumentReady, 1, 9999, string.Empty, InsertBookings(null), InsertFeaturesNeeded(null), null);
 
             InsertNomenclature(
                 "EjectNctBehind",
-                CommonDataEnumTypes.RequestActionName.EjectNctBehind,
-                CommonDataEnumTypes.WorkActionName.EjectNCTFromHillToLoaderBehindInstrument,
+                CommonDataEnumTypes.RequestActionName.StartEjectNctBehind,
+                CommonDataEnumTypes.WorkActionName.MoveNCTFromLiftToEjectNctBehind,
                 1,
                 1,
                 string.Empty,
-                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.HasTakenNctInLift }),
+                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.Loading }),
                 null
                 );
 
             InsertNomenclature(
                "LoadNctClampedToLift",
-               CommonDataEnumTypes.RequestActionName.LoadNctClampedToLift,
-               CommonDataEnumTypes.WorkActionName.LoadNctClampedToLift,
+               CommonDataEnumTypes.RequestActionName.StartLoadNctClampedToLift,
+               CommonDataEnumTypes.WorkActionName.MoveNCTClampedFromInsertToLift,
                1,
                1,
                string.Empty,
-               InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }),
-               InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLoader, CommonDataEnumTypes.Features.HasTakenNctInLift }),
+               InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+               InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LoadingModuleInput, CommonDataEnumTypes.Features.Loading }),
                null
                );
 
             InsertNomenclature(
                "UnclampNct",
-               CommonDataEnumTypes.RequestActionName.UnclampNct,
-               CommonDataEnumTypes.WorkActionName.UnclampIXXatClampingPosition,
+               CommonDataEnumTypes.RequestActionName.StartUnclampNct,
+               CommonDataEnumTypes.WorkActionName.UnclampNCTToMoveForkBackHome,
                1,
                1,
                string.Empty,
-               InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }),
-               InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift }),
+               InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+               InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading }),
                null
                );
 
             InsertNomenclature(
                 "UnclampAndEjectNct",
-                CommonDataEnumTypes.RequestActionName.UnclampAndEjectNct,
-                CommonDataEnumTypes.WorkActionName.UnclampAndEjectNct,
+                CommonDataEnumTypes.RequestActionName.StartUnclampAndEjectNct,
+                CommonDataEnumTypes.WorkActionName.UnclampAndEjectNCT,
                 1,
                 1,
                 string.Empty,
-                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loader, CommonDataEnumTypes.BookingMode.Obligatory) }),
-                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HasTakenNctInLift }),
+                InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }),
+                InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Loading }),
                 null
                 );
 

@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using Registry.StandIn;
 using System;
 using System.IO;
 
@@ -63,6 +64,38 @@ namespace CommonData.Managers.EnvironmentHelpers
             }
 
             registryKey.SetValue(name, value, RegistryValueKind.String);
+        }
+
+        /// <summary>
+        /// Value of a key given by its path: the registry on Windows, the file-backed stand-in
+        /// (stubs/Registry) elsewhere. Null when the key is absent, empty when the value is.
+        /// </summary>
+        public static string? GetValue(RegistryHive baseKey, string name, params string[] paths)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                string key = baseKey + "\\" + string.Join("\\", paths);
+                return FileRegistry.KeyExists(key) ? FileRegistry.GetValue(key, name) ?? String.Empty : null;
+            }
+
+            using RegistryKey? registryKey = OpenKey(baseKey, paths);
+            return registryKey != null ? GetValue(registryKey, name) : null;
+        }
+
+        /// <summary>
+        /// Writes a value under a key given by its path, creating the key: the registry on Windows,
+        /// the file-backed stand-in (stubs/Registry) elsewhere.
+        /// </summary>
+        public static void AddOrUpdateValue(RegistryHive baseKey, string name, string value, params string[] paths)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                FileRegistry.SetValue(baseKey + "\\" + string.Join("\\", paths), name, value);
+                return;
+            }
+
+            using RegistryKey registryKey = GetOrCreateKey(baseKey, paths);
+            AddOrUpdateValue(registryKey, name, value);
         }
     }
 }

@@ -2,7 +2,7 @@ using CommonData;
 using CommonData.Machine;
 using System;
 using System.Collections.Generic;
-using static CommonData.Machine.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace DalFacade.Library.Interfaces.SupervisionPoco
 {
@@ -33,19 +33,19 @@ namespace DalFacade.Library.Interfaces.SupervisionPoco
             var result = false;
             // Throws if JobSteps is null. The constructor always sets it, so it is never null
             // here.
-            if (JobSteps!.Value.HasFlag(JobStep.Partitioning))
+            if (JobSteps!.Value.HasFlag(JobStep.Partition))
             {
-                result = PartitionedFlag != CommonDataEnumTypes.ChipFlags.Undefined;
+                result = PartitionedFlag != CommonDataEnumTypes.ChipFlags.NotDone;
             }
 
             if (JobSteps.Value.HasFlag(JobStep.Amplification))
             {
-                result = AmplifiedFlag != CommonDataEnumTypes.ChipFlags.Undefined;
+                result = AmplifiedFlag != CommonDataEnumTypes.ChipFlags.NotDone;
             }
 
             if (JobSteps.Value.HasFlag(JobStep.Release))
             {
-                result = ReleasedFlag != CommonDataEnumTypes.ChipFlags.Undefined;
+                result = ReleasedFlag != CommonDataEnumTypes.ChipFlags.NotDone;
             }
 
             // False when the job has none of Partitioning, Amplification or Release, for example a
@@ -62,9 +62,9 @@ namespace DalFacade.Library.Interfaces.SupervisionPoco
 
         public bool IsReadyToBeAssociatedOrEjected()
         {
-            return ((State == CommonDataEnumTypes.ChipState.Inert) || 
-                    (State == CommonDataEnumTypes.ChipState.WaitingForNct) || 
-                    (State == CommonDataEnumTypes.ChipState.WaitingForRobot));
+            return ((State == CommonDataEnumTypes.ChipState.NoJobDefined) || 
+                    (State == CommonDataEnumTypes.ChipState.Completed) || 
+                    (State == CommonDataEnumTypes.ChipState.Failed));
         }
 
         public ChipDal(
@@ -128,7 +128,7 @@ namespace DalFacade.Library.Interfaces.SupervisionPoco
 
             if (jobSteps!.Contains('P'))
             {
-                result |= JobStep.Partitioning;
+                result |= JobStep.Partition;
             }
             if (jobSteps.Contains('A'))
             {

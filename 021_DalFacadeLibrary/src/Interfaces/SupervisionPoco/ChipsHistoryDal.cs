@@ -2,7 +2,7 @@ using CommonData;
 using CommonData.Machine;
 using System;
 using System.Collections.Generic;
-using static CommonData.Machine.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace DalFacade.Library.Interfaces.SupervisionPoco
 {
@@ -93,7 +93,7 @@ namespace DalFacade.Library.Interfaces.SupervisionPoco
 
             if (jobSteps!.Contains('P'))
             {
-                result |= JobStep.Partitioning;
+                result |= JobStep.Partition;
             }
             if (jobSteps.Contains('A'))
             {

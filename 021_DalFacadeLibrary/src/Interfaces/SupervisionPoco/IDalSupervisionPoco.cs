@@ -189,7 +189,7 @@ namespace DalFacade.Library.Interfaces.SupervisionPoco
 		/// <summary>
 		/// Each robotic module this step books, with a flag for each booking.
 		/// </summary>
-		List<(RoboticModuleName, bool)> RoboticModuleNameBookings { get; }
+		List<(RoboticModuleName RoboticModuleName, bool IsPriorityRequirement)> RoboticModuleNameBookings { get; }
 
 		List<Features> FeaturesNeeded { get; }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static CommonData.Machine.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace DalFacade.Library.Interfaces.SupervisionPoco
 {

@@ -1,0 +1,83 @@
+using CommonDataEnumTypes;
+using DalFacade.Library;
+using DalFacade.Library.Interfaces;
+using DalFacade.Library.Interfaces.SupervisionPoco;
+using GalvoTro.Injection.Containers.Implementation;
+using ILibraries.Parameters;
+using Xunit;
+
+namespace Tests.Data;
+
+public sealed class DalFacadeTests : IDisposable
+{
+    private readonly DirectoryInfo _dir = Directory.CreateTempSubdirectory("dal");
+
+    public void Dispose() => _dir.Delete(true);
+
+    private DalSupervisionFacade Supervision()
+    {
+        var loader = new DalSupervisionLoader();
+        loader.Load(new DatabaseParameter(_dir));
+        return new DalSupervisionFacade(loader);
+    }
+
+    [Fact]
+    public void SupervisionDatabaseIsBuiltWhenMissingThenConnects()
+    {
+        Assert.False(File.Exists(Path.Combine(_dir.FullName, "Supervision.db")));
+        using (var facade = Supervision())
+        {
+            Assert.Equal(0, facade.ManufacturingOrdersNotFinished);
+        }
+        // Second load finds the file: it is kept, not rebuilt, and passes the version check.
+        using var again = Supervision();
+        var prepare = again.GetNomenclatureByActionName(RequestActionName.StartPrepareThermocycler);
+        Assert.Equal(WorkActionName.BeginPrepareThermocycler, prepare.WorkActionName);
+        Assert.Equal(4, again.GetNomenclaturesByParentId(prepare.Id).Count);
+    }
+
+    [Fact]
+    public void ChipAndManufacturingOrderReadBack()
+    {
+        using var facade = Supervision();
+        const string barCode = "CH'1";
+        var nct = facade.CreateNct(new List<string> { barCode, "", "" });
+        IChipDal Chip(string? job) => new ChipDal(barCode, null, ChipType.Ruby, nct.Id, "PAS", job, "amp", "scan",
+            ChipState.NoJobDefined, RoboticLocation.Loader, RoboticLocation.NCT_1, 3, null, null,
+            ChipFlags.NotDone, ChipFlags.NotDone, ChipFlags.NotDone, new Dictionary<string, ChipFlags>(), false);
+        facade.CreateChipDal(Chip(null));
+        facade.AssociateChipJobNct(Chip("Run 'A'"), new JobDal("Run 'A'"), nct);
+
+        var chip = facade.GetChipsByBarcode(barCode);
+        Assert.Equal(("Run 'A'", RoboticLocation.NCT_1, JobStep.Partition | JobStep.Amplification | JobStep.Scan),
+            (chip.JobId, chip.OriginalLocation!.Value, chip.JobSteps!.Value));
+        Assert.Equal(barCode, Assert.Single(facade.GetChipsByJob("Run 'A'")).BarCode);
+        Assert.Empty(facade.GetChipsByJob("Run "));
+
+        var mo = facade.GetNomenclatureByActionName(RequestActionName.StartScanChip);
+        long id = facade.CreateManufacturingOrder(new ManufacturingOrderDal(DateTime.Now, mo.Id, ManufacturingOrderStatus.CREATED));
+        Assert.Equal(1, facade.ManufacturingOrdersNotFinished);
+        facade.UpdateManufacturingOrder(new ManufacturingOrderDal(id, DateTime.Now, DateTime.Now, ManufacturingOrderStatus.DONE, null));
+        Assert.Equal(0, facade.ManufacturingOrdersNotFinished);
+    }
+
+    [Fact]
+    public void RoboticParametersRoundTrip()
+    {
+        // Through the boot, as the robotic library does: the loader it loads is the one the facade gets.
+        var container = new InjectionContainer();
+        new DalRoboticBoot().Register(container);
+        container.Resolve<IDalRoboticLoader>().Load(new DatabaseParameter(_dir));
+        using var facade = container.Resolve<IDalRoboticFacade>();
+        Assert.Null(facade.GetChipInPinchReturnLocation());
+        facade.SetChipInPinchReturnLocation(RoboticLocation.WorkingTray_2);
+        facade.SetChipInPinchReturnLocation(RoboticLocation.WorkingTray_3);
+        facade.SetZOffsetDropHeldChip(1.5f);
+        facade.SetInstrumentMode(InstrumentMode.Service);
+        Assert.Equal(RoboticLocation.WorkingTray_3, facade.GetChipInPinchReturnLocation());
+        Assert.Equal(1.5f, facade.GetZOffsetDropHeldChip());
+        Assert.Equal(InstrumentMode.Service, facade.GetInstrumentMode());
+        facade.SetChipInPinchReturnLocation(null);
+        Assert.Null(facade.GetChipInPinchReturnLocation());
+    }
+}
