@@ -10,14 +10,15 @@ namespace Simulation.Base;
 
 /// <summary>
 /// Base for decorators that route each member through the invoker, which picks the real call or a
-/// configured alternative by type and member name.
+/// configured alternative by type and member name. The named forms of SimulateMethod come from
+/// SimulationDecoratorNamedBase.
 /// </summary>
-public abstract class SimulationDecoratorBase : ISimulationDecorator
+public abstract class SimulationDecoratorBase : SimulationDecoratorNamedBase, ISimulationDecorator
 {
     private readonly ISimulationInvoker _invoker;
     private readonly Type _currentType;
 
-    protected SimulationDecoratorBase( ISimulationInvoker invoker)
+    protected SimulationDecoratorBase( ISimulationInvoker invoker) : base(invoker)
     {
         _invoker = invoker;
         // Taken from the runtime type, so the lookup key is the concrete decorator class, not this
@@ -87,6 +88,23 @@ public abstract class SimulationDecoratorBase : ISimulationDecorator
             _currentType,
             actionToInvoke,
             otherActions);
+    }
+
+    /// <summary>
+    /// Flat form: each reference is followed by its action.
+    /// </summary>
+    protected void SimulateMethod(Action actionToInvoke,
+        SimulationReference availableAlternative1, Action alternativeAction1,
+        SimulationReference availableAlternative2, Action alternativeAction2,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            actionToInvoke,
+            (availableAlternative1, alternativeAction1),
+            (availableAlternative2, alternativeAction2));
     }
 
     /// <summary>
@@ -184,6 +202,37 @@ public abstract class SimulationDecoratorBase : ISimulationDecorator
             alternativeFunction1,
             alternativeFunction2,
             alternativeFunction3);
+    }
+
+    /// <summary>
+    /// Flat forms: each reference is followed by its function.
+    /// </summary>
+    protected T SimulateMethod<T>(Func<T> functionToInvoke,
+        SimulationReference availableAlternative, Func<T> alternativeFunction,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            functionToInvoke,
+            (availableAlternative, alternativeFunction));
+    }
+
+    protected T SimulateMethod<T>(Func<T> functionToInvoke,
+        SimulationReference availableAlternative1, Func<T> alternativeFunction1,
+        SimulationReference availableAlternative2, Func<T> alternativeFunction2,
+        SimulationReference availableAlternative3, Func<T> alternativeFunction3,
+        OverloadDistinction? overload = default(OverloadDistinction?),
+        [CallerMemberName] string methodName = "")
+    {
+        return _invoker.InvokeWithSimulation(
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
+            _currentType,
+            functionToInvoke,
+            (availableAlternative1, alternativeFunction1),
+            (availableAlternative2, alternativeFunction2),
+            (availableAlternative3, alternativeFunction3));
     }
 
     /// <summary>

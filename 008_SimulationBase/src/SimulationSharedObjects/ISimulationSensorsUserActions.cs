@@ -53,6 +53,14 @@ public interface ISimulationSensorsUserActions
     void SetLid2Sensor(LidStatus closedLid2Sensor);
 
     /// <summary>
+    /// Sets the lid sensor to the end state of a lid move request: Close gives Closed, Open gives
+    /// NotClosed.
+    /// </summary>
+    void SetLid1Sensor(LidRequest request);
+
+    void SetLid2Sensor(LidRequest request);
+
+    /// <summary>
     /// Lock and unlock sensors are set together so they cannot be left in contradiction by separate
     /// calls.
     /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using CommonData.Event;
 
 namespace Simulation.Base.SimulationSharedObjects;
 

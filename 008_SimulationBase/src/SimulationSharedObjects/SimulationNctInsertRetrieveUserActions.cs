@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CommonData.Event;
 
 namespace Simulation.Base.SimulationSharedObjects;
 

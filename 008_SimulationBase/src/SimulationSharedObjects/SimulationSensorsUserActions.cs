@@ -1,5 +1,4 @@
 using System;
-using CommonData.Event;
 
 namespace Simulation.Base.SimulationSharedObjects;
 
@@ -103,13 +102,13 @@ public class SimulationSensorsUserActions : ISimulationSensorsUserActions
         _externalSensor = false;
         _flapSensor = true;
         _internalSensor = false;
-        _closedLid1Sensor = CommonDataEnumTypes.LidStatus.LidClosed;
-        _closedLid2Sensor = CommonDataEnumTypes.LidStatus.LidClosed;
-        _lockedLid1Sensor = CommonDataEnumTypes.LidLockStatus.LidIsNotLocked;
-        _lockedLid2Sensor = CommonDataEnumTypes.LidLockStatus.LidIsNotLocked;
-        _unlockedLid1Sensor = CommonDataEnumTypes.LidUnlockStatus.LidIsUnlocked;
-        _unlockedLid2Sensor = CommonDataEnumTypes.LidUnlockStatus.LidIsUnlocked;
-        _unlockedDoorSensor = CommonDataEnumTypes.DoorStatus.LockedDoor;
+        _closedLid1Sensor = CommonDataEnumTypes.LidStatus.Closed;
+        _closedLid2Sensor = CommonDataEnumTypes.LidStatus.Closed;
+        _lockedLid1Sensor = CommonDataEnumTypes.LidLockStatus.NotLocked;
+        _lockedLid2Sensor = CommonDataEnumTypes.LidLockStatus.NotLocked;
+        _unlockedLid1Sensor = CommonDataEnumTypes.LidUnlockStatus.Unlocked;
+        _unlockedLid2Sensor = CommonDataEnumTypes.LidUnlockStatus.Unlocked;
+        _unlockedDoorSensor = CommonDataEnumTypes.DoorStatus.Locked;
     }
 
     /// <summary>
@@ -218,6 +217,23 @@ public class SimulationSensorsUserActions : ISimulationSensorsUserActions
     {
         _closedLid2Sensor = closedLid2Sensor;
         NotifySensorsModified();
+    }
+
+    public void SetLid1Sensor(CommonDataEnumTypes.LidRequest request)
+    {
+        SetLid1Sensor(ToLidStatus(request));
+    }
+
+    public void SetLid2Sensor(CommonDataEnumTypes.LidRequest request)
+    {
+        SetLid2Sensor(ToLidStatus(request));
+    }
+
+    private static CommonDataEnumTypes.LidStatus ToLidStatus(CommonDataEnumTypes.LidRequest request)
+    {
+        return request == CommonDataEnumTypes.LidRequest.Close
+            ? CommonDataEnumTypes.LidStatus.Closed
+            : CommonDataEnumTypes.LidStatus.NotClosed;
     }
 
     /// <summary>

@@ -571,6 +571,21 @@ namespace CommonException.Data
         ///     Incorrect camera register value read
         ///</summary>
         CameraIncorrectRegisterValue = 0xA0090404,
+
+        ///<summary>
+        ///     Setting the exposure time of the camera failed (abnormal situation FOP007)
+        ///</summary>
+        FunctionOperationFailed_Mcam_SetExpoTime_MCAM = 0xA0090405,
+
+        ///<summary>
+        ///     Getting the image from the camera failed (abnormal situation FOP006)
+        ///</summary>
+        FunctionOperationFailed_Mcam_GetImage_MCAM = 0xA0090406,
+
+        ///<summary>
+        ///     Asking the camera whether a new image is available failed (abnormal situation FPO003)
+        ///</summary>
+        FunctionOperationFailed_Cam_IsNewImageAvailable_MCAM = 0xA0090407,
         #endregion Camera Driver
 
         #region Thermoycler driver
@@ -774,6 +789,11 @@ namespace CommonException.Data
         ///     A led does not work (optical module failure)
         ///</summary>
         ErrorLedNotWork = 0xA0110403,
+
+        ///<summary>
+        ///     Reading the led regulation from the main board failed (abnormal situation FPO004)
+        ///</summary>
+        FunctionOperationFailed_Mbd_B_ReadLedRegul_MBD = 0xA0110404,
         #endregion Led driver errors
         #endregion General error codes
     }
