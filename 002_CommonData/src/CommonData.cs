@@ -471,6 +471,10 @@ namespace CommonData.EnumTypes
         /// User insert a new NCT before fork take previous NCT and reset NCT ID
         /// </summary>
         DoubleInsert,
+        /// <summary>
+        /// The insertion module host (IMF) was killed: the loading area is reported emptied
+        /// </summary>
+        ImfKilled,
     }
 
     /// <summary>
@@ -1016,6 +1020,11 @@ namespace CommonDataEnumTypes
         RubyTile_A1_2 = 10,
         RubyTile_A2_2 = 13,
         RubyTile_H2_2 = 55,
+        /// <summary>
+        /// With RubyTile_A1_1, the XY references of the Ruby tile grid (robot XY settings).
+        /// </summary>
+        RubyTile_A2_1 = 12,
+        RubyTile_H1_1 = 51,
   
     }
 

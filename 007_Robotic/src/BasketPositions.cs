@@ -81,7 +81,7 @@ namespace Robotic
                 catch (Exception e)
                 {
                     Trace.TraceError("Impossible to read basket loading positions parameter : " + e.Message);
-                    throw new ManagedException(ErrorCodes.USER_PARAMETERS_NOT_READ, "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
 
                 // The home position is only a holder here. The following compute reads its value
@@ -94,8 +94,8 @@ namespace Robotic
 
                 Clear();
                 // Clear followed by Add lets the load be repeated without duplicate-key errors.
-                Add(BasketLocation.Z0, _z0);
-                Add(BasketLocation.Z1, _z1);
+                Add(BasketLocation.Z0_WorkingArea, _z0);
+                Add(BasketLocation.Z1_WaitingPosition, _z1);
             }
         }
     }

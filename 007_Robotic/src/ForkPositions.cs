@@ -172,7 +172,7 @@ namespace Robotic
                     Trace.TraceError("Impossible to read fork loading positions parameter : " + e.Message);
                     // Any read failure aborts the load before the derived positions or the
                     // dictionary are touched.
-                    throw new ManagedException(ErrorCodes.USER_PARAMETERS_NOT_READ, "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
 
                 // This must run before ComputeAdjustablesParameters, because Y4 uses the clamping
@@ -198,17 +198,17 @@ namespace Robotic
                 Clear();
                 // Clear followed by Add lets LoadParameters be called again without duplicate-key
                 // errors.
-                Add(ForkLocation.Y0, _y0);
-                Add(ForkLocation.Y1, _y1);
+                Add(ForkLocation.Y0_Home, _y0);
+                Add(ForkLocation.Y1_BeforeGrabNctInsideInsertArea, _y1);
                 Add(ForkLocation.Y2_Preset, Y2Preset);
-                Add(ForkLocation.Y2, _y2);
-                Add(ForkLocation.Y3, Y3);
-                Add(ForkLocation.Y4, _y4);
-                Add(ForkLocation.Y5, _y5);
-                Add(ForkLocation.Y6, _y6);
-                Add(ForkLocation.Y7, _y7);
-                Add(ForkLocation.Y8, _y8);
-                Add(ForkLocation.Y11, _y11);
+                Add(ForkLocation.Y2_GrabNctInsideInsertArea, _y2);
+                Add(ForkLocation.Y3_PullNctFromInsertAreaToLift, Y3);
+                Add(ForkLocation.Y4_GrabNctInsideLift, _y4);
+                Add(ForkLocation.Y5_PullNctToBasket, _y5);
+                Add(ForkLocation.Y6_UnloadClampedNctToLift, _y6);
+                Add(ForkLocation.Y7_BarCodePosition, _y7);
+                Add(ForkLocation.Y8_RetreiveNctPosition, _y8);
+                Add(ForkLocation.Y11_EjectSecondNCT, _y11);
             }
         }
     }

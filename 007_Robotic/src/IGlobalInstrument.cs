@@ -1,17 +1,14 @@
 using CommonData.EnumTypes;
 using CommonDataEnumTypes;
 using CommunicationPocos;
-using CommonData.Pocos;
 using System;
 using System.Collections.Generic;
-using CommonData.Modules;
 using CommonData.Managers.XMLParser;
 using CommonData.Data;
 using Robotic.RoboticCommand;
 using Robotic.Robot;
 using CommonException;
 using Robotic.BoardCommunication;
-using Robotic.SensorsDriver;
 using Robotic.Pressure;
 using Robotic.Thermocycler;
 using Robotic.Optical;

@@ -199,11 +199,11 @@ namespace Robotic
 
                 _BDataCurrentInOutTemperatures = new BData_A_ReadInOutTemperatures();
 
-                _lockedLid1Sensor = LidLockStatus.FALSE;
-                _lockedLid2Sensor = LidLockStatus.FALSE;
+                _lockedLid1Sensor = LidLockStatus.NotLocked;
+                _lockedLid2Sensor = LidLockStatus.NotLocked;
 
-                _unlockedLid1Sensor = LidUnlockStatus.FALSE;
-                _unlockedLid2Sensor = LidUnlockStatus.FALSE;
+                _unlockedLid1Sensor = LidUnlockStatus.NotUnlocked;
+                _unlockedLid2Sensor = LidUnlockStatus.NotUnlocked;
             }
 
             /// <summary>
@@ -263,8 +263,8 @@ namespace Robotic
 
                 // A disabled thermocycler is always reported as lid closed, whatever the board
                 // returns.
-                _closedLid1Sensor = DisabledThermocycler == ThermoID.TC1 ? LidStatus.TRUE : BDataInputstates.rLid1State;
-                _closedLid2Sensor = DisabledThermocycler == ThermoID.TC2 ? LidStatus.TRUE : BDataInputstates.rLid2State;
+                _closedLid1Sensor = DisabledThermocycler == ThermoID.TC1 ? LidStatus.Closed : BDataInputstates.rLid1State;
+                _closedLid2Sensor = DisabledThermocycler == ThermoID.TC2 ? LidStatus.Closed : BDataInputstates.rLid2State;
             }
 
             /// <summary>
@@ -327,7 +327,7 @@ namespace Robotic
             {
                 BData_a_WriteUnlockDoor BDataUnlockDoor = new BData_a_WriteUnlockDoor()
                 {
-                    sDoorState = DoorStatus.TRUE,
+                    sDoorState = DoorStatus.Unlocked,
                     sDelay = (byte)delay
                 };
                 LoadingPressureBoardDriver.ExecuteBoardCommand(BDataUnlockDoor);
@@ -417,7 +417,7 @@ namespace Robotic
                 catch (Exception e)
                 {
                     Trace.TraceError("Impossible to read IO parameter : " + e.Message);
-                    throw new ManagedException(ErrorCodes.USER_PARAMETERS_NOT_READ, "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
             }
         }

@@ -143,7 +143,7 @@ namespace Robotic
                 catch (Exception e)
                 {
                     Trace.TraceError("Impossible to read lift loading positions parameter : " + e.Message);
-                    throw new ManagedException(ErrorCodes.USER_PARAMETERS_NOT_READ, "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
 
                 // ZSlot1 (Adjustable parameter) is optional
@@ -179,14 +179,14 @@ namespace Robotic
 
                 Clear();
                 // Clear followed by Add lets the load be repeated without duplicate-key errors.
-                Add(LiftLocation.ZSlot1, _zSlot1);
-                Add(LiftLocation.ZSlot2, _zSlot2);
-                Add(LiftLocation.ZSlot3, _zSlot3);
-                Add(LiftLocation.ZSlot4, _zSlot4);
-                Add(LiftLocation.ZSlot5, _zSlot5);
-                Add(LiftLocation.ZSlot6, _zSlot6);
-                Add(LiftLocation.ZSlot7, _zSlot7);
-                Add(LiftLocation.ZSlot8, _zSlot8);
+                Add(LiftLocation.Slot1, _zSlot1);
+                Add(LiftLocation.Slot2, _zSlot2);
+                Add(LiftLocation.Slot3, _zSlot3);
+                Add(LiftLocation.Slot4, _zSlot4);
+                Add(LiftLocation.Slot5, _zSlot5);
+                Add(LiftLocation.Slot6, _zSlot6);
+                Add(LiftLocation.Slot7, _zSlot7);
+                Add(LiftLocation.Slot8, _zSlot8);
             }
         }
     }

@@ -113,8 +113,8 @@ namespace Robotic
                     _moduleStatus.Add(status, false);
                 }
             }
-            // All flags start false, so this leaves INITIALIZING as the only active status.
-            ChangeStatus(true, ModuleStatus.INITIALIZING);
+            // All flags start false, so this leaves Initialized (initialization in progress) as the only active status.
+            ChangeStatus(true, ModuleStatus.Initialized);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Robotic
         {
             IsStopped = false;
             ClearAllStatus();
-            ChangeStatus(true, ModuleStatus.INITIALIZING);
+            ChangeStatus(true, ModuleStatus.Initialized);
         }
         public virtual void StopAll() {
             IsStopped = true;
@@ -276,17 +276,17 @@ namespace Robotic
                 // forbidden-status error.
                 if (forbidden.Any())
                 {
-                    throw new ManagedException(ErrorCodes.EM_SYST_FORBIDDEN_STATUS, "Forbidden status");
+                    throw new ManagedException(ErrorCodes.ForbiddenStatus, "Forbidden status");
                 }
 
                 if (missing.Any())
                 {
-                    throw new ManagedException(ErrorCodes.EM_SYST_MISSING_REQUIRED_STATUS, "Missing required status");
+                    throw new ManagedException(ErrorCodes.MissingRequiredStatus, "Missing required status");
                 }
 
                 if (authStatus.Any() && notAuthorized.Any())
                 {
-                    throw new ManagedException(ErrorCodes.EM_SYST_NOT_AUTHORIZED_STATUS, "Not authorized status");
+                    throw new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
                 }
             }
         }

@@ -56,7 +56,7 @@ namespace Robotic
 
                 Value = parameter.GetValue().GetSingle();
                 // Only parameters of kind ADJUST can later be written back through SaveParam.
-                Adjustable = parameter.Kind == ParameterKind.ADJUST;
+                Adjustable = parameter.Kind == ParameterKind.Adjustable;
             }
 
             public static IParameter ReadParam(IParametersManager paramManager, string paramName) =>

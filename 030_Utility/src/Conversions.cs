@@ -8,7 +8,7 @@ namespace Utility
 {
 	public static class Conversions
 	{
-		public static List<byte> UshortToBytes(ushort u16)
+		public static List<byte> UshortToBytes(this ushort u16)
 		{
 			return new List<byte>
 			{
@@ -33,7 +33,7 @@ namespace Utility
 			return UintToBytes((uint)i32);
 		}
 
-		public static List<byte> FloatToBytes(float f32)
+		public static List<byte> FloatToBytes(this float f32)
 		{
 			byte[] array = BitConverter.GetBytes(f32);
 			// BitConverter yields host byte order, which is little-endian on usual platforms, so
@@ -130,7 +130,7 @@ namespace Utility
 		}
 
 
-		public static bool CompareFloats(float a, float b)
+		public static bool CompareFloats(this float a, float b)
 		{
 			// Absolute tolerance of 0.0001, so it is only meaningful for values near unit scale.
 			return Math.Abs(a - b) <= 1E-4f;

@@ -1,4 +1,4 @@
-using CommonDataEnumTypes = CommonData.EnumTypes.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 using MotorDriverL6470_Registers = CommonData.EnumTypes.MotorDriverL6470_Registers;
 
 using ManagedException = CommonException.ManagedException;
@@ -187,14 +187,14 @@ namespace Robotic.BoardCommunication
 
             switch (indexCode)
             {
-                case ErrorCodesAxisIndex.SearchHomeError:
+                case ErrorCodesAxisIndex.HomeSearch:
                     errorMessageBase = "Error occured when searching for home position";
                     break;
-                case ErrorCodesAxisIndex.GetCurrentAxisPositionError:
+                case ErrorCodesAxisIndex.UnknownPosition:
                     errorMessageBase = "Unknown axis current position";
                     break;
-                case ErrorCodesAxisIndex.StaticError:
-                case ErrorCodesAxisIndex.MotorDriverError:
+                case ErrorCodesAxisIndex.StaticPositioning:
+                case ErrorCodesAxisIndex.RobotDriverError:
                     errorMessageBase = "Static error detected";
                     break;
                 default:
@@ -252,7 +252,7 @@ namespace Robotic.BoardCommunication
             {
                 err_msg = "Axis name is null!";
                 _traceErrorCallClassMethod(nameof(_execHomeSearch), err_msg);
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.SearchHomeError), BuildErrorMessage(ErrorCodesAxisIndex.SearchHomeError, err_msg));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.HomeSearch), BuildErrorMessage(ErrorCodesAxisIndex.HomeSearch, err_msg));
             }
 
             _traceInfoCallClassMethod(nameof(_execHomeSearch), $"Speed= {p_speed} mm/s({_speed} step/s), Amplitude max= {p_maxAmpl} mm({_maxAmpl} µStep), Release: {p_relAmpl} mm({_relAmpl} µStep), Init position: {p_initPos} mm({_initPos} µStep)");
@@ -285,7 +285,7 @@ namespace Robotic.BoardCommunication
             if (status != 0)
             {
                 _traceErrorCallClassMethod(nameof(_execHomeSearch), err_msg);
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.SearchHomeError), BuildErrorMessage(ErrorCodesAxisIndex.SearchHomeError, err_msg));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.HomeSearch), BuildErrorMessage(ErrorCodesAxisIndex.HomeSearch, err_msg));
             }
             else
             {
@@ -382,7 +382,7 @@ namespace Robotic.BoardCommunication
             if (!AxisPositionOK)
             {
                 _traceErrorCallClassMethod(nameof(GoTo), "Unknown axis current position");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.GetCurrentAxisPositionError), BuildErrorMessage(ErrorCodesAxisIndex.GetCurrentAxisPositionError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.UnknownPosition), BuildErrorMessage(ErrorCodesAxisIndex.UnknownPosition, ""));
             }
 
             boardData.sAxis = this.AxisFirmRef;
@@ -471,31 +471,31 @@ namespace Robotic.BoardCommunication
             if (boardData.rUVLO)
             {
                 _traceErrorCallClassMethod(nameof(GetStatus), "Driver raised UVLO event!");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, ""));
             }
 
             if (boardData.rTH_SD)
             {
                 _traceErrorCallClassMethod(nameof(GetStatus), "Driver raised TH_SD event!");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, ""));
             }
 
             if (boardData.rOCD)
             {
                 _traceErrorCallClassMethod(nameof(GetStatus), "Driver raised OCD event!");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, ""));
             }
 
             if (boardData.rSTEP_LOSS_A)
             {
                 _traceErrorCallClassMethod(nameof(GetStatus), "Driver raised STEP_LOSS_A event!");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, ""));
             }
 
             if (boardData.rSTEP_LOSS_B)
             {
                 _traceErrorCallClassMethod(nameof(GetStatus), "Driver raised STEP_LOSS_B event!");
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, ""));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, ""));
             }
 
             return boardData;
@@ -540,8 +540,8 @@ namespace Robotic.BoardCommunication
             {
                 // The motor is released to free-wheel before throwing, so it is not left holding a
                 // wrong position.
-                FreeWheel(CommonDataEnumTypes.CallingMode.WaitEndCommand);
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.StaticError), BuildErrorMessage(ErrorCodesAxisIndex.StaticError, additionalMsg));
+                FreeWheel(CommonDataEnumTypes.CallingMode.Blocking);
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.StaticPositioning), BuildErrorMessage(ErrorCodesAxisIndex.StaticPositioning, additionalMsg));
             }
 
             _traceInfoCallClassMethod(nameof(CheckEncoderStaticError), additionalMsg);
@@ -566,7 +566,7 @@ namespace Robotic.BoardCommunication
                 // No encoder ?
                 if (_encoderPulsesPerRevolution == 0)
                 {
-                    FreeWheel(CommonDataEnumTypes.CallingMode.WaitEndCommand);
+                    FreeWheel(CommonDataEnumTypes.CallingMode.Blocking);
                     _traceErrorCallClassMethod(nameof(CheckTargetReached), err_msg);
                     throw new ManagedException("Time Out motor move (CheckTargetReached) - " + err_msg);
                 }
@@ -619,7 +619,7 @@ namespace Robotic.BoardCommunication
             {
                 string err_msg = "Move Timeout / Impossible to stop motor";
                 _traceErrorCallClassMethod(nameof(WaitAndCheckEndMove), err_msg);
-                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.MotorDriverError), BuildErrorMessage(ErrorCodesAxisIndex.MotorDriverError, err_msg));
+                throw new ManagedException(BuildErrorCode(ErrorCodesAxisIndex.RobotDriverError), BuildErrorMessage(ErrorCodesAxisIndex.RobotDriverError, err_msg));
             }
         }
 
@@ -759,7 +759,7 @@ namespace Robotic.BoardCommunication
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.TraceError("Error during reading led axis parameters: " + ex.Message);
-                throw new ManagedException(ErrorCodes.ErrorParameterRead, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
         #endregion
@@ -928,7 +928,7 @@ namespace Robotic.BoardCommunication
         #endregion
 
         // return current motor position in µSteps
-        public (int motorMicrostep, int encoderStep) GetPositionMicroStep()
+        public (int posMicroStep, int posEncoderStep) GetPositionMicroStep()
         {
             (var motorPos, var encoderPos) = readAxisPosition();
 
@@ -944,7 +944,7 @@ namespace Robotic.BoardCommunication
         // return current motor position in mm
         public float GetPositionMm()
         {
-            return Convert_MicrostepToMm(GetPositionMicroStep().motorMicrostep);
+            return Convert_MicrostepToMm(GetPositionMicroStep().posMicroStep);
         }
 
         public void WaitEndCmd(int TimeOut)
@@ -962,7 +962,7 @@ namespace Robotic.BoardCommunication
             _axisCommand = _cmdManager.RunCmd(() => _execHomeSearch());
 
             //Wait end cmd if required
-            if (Mode == CommonDataEnumTypes.CallingMode.WaitEndCommand)
+            if (Mode == CommonDataEnumTypes.CallingMode.Blocking)
                 WaitEndCmd(-1);
 
             return _axisCommand;
@@ -1018,7 +1018,7 @@ namespace Robotic.BoardCommunication
                 } while (!get_out);
             });
 
-            if (Mode == CommonDataEnumTypes.CallingMode.Async)
+            if (Mode == CommonDataEnumTypes.CallingMode.Nonblocking)
                 return _absCmd;
             else
                 return _cmdManager.WaitEndCmd(_absCmd, -1, throwException);
@@ -1044,7 +1044,7 @@ namespace Robotic.BoardCommunication
                  WaitAndCheckEndMove(targetMotPos, startMotPos, startEncoderPos);
              });
 
-            if (Mode == CommonDataEnumTypes.CallingMode.Async)
+            if (Mode == CommonDataEnumTypes.CallingMode.Nonblocking)
                 return _relativeCmd;
             else
                 return _cmdManager.WaitEndCmd(_relativeCmd, -1, throwException);
@@ -1061,7 +1061,7 @@ namespace Robotic.BoardCommunication
             _axisCommand = _cmdManager.RunCmd(() => _execFreeWheelCommand());
 
             //Wait end cmd if required
-            if (Mode == CommonDataEnumTypes.CallingMode.WaitEndCommand)
+            if (Mode == CommonDataEnumTypes.CallingMode.Blocking)
                 WaitEndCmd(-1);
         }
 
@@ -1070,7 +1070,7 @@ namespace Robotic.BoardCommunication
             _axisCommand = _cmdManager.RunCmd(() => _softStopAndHold());
 
             //Wait end cmd if required
-            if (Mode == CommonDataEnumTypes.CallingMode.WaitEndCommand)
+            if (Mode == CommonDataEnumTypes.CallingMode.Blocking)
                 WaitEndCmd(-1);
         }
 

@@ -49,38 +49,38 @@ namespace Robotic.BoardCommunication
             bool authorizedId = true;
             switch (axisID)
             {
-                case CommonDataEnumTypes.RoboticAxisID.ROBOT_X:
+                case CommonDataEnumTypes.RoboticAxisID.RobotAxisX:
                     resolverSuffix = "Robot.X";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M0;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisX;
                     break;
-                case CommonDataEnumTypes.RoboticAxisID.ROBOT_Y:
+                case CommonDataEnumTypes.RoboticAxisID.RobotAxisY:
                     resolverSuffix = "Robot.Y";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M1;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisY;
                     break;
-                case CommonDataEnumTypes.RoboticAxisID.ROBOT_Z:
+                case CommonDataEnumTypes.RoboticAxisID.RobotAxisZ:
                     resolverSuffix = "Robot.Z";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M2;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisZ;
                     break;
-                case CommonDataEnumTypes.RoboticAxisID.OPTICAL_LIGHTS:
+                case CommonDataEnumTypes.RoboticAxisID.OpticalAxisLeds:
                     resolverSuffix = "Optical.LedsAxis";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M3;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisO;
                     break;
                 // Firmware references repeat across axes (LOADING_LIFT and ROBOT_Y both use M1),
                 // so the reference alone does not identify an axis; it is per board.
-                case CommonDataEnumTypes.RoboticAxisID.LOADING_LIFT:
+                case CommonDataEnumTypes.RoboticAxisID.LoadingAxisLift:
                     resolverSuffix = "Loading.LiftAxis";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M1;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisLift;
                     break;
-                case CommonDataEnumTypes.RoboticAxisID.LOADING_BASKET:
+                case CommonDataEnumTypes.RoboticAxisID.LoadingAxisBasket:
                     resolverSuffix = "Loading.BasketAxis";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M0;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisBasket;
                     break;
-                case CommonDataEnumTypes.RoboticAxisID.LOADING_RUNNING_LIFT:
+                case CommonDataEnumTypes.RoboticAxisID.LoadingAxisFork:
                     resolverSuffix = "Loading.ForkAxis";
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.M2;
+                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.FirmRefAxisFork;
                     break;
                 default:
-                    setAxisRef = CommonDataEnumTypes.RoboticAxisFirmRef.NONE_AXIS;
+                    setAxisRef = (CommonDataEnumTypes.RoboticAxisFirmRef)(-1);
                     authorizedId = false;
                     break;
             }

@@ -106,7 +106,7 @@ namespace Robotic.BoardCommunication
             catch (Exception ex)
             {
                 Trace.TraceError("Impossible to read board driver parameter : " + ex.Message);
-                throw new ManagedException(ErrorCodes.BoardDriver_LoadParametersFailed, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
         #endregion
@@ -204,13 +204,13 @@ namespace Robotic.BoardCommunication
                 return;
             }
 
-            ErrorCodesBoardDriverIndex retCodeExchange = ErrorCodesBoardDriverIndex.ERROR_CODE_NO_ERROR;
+            ErrorCodesBoardDriverIndex retCodeExchange = ErrorCodesBoardDriverIndex.NoError;
             string retMsg = "";
 
             lock (_mutexSerialCom)
             {
                 retCodeExchange = _serialBoard.DoExchange(BData, out retMsg);
-                if(retCodeExchange != ErrorCodesBoardDriverIndex.ERROR_CODE_NO_ERROR)
+                if(retCodeExchange != ErrorCodesBoardDriverIndex.NoError)
                 {
                     throw new ManagedException(BuildErrorCode(retCodeExchange), retMsg);
                 }
@@ -310,7 +310,7 @@ namespace Robotic.BoardCommunication
 
             if (!ExecuteBootLoaderCmd(progToolArgs, TIME_OUT_STD_CMD))
             {
-                if (exceptionOnError) throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware downloading error - Connection to Bootloader impossible");
+                if (exceptionOnError) throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware downloading error - Connection to Bootloader impossible");
                 else return false;
             }
             return true;
@@ -330,7 +330,7 @@ namespace Robotic.BoardCommunication
             progToolArgs += " -log " + Path.Combine(EnvironmentManager.QX700InstrumentControllerFirmwareFolder.FullName, BoardName + "_SectorErase.log");
             if (!ExecuteBootLoaderCmd(progToolArgs, TIME_OUT_STD_CMD))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware downloading error - Flash memory erasing fault");
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware downloading error - Flash memory erasing fault");
             }
         }
 
@@ -345,7 +345,7 @@ namespace Robotic.BoardCommunication
             progToolArgs += " -log " + Path.Combine(EnvironmentManager.QX700InstrumentControllerFirmwareFolder.FullName, BoardName + "_Download.log");
             if (!ExecuteBootLoaderCmd(progToolArgs, TIME_OUT_FIRMWARE_DOWNLOAD))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware downloading error - Firmware programming fault");
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware downloading error - Firmware programming fault");
             }
         }
 
@@ -364,7 +364,7 @@ namespace Robotic.BoardCommunication
 
             if (!ExecuteBootLoaderCmd(progToolArgs, TIME_OUT_STD_CMD))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware downloading error - Control bytes programming fault");
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware downloading error - Control bytes programming fault");
             }
         }
 
@@ -378,7 +378,7 @@ namespace Robotic.BoardCommunication
             progToolArgs += " -log " + Path.Combine(EnvironmentManager.QX700InstrumentControllerFirmwareFolder.FullName, BoardName + "_Go.log");
             if (!ExecuteBootLoaderCmd(progToolArgs, TIME_OUT_FIRMWARE_GO))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware downloading error - Firmware execution launching fault");
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware downloading error - Firmware execution launching fault");
             }
         }
         #endregion
@@ -400,12 +400,12 @@ namespace Robotic.BoardCommunication
             string firmwareFilePath = Path.Combine(CommonData.Managers.EnvironmentHelpers.EnvironmentManager.QX700InstrumentControllerFirmwareFolder.FullName, _firmwareFile);
             if (!System.IO.File.Exists(FirmwareProgrammerTool))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "STM32 Programming tool (STM32CubeProgrammer) not detected!");
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "STM32 Programming tool (STM32CubeProgrammer) not detected!");
             }
 
             if (!System.IO.File.Exists(firmwareFilePath))
             {
-                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.Error_FlashFirmwareDownload), "Firmware file to download does not exist: " + firmwareFilePath);
+                throw new ManagedException(BuildErrorCode(ErrorCodesBoardDriverIndex.FirmwareDownloadingError), "Firmware file to download does not exist: " + firmwareFilePath);
             }
 
             NotifyDownloadFirmware?.Invoke();

@@ -42,25 +42,25 @@ namespace Robotic.BoardCommunication
             bool authorizedId = true;
             switch (boardId)
             {
-                case CommonDataEnumTypes.ElectronicBoardID.BOARD_ROBOT:
+                case CommonDataEnumTypes.ElectronicBoardID.RobotBoard:
                     resolverSuffix = "Robot";
-                    errorCodeBase = CommonException.Data.ErrorCodes.BoardDriver_Robot;
+                    errorCodeBase = CommonException.Data.ErrorCodes.BaseErrorBoardRobot;
                     break;
-                case CommonDataEnumTypes.ElectronicBoardID.BOARD_LOADING_PRESSURE:
+                case CommonDataEnumTypes.ElectronicBoardID.LoadingPressureBoard:
                     resolverSuffix = "LoadingPressure";
-                    errorCodeBase = CommonException.Data.ErrorCodes.BoardDriver_LoadingPressure;
+                    errorCodeBase = CommonException.Data.ErrorCodes.BaseErrorBoardLoadingPressure;
                     break;
-                case CommonDataEnumTypes.ElectronicBoardID.BOARD_PELTIER_TH1:
+                case CommonDataEnumTypes.ElectronicBoardID.Thermocycler1Board:
                     resolverSuffix = "Thermocycler1";
-                    errorCodeBase = CommonException.Data.ErrorCodes.BoardDriver_Thermocycler1;
+                    errorCodeBase = CommonException.Data.ErrorCodes.BaseErrorBoardTC1;
                     break;
-                case CommonDataEnumTypes.ElectronicBoardID.BOARD_PELTIER_TH2:
+                case CommonDataEnumTypes.ElectronicBoardID.Thermocycler2Board:
                     resolverSuffix = "Thermocycler2";
-                    errorCodeBase = CommonException.Data.ErrorCodes.BoardDriver_Thermocycler2;
+                    errorCodeBase = CommonException.Data.ErrorCodes.BaseErrorBoardTC2;
                     break;
-                case CommonDataEnumTypes.ElectronicBoardID.BOARD_IMF:
+                case CommonDataEnumTypes.ElectronicBoardID.IMFBoard:
                     resolverSuffix = "IMF";
-                    errorCodeBase = CommonException.Data.ErrorCodes.BoardDriver_IMF;
+                    errorCodeBase = CommonException.Data.ErrorCodes.BaseErrorBoardIMF;
                     break;
                 default:
                     resolverSuffix = "";

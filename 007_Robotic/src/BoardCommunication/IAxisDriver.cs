@@ -4,9 +4,7 @@ using CommonDataEnumTypes;
 using CommonException.Data;
 using Robotic.RoboticCommand;
 using CommonData.Data;
-using CommonData.Resources;
 using Utility;
-using CommonData.Modules;
 
 namespace Robotic.BoardCommunication
 {
@@ -147,7 +145,7 @@ namespace Robotic.BoardCommunication
         /// This blocks until the current axis command ends or TimeOut elapses, in ms like
         /// CmdDefaultTimeOut.
         /// </summary>
-        void WaitEndCmd(int TimeOut);
+        void WaitEndCmd(int TimeOut = -1);
         /// <summary>
         /// Commands taking a CallingMode return an IRoboticCmd, so an asynchronous caller can wait
         /// on the result later.
@@ -160,7 +158,7 @@ namespace Robotic.BoardCommunication
         /// command.
         /// </summary>
         IRoboticCmd AbsoluteMove(int AbsPos, CallingMode Mode, bool throwException = false);
-        IRoboticCmd AbsoluteMoveMm(float AbsPosMm, CallingMode Mode, bool throwException = false);
+        IRoboticCmd AbsoluteMoveMm(float AbsPosMm, CallingMode Mode = CallingMode.Blocking, bool throwException = false);
         /// <summary>
         /// The direction is passed separately, so Pos is given as a magnitude.
         /// </summary>

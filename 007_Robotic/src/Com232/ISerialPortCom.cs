@@ -1,5 +1,4 @@
 using CommonException.Data;
-using CommonException.Exceptions;
 using System.IO.Ports;
 
 namespace Robotic.Com232

@@ -142,17 +142,17 @@ namespace Robotic.Com232
             var retMsg = "";
             switch (indexCode)
             {
-                case ErrorCodesBoardDriverIndex.StartError: retMsg = "Error opening serial port"; break;
-                case ErrorCodesBoardDriverIndex.StopError: retMsg = "Error closing serial port"; break;
-                case ErrorCodesBoardDriverIndex.AnswerErrorFlagActive: retMsg = "The board signals an error in the message received"; break;
-                case ErrorCodesBoardDriverIndex.IncorrectFirstByte: retMsg = "The answer message do not begin with character #"; break;
-                case ErrorCodesBoardDriverIndex.FunctionCodeNotManaged: retMsg = "The board reports that the function code is unmanaged"; break;
-                case ErrorCodesBoardDriverIndex.WrongFunctionCodeReceived: retMsg = "The function code received is not the expected one"; break;
-                case ErrorCodesBoardDriverIndex.CrcError: retMsg = "Wrong CRC"; break;
-                case ErrorCodesBoardDriverIndex.TimeOutWaitingEndOfAnswer: retMsg = "Time out waiting the end of answer. Message is incomplete"; break;
-                case ErrorCodesBoardDriverIndex.TimeOutWaitingAnswer: retMsg = "Time out. No answer"; break;
-                case ErrorCodesBoardDriverIndex.SerialPortClosed: retMsg = "Serial port closed"; break;
-                case ErrorCodesBoardDriverIndex.BoardDataLengthError: retMsg = "Insufficient data length in answer"; break;
+                case ErrorCodesBoardDriverIndex.OpenFail: retMsg = "Error opening serial port"; break;
+                case ErrorCodesBoardDriverIndex.CloseFail: retMsg = "Error closing serial port"; break;
+                case ErrorCodesBoardDriverIndex.FirmwareBoardReportsErrorCommand: retMsg = "The board signals an error in the message received"; break;
+                case ErrorCodesBoardDriverIndex.WrongFirstAnswerByte: retMsg = "The answer message do not begin with character #"; break;
+                case ErrorCodesBoardDriverIndex.FirmwareBoardReportsWrongFunctionCode: retMsg = "The board reports that the function code is unmanaged"; break;
+                case ErrorCodesBoardDriverIndex.WrongFunctionCodeAnswer: retMsg = "The function code received is not the expected one"; break;
+                case ErrorCodesBoardDriverIndex.WrongCrcAnswer: retMsg = "Wrong CRC"; break;
+                case ErrorCodesBoardDriverIndex.TimeoutWaitAnswerEnd: retMsg = "Time out waiting the end of answer. Message is incomplete"; break;
+                case ErrorCodesBoardDriverIndex.TimeoutWaitAnswer: retMsg = "Time out. No answer"; break;
+                case ErrorCodesBoardDriverIndex.PortClosed: retMsg = "Serial port closed"; break;
+                case ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength: retMsg = "Insufficient data length in answer"; break;
                 case ErrorCodesBoardDriverIndex.SoftwareError: retMsg = "Software error"; break;
                 case ErrorCodesBoardDriverIndex.BoardReset: retMsg = "Board was reset"; break;
             }
@@ -233,14 +233,14 @@ namespace Robotic.Com232
                         }
                         else
                         {
-                            retCode = ErrorCodesBoardDriverIndex.StartError;
+                            retCode = ErrorCodesBoardDriverIndex.OpenFail;
                             retMsgErr = BuildErrorMessage(retCode);
                             Stop(out string _);
                         }
                     }
                     catch (Exception ex)
                     {
-                        retCode = ErrorCodesBoardDriverIndex.StartError;
+                        retCode = ErrorCodesBoardDriverIndex.OpenFail;
                         retMsgErr = BuildErrorMessage(retCode, $"Exception : {ex.Message}");
                         Trace.TraceError($"{BuildBeginningMessage()}Exception while opening Serial port. {ex.Message}");
                         Stop(out string _);
@@ -289,7 +289,7 @@ namespace Robotic.Com232
             }
             catch (Exception ex)
             {
-                retCode = ErrorCodesBoardDriverIndex.StopError;
+                retCode = ErrorCodesBoardDriverIndex.CloseFail;
                 retMsgErr = BuildErrorMessage(retCode, $"Exception : {ex.Message}");
             }
 
@@ -386,7 +386,7 @@ namespace Robotic.Com232
                     }
                     else
                     {
-                        retCode = ErrorCodesBoardDriverIndex.SerialPortClosed;
+                        retCode = ErrorCodesBoardDriverIndex.PortClosed;
                         retMsgErr = BuildErrorMessage(retCode);
                         Trace.TraceError($"{BuildBeginningMessage()}Function SendCmdFull on Serial port. Serial port not initialized");
                     }
@@ -469,12 +469,12 @@ namespace Robotic.Com232
                         // timeout before any byte means the board never answered.
                         if (_recLen > 0)
                         {
-                            AnswerErrorCode = ErrorCodesBoardDriverIndex.TimeOutWaitingEndOfAnswer;
+                            AnswerErrorCode = ErrorCodesBoardDriverIndex.TimeoutWaitAnswerEnd;
                             AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode, $"Only {_recLen} character(s) received");
                         }
                         else
                         {
-                            AnswerErrorCode = ErrorCodesBoardDriverIndex.TimeOutWaitingAnswer;
+                            AnswerErrorCode = ErrorCodesBoardDriverIndex.TimeoutWaitAnswer;
                             AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode);
                         }
                         AnswerOk = false;
@@ -491,14 +491,14 @@ namespace Robotic.Com232
                         if (_recByte[0] == (byte)'$')    // $: Board error flag activ
                         {
                             AnswerOk = false;
-                            AnswerErrorCode = ErrorCodesBoardDriverIndex.AnswerErrorFlagActive;
+                            AnswerErrorCode = ErrorCodesBoardDriverIndex.FirmwareBoardReportsErrorCommand;
                             AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode);
                             AnswerWaiting = false;
                         }
                         else if (_recByte[0] != '#') // #: Board answer
                         {
                             AnswerOk = false;
-                            AnswerErrorCode = ErrorCodesBoardDriverIndex.IncorrectFirstByte;
+                            AnswerErrorCode = ErrorCodesBoardDriverIndex.WrongFirstAnswerByte;
                             AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode, $"First received byte : 0x{_recByte[0]:X}");
                             AnswerWaiting = false;
                         }
@@ -511,7 +511,7 @@ namespace Robotic.Com232
                             if (msb != _recByte[_recLen - 2] || lsb != _recByte[_recLen - 1])
                             {
                                 AnswerOk = false;
-                                AnswerErrorCode = ErrorCodesBoardDriverIndex.CrcError;
+                                AnswerErrorCode = ErrorCodesBoardDriverIndex.WrongCrcAnswer;
                                 AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode);
                                 AnswerWaiting = false;
                             }
@@ -540,12 +540,12 @@ namespace Robotic.Com232
                                     }
                                     else if (_recByte[1] == (_lastMsgSent[1] | (byte)0x80)) //  Error flag is active
                                     {
-                                        AnswerErrorCode = ErrorCodesBoardDriverIndex.FunctionCodeNotManaged;
+                                        AnswerErrorCode = ErrorCodesBoardDriverIndex.FirmwareBoardReportsWrongFunctionCode;
                                         AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode, $"Function code 0x{_lastMsgSent[1]:X} is not managed");
                                     }
                                     else
                                     {
-                                        AnswerErrorCode = ErrorCodesBoardDriverIndex.WrongFunctionCodeReceived;
+                                        AnswerErrorCode = ErrorCodesBoardDriverIndex.WrongFunctionCodeAnswer;
                                         AnswerErrorMessage = BuildErrorMessage(AnswerErrorCode, $"Expected function code 0x{_lastMsgSent[1]:X}, Received function code 0x{_recByte[1]:X}");
                                     }
                                     AnswerWaiting = false;
@@ -631,7 +631,7 @@ namespace Robotic.Com232
                 else
                 {
                     Trace.TraceError($"{BuildBeginningMessage()}DoSendReceive serial port closed.");
-                    retCode = ErrorCodesBoardDriverIndex.SerialPortClosed;
+                    retCode = ErrorCodesBoardDriverIndex.PortClosed;
                     retMsgErr = BuildErrorMessage(retCode);
                 }
 

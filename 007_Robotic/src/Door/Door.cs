@@ -54,7 +54,7 @@ namespace Robotic.Door
         /// Method used to get the statusoff the door.
         /// Contrary to what the name suggests, this method does not perform an action on the door
         /// </summary>
-        public bool IsOpened => _inputOutputSensors.UnlockedDoorSensor == DoorStatus.Opened;
+        public bool IsOpened => _inputOutputSensors.UnlockedDoorSensor == DoorStatus.Unlocked;
 
         #region Monitoring
         /// <summary>
@@ -152,7 +152,7 @@ namespace Robotic.Door
             catch (Exception ex)
             {
                 Trace.TraceError("Impossible to read door parameter : " + ex.Message);
-                throw new ManagedException(ErrorCodes.ParametersLoadingFailed,
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter,
                     "Impossible to load a parameter");
             }
         }
@@ -166,7 +166,7 @@ namespace Robotic.Door
         private void DoorMonitoring()
         {
             //Update with door status with invalid value to ensure that the first time we do have a valid door status
-            var doorStatus = DoorStatus.Unknown;
+            var doorStatus = (DoorStatus)(-1);
             while (!_monitoringDoorToken.IsCancellationRequested)
             {
 

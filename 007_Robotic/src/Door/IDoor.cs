@@ -1,8 +1,6 @@
 using System;
 using CommonDataEnumTypes;
 using CommonException;
-using CommonException.Exceptions;
-using UtilityInterface;
 
 namespace Robotic.Door
 {

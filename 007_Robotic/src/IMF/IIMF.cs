@@ -2,7 +2,6 @@ using System;
 using CommonData.Data;
 using CommonDataEnumTypes;
 using CommonException;
-using CommonException.Exceptions;
 using Robotic.BoardCommunication;
 
 namespace Robotic.IMF

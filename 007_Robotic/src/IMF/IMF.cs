@@ -148,19 +148,19 @@ namespace Robotic.IMF
         /// </summary>
         private Dictionary<(ImfEvent, ImfArea),string> _imfEventToImfPanelPropertyMap = new Dictionary<(ImfEvent, ImfArea),string>()
         {
-            { (ImfEvent.FailureRaised,ImfArea.Ext),"FeatureInFault"},
-            { (ImfEvent.FailureRaised,ImfArea.System),"Status_FeatureInFault"},
-            { (ImfEvent.FaultlessWarningRaised,ImfArea.System),"Status_FeatureInWarning"},
-            { (ImfEvent.InstrumentInitializing,ImfArea.Ext),"InstrumentInitializing"},
-            { (ImfEvent.InstrumentInitializing,ImfArea.System),"Status_InstrumentInitializing"},
-            { (ImfEvent.InstrumentPowerOn,ImfArea.Ext),"InstrumentPowerOn"},
-            { (ImfEvent.InstrumentPowerOn,ImfArea.System),"Status_InstrumentPowerOn"},
-            { (ImfEvent.InstrumentReady,ImfArea.Ext),"InstrumentReady"},
-            { (ImfEvent.InstrumentReady,ImfArea.System),"Status_InstrumentReady"},
-            { (ImfEvent.InstrumentStopped,ImfArea.Ext),"InstrumentStopped"},
-            { (ImfEvent.InstrumentStopped,ImfArea.System),"Status_InstrumentStopped"},
-            { (ImfEvent.InstrumentStopping,ImfArea.Ext),"InstrumentStopping"},
-            { (ImfEvent.InstrumentStopping,ImfArea.System),"Status_InstrumentStopping"},
+            { (ImfEvent.FeatureInFault,ImfArea.Droplets),"FeatureInFault"},
+            { (ImfEvent.FeatureInFault,ImfArea.Status),"Status_FeatureInFault"},
+            { (ImfEvent.FeatureInWarning,ImfArea.Status),"Status_FeatureInWarning"},
+            { (ImfEvent.InstrumentInitializing,ImfArea.Droplets),"InstrumentInitializing"},
+            { (ImfEvent.InstrumentInitializing,ImfArea.Status),"Status_InstrumentInitializing"},
+            { (ImfEvent.InstrumentPowerOn,ImfArea.Droplets),"InstrumentPowerOn"},
+            { (ImfEvent.InstrumentPowerOn,ImfArea.Status),"Status_InstrumentPowerOn"},
+            { (ImfEvent.InstrumentReady,ImfArea.Droplets),"InstrumentReady"},
+            { (ImfEvent.InstrumentReady,ImfArea.Status),"Status_InstrumentReady"},
+            { (ImfEvent.InstrumentStopped,ImfArea.Droplets),"InstrumentStopped"},
+            { (ImfEvent.InstrumentStopped,ImfArea.Status),"Status_InstrumentStopped"},
+            { (ImfEvent.InstrumentStopping,ImfArea.Droplets),"InstrumentStopping"},
+            { (ImfEvent.InstrumentStopping,ImfArea.Status),"Status_InstrumentStopping"},
             { (ImfEvent.InstrumentPowerOn,ImfArea.Logo),"Logo_InstrumentPowerOn"},
         };
 
@@ -173,20 +173,20 @@ namespace Robotic.IMF
             _parametersManager = parametersManager;
             _imfEventTable = new Dictionary<ImfEvent, List<ImfArea>>();
             _imfEventTable.Add(ImfEvent.InstrumentPowerOn,
-                new List<ImfArea> { ImfArea.Logo, ImfArea.System, ImfArea.Keypad, ImfArea.SipperBowl, ImfArea.Ext });
-            _imfEventTable.Add(ImfEvent.StepStarted, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.StepFinished, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.FaultlessWarningResolved, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.FailureResolved, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.GeneralWarningRaised, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.GeneralWarningResolved, new List<ImfArea> { ImfArea.Keypad });
-            _imfEventTable.Add(ImfEvent.InstrumentStopped, new List<ImfArea> { ImfArea.System, ImfArea.Keypad, ImfArea.Ext });
+                new List<ImfArea> { ImfArea.Logo, ImfArea.Status, ImfArea.Loading, ImfArea.PowerButton, ImfArea.Droplets });
+            _imfEventTable.Add(ImfEvent.WaitNctInsertion, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.NctFullyInserted, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.NctLoading, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.NctUnloading, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.NctRetrieving, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.InsertAreaEmpty, new List<ImfArea> { ImfArea.Loading });
+            _imfEventTable.Add(ImfEvent.InstrumentStopped, new List<ImfArea> { ImfArea.Status, ImfArea.Loading, ImfArea.Droplets });
 
-            _imfEventTable.Add(ImfEvent.InstrumentReady, new List<ImfArea> { ImfArea.System, ImfArea.SipperBowl, ImfArea.Ext });
-            _imfEventTable.Add(ImfEvent.FaultlessWarningRaised, new List<ImfArea> { ImfArea.System });
-            _imfEventTable.Add(ImfEvent.FailureRaised, new List<ImfArea> { ImfArea.System, ImfArea.Ext });
-            _imfEventTable.Add(ImfEvent.InstrumentInitializing, new List<ImfArea> { ImfArea.System, ImfArea.Keypad, ImfArea.SipperBowl, ImfArea.Ext });
-            _imfEventTable.Add(ImfEvent.InstrumentStopping, new List<ImfArea> { ImfArea.System, ImfArea.Ext });
+            _imfEventTable.Add(ImfEvent.InstrumentReady, new List<ImfArea> { ImfArea.Status, ImfArea.PowerButton, ImfArea.Droplets });
+            _imfEventTable.Add(ImfEvent.FeatureInWarning, new List<ImfArea> { ImfArea.Status });
+            _imfEventTable.Add(ImfEvent.FeatureInFault, new List<ImfArea> { ImfArea.Status, ImfArea.Droplets });
+            _imfEventTable.Add(ImfEvent.InstrumentInitializing, new List<ImfArea> { ImfArea.Status, ImfArea.Loading, ImfArea.PowerButton, ImfArea.Droplets });
+            _imfEventTable.Add(ImfEvent.InstrumentStopping, new List<ImfArea> { ImfArea.Status, ImfArea.Droplets });
             // A sentinel outside the normal values, so the first SetAreasStates call is not
             // skipped as a repeat, provided no ImfEvent has the value -1.
             _lastEventSend = (ImfEvent)(-1);
@@ -373,7 +373,7 @@ namespace Robotic.IMF
             catch (Exception e)
             {
                 Trace.TraceError("Impossible to read IMF parameter : " + e.Message);
-                throw new ManagedException(ErrorCodes.IMFModule_IMFParameterNotFound, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 

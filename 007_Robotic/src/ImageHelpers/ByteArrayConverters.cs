@@ -30,7 +30,7 @@ namespace Robotic.ImageHelpers
         /// </summary>
         /// <param name="src">Collection of ushort to convert</param>
         /// <returns>Collection of byte</returns>
-        public static byte[] ConvertUInt16ArrayToByteArray(ushort[] src)
+        public static byte[] ConvertUInt16ArrayToByteArray(this ushort[] src)
         {
             var dest = new byte[src.Length * 2];
             // BlockCopy counts in bytes, so the length is doubled to cover every ushort; byte
@@ -58,13 +58,13 @@ namespace Robotic.ImageHelpers
             if (xROI < 0 || yROI < 0 || 
                 yROI + heightROI > heightImage || xROI + widthROI > widthImage)
             {
-                throw new ManagedException(ErrorCodes.WrongParametersFormat, "The ROI and the image are not compatible");
+                throw new ManagedException(ErrorCodes.IncorrectRegionOfInterest, "The ROI and the image are not compatible");
             }
 
             Rect roi = new Rect(xROI, yROI, widthROI, heightROI);
             // The byte buffer is read as 16-bit single-channel pixels, so it must hold at least
             // width*height*2 bytes.
-            using (Mat rawImage = new Mat(heightImage, widthImage, MatType.CV_16UC1, frame))
+            using (Mat rawImage = Mat.FromPixelData(heightImage, widthImage, MatType.CV_16UC1, frame))
             using (Mat roiImage = new Mat(rawImage, roi))
             {
                 // The ROI view is not contiguous, so its pixels are read out into a fresh array

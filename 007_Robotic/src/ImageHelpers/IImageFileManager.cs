@@ -4,7 +4,6 @@ using CommonData.EnumTypes;
 using CommonData.Interfaces;
 using CommonDataEnumTypes;
 using CommonException.Data;
-using CommonException.Exceptions;
 
 namespace Robotic.ImageHelpers
 {

@@ -4,7 +4,6 @@ using CommonData.Data;
 using CommonData.EnumTypes;
 using CommonDataEnumTypes;
 using CommonException.Data;
-using CommonException.Exceptions;
 
 namespace Robotic.ImageHelpers
 {
@@ -39,7 +38,7 @@ namespace Robotic.ImageHelpers
         /// <summary>
         /// Each out tuple returns a measured value together with whether it is within its limit.
         /// </summary>
-        void CheckImageHomogeneity(RawImage<byte> correctedImage, float saturatedPixelsLimit, float cvHomogeneityLimit, out (float sarutatedpixels, bool acceptableSarutatedpixels) saturatedPixels, out (float cvHomogeneity, bool acceptableCvHomogeneity) cvHomogeneity);
+        void CheckImageHomogeneity(RawImage<byte> correctedImage, float saturatedPixelsLimit, float cvHomogeneityLimit, out (float Value, bool IsAcceptable) saturatedPixels, out (float Value, bool IsAcceptable) cvHomogeneity);
         /// <summary>
         /// Pixel ratio measured over a grating with the given signal period, inside the region of
         /// interest.

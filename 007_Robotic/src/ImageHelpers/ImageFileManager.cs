@@ -33,7 +33,7 @@ namespace Robotic.ImageHelpers
         {
             string filename = GenerateInitImageFileName();
 
-            SaveCapturedImage(image, filename, ImageCapturedType.InitImage, metaDataInstrument, syncCall);
+            SaveCapturedImage(image, filename, ImageCapturedType.Standard, metaDataInstrument, syncCall);
         }
 
         /// <summary>
@@ -226,13 +226,13 @@ namespace Robotic.ImageHelpers
         {
             switch (type)
             {
-                case ImageCapturedType.BackgroundImage:
+                case ImageCapturedType.Darkned:
                     return GenerateDarknedImageFolder();
-                case ImageCapturedType.FailedRawImage:
+                case ImageCapturedType.Failed:
                     return GenerateFailedImageFolder();
-                case ImageCapturedType.InitImage:
+                case ImageCapturedType.Standard:
                     return GenerateStandardImageFolder();
-                case ImageCapturedType.FlatFieldIllumination:
+                case ImageCapturedType.FlatField:
                     return GenerateFlatFieldImageFolder();
                 default:
                     return GenerateFailedImageFolder();

@@ -46,7 +46,7 @@ namespace Robotic.ImageHelpers
                 {
                     // The dark frame is taken as 16-bit and widened to float so that the
                     // subtraction below can go below zero without wrapping.
-                    cDarkImage = new Mat(height, width, MatType.CV_16U, imageDark.Image);
+                    cDarkImage = Mat.FromPixelData(height, width, MatType.CV_16U, imageDark.Image);
                     cDarkImage.ConvertTo(cDarkImage, MatType.CV_32F);
                 }
                 else
@@ -57,7 +57,7 @@ namespace Robotic.ImageHelpers
 
                 if (imageFlatField != null)
                 {
-                    cFlatfieldImage = new Mat(height, width, MatType.CV_32F, imageFlatField.Image);
+                    cFlatfieldImage = Mat.FromPixelData(height, width, MatType.CV_32F, imageFlatField.Image);
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace Robotic.ImageHelpers
                     cFlatfieldImage = Mat.Ones(height, width, MatType.CV_32FC1);
                 }
 
-                beforeCorrectionMat = new Mat(height, width, MatType.CV_16U, imageBeforeCorrection.Image);
+                beforeCorrectionMat = Mat.FromPixelData(height, width, MatType.CV_16U, imageBeforeCorrection.Image);
                 beforeCorrectionMat.ConvertTo(beforeCorrectionMat, MatType.CV_32F);
                 // Corrected = flat * (raw - dark), element by element; e.g. raw 1200, dark 200,
                 // flat 1.5 gives 1500.
@@ -114,7 +114,7 @@ namespace Robotic.ImageHelpers
             try
             {
                 // Compute a flat field image from the given illumination detection file
-                using (Mat cIlluminationImage = new Mat(illuminationData.Height, illuminationData.Width, MatType.CV_16U, illuminationData.Image))
+                using (Mat cIlluminationImage = Mat.FromPixelData(illuminationData.Height, illuminationData.Width, MatType.CV_16U, illuminationData.Image))
                 {
                     cIlluminationImage.ConvertTo(cIlluminationImage, MatType.CV_32F);
 
@@ -161,7 +161,7 @@ namespace Robotic.ImageHelpers
             try
             {
                 // Load image
-                using Mat rawImage = new Mat(image.Height, image.Width, MatType.CV_16U, image.Image);
+                using Mat rawImage = Mat.FromPixelData(image.Height, image.Width, MatType.CV_16U, image.Image);
                 Rect roi = new Rect(xROI, yROI, widthROI, heightROI);
 
                 // The ROI is checked before it is used to crop, so an out-of-range ROI gives a
@@ -169,7 +169,7 @@ namespace Robotic.ImageHelpers
                 if (xROI < 0 || yROI < 0 ||
                 yROI + heightROI > image.Height || xROI + widthROI > image.Width)
                 {
-                    throw new ManagedException(ErrorCodes.WrongParametersFormat, "The ROI and the image are not compatible");
+                    throw new ManagedException(ErrorCodes.IncorrectRegionOfInterest, "The ROI and the image are not compatible");
                 }
 
                 // Crop image
@@ -210,7 +210,7 @@ namespace Robotic.ImageHelpers
             try
             {
                 // Load image
-                using Mat rawImage = new Mat(image.Height, image.Width, MatType.CV_16U, image.Image);
+                using Mat rawImage = Mat.FromPixelData(image.Height, image.Width, MatType.CV_16U, image.Image);
 
                 // Filter image
                 blurredImage = new Mat();
@@ -271,7 +271,7 @@ namespace Robotic.ImageHelpers
 
                 foreach (var image in imagesList)
                 {
-                    using Mat rawMat = new Mat(height, width, MatType.CV_16U, image.Image);
+                    using Mat rawMat = Mat.FromPixelData(height, width, MatType.CV_16U, image.Image);
                     rawMat.ConvertTo(matImage, MatType.CV_64F);
                     averageMat += matImage;
                 }
@@ -298,19 +298,19 @@ namespace Robotic.ImageHelpers
                 else
                 {
                     Trace.TraceError("ImageProcessingManager.GenerateFlatFieldImage - Abnormal minimum value: 0");
-                    throw new ManagedException(ErrorCodes.FlatFieldMinMaxErrors, "Min and max values found during the flatfield generation are abnormal");
+                    throw new ManagedException(ErrorCodes.AbnormalValuesFlatFieldCalculation, "Min and max values found during the flatfield generation are abnormal");
                 }
 
                 if (!acceptableAverageValue)
                 {
                     Trace.TraceError($"{GetType().Name}.{nameof(GenerateFlatFieldImage)} - Abnormal average value: {averageImage} (threshold: [{13107}-{52428}])");
-                    throw new ManagedException(ErrorCodes.FlatFieldMinMaxErrors, "Min and max values found during the flatfield generation are abnormal");
+                    throw new ManagedException(ErrorCodes.AbnormalValuesFlatFieldCalculation, "Min and max values found during the flatfield generation are abnormal");
                 }
 
                 if (!acceptableRatioValue)
                 {
                     Trace.TraceError($"{GetType().Name}.{nameof(GenerateFlatFieldImage)} - Abnormal MinMax ratio: {ratioMaxMin} (threshold: {ratioMaxMinLimit})");
-                    throw new ManagedException(ErrorCodes.FlatFieldMinMaxErrors, "Min and max values found during the flatfield generation are abnormal");
+                    throw new ManagedException(ErrorCodes.AbnormalValuesFlatFieldCalculation, "Min and max values found during the flatfield generation are abnormal");
                 }
 
                 patternImage = new Mat(height, width, MatType.CV_64FC1);
@@ -350,14 +350,14 @@ namespace Robotic.ImageHelpers
         /// <param name="cvHomogeneity">Percentage of image homogeneity</param>
         public void CheckImageHomogeneity(RawImage<byte> correctedImage, float saturatedPixelsLimit, float cvHomogeneityLimit, out (float Value, bool IsAcceptable) saturatedPixelsRatio, out (float Value, bool IsAcceptable) cvHomogeneity)
         {
-            using Mat rawRoi = new Mat(correctedImage.Height, correctedImage.Width, MatType.CV_16U, correctedImage.Image);
+            using Mat rawRoi = Mat.FromPixelData(correctedImage.Height, correctedImage.Width, MatType.CV_16U, correctedImage.Image);
 
             int imageSize = correctedImage.Height * correctedImage.Width;
 
             // A -1 value marks a metric that could not be computed, such as with a zero mean; its
             // IsAcceptable stays false, so the check below throws.
             cvHomogeneity = new(-1, false);
-            rawRoi.MeanStdDev(out Scalar meanImage, out Scalar stdImage);
+            Cv2.MeanStdDev(rawRoi, out Scalar meanImage, out Scalar stdImage);
             if (meanImage.Val0 != 0)
             {
                 // The coefficient of variation in percent, rounded to two places; e.g. mean 1000
@@ -397,14 +397,14 @@ namespace Robotic.ImageHelpers
             {
                 // Log error & throw exception
                 Trace.TraceError($"{GetType().Name}.{nameof(CheckImageHomogeneity)} - Abnormal saturated pixel ratio: {saturatedPixelsRatio} (threshold: {saturatedPixelsLimit})");
-                throw new ManagedException(ErrorCodes.FlatFieldMinMaxErrors, "Min and max values found during the flatfield generation are abnormal");
+                throw new ManagedException(ErrorCodes.AbnormalValuesFlatFieldCalculation, "Min and max values found during the flatfield generation are abnormal");
             }
 
             if (!cvHomogeneity.IsAcceptable)
             {
                 // Log error & throw exception
                 Trace.TraceError($"{GetType().Name}.{nameof(CheckImageHomogeneity)}  - Abnormal homogeneity of the corrected image: {cvHomogeneity} (threshold: {cvHomogeneityLimit}");
-                throw new ManagedException(ErrorCodes.FlatFieldMinMaxErrors, "Min and max values found during the flatfield generation are abnormal");
+                throw new ManagedException(ErrorCodes.AbnormalValuesFlatFieldCalculation, "Min and max values found during the flatfield generation are abnormal");
             }
         }
 
@@ -448,7 +448,7 @@ namespace Robotic.ImageHelpers
             try
             {
                 // The profile is a single column, so the DFT runs along its length.
-                using var matProfile = new Mat(profile.Length, 1, MatType.CV_64FC1, profile);
+                using var matProfile = Mat.FromPixelData(profile.Length, 1, MatType.CV_64FC1, profile);
 
                 // Create and Perform DFT
                 Trace.TraceInformation("ImageProcessingManager.ComputeFFT - Create DFT");
@@ -556,13 +556,13 @@ namespace Robotic.ImageHelpers
             try
             {
                 Trace.TraceInformation("ImageProcessingManager.ExtractVerticalProfileFromImage - Load image");
-                using var originalMat = new Mat(image.Height, image.Width, MatType.CV_16U, image.Image);
+                using var originalMat = Mat.FromPixelData(image.Height, image.Width, MatType.CV_16U, image.Image);
                 Rect rectRoi = new(xROI, yROI, widthROI, heightROI);
 
                 if (xROI < 0 || yROI < 0 || yROI + heightROI > image.Height || xROI + widthROI > image.Width)
                 {
                     Trace.TraceInformation("ImageProcessingManager.ExtractVerticalProfileFromImage - Incorrect coordinates");
-                    throw new ManagedException(ErrorCodes.WrongParametersFormat, "The ROI and the image are not compatible");
+                    throw new ManagedException(ErrorCodes.IncorrectRegionOfInterest, "The ROI and the image are not compatible");
                 }
 
                 Trace.TraceInformation("ImageProcessingManager.ExtractVerticalProfileFromImage - Crop image");
@@ -572,7 +572,7 @@ namespace Robotic.ImageHelpers
                 profileMat = new Mat();
                 // Reducing to a single column sums each row, so the profile varies along the
                 // vertical axis.
-                Cv2.Reduce(roi, profileMat, ReduceDimension.Column, ReduceTypes.Sum, MatType.CV_64FC1);
+                Cv2.Reduce(roi, profileMat, ReduceDimension.Column, ReduceTypes.Sum, (int)MatType.CV_64FC1);
 
                 profileMat.MinMaxIdx(out double min, out double max);
                 if (max > 0)

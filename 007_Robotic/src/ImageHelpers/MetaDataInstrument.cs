@@ -35,12 +35,8 @@ namespace Robotic.ImageHelpers
             SoftwareVersion = assemblyVersionAttribute.Version;
             
             // get the serialnumber from the registry
-            if (RegistryManager.OpenKey(RegistryHive.LocalMachine,
-                    new string[] { "SOFTWARE", "PriviNor", "QX700 Instrument Controller" }) is { } rKey)
-            {
-                // The serial number stays null when the registry key is missing.
-                SerialNumber = RegistryManager.GetValue(rKey, "SerialNumber");
-            }
+            // The serial number stays null when the registry key is missing.
+            SerialNumber = RegistryManager.GetValue(RegistryHive.LocalMachine, "SerialNumber", "SOFTWARE", "PriviNor", "QX700 Instrument Controller");
         }
 
 

@@ -144,7 +144,7 @@ namespace Robotic.Loading
             // ManagedException.
             if (barcode.Length != expectedLength)
             {
-                throw new ManagedException(ErrorCodes.BarcodeInvalidFormat,
+                throw new ManagedException(ErrorCodes.NotValidBarcodeRead,
                     $"Barcode invalid length: read {barcode.Length} instead of {expectedLength}!");
             }
                       
@@ -160,21 +160,21 @@ namespace Robotic.Loading
                 "RD" => 3,
                 "RR" => 5,
                 "RX" => 7,
-                _ => throw new ManagedException(ErrorCodes.BarcodeInvalidFormat, "Barcode invalid product code: " + productCodeStr)
+                _ => throw new ManagedException(ErrorCodes.NotValidBarcodeRead, "Barcode invalid product code: " + productCodeStr)
             };
 
             // long.TryParse also accepts a leading sign or surrounding whitespace, so for example
             // "-123" passes as a chip number.
-            if(!long.TryParse(expDateStr, out long expirationDate)) throw new ManagedException(ErrorCodes.BarcodeInvalidFormat, "Barcode invalid expiration date: " + expDateStr);  
-            if(!long.TryParse(chipNumberStr, out long chipNumber)) throw new ManagedException(ErrorCodes.BarcodeInvalidFormat, "Barcode invalid chip number: " + chipNumberStr);  
-            if(!long.TryParse(keyStr, out long key)) throw new ManagedException(ErrorCodes.BarcodeInvalidFormat, "Barcode invalid key: " + keyStr);
+            if(!long.TryParse(expDateStr, out long expirationDate)) throw new ManagedException(ErrorCodes.NotValidBarcodeRead, "Barcode invalid expiration date: " + expDateStr);  
+            if(!long.TryParse(chipNumberStr, out long chipNumber)) throw new ManagedException(ErrorCodes.NotValidBarcodeRead, "Barcode invalid chip number: " + chipNumberStr);  
+            if(!long.TryParse(keyStr, out long key)) throw new ManagedException(ErrorCodes.NotValidBarcodeRead, "Barcode invalid key: " + keyStr);
 
             // The key is 97 minus a weighted sum mod 97, so it lies in 1..97; a computed 97 never
             // matches a 2-digit key field. Example: RD, date 0000, chip 000000 gives 97 - 3 = 94.
             long computedKey = (97 - ((productCode + 47 * expirationDate + 53 * chipNumber) % 97));
             if (key != computedKey)
             {
-                throw new ManagedException(ErrorCodes.BarcodeInvalidFormat,
+                throw new ManagedException(ErrorCodes.NotValidBarcodeRead,
                     $"Barcode invalid computed key: computed {computedKey} but expected is {key}");
             }
         }            

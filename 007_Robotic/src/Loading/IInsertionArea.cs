@@ -4,7 +4,6 @@ using Robotic.BoardCommunication.Data;
 using Robotic.Com232;
 using CommonDataEnumTypes;
 using CommonException.Data;
-using CommonException.Exceptions;
 
 namespace Robotic.Loading
 {

@@ -1,11 +1,8 @@
-using CommonDataEnumTypes=CommonData.EnumTypes;
+using CommonData.EnumTypes;
 using CommonException;
 using CommonData.Data;
-using CommonData.Exceptions;
-using CommonData.Models;
 using CommunicationPocos;
 using DalFacade;
-using Utility.Manager;
 using Utility;
 using Robotic.BoardCommunication;
 using Robotic.RoboticCommand;
@@ -29,7 +26,7 @@ namespace Robotic.Loading
         /// moment it is needed.
         /// </summary>
         Func<CommonDataEnumTypes.InstrumentMode> InstrumentMode { get; set; }
-        CommonDataEnumTypes.InsertAreaCase CurrentInsertAreaStatus { get; }
+        InsertAreaCase CurrentInsertAreaStatus { get; }
         event Action<CommonException.IManagedException> ManagedExceptionOccured;
         event Action<List<string>> NCTInserted;
         event Action<CommonDataEnumTypes.LoaderLocation> NctLoadedInTheLift;
@@ -86,8 +83,8 @@ namespace Robotic.Loading
         /// <summary>
         /// The bool tells the caller whether the status moved from oldValue to newValue.
         /// </summary>
-        bool ChangeInsertAreaStatusSafety(CommonDataEnumTypes.InsertAreaCase oldValue,CommonDataEnumTypes.InsertAreaCase newValue);
-        CommonDataEnumTypes.InsertAreaCase GetCaseDependingOfSensorsStatus();
+        bool ChangeInsertAreaStatusSafety(InsertAreaCase oldValue,InsertAreaCase newValue);
+        InsertAreaCase GetCaseDependingOfSensorsStatus();
 
         void InsertedNctRemoved();
 

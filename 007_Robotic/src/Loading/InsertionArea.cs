@@ -25,6 +25,10 @@ namespace Robotic.Loading
         /// <inheritdoc/>
         public Func<bool> IsParentModuleSimulated { get; set; } = () => false;
 
+        /// <inheritdoc/>
+        /// <remarks>Only the simulation decorator hands the insert to its GUI; the hardware never does.</remarks>
+        public bool IsNctHandledBySimulationGUI() => false;
+
         public InsertionArea(IInputOutputSensors inputOutputSensors)
         { 
             _inputOutputSensors = inputOutputSensors;

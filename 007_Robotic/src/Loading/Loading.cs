@@ -4,7 +4,6 @@ using CommonException;
 using CommonException.Data;
 using DalFacade.Library.Interfaces;
 using Parameters.Interface;
-using Robotic.BarcodeReader;
 using Robotic.BoardCommunication;
 using Robotic.IMF;
 using Robotic.InputOutputSensors;
@@ -97,12 +96,12 @@ namespace Robotic.Loading
             set
             {
                 Trace.TraceInformation($"Task {nameof(InsertAreaPolling)} - CurrentInsertAreaCase:{_currentInsertAreaStatus} to newCase:{value}");
-                if (_currentInsertAreaStatus == InsertAreaCase.UnkownObjectInserted && value != InsertAreaCase.UnkownObjectInserted)
+                if (_currentInsertAreaStatus == InsertAreaCase.Case9_BadNctInserted && value != InsertAreaCase.Case9_BadNctInserted)
                 {
                     NctBadInsertion?.Invoke(false);
                 }
 
-                if (_currentInsertAreaStatus != InsertAreaCase.UnkownObjectInserted && value == InsertAreaCase.UnkownObjectInserted)
+                if (_currentInsertAreaStatus != InsertAreaCase.Case9_BadNctInserted && value == InsertAreaCase.Case9_BadNctInserted)
                 {
                     NctBadInsertion?.Invoke(true);
                 }
@@ -145,9 +144,9 @@ namespace Robotic.Loading
             _barcodeReader.Module = this;
 
             IsBoardConnected = true;
-            AxisDrivers.Lift = AxisDriverFactory.AxisDriver(RoboticAxisID.Lifting);
-            AxisDrivers.Fork = AxisDriverFactory.AxisDriver(RoboticAxisID.Fork);
-            AxisDrivers.Basket = AxisDriverFactory.AxisDriver(RoboticAxisID.Basket);
+            AxisDrivers.Lift = AxisDriverFactory.AxisDriver(RoboticAxisID.LoadingAxisLift);
+            AxisDrivers.Fork = AxisDriverFactory.AxisDriver(RoboticAxisID.LoadingAxisFork);
+            AxisDrivers.Basket = AxisDriverFactory.AxisDriver(RoboticAxisID.LoadingAxisBasket);
             _monitoringInsertAreaTask = null;
         }
 
@@ -193,7 +192,7 @@ namespace Robotic.Loading
                         Trace.TraceError($"The initial conditions to allow initialization of the Loading Module are not met. " +
                             $"Basket HomeSensorActive: {AxisDrivers.Basket.HomeSensorActive()}, " +
                             $"Fork HomeSensorActive: {AxisDrivers.Fork.HomeSensorActive()}");
-                        throw new ManagedException(ErrorCodes.LoadingInitializationImpossible, "Loading module initialization impossible");
+                        throw new ManagedException(ErrorCodes.LoadingInitializationPrerequisitesNotMet, "Loading module initialization impossible");
                     }
                 }
                 _dalRoboticFacade.SetFlagLM(false);
@@ -201,14 +200,14 @@ namespace Robotic.Loading
                 // The fork homes first and synchronously, so it is out of the way before the
                 // basket and lift move. The basket then homes in the background while the lift
                 // homes, and the basket is awaited before the lift goes to the top.
-                AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_50_50);
-                AxisDrivers.Fork.HomeSearch(CallingMode.Synchronous);
+                AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.InitMovement);
+                AxisDrivers.Fork.HomeSearch(CallingMode.Blocking);
 
-                AxisDrivers.Basket.SetAccDecSpeedMPS(MovementSet.Fork_50_50);
-                AxisDrivers.Basket.HomeSearch(CallingMode.Asynchronous);
+                AxisDrivers.Basket.SetAccDecSpeedMPS(MovementSet.InitMovement);
+                AxisDrivers.Basket.HomeSearch(CallingMode.Nonblocking);
 
-                AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_50_50);
-                AxisDrivers.Lift.HomeSearch(CallingMode.Synchronous);
+                AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.InitMovement);
+                AxisDrivers.Lift.HomeSearch(CallingMode.Blocking);
 
                 AxisDrivers.Basket.WaitEndCmd(-1);
 
@@ -232,7 +231,7 @@ namespace Robotic.Loading
             AxisDrivers.Lift.UnitConversionMMValue = 15875;
             AxisDrivers.Lift.UnitConversionFullStepValue = 1000000;
             AxisDrivers.Lift.MicrostepsValue = 128;
-            AxisDrivers.Lift.ErrorCodeBase = ErrorCodes.LiftError;
+            AxisDrivers.Lift.ErrorCodeBase = ErrorCodes.BaseErrorAxisLift;
 
             AxisDrivers.Lift.LoadAxisParameters();
             AxisDrivers.Lift.Module = this;
@@ -243,7 +242,7 @@ namespace Robotic.Loading
             AxisDrivers.Basket.UnitConversionMMValue = 254;
             AxisDrivers.Basket.UnitConversionFullStepValue = 10000;
             AxisDrivers.Basket.MicrostepsValue = 128;
-            AxisDrivers.Basket.ErrorCodeBase = ErrorCodes.BasketError;
+            AxisDrivers.Basket.ErrorCodeBase = ErrorCodes.BaseErrorAxisBasket;
 
             AxisDrivers.Basket.LoadAxisParameters();
             AxisDrivers.Basket.Module = this;
@@ -254,7 +253,7 @@ namespace Robotic.Loading
             AxisDrivers.Fork.UnitConversionMMValue = 254;
             AxisDrivers.Fork.UnitConversionFullStepValue = 10000;
             AxisDrivers.Fork.MicrostepsValue = 128;
-            AxisDrivers.Fork.ErrorCodeBase = ErrorCodes.ForkError;
+            AxisDrivers.Fork.ErrorCodeBase = ErrorCodes.BaseErrorAxisFork;
 
             AxisDrivers.Fork.LoadAxisParameters();
             AxisDrivers.Fork.Module = this;
@@ -276,9 +275,9 @@ namespace Robotic.Loading
 
             bool logOutOfNct = false;
             int pollDelay = 200;    // 200mS at first pass
-            currentInsertAreaStatus = InsertAreaCase.ModuleIsNotReady;
+            currentInsertAreaStatus = InsertAreaCase.Unknow;
 
-            InsertAreaCase previousCase = InsertAreaCase.ModuleIsNotReady;
+            InsertAreaCase previousCase = InsertAreaCase.Unknow;
 
 
             // Sensors cannot be read until the pressure board driver is assigned. The loop spins
@@ -301,8 +300,8 @@ namespace Robotic.Loading
                     {
                         switch (currentInsertAreaStatus)
                         {
-                            case InsertAreaCase.UnkownObjectInserted:
-                            case InsertAreaCase.ModuleIsNotReady:
+                            case InsertAreaCase.Case9_BadNctInserted:
+                            case InsertAreaCase.Unknow:
                                 InsertAreaCase newCase = GetCaseDependingOfSensorsStatus();
                                 if (newCase != currentInsertAreaStatus)
                                 {
@@ -312,27 +311,27 @@ namespace Robotic.Loading
                                     continue;
                                 }
                                 break;
-                            case InsertAreaCase.NctLoaded:
+                            case InsertAreaCase.case5P_InsertionAreaEmpty:
                                 // previousCase makes each indicator update to the IMF fire once
                                 // per entry into a state rather than on every poll.
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_UpdateAreaMessage);
+                                    _imf.SetAreasStates(ImfEvent.InsertAreaEmpty);
                                 }
                                 // NctLoaded is transient: it refreshes the indicators, reports the
                                 // area empty of plates and always hands over to IsEmpty on the
                                 // next pass.
-                                currentInsertAreaStatus = InsertAreaCase.IsEmpty;
+                                currentInsertAreaStatus = InsertAreaCase.case5_InsertionAreaEmpty;
                                 InsertAreaEmptyOfNct?.Invoke();
                                 logOutOfNct = false;
                                 continue;
 
-                            case InsertAreaCase.IsEmpty:
+                            case InsertAreaCase.case5_InsertionAreaEmpty:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_UpdateAreaMessage);
+                                    _imf.SetAreasStates(ImfEvent.InsertAreaEmpty);
                                 }
 
                                 // A plate is accepted only while NctInsertionAvailable is true.
@@ -340,11 +339,11 @@ namespace Robotic.Loading
                                 // sets it back.
                                 if ((_insertionArea.IsNctInserted()) && _nctInsertionAvailable)
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.NctInInsertionArea;
+                                    currentInsertAreaStatus = InsertAreaCase.case4_NctInserted;
                                     if (currentInsertAreaStatus != previousCase)
                                     {
                                         previousCase = currentInsertAreaStatus;
-                                        _imf.SetAreasStates(ImfEvent.LM_AskLoading);
+                                        _imf.SetAreasStates(ImfEvent.NctFullyInserted);
                                     }
                                     // Barcodes are read once, on the transition to
                                     // NctInInsertionArea. That state stays put until a command
@@ -354,7 +353,7 @@ namespace Robotic.Loading
                                 }
                                 else if (_insertionArea.IsUnknownObjectInserted())
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.UnkownObjectInserted;
+                                    currentInsertAreaStatus = InsertAreaCase.Case9_BadNctInserted;
                                 }
                                 else if (!_insertionArea.IsInsertionAreaEmpty())
                                 {
@@ -366,18 +365,18 @@ namespace Robotic.Loading
                                     logOutOfNct = false;
                                 }
                                 break;
-                            case InsertAreaCase.ExtractionStarted:
+                            case InsertAreaCase.case5B_Ejection:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_DisableAllPickerInput);
+                                    _imf.SetAreasStates(ImfEvent.NctUnloading);
                                 }
                                 break;
-                            case InsertAreaCase.UnloadingInProgress:
+                            case InsertAreaCase.case5C_WaitForkBack:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 // Polls fast (20 ms) while the internal sensor stays active. Once
                                 // it drops, the plate is reported to the user as retrievable
@@ -385,52 +384,52 @@ namespace Robotic.Loading
                                 _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
                                 if (!_inputOutputSensors.InternalSensor)
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.ExtractionStartedWithFlapOutside;
+                                    currentInsertAreaStatus = InsertAreaCase.Case8B_NctInRetrievePositionWithFlapOutside;
                                 }
                                 else
                                 {
                                     pollDelay = 20;
                                 }
                                 break;
-                            case InsertAreaCase.NctInInsertionArea:
+                            case InsertAreaCase.case4_NctInserted:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_AskLoading);
+                                    _imf.SetAreasStates(ImfEvent.NctFullyInserted);
                                 }
                                 break;
-                            case InsertAreaCase.LoadingInProgress:
+                            case InsertAreaCase.case4B_LoadingInLiftInProgress:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_NoInteraction);
+                                    _imf.SetAreasStates(ImfEvent.NctLoading);
                                 }
                                 break;
-                            case InsertAreaCase.NctLoadedInTheLift:
-                                currentInsertAreaStatus = InsertAreaCase.NctLoaded;
+                            case InsertAreaCase.case4C_NctLoadedInTheLift:
+                                currentInsertAreaStatus = InsertAreaCase.case5P_InsertionAreaEmpty;
                                 NctLoadedInTheLift?.Invoke(_slotLoadedInTheLift);
                                 continue;
 
-                            case InsertAreaCase.UnloadedOutside:
+                            case InsertAreaCase.case4E_ReturnToRetrieveWithFlapInsideInProgress:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_DisableAllPickerInput);
+                                    _imf.SetAreasStates(ImfEvent.NctUnloading);
                                 }
                                 break;
 
-                            case InsertAreaCase.UnloadedOutside_Cleanup:
+                            case InsertAreaCase.Case4F_WaitForkBack:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 // Same as UnloadingInProgress, but the drop of the internal sensor
                                 // leads into the flap-inside retrieval path instead.
                                 _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
                                 if (!_inputOutputSensors.InternalSensor)
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.ExtractionStartedWithFlapInside;
+                                    currentInsertAreaStatus = InsertAreaCase.Case2B_NctInRetrievePositionWithFlapInside;
                                 }
                                 else
                                 {
@@ -440,61 +439,61 @@ namespace Robotic.Loading
 
                             // Set by InsertedNctRemoved. It is turned into IsEmpty after a 20 ms
                             // pause, so the next scan of the area comes quickly.
-                            case InsertAreaCase.ReadyToUnload:
+                            case InsertAreaCase.Case4G_NctRemoved:
                                 //wait for Unload requested
-                                currentInsertAreaStatus = InsertAreaCase.IsEmpty;
+                                currentInsertAreaStatus = InsertAreaCase.case5_InsertionAreaEmpty;
                                 pollDelay = 20;
                                 break;
 
-                            case InsertAreaCase.ExtractionStartedWithFlapInside:
+                            case InsertAreaCase.Case2B_NctInRetrievePositionWithFlapInside:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
 
-                                currentInsertAreaStatus = InsertAreaCase.ExtractionWithFlapInside;
+                                currentInsertAreaStatus = InsertAreaCase.Case2_NctInRetrievePositionWithFlapInside;
                                 NctToRetrieveByUser?.Invoke();
                                 continue;
-                            case InsertAreaCase.ExtractionWithFlapInside:
+                            case InsertAreaCase.Case2_NctInRetrievePositionWithFlapInside:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 // Either the plate is pushed back in or the area reads empty. Both
                                 // count as retrieved and go to NctLoaded, which in turn leads to
                                 // IsEmpty.
                                 if (_insertionArea.IsNctInserted())
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.NctLoaded;
+                                    currentInsertAreaStatus = InsertAreaCase.case5P_InsertionAreaEmpty;
                                     NCTRetrievedByUser?.Invoke();
                                     continue;
                                 }
                                 if (_insertionArea.IsInsertionAreaEmpty())
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.NctLoaded;
+                                    currentInsertAreaStatus = InsertAreaCase.case5P_InsertionAreaEmpty;
                                     NCTRetrievedByUser?.Invoke();
                                 }
                                 break;
 
-                            case InsertAreaCase.ExtractionStartedWithFlapOutside:
+                            case InsertAreaCase.Case8B_NctInRetrievePositionWithFlapOutside:
                                 //check that nct is extracted by user
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 
-                                currentInsertAreaStatus = InsertAreaCase.ExtractionWithFlapOutside;
+                                currentInsertAreaStatus = InsertAreaCase.Case8_NctInRetrievePositionWithFlapOutside;
                                 NctToRetrieveByUser?.Invoke();
                                 continue;
                             
-                            case InsertAreaCase.ExtractionWithFlapOutside:
+                            case InsertAreaCase.Case8_NctInRetrievePositionWithFlapOutside:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 // If the plate is seen back in the insertion area with the flap
                                 // outside, the state moves on and a push-back is reported. The
@@ -502,23 +501,23 @@ namespace Robotic.Loading
                                 // area reads empty or inserted.
                                 if (_insertionArea.IsNctInInsertionAreaWithFlapOutside())
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.ExtractionWithFlapOutsideButNctDetected;
+                                    currentInsertAreaStatus = InsertAreaCase.Case6_NctInInsertionAreaWithFlapOutside;
                                     NctPushBackInLoadingArea?.Invoke();
                                 }
                                 if (_insertionArea.IsInsertionAreaEmpty() || _insertionArea.IsNctInserted())
                                 {
-                                    currentInsertAreaStatus = InsertAreaCase.NctLoaded;
+                                    currentInsertAreaStatus = InsertAreaCase.case5P_InsertionAreaEmpty;
                                     NCTRetrievedByUser?.Invoke();
                                 }
                                 break;
                             // Waiting states. Only a command or ChangeInsertAreaStatusSafety moves
                             // the machine out of them.
-                            case InsertAreaCase.ExtractionWithFlapOutsideButNctDetected:
-                            case InsertAreaCase.RetrieveActionRequested:
+                            case InsertAreaCase.Case6_NctInInsertionAreaWithFlapOutside:
+                            case InsertAreaCase.Case10_TwoNctInserted:
                                 if (currentInsertAreaStatus != previousCase)
                                 {
                                     previousCase = currentInsertAreaStatus;
-                                    _imf.SetAreasStates(ImfEvent.LM_EnableOnlyRetreiveNct);
+                                    _imf.SetAreasStates(ImfEvent.NctRetrieving);
                                 }
                                 break;
                         }
@@ -555,32 +554,32 @@ namespace Robotic.Loading
         {
             switch (from)
             {
-                case LoaderLocation.Pos1:
-                    return LiftLocation.Pos1;
+                case LoaderLocation.Slot1:
+                    return LiftLocation.Slot1;
 
-                case LoaderLocation.Pos2:
-                    return LiftLocation.Pos2;
+                case LoaderLocation.Slot2:
+                    return LiftLocation.Slot2;
 
-                case LoaderLocation.Pos3:
-                    return LiftLocation.Pos3;
+                case LoaderLocation.Slot3:
+                    return LiftLocation.Slot3;
 
-                case LoaderLocation.Pos4:
-                    return LiftLocation.Pos4;
+                case LoaderLocation.Slot4:
+                    return LiftLocation.Slot4;
 
-                case LoaderLocation.Pos5:
-                    return LiftLocation.Pos5;
+                case LoaderLocation.Slot5:
+                    return LiftLocation.Slot5;
 
-                case LoaderLocation.Pos6:
-                    return LiftLocation.Pos6;
+                case LoaderLocation.Slot6:
+                    return LiftLocation.Slot6;
 
-                case LoaderLocation.Pos7:
-                    return LiftLocation.Pos7;
+                case LoaderLocation.Slot7:
+                    return LiftLocation.Slot7;
 
-                case LoaderLocation.Pos8:
-                    return LiftLocation.Pos8;
+                case LoaderLocation.Slot8:
+                    return LiftLocation.Slot8;
 
                 default:
-                    throw new ManagedException(ErrorCodes.LiftImpossibleCmdForLoaderLocation, $"{"Impossible to move lift on specific location"}: {from}");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorLiftLoader, $"{"Impossible to move lift on specific location"}: {from}");
             }
         }
 
@@ -593,7 +592,7 @@ namespace Robotic.Loading
         public void SaveForkLocationInParameters(ForkLocation location)
         {
             _positions.Fork[location].SaveParam(AxisDrivers.Fork.GetPositionMm());
-            if (location == ForkLocation.HomeSensor)
+            if (location == ForkLocation.Y0_Home)
             {
                 // The fork home position is reloaded into the driver right away, because the
                 // motion checks rely on it.
@@ -613,7 +612,7 @@ namespace Robotic.Loading
         /// a move throws. Asynchronous mode returns the running command; synchronous mode waits
         /// with no timeout.
         /// </summary>
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctFromSlotToWa(LoaderLocation slot, CallingMode mode, bool throwException)
         {
             Trace.TraceInformation("Loading.MoveNctFromSlotToWa", $"From Slot: {slot}");
@@ -626,19 +625,19 @@ namespace Robotic.Loading
 
                 if (!IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!IsBasketAtWorkingAreaPosition())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -649,10 +648,10 @@ namespace Robotic.Loading
                     // Basket and lift start together and both are awaited before the fork moves.
                     // The lift stops DistanceLiftForkUpDown below the slot so the fork can pass
                     // under the plate.
-                    IRoboticCmd cmdMvtBasket = AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Insert].Value, CallingMode.Asynchronous, false);
+                    IRoboticCmd cmdMvtBasket = AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Z1_WaitingPosition].Value, CallingMode.Nonblocking, false);
 
                     AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec); // Lm038
-                    IRoboticCmd cmdMvtLift = AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value - _positions.Lift.DistanceLiftForkUpDown, CallingMode.Asynchronous, false);
+                    IRoboticCmd cmdMvtLift = AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value - _positions.Lift.DistanceLiftForkUpDown, CallingMode.Nonblocking, false);
 
                     cmdMvtBasket = CommandManager.WaitEndCmd(cmdMvtBasket, -1);
                     cmdMvtLift = CommandManager.WaitEndCmd(cmdMvtLift, -1);
@@ -676,22 +675,22 @@ namespace Robotic.Loading
                     }
 
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);    // Move faster to prevent NCT to fall when moving from slot to WA
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.SlotPick].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y4_GrabNctInsideLift].Value);
 
                     // Raising the lift to the slot height lifts the plate onto the fork.
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
 
 
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);      // Speed and acc/dec down to release NCT (delicate landing)
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.WorkingArea].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y5_PullNctToBasket].Value);
 
                     AxisDrivers.Basket.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.WorkingArea].Value);
+                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Z0_WorkingArea].Value);
 
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value, CallingMode.Asynchronous);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value, CallingMode.Nonblocking);
 
                     //Need to set these, because they are changed in HomeSearch in the morning or after an initialization
                     GoToLiftTopPosition();
@@ -705,7 +704,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -715,7 +714,7 @@ namespace Robotic.Loading
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctFromWaToSlot(LoaderLocation slot, CallingMode mode, bool throwException)
         {
             Trace.TraceInformation("Loading.MoveNctFromWaToSlot", $"To Slot: {slot}");
@@ -726,19 +725,19 @@ namespace Robotic.Loading
 
                 if (!IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!IsBasketAtWorkingAreaPosition())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -751,19 +750,19 @@ namespace Robotic.Loading
 
                     // Go to foot of the tray
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);  // To prevent NCT to fall when moving from WA to slot 
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.WorkingArea].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y5_PullNctToBasket].Value);
 
                     AxisDrivers.Basket.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Insert].Value);
+                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Z1_WaitingPosition].Value);
 
                     // prepare the positionning of the NCT on the slot by putting the fork to the end of the slot
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Slot].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y6_UnloadClampedNctToLift].Value);
 
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
                     // Backs off by OffsetRelease from the slot end before the lift lowers the
                     // plate onto the slot.
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Slot].Value - _positions.Fork.OffsetRelease);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y6_UnloadClampedNctToLift].Value - _positions.Fork.OffsetRelease);
 
                     // move down the lift
                     AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
@@ -773,12 +772,12 @@ namespace Robotic.Loading
 
                     // getout of the NCT
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190); // Imperative speed to prevent NCT to fall
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
                     AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
 
                     AxisDrivers.Basket.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.WorkingArea].Value);
+                    AxisDrivers.Basket.AbsoluteMoveMm(_positions.Basket[BasketLocation.Z0_WorkingArea].Value);
                     GoToLiftTopPosition();
                 }
                 finally
@@ -787,7 +786,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -795,7 +794,7 @@ namespace Robotic.Loading
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctFromInsertToLoader(LoaderLocation slot, CallingMode mode, bool checkNctInserted, bool throwException, Action<List<string>> supervisionBarcodesCheck = null)
         {
             Trace.TraceInformation("Loading.MoveNctFromInsertToLoader", $"To Slot: {slot}");
@@ -806,19 +805,19 @@ namespace Robotic.Loading
 
                 if (!IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!IsBasketAtWorkingAreaPosition())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -828,7 +827,7 @@ namespace Robotic.Loading
                     // The monitor shows no interaction while loading runs. On success the state
                     // ends in NctLoadedInTheLift. On an exception it keeps whatever state was last
                     // set.
-                    currentInsertAreaStatus = InsertAreaCase.LoadingInProgress;
+                    currentInsertAreaStatus = InsertAreaCase.case4B_LoadingInLiftInProgress;
                     // 1 - Go to Slot by lifting up
                     AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
@@ -836,13 +835,13 @@ namespace Robotic.Loading
 
                     // 2 - place "fork tough" at the bottom of the tray for secured loading
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Workstation].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y1_BeforeGrabNctInsideInsertArea].Value);
 
                     // 3 - move up the lift to load NCT
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value + _positions.Lift.DistanceLiftForkUpDown);
 
                     // 4 - Put the fork into the NCT, underneath
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.NctInside].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y2_GrabNctInsideInsertArea].Value);
 
                     // 5 - lower the lift
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
@@ -852,7 +851,7 @@ namespace Robotic.Loading
                     {
                         if (!_insertionArea.IsNctInserted())
                         {
-                            throw new ManagedException(ErrorCodes.NctRemovedBeforeLoading, "Chip plate removed before loading");
+                            throw new ManagedException(ErrorCodes.NctRemovedAfterLoadingRequest, "Chip plate removed before loading");
                         }
 
                         // read barcode
@@ -863,21 +862,21 @@ namespace Robotic.Loading
                     }
 
                     // 6 - ;oad NCT, basket out.
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.LoadingPosition].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y3_PullNctFromInsertAreaToLift].Value);
 
                     _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
 
                     // In Production mode an inactive flap sensor after the loading move is treated
                     // as two plates inserted. The state becomes RetrieveActionRequested before the
                     // throw, so the monitor asks the user to retrieve.
-                    if (InstrumentMode() == CommonDataEnumTypes.InstrumentMode.Production && !_inputOutputSensors.FlapSensor)
+                    if (InstrumentMode() == CommonDataEnumTypes.InstrumentMode.User && !_inputOutputSensors.FlapSensor)
                     {
-                        currentInsertAreaStatus = InsertAreaCase.RetrieveActionRequested;
-                        throw new ManagedException(ErrorCodes.Led2NctInserted, "2 Chip plates inserted at the same time");
+                        currentInsertAreaStatus = InsertAreaCase.Case10_TwoNctInserted;
+                        throw new ManagedException(ErrorCodes.TwoNctInsertedAtSameTime, "2 Chip plates inserted at the same time");
                     }
                     else
                     {
-                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.LoadingPosition].Value + _positions.Fork.OffsetRelease);
+                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y3_PullNctFromInsertAreaToLift].Value + _positions.Fork.OffsetRelease);
                     }
 
                     // move down the lift
@@ -885,7 +884,7 @@ namespace Robotic.Loading
 
                     // move fork back to "parking" position
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190); // need to be faster to prevent NCT to fall
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
 
                     //Need to set these, because they are changed in HomeSearch in the morning or after an initialization
                     GoToLiftTopPosition();
@@ -893,7 +892,7 @@ namespace Robotic.Loading
                     // The slot must be stored before the state is set. The polling loop reads
                     // _slotLoadedInTheLift when it handles NctLoadedInTheLift.
                     _slotLoadedInTheLift = slot;
-                    currentInsertAreaStatus = InsertAreaCase.NctLoadedInTheLift;
+                    currentInsertAreaStatus = InsertAreaCase.case4C_NctLoadedInTheLift;
                 }
                 finally
                 {
@@ -901,7 +900,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -909,7 +908,7 @@ namespace Robotic.Loading
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctFromLoaderToOutside(LoaderLocation slot, CallingMode mode, bool throwException, Action<List<string>> supervisionDbUpdate = null)
         {
             Trace.TraceInformation("Loading.MoveNctFromLoaderToOutside", $"From Position: {slot}");
@@ -920,19 +919,19 @@ namespace Robotic.Loading
 
                 if (!IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!IsBasketAtWorkingAreaPosition())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -942,7 +941,7 @@ namespace Robotic.Loading
                     // ExtractionStarted disables all user inputs during the move.
                     // UnloadingInProgress, set further down, lets the monitor watch for the plate
                     // leaving the internal sensor.
-                    currentInsertAreaStatus = InsertAreaCase.ExtractionStarted;
+                    currentInsertAreaStatus = InsertAreaCase.case5B_Ejection;
                     // Go to Slot by lifting up
                     AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
@@ -950,24 +949,24 @@ namespace Robotic.Loading
 
                     // place "fork tough" underneath NCT
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Unloading].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y7_BarCodePosition].Value);
 
                     // read the NCT barcode
                     List<string> barcodes = _barcodeReader.ReadBarcodes();
 
                     // go to davit position to distribute Nct
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Davit].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y8_RetreiveNctPosition].Value);
                     
                     supervisionDbUpdate?.Invoke(barcodes);
 
                     ReadBarcodes?.Invoke(barcodes);
 
                     // push on NCT to eject it from the tray
-                    currentInsertAreaStatus = InsertAreaCase.UnloadingInProgress;
+                    currentInsertAreaStatus = InsertAreaCase.case5C_WaitForkBack;
 
                     // move fork back to "parking" position
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
 
                     // move lift back to top position (for safety)
                     GoToLiftTopPosition();
@@ -976,11 +975,11 @@ namespace Robotic.Loading
                     // state is re-derived from the sensors so it is not left waiting. When
                     // monitoring is running, this is logged with a stack trace. Simulated modules
                     // skip it.
-                    if (!_insertionArea.IsParentModuleSimulated() && currentInsertAreaStatus == InsertAreaCase.UnloadingInProgress)
+                    if (!_insertionArea.IsParentModuleSimulated() && currentInsertAreaStatus == InsertAreaCase.case5C_WaitForkBack)
                     {
                         if (IsMonitoringRunning())
                         {
-                            Trace.TraceError($"currentInsertAreaStatus == {InsertAreaCase.UnloadingInProgress}. {System.Environment.StackTrace}");
+                            Trace.TraceError($"currentInsertAreaStatus == {InsertAreaCase.case5C_WaitForkBack}. {System.Environment.StackTrace}");
                         }
                         currentInsertAreaStatus = GetCaseDependingOfSensorsStatus();
                     }
@@ -992,7 +991,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -1000,7 +999,7 @@ namespace Robotic.Loading
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctFromInsertToOutside(LoaderLocation slot, CallingMode mode, bool throwException, Action supervisionDbUpdate = null)
         {
             Trace.TraceInformation("Loading.MoveNctFromInsertToOutside");
@@ -1011,19 +1010,19 @@ namespace Robotic.Loading
 
                 if (!IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!IsBasketAtWorkingAreaPosition())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -1035,11 +1034,11 @@ namespace Robotic.Loading
                     // UnloadingInProgress).
                     if (!_inputOutputSensors.FlapSensor)
                     {
-                        currentInsertAreaStatus = InsertAreaCase.UnloadedOutside;
+                        currentInsertAreaStatus = InsertAreaCase.case4E_ReturnToRetrieveWithFlapInsideInProgress;
                     }
                     else
                     {
-                        currentInsertAreaStatus = InsertAreaCase.ExtractionStarted;
+                        currentInsertAreaStatus = InsertAreaCase.case5B_Ejection;
                     }
 
                     // move lift up
@@ -1048,23 +1047,23 @@ namespace Robotic.Loading
 
                     // move fork at davit position to distribute Nct
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Davit].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y8_RetreiveNctPosition].Value);
 
 
                     supervisionDbUpdate?.Invoke();
 
                     if (!_inputOutputSensors.FlapSensor)
                     {
-                        currentInsertAreaStatus = InsertAreaCase.UnloadedOutside_Cleanup;
+                        currentInsertAreaStatus = InsertAreaCase.Case4F_WaitForkBack;
                     }
                     else
                     {
-                        currentInsertAreaStatus = InsertAreaCase.UnloadingInProgress;
+                        currentInsertAreaStatus = InsertAreaCase.case5C_WaitForkBack;
                     }
 
                     // move fork back to "parking" position
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
 
                     // move lift back to top position (for safety)
                     GoToLiftTopPosition();
@@ -1072,7 +1071,7 @@ namespace Robotic.Loading
                     // internal sensor after the move is replaced by the one the sensors give.
                     if (!_insertionArea.IsParentModuleSimulated())
                     {
-                        if ((currentInsertAreaStatus == InsertAreaCase.UnloadedOutside_Cleanup) || (currentInsertAreaStatus == InsertAreaCase.UnloadingInProgress))
+                        if ((currentInsertAreaStatus == InsertAreaCase.Case4F_WaitForkBack) || (currentInsertAreaStatus == InsertAreaCase.case5C_WaitForkBack))
                         {
                             if (IsMonitoringRunning())
                             {
@@ -1088,7 +1087,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -1096,7 +1095,7 @@ namespace Robotic.Loading
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNCTFromLoaderToEjectNctBehind(CallingMode mode, bool throwException)
         {
             Trace.TraceInformation("Loading.MoveNCTFromLoaderToEjectNctBehind");
@@ -1108,23 +1107,23 @@ namespace Robotic.Loading
                 // position is not checked here.
                 if(!AxisDrivers.Fork.IsParentModuleSimulated() && IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork at home position for $MoveNCTFromLoaderToEjectNctBehind");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork at home position for $MoveNCTFromLoaderToEjectNctBehind");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
 
                 try
                 {
-                    currentInsertAreaStatus = InsertAreaCase.RetrieveActionRequested;
+                    currentInsertAreaStatus = InsertAreaCase.Case10_TwoNctInserted;
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Eject].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y11_EjectSecondNCT].Value);
                 }
                 finally
                 {
@@ -1132,14 +1131,14 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
             return CommandManager.WaitEndCmd(cmdMove, -1, throwException);
         }
 
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd UnclampNctAndMoveForkBack(CallingMode mode, LoaderLocation slot, bool throwException)
         {
             Trace.TraceInformation("Loading.UnclampNctAndMoveForkBack");
@@ -1156,14 +1155,14 @@ namespace Robotic.Loading
             {
                 if (!AxisDrivers.Fork.IsParentModuleSimulated() && IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork at home position for $UnclampNctAndMoveForkBack");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork at home position for $UnclampNctAndMoveForkBack");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -1174,10 +1173,10 @@ namespace Robotic.Loading
                     // and then parks the fork. All of this runs at whatever speeds were last set
                     // on each axis.
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value + _positions.Lift.DistanceLiftForkUpDown);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Workstation].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y1_BeforeGrabNctInsideInsertArea].Value);
 
                     AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
                     
                 }
                 finally
@@ -1186,7 +1185,7 @@ namespace Robotic.Loading
                 }
                 });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -1203,7 +1202,7 @@ namespace Robotic.Loading
         /// <param name="mode">Sync or Async</param>
         /// <param name="throwException">separate flags used and combined</param>
         /// <returns></returns>
-        [AuthorizedStatus(ModuleStatus.Operational)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveNctClampedFromInsertToLoader(LoaderLocation slot, CallingMode mode, bool throwException)
         {
             // Continues a load whose earlier steps already left the plate clamped on the fork. The
@@ -1216,14 +1215,14 @@ namespace Robotic.Loading
             {
                 if (!AxisDrivers.Fork.IsParentModuleSimulated() && IsForkAtHomePosition())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork at home position for $MoveNctClampedFromInsertToLoader");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork at home position for $MoveNctClampedFromInsertToLoader");
                 }
 
                 lock (_lockMovementInLoadingInProgress)
                 {
                     if (_movementInLoadingInProgress)
                     {
-                        throw new ManagedException(ErrorCodes.LoadingMovementAlreadyInProgress, "A movement in the loader is already in progress");
+                        throw new ManagedException(ErrorCodes.SoftwareErrorLoader, "A movement in the loader is already in progress");
                     }
                     _movementInLoadingInProgress = true;
                 }
@@ -1231,27 +1230,27 @@ namespace Robotic.Loading
                 try
                 {
                     AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.LoadingPosition].Value);
+                    AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y3_PullNctFromInsertAreaToLift].Value);
 
                     _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
 
-                    if (InstrumentMode() == CommonDataEnumTypes.InstrumentMode.Production && !_inputOutputSensors.FlapSensor)
+                    if (InstrumentMode() == CommonDataEnumTypes.InstrumentMode.User && !_inputOutputSensors.FlapSensor)
                     {
-                        currentInsertAreaStatus = InsertAreaCase.RetrieveActionRequested;
-                        throw new ManagedException(ErrorCodes.Led2NctInserted, "2 Chip plates inserted at the same time");
+                        currentInsertAreaStatus = InsertAreaCase.Case10_TwoNctInserted;
+                        throw new ManagedException(ErrorCodes.TwoNctInsertedAtSameTime, "2 Chip plates inserted at the same time");
                     }
                     else
                     {
-                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.LoadingPosition].Value + _positions.Fork.OffsetRelease);
+                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y3_PullNctFromInsertAreaToLift].Value + _positions.Fork.OffsetRelease);
 
                         AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[slotPosition].Value - _positions.Lift.DistanceLiftForkUpDown);
                         AxisDrivers.Fork.SetAccDecSpeedMPS(MovementSet.Fork_190_190);
-                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.HomeSensor].Value);
+                        AxisDrivers.Fork.AbsoluteMoveMm(_positions.Fork[ForkLocation.Y0_Home].Value);
 
                         //Need to set these, because they are changed in HomeSearch in the morning or after an initialization
                         GoToLiftTopPosition();
                         _slotLoadedInTheLift = slot;
-                        currentInsertAreaStatus = InsertAreaCase.NctLoadedInTheLift;
+                        currentInsertAreaStatus = InsertAreaCase.case4C_NctLoadedInTheLift;
                     }
                 }
                 finally
@@ -1260,7 +1259,7 @@ namespace Robotic.Loading
                 }
             });
 
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 return cmdMove;
             }
@@ -1348,7 +1347,7 @@ namespace Robotic.Loading
                 // calls StopMonitoring so that monitoring can be restarted.
                 _monitoringInsertAreaTask = Task.Run(() =>
                 {
-                    currentInsertAreaStatus = InsertAreaCase.ModuleIsNotReady;
+                    currentInsertAreaStatus = InsertAreaCase.Unknow;
                     InsertAreaPolling();
                 },
                 _monitoringInsertAreaToken.Token)
@@ -1385,16 +1384,16 @@ namespace Robotic.Loading
             {
                 if (!AxisDrivers.Fork.HomeSensorActive())
                 {
-                    throw new ManagedException(ErrorCodes.ForkAlreadyAtHomePosition, "Fork not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorForkLoader, "Fork not at home position");
                 }
 
                 if (!AxisDrivers.Basket.HomeSensorActive())
                 {
-                    throw new ManagedException(ErrorCodes.BasketAlreadyAtHomePosition, "Basket not at home position");
+                    throw new ManagedException(ErrorCodes.SoftwareErrorBasketLoader, "Basket not at home position");
                 }
 
                 AxisDrivers.Lift.SetAccDecSpeedMPS(MovementSet.Fork_LowAccDec);
-                AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[LiftLocation.Top].Value);
+                AxisDrivers.Lift.AbsoluteMoveMm(_positions.Lift[LiftLocation.Slot1].Value);
                 });
 
             return CommandManager.WaitEndCmd(cmdMove, -1, true);
@@ -1416,31 +1415,31 @@ namespace Robotic.Loading
             _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
             if (_insertionArea.IsInsertionAreaEmpty())  // Insert area Empty and Internal Door Open Sensor is TRUE
             {
-                return InsertAreaCase.NctLoaded;
+                return InsertAreaCase.case5P_InsertionAreaEmpty;
             }
             else if (_insertionArea.IsNctInserted())   // Insert area OK : Nct present with out flap inside and internal door close
             {
-                return InsertAreaCase.NctLoaded;
+                return InsertAreaCase.case5P_InsertionAreaEmpty;
             }
             else if (_insertionArea.IsNctInRetrievePositionWithFlapInside())     // User extraction in progress : Nct out from install area W Flap inside
             {
-                return InsertAreaCase.ExtractionWithFlapInside;
+                return InsertAreaCase.Case2_NctInRetrievePositionWithFlapInside;
             }
             else if (_insertionArea.IsNctInRetrievePositionWithFlapOutside())   // User extraction in progress : Nct out from install area W Flap out
             {
-                return InsertAreaCase.ExtractionWithFlapOutside;
+                return InsertAreaCase.Case8_NctInRetrievePositionWithFlapOutside;
             }
             else if (_insertionArea.IsNctInInsertionAreaWithFlapOutside())  // Insert are nok because NCT in insertion are W/o flap inside 
             {
-                return InsertAreaCase.ExtractionWithFlapOutside;    // tak the same case as retrieval case
+                return InsertAreaCase.Case8_NctInRetrievePositionWithFlapOutside;    // tak the same case as retrieval case
             }
             else if (_insertionArea.IsUnknownObjectInserted())    // Insert are nok because something else inserted instead of plate (big or small barcode)
             {
-                return InsertAreaCase.UnkownObjectInserted;
+                return InsertAreaCase.Case9_BadNctInserted;
             }
             else
             {
-                return InsertAreaCase.ModuleIsNotReady;
+                return InsertAreaCase.Unknow;
             }
         }
 
@@ -1478,7 +1477,7 @@ namespace Robotic.Loading
             // rejects the import.
             if (ParametersManager.ComputeHashKey(deserializedParameters) != key)
             {
-                throw new ManagedException(ErrorCodes.LoaderParamtersSHANOK, "Instrument parameters are corrupted");
+                throw new ManagedException(ErrorCodes.LoadedCorruptedParameters, "Instrument parameters are corrupted");
             }
 
             // filter to keep the only loading parameters.
@@ -1511,7 +1510,7 @@ namespace Robotic.Loading
         /// </summary>
         public void InsertedNctRemoved()
         {
-            currentInsertAreaStatus = InsertAreaCase.ReadyToUnload;
+            currentInsertAreaStatus = InsertAreaCase.Case4G_NctRemoved;
             NCTRetrievedByUser?.Invoke();
         }
 

@@ -11,7 +11,7 @@ using CommonException;
 using CommonException.Data;
 using Parameters.Interface;
 using Robotic.Optical.Wrappers;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 
 namespace Robotic.Optical
 {
@@ -431,7 +431,7 @@ namespace Robotic.Optical
         /// <summary>
         /// Valid only after LoadParameters, because _rangeCameraParameters is null before that.
         /// </summary>
-        public (double exposure_min, double exposure_max) GetRangeExposure() => (_rangeCameraParameters.ExposureTimeMin, _rangeCameraParameters.ExposureTimeMax);
+        public (double MinExposure, double MaxExposure) GetRangeExposure() => (_rangeCameraParameters.ExposureTimeMin, _rangeCameraParameters.ExposureTimeMax);
 
         /// <summary>
         /// The GetCameraParameters.
@@ -452,7 +452,7 @@ namespace Robotic.Optical
         /// "found" holds the versions recorded at initialization; GetExpectedCameraVersion may
         /// throw ManagedException when a parameter is missing.
         /// </summary>
-        public (CameraVersions expected, CameraVersions found) GetCameraVersions()
+        public (CameraVersions ExpectedVersions, CameraVersions CurrentVersions) GetCameraVersions()
         {
             var expected = GetExpectedCameraVersion();
             var found = new CameraVersions()
@@ -484,7 +484,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 System.Diagnostics.Trace.TraceError("Error during loading camera parameter : " + e.Message);
-                throw new ManagedException(ErrorCodes.UndefinedParameter, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 
@@ -526,7 +526,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 System.Diagnostics.Trace.TraceError("Error during loading camera parameter : " + e.Message);
-                throw new ManagedException(ErrorCodes.UndefinedParameter, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 

@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using CommonData.Data;
 using Parameters.Interface;
 using Robotic.Optical.Wrappers;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 
 namespace Robotic.Optical
 {
-    public delegate void ImageCapturedHandler(RawImage<byte> rawImage);
-
     public class FeaturesCamera : IFeaturesCamera
     {
         private readonly ICameraBoardDriver _cameraBoard;

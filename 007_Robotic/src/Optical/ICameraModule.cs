@@ -1,5 +1,4 @@
 using CommonData.Data;
-using CommonData.Models;
 using System.Diagnostics;
 
 namespace Robotic.Optical
@@ -120,7 +119,7 @@ namespace Robotic.Optical
         /// </summary>
         ParametersSet ParametersSetToSend { get; }
 
-        (CameraVersions Set, CameraVersions Read) GetCameraVersions();
+        (CameraVersions ExpectedVersions, CameraVersions CurrentVersions) GetCameraVersions();
 
         (double MinExposure, double MaxExposure) GetRangeExposure();
 

@@ -1,6 +1,6 @@
 using CommonData.Data;
 using Robotic.Optical.Wrappers;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 using System.Diagnostics;
 
 namespace Robotic.Optical

@@ -1,5 +1,5 @@
 using Robotic.Optical.Wrappers;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 
 namespace Robotic.Optical
 {

@@ -1,13 +1,7 @@
-using CommonData.Models;
-using CommonData.Exceptions;
 using CommonException;
 using CommonException.Data;
 using CommunicationPocos;
-using CommunicationPocos.Utils;
-using Utility.Log;
-using Utility.Mapper;
 using Utility;
-using CommonDataEnumTypes=CommonData.EnumTypes;
 using Robotic.BoardCommunication;
 using Robotic.RoboticCommand;
 
@@ -120,7 +114,7 @@ namespace Robotic.Optical
         /// Camera position is always a lower value as reference camera position
         /// Except for illumination led : there should not be any camera position
         /// </remarks>
-        IRoboticCmd MoveLedOnCamera(CommonDataEnumTypes.FlashLedsID LedID, CommonDataEnumTypes.CallingMode Mode, bool throwException = false);
+        IRoboticCmd MoveLedOnCamera(CommonDataEnumTypes.FlashLedsID LedID, CommonDataEnumTypes.CallingMode Mode = CommonDataEnumTypes.CallingMode.Blocking, bool throwException = false);
 
         /// <summary>
         /// Move given led to given position
@@ -128,7 +122,7 @@ namespace Robotic.Optical
         /// <param name="LedID"> LED identifier </param>
         /// <param name="AxisPosition"> Mechanical position of the LED </param>
         /// <param name="Mode">Mode to use for robotic command (blocking, non-blocking ...) </param>
-        IRoboticCmd MoveLedOnPosition(CommonDataEnumTypes.FlashLedsID LedID, float  AxisPosition, CommonDataEnumTypes.CallingMode Mode, bool throwException = false);
+        IRoboticCmd MoveLedOnPosition(CommonDataEnumTypes.FlashLedsID LedID, float  AxisPosition, CommonDataEnumTypes.CallingMode Mode = CommonDataEnumTypes.CallingMode.Blocking, bool throwException = false);
 
         /// <summary>
         /// Send message to the board

@@ -1,10 +1,7 @@
 using CommonData;
 using CommonData.Data;
-using CommonData.Models;
 using CommunicationPocos;
-using CommunicationPocos.Utils;
-using Utility.Mapper;
-using CommonDataEnumTypes= CommonData.EnumTypes;
+using CommonData.EnumTypes;
 using Robotic.RoboticCommand;
 using System.ComponentModel;
 
@@ -19,7 +16,7 @@ namespace Robotic.Optical
     /// Its style is different as for the other modules to make is compatible with the Camera driver;
     /// Specific explicit methods used by outside modules are :<br/>
     /// - <see cref="TakePhoto(ChipChamberImages, double, int, int, CommonDataEnumTypes.FlashLedsID?)"/><br/> 
-    /// - <see cref="PrepareCameraForCapture(CommonDataEnumTypes.ImageCapturedType)"/><br/> 
+    /// - <see cref="PrepareCameraForCapture(ImageCapturedType)"/><br/> 
     /// - <see cref="EndCameraCapture"/><br/>
     /// - <see cref="LoadIlluminationFiles(string, string)"/>
     /// - <see cref="GetIlluminationCorrectionMatrix(CommonDataEnumTypes.FlashLedsID)"/>
@@ -101,7 +98,7 @@ namespace Robotic.Optical
         /// Prepare camera before capture ( setting LED position on camera, Camera exposure time,  Camera gain, Start pulse from board ) 
         /// </summary>
         /// <param name="imageType"> Start capture sequence for a tile type /IHM advanced type </param>
-        void PrepareCameraForCapture(CommonDataEnumTypes.ImageCapturedType imageType);
+        void PrepareCameraForCapture(ImageCapturedType imageType);
 
         /// <summary>
         /// Stop capture sequence ( Move led A and led B to reference ) 
@@ -155,7 +152,7 @@ namespace Robotic.Optical
         /// Store all new camera parameters defined by user (and not exposure time and gain) 
         /// </summary>
         /// <param name="param"> Parameters to be added </param>
-        void StoreCameraParameters(CommonData.Models.ParametersSet param);
+        void StoreCameraParameters(ParametersSet param);
 
 
         /// <summary>

@@ -1,4 +1,3 @@
-using CommonData.Models;
 
 namespace Robotic.Optical
 {

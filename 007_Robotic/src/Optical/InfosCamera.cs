@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Robotic.Optical.Wrappers;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 
 namespace Robotic.Optical
 {

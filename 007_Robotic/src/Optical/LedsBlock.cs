@@ -17,7 +17,6 @@ using Robotic.BoardCommunication.Data;
 using CommonException;
 using CommonException.Data;
 using Robotic.RoboticCommand;
-using Robotic.Misc;
 using Robotic.Optical.PowerMeter;
 
 namespace Robotic.Optical
@@ -200,15 +199,15 @@ namespace Robotic.Optical
             this._cmdManager = roboticCmdManager;
             this._powerMeter = powerMeter;
 
-            _ledsIdFeatures.Add(FlashLedsID.Flash_BlueLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Blue", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_TealLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Teal", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_GreenLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Green", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_YellowLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Yellow", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_RedLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Red", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_DeepRedLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Deep Red", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
-            _ledsIdFeatures.Add(FlashLedsID.Flash_PurpleLed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.EmptyPosition, ColorDescription = "Purple", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led1_Blue, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Blue", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led2_Teal, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Teal", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led3_Green, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Green", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led4_Yellow, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Yellow", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led5_Red, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Red", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led6_DeepRed, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Deep Red", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
+            _ledsIdFeatures.Add(FlashLedsID.Led7_Purple, new LedFeatures { HwIdxPos = OpticalLedsHwIndexPositions.HwLedUnknown, ColorDescription = "Purple", Current = 0, MaxCurrent = 0, VoltageConvPts = 0, Gain = 0, Voltage = 0, ZOffset = 0 });
 
-            this._ledsAxisDriver = AxisDriverFactory.AxisDriver(RoboticAxisID.Axis_Led);
+            this._ledsAxisDriver = AxisDriverFactory.AxisDriver(RoboticAxisID.OpticalAxisLeds);
             // 0 is used as the start value until the first move or homing sets a real position.
             LastMoveHwLedPos = 0;
 
@@ -257,7 +256,7 @@ namespace Robotic.Optical
             // this table.
             foreach (OpticalLedsHwIndexPositions Led in Enum.GetValues(typeof(OpticalLedsHwIndexPositions)))
             {
-                if (Led != OpticalLedsHwIndexPositions.EmptyPosition)
+                if (Led != OpticalLedsHwIndexPositions.HwLedUnknown)
                 {
                     ParameterPath = $"Optical.LedsPositions.{Led}";
                     try
@@ -701,9 +700,9 @@ namespace Robotic.Optical
         /// </summary>
         public void InitializeLedAxis()
         {
-            LedsAxisDriver.HomeSearch(CallingMode.Synchronous);
+            LedsAxisDriver.HomeSearch(CallingMode.Blocking);
             // After homing, the carriage is at no LED position.
-            LastMoveHwLedPos = OpticalLedsHwIndexPositions.EmptyPosition;
+            LastMoveHwLedPos = OpticalLedsHwIndexPositions.HwLedUnknown;
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using CommonData.Data;
-using CommonData.Models;
 using CommunicationPocos;
 
 namespace Robotic.Optical
@@ -14,5 +13,5 @@ namespace Robotic.Optical
     /// Event for parameter change linked to camera sensor
     /// </summary>
     /// <param name="cp"></param>
-    public delegate void ParameterChangeHandler(CommonData.Models.ParametersSet cp);
+    public delegate void ParameterChangeHandler(ParametersSet cp);
 }

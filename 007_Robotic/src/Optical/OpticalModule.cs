@@ -18,7 +18,7 @@ using Robotic.Optical;
 using Robotic.Optical.PowerMeter;
 using Robotic.RoboticCommand;
 using static CommonData.Managers.EnvironmentHelpers.EnvironmentManager;
-using static CommonDataEnumTypes;
+using CommonDataEnumTypes;
 using static System.Math;
 using static System.String;
 using static System.Threading.Tasks.Task;
@@ -213,9 +213,9 @@ namespace Robotic.Optical
                     var channelInMetadata = illuminationImage.GetMetadataChannel();
 
                     // Led7 also accepts files tagged "Led7_LongShift".
-                    if (flashLed == FlashLedsID.Led7)
+                    if (flashLed == FlashLedsID.Led7_Purple)
                     {
-                        if (channelInMetadata != FlashLedsID.Led7.ToString() && channelInMetadata != "Led7_LongShift")
+                        if (channelInMetadata != FlashLedsID.Led7_Purple.ToString() && channelInMetadata != "Led7_LongShift")
                         {
                             Trace.TraceInformation($"{nameof(LoadIlluminationFiles)} - The expected channel doesn't match the channel found in the illumination file. Expected: {flashLed}, Found: {channelInMetadata}");
                             return false;
@@ -260,7 +260,7 @@ namespace Robotic.Optical
             {
                 if (EnvironmentManager.DebugModeUsed())
                 {
-                    _imageFileManager.SaveCapturedImage(rawImage, $"TriggeredImage_{rawImage.TimeCreationImage.ToString("HHmmss.fff")}_Expo_{_exposureStored}_Gain_{_gainStored}.tif", ImageCapturedType.TestImage, _metaDataInstrument);
+                    _imageFileManager.SaveCapturedImage(rawImage, $"TriggeredImage_{rawImage.TimeCreationImage.ToString("HHmmss.fff")}_Expo_{_exposureStored}_Gain_{_gainStored}.tif", ImageCapturedType.Standard, _metaDataInstrument);
                 }
             }
 
@@ -277,7 +277,7 @@ namespace Robotic.Optical
             _cts = new CancellationTokenSource();
             _loopTask = Task.Run(async () =>
             {
-                PrepareCameraForCapture(ImageCapturedType.TestImage);
+                PrepareCameraForCapture(ImageCapturedType.Standard);
                 while (true)
                 {
                     CaptureImage(currentInLed, selectedLed);
@@ -416,7 +416,7 @@ namespace Robotic.Optical
                 if (!newImageAvailable.WaitOne(_timeout))
                 {
                     Trace.TraceInformation($"{nameof(OpticalModule)}.{nameof(CaptureDarkImage)} - No image received before timeout");
-                    throw new ManagedException(ErrorCodes.ImageCaptureImpossible, "Image capture impossible");
+                    throw new ManagedException(ErrorCodes.NoImageReceived, "Image capture impossible");
                 }
 
                 return imageReceived;
@@ -544,7 +544,7 @@ namespace Robotic.Optical
                     if (retry >= lastAttempt)
                     {
                         Trace.TraceInformation($"{nameof(OpticalModule)}.{nameof(TrigAndWaitForImage)} - LED of channel {selectedLed} abnormal current");
-                        throw new ManagedException(ErrorCodes.IlluminationFailure, "Illumination failure");
+                        throw new ManagedException(ErrorCodes.AbnormalCurrentLed, "Illumination failure");
                     }
                 }
                 else if (rawImage == null)
@@ -555,7 +555,7 @@ namespace Robotic.Optical
                         // retry is zero-based here, so the logged count is one less than the
                         // attempts actually made.
                         Trace.TraceInformation($"{nameof(OpticalModule)}.{nameof(TrigAndWaitForImage)} - No image received after {retry} attempts");
-                        throw new ManagedException(ErrorCodes.ImageCaptureImpossible, "Image capture impossible");
+                        throw new ManagedException(ErrorCodes.NoImageReceived, "Image capture impossible");
                     }
                 }
                 else if (rawImage.CaptureDuration < flashTime)
@@ -600,7 +600,7 @@ namespace Robotic.Optical
             var isIlluminationFailure = _ledsBlock.CheckAndSaveCurrents(flashTime, currentLed, selectedLed, captureTime);
             if (isIlluminationFailure && imageReceived != null)
             {
-                _imageFileManager.SaveCapturedImage(imageReceived, $"AbnormalCurrent_{imageReceived.TimeCreationImage.ToString("HHmmss.fff")}_{selectedLed.Value.ToString()}_Expo_{flashTime}.tif", ImageCapturedType.TestImage, _metaDataInstrument);
+                _imageFileManager.SaveCapturedImage(imageReceived, $"AbnormalCurrent_{imageReceived.TimeCreationImage.ToString("HHmmss.fff")}_{selectedLed.Value.ToString()}_Expo_{flashTime}.tif", ImageCapturedType.Failed, _metaDataInstrument);
             }
             return isIlluminationFailure;
         }
@@ -631,13 +631,13 @@ namespace Robotic.Optical
 
         private void InitializeBestLedPositions()
         {
-            _bestLedPositions[FlashLedsID.Led1] = null;
-            _bestLedPositions[FlashLedsID.Led2] = null;
-            _bestLedPositions[FlashLedsID.Led3] = null;
-            _bestLedPositions[FlashLedsID.Led4] = null;
-            _bestLedPositions[FlashLedsID.Led5] = null;
-            _bestLedPositions[FlashLedsID.Led6] = null;
-            _bestLedPositions[FlashLedsID.Led7] = null;
+            _bestLedPositions[FlashLedsID.Led1_Blue] = null;
+            _bestLedPositions[FlashLedsID.Led2_Teal] = null;
+            _bestLedPositions[FlashLedsID.Led3_Green] = null;
+            _bestLedPositions[FlashLedsID.Led4_Yellow] = null;
+            _bestLedPositions[FlashLedsID.Led5_Red] = null;
+            _bestLedPositions[FlashLedsID.Led6_DeepRed] = null;
+            _bestLedPositions[FlashLedsID.Led7_Purple] = null;
         }
 
         private void SaveBestLedPositionInCsv(FlashLedsID ledId, double waveLength, List<(float position, double power)> values)
@@ -670,7 +670,7 @@ namespace Robotic.Optical
             return (int)Floor((maxPosition - minPosition) / (float)_ledsBlock.AutoAdjustLedsPositionsCommonParams.LedPositionAdjustementStep + 1);
         }
 
-        [AuthorizedStatus(ModuleStatus.Idle)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         private void AutoAdjustLedPositionInternal(FlashLedsID LedId, bool saveBestValueInParam, ref int currentStep, int stepCount)
         {
             var values = new List<(float position, double power)>();
@@ -749,7 +749,7 @@ namespace Robotic.Optical
             }
         }
 
-        [AuthorizedStatus(ModuleStatus.Idle)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd AutoAdjustLedPosition(FlashLedsID LedId)
         {
             return CommandManager.RunCmd(() =>
@@ -759,7 +759,7 @@ namespace Robotic.Optical
                 {
                     // NA means "all LEDs": every best position is reset, then each LED is adjusted
                     // in enum order, sharing one step counter for progress.
-                    if (LedId == FlashLedsID.NA)
+                    if (LedId == FlashLedsID.FlRSM)
                     {
                         InitializeBestLedPositions();
 
@@ -860,7 +860,7 @@ namespace Robotic.Optical
             File.WriteAllLines(Path.Combine(folder, filename), lines);
         }
 
-        [AuthorizedStatus(ModuleStatus.Idle)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public void AutoAdjustLedCurrentInternal(FlashLedsID ledId, bool saveBestValueInParam, ref int currentStep, int stepCount)
         {
             double result = 0.0;
@@ -871,7 +871,7 @@ namespace Robotic.Optical
             var posLed = _ledsBlock.GetLedPositionParameter(ledId);
             var setPoint = _ledsBlock.LedsFeatures[ledId].LedAdjustmentParams.CurrentSetupPoint;
             var tolerance = _ledsBlock.LedsFeatures[ledId].LedAdjustmentParams.CurrentTolerance;
-            var maxCurrentMaLoc = _ledsBlock.LedsFeatures[ledId].MaxCurrent;
+            int maxCurrentMaLoc = _ledsBlock.LedsFeatures[ledId].MaxCurrent;
             var minCurrentMaLoc = 0;
 
             var count = 1;
@@ -1004,7 +1004,7 @@ namespace Robotic.Optical
             }
         }
 
-        [AuthorizedStatus(ModuleStatus.Idle)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd AutoAdjustLedCurrent(FlashLedsID LedId)
         {
             return CommandManager.RunCmd(() =>
@@ -1012,7 +1012,7 @@ namespace Robotic.Optical
                 _cancelLedCurrentTask = new CancellationTokenSource();
                 _ledCurrentTask = Task.Run(() =>
                 {
-                    if (LedId == FlashLedsID.NA)
+                    if (LedId == FlashLedsID.FlRSM)
                     {
                         // The total step budget assumes every LED uses the full MaxIteration.
                         // Per-LED early exits are made up by the skip at the end of
@@ -1062,7 +1062,7 @@ namespace Robotic.Optical
 
                 if (_ratioImage is not null && EnvironmentManager.DebugModeUsed())
                 {
-                    _imageFileManager.SaveCapturedImage(_ratioImage, $"RatioImage_{_ratioImage.TimeCreationImage.ToString("HHmmss.fff")}_PixelSize_{_ratioCalculated.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}.tif", ImageCapturedType.TestImage, _metaDataInstrument);
+                    _imageFileManager.SaveCapturedImage(_ratioImage, $"RatioImage_{_ratioImage.TimeCreationImage.ToString("HHmmss.fff")}_PixelSize_{_ratioCalculated.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)}.tif", ImageCapturedType.Ratio, _metaDataInstrument);
                 }
             }
             catch (Exception e)
@@ -1164,13 +1164,13 @@ namespace Robotic.Optical
             // in the file rejects the import.
             if (ParametersManager.ComputeHashKey(parameters) != checkSum)
             {
-                throw new ManagedException(ErrorCodes.GivenJsonCorrupted, "Instrument parameters are corrupted");
+                throw new ManagedException(ErrorCodes.LoadedCorruptedParameters, "Instrument parameters are corrupted");
             }
 
             // Only Global parameters under the optical prefixes are applied. Other parameters in
             // the file are ignored.
             List<IParameter> parametersFiltered = allParameters.FindAll(a =>
-                    paramsListForImportExport.Any(x => a.Name.StartsWith(x)) && a.Kind == ParameterKind.Global);
+                    paramsListForImportExport.Any(x => a.Name.StartsWith(x)) && a.Kind == ParameterKind.Adjustable);
 
             if (parametersFiltered.Count <= 0)
                 throw new ManagedException("No optical parameters found!");

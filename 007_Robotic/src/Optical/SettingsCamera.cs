@@ -172,7 +172,7 @@ namespace Robotic.Optical
             _settingsWrapper.SetRegister(ADDRESS_SENSORDIRECTION, 2);
             if (!IsSensorDirectionRegistryOk())
                 throw new ManagedException(
-                    ErrorCodes.CameraInternalSettingsFailure,
+                    ErrorCodes.CameraIncorrectRegisterValue,
                     "Camera internal settings failure");
         }
 
@@ -230,7 +230,7 @@ namespace Robotic.Optical
 
             if (!isOk) Trace.TraceInformation($"{nameof(SettingsCamera)} - {nameof(SetExposureTime)} - Error after {_nbAttempts} attempts");
             if (!isOk) throw new ManagedException(
-                            ErrorCodes.CameraCommunicationFailure,
+                            ErrorCodes.CameraCommunicationError,
                             "Communication error with camera");
 
             // The local copy is updated only after the camera accepted the value, so it never
@@ -261,7 +261,7 @@ namespace Robotic.Optical
 
             if (!isOk) Trace.TraceInformation($"{nameof(SettingsCamera)} - {nameof(SetGain)} - Error after {_nbAttempts} attempts");
             if (!isOk) throw new ManagedException(
-                            ErrorCodes.CameraCommunicationFailure,
+                            ErrorCodes.CameraCommunicationError,
                             "Communication error with camera");
 
             // Updated only after a successful write, so the local gain keeps the last value the

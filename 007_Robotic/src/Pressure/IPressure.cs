@@ -1,6 +1,6 @@
 using CommonData.Managers.XMLParser;
 using Robotic.BoardCommunication;
-using CommonDataEnumTypes= CommonData.EnumTypes;
+using CommonDataEnumTypes;
 using Robotic.RoboticCommand;
 using System.ComponentModel;
 using CommonException;

@@ -1,12 +1,9 @@
 using CommonData.Managers.XMLParser;
 using CommonException;
 using CommonException.Data;
-using CommonData.Exceptions;
 using CommonData.Managers;
-using CommonData.Models;
 using CommunicationPocos;
 using DalFacade;
-using Utility.Manager;
 using Utility;
 
 namespace Robotic.Pressure

@@ -170,7 +170,7 @@ namespace Robotic.Pressure
         }
 
         ///<inheritdoc/>
-        public (float minRange, float maxRange) GetPressureRange()
+        public (float MinPressure, float MaxPressure) GetPressureRange()
         {
             // The lower bound is always 0 and the upper bound is the thermocycler maximum loaded
             // from parameters, so this is only valid after LoadParameters.
@@ -215,7 +215,7 @@ namespace Robotic.Pressure
                     // Tank regulation is turned off before throwing, so a failed initialization
                     // does not leave the pump running.
                     SetRegulationTank(false, _defaultPressureTank);
-                    throw new ManagedException(ErrorCodes.TANK_CAN_NOT_REACH_MINIMUM_PRESSURE_BEFORE_INITIALIZATION, "Pressure initialization. The minimum operating pressure is not reached");
+                    throw new ManagedException(ErrorCodes.PressureThresholdReached, "Pressure initialization. The minimum operating pressure is not reached");
                 }
             }
 
@@ -229,7 +229,7 @@ namespace Robotic.Pressure
         {
             // A second start while a task exists, or a start before the module is Running, only
             // logs a warning.
-            if (Status == ModuleStatus.Running && _monitoringPressureTask == null)
+            if (Status == ModuleStatus.READY && _monitoringPressureTask == null)
             {
                 Trace.TraceInformation("Pressure - StartPressureMonitoring");
                 _monitoringPressureToken = new CancellationTokenSource();
@@ -288,7 +288,7 @@ namespace Robotic.Pressure
         {
             // A second start while a task exists, or a start before the module is Running, only
             // logs an error.
-            if (Status == ModuleStatus.Running && _monitoringInternalTemperatureTask == null)
+            if (Status == ModuleStatus.READY && _monitoringInternalTemperatureTask == null)
             {
                 Trace.TraceInformation("Pressure - StartInternalTemperatureMonitoring");
                 _monitoringInternalTemperatureToken = new CancellationTokenSource();
@@ -348,16 +348,16 @@ namespace Robotic.Pressure
             // The solenoid valves are released first, then cycles are stopped on both
             // thermocyclers, and only then is pressure regulation stopped. Every step is sent for
             // both thermocyclers whatever their current state.
-            SetEletrovalveThermocycler(ThermoID.Thermo1, false);
-            SetEletrovalveThermocycler(ThermoID.Thermo2, false);
+            SetEletrovalveThermocycler(ThermoID.TC1, false);
+            SetEletrovalveThermocycler(ThermoID.TC2, false);
 
             // With activation false, the iteration count and step ids are unused, so zeros are
             // sent.
-            LaunchCycle(ThermoID.Thermo1, 0, 0, 0, 0, 0, false);
-            LaunchCycle(ThermoID.Thermo2, 0, 0, 0, 0, 0, false);
+            LaunchCycle(ThermoID.TC1, 0, 0, 0, 0, 0, false);
+            LaunchCycle(ThermoID.TC2, 0, 0, 0, 0, 0, false);
 
-            StopRegulationThermocycler(ThermoID.Thermo1);
-            StopRegulationThermocycler(ThermoID.Thermo2);
+            StopRegulationThermocycler(ThermoID.TC1);
+            StopRegulationThermocycler(ThermoID.TC2);
         }
 
         #region PressureStatuses
@@ -511,7 +511,7 @@ namespace Robotic.Pressure
         /// </summary>
         /// <param name="thermo">Thermocycler id</param>
         /// <returns></returns>
-        public (float slopeADCFromParam, float offsetADCFromParam, ushort DAC10VFromParam) GetThermocyclerCalibrationFromParameters(ThermoID thermo)
+        public (float SlopeADC, float OffsetADC, ushort DAC10V) GetThermocyclerCalibrationFromParameters(ThermoID thermo)
         {
             // Slope value
             float valueSlopeADCFromParam = ParametersManager.GetParameter($"Pressure.Valve{(int)thermo + 1}.ADCSlope").GetValue().GetSingle();
@@ -706,14 +706,14 @@ namespace Robotic.Pressure
                 {
                     _inputOutputSensors.ReadThermoSensors(thermo);
 
-                    LidLockStatus locked = thermo == ThermoID.Thermo1 ? _inputOutputSensors.LockedLid1Sensor : _inputOutputSensors.LockedLid2Sensor;
-                    LidUnlockStatus unlocked = thermo == ThermoID.Thermo1 ? _inputOutputSensors.UnlockedLid1Sensor : _inputOutputSensors.UnlockedLid2Sensor;
+                    LidLockStatus locked = thermo == ThermoID.TC1 ? _inputOutputSensors.LockedLid1Sensor : _inputOutputSensors.LockedLid2Sensor;
+                    LidUnlockStatus unlocked = thermo == ThermoID.TC1 ? _inputOutputSensors.UnlockedLid1Sensor : _inputOutputSensors.UnlockedLid2Sensor;
 
                     // The two sensors must agree. For a lock, the lock sensor must read Locked and
                     // the unlock sensor Unlocked; for an unlock, the reverse. A single sensor in
                     // the right state is not enough, and polling continues every 200 ms.
                     if ((lck && (locked == LidLockStatus.Locked) && (unlocked == LidUnlockStatus.Unlocked))
-                     || (lck == false && (locked == LidLockStatus.Unlocked) && (unlocked == LidUnlockStatus.Locked)))
+                     || (lck == false && (locked == LidLockStatus.NotLocked) && (unlocked == LidUnlockStatus.NotUnlocked)))
                     {
                         // Operation was done
                         _lidLockDuration[(int)thermo] = Environment.TickCount - timeToSendCdeMs;
@@ -731,20 +731,20 @@ namespace Robotic.Pressure
                 {
                     //Raise exception
                     throw new ManagedException(
-                        thermo == ThermoID.Thermo1 ? ErrorCodes.LOCK_SENSORS_DETECTED_ERROR_ON_THERMOCYCLER_1 : ErrorCodes.LOCK_SENSORS_DETECTED_ERROR_ON_THERMOCYCLER_2,
+                        thermo == ThermoID.TC1 ? ErrorCodes.TC1LidLockError : ErrorCodes.TC2LidLockError,
                         $"{thermo} {"Failure of the lid lock control"}");
                 }
                 else
                 {
                     //Raise exception
                     throw new ManagedException(
-                        thermo == ThermoID.Thermo1 ? ErrorCodes.UNLOCK_SENSORS_DETECTED_ERROR_ON_THERMOCYCLER_1 : ErrorCodes.UNLOCK_SENSORS_DETECTED_ERROR_ON_THERMOCYCLER_2,
+                        thermo == ThermoID.TC1 ? ErrorCodes.TC1LidUnlockError : ErrorCodes.TC2LidUnlockError,
                         $"{thermo} {"Failure of the lid unlock control"}");
                 }
             });
 
             //If calling mode is asynchronous then return
-            if (mode == CallingMode.Asynchronous)
+            if (mode == CallingMode.Nonblocking)
             {
                 // In asynchronous mode the caller gets the running command and must wait for it
                 // itself. Errors then surface only through that wait.
@@ -763,7 +763,7 @@ namespace Robotic.Pressure
         /// <param name="lck">Lock or unlock</param>
         public void SetEletrovalveThermocycler(ThermoID thermo, bool lck)
         {
-            _inputOutputSensors.SetSolenoidValveOutput(thermo == ThermoID.Thermo1 ? SolenoidValves.Valve1 : SolenoidValves.Valve2, lck);
+            _inputOutputSensors.SetSolenoidValveOutput(thermo == ThermoID.TC1 ? SolenoidValves.LidLockTC1 : SolenoidValves.LidLockTC2, lck);
         }
 
         /// <summary>
@@ -773,7 +773,7 @@ namespace Robotic.Pressure
         /// <returns>Thermocycler eletrovalve is activated</returns>
         public bool? GetElectrovalveThermocycler(ThermoID thermo)
         {
-            return _inputOutputSensors.IsSolenoidValveActive(thermo == ThermoID.Thermo1 ? SolenoidValves.Valve1 : SolenoidValves.Valve2);
+            return _inputOutputSensors.IsSolenoidValveActive(thermo == ThermoID.TC1 ? SolenoidValves.LidLockTC1 : SolenoidValves.LidLockTC2);
         }
 
         /// <summary>
@@ -835,7 +835,7 @@ namespace Robotic.Pressure
         /// </summary>
         /// <param name="thermo">Thermocycler id</param>
         /// <returns>[0] cycler ended [1] error [2] error id</returns>
-        public (bool endCycle, bool error, byte idErr) GetCycleStates(ThermoID thermo)
+        public (bool FlagLaunchCycle, bool FlagCycling, byte IsFinaleStep) GetCycleStates(ThermoID thermo)
         {
             BData_02_ReadCycleState BData = new BData_02_ReadCycleState();
             BData.sNumThermo = thermo;
@@ -986,7 +986,7 @@ namespace Robotic.Pressure
                 Trace.TraceError($"Impossible to read pressure parameter : {e.Message}");
                 // The original message is only traced; callers receive the generic
                 // PARAMETER_LOADING error.
-                throw new ManagedException(ErrorCodes.PARAMETER_LOADING, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 

@@ -36,7 +36,7 @@ namespace Robotic.Pressure
             catch (Exception e)
             {
                 System.Diagnostics.Trace.TraceError("Impossible to read pressure check parameter : " + e.Message);
-                throw new ManagedException(ErrorCodes.UndefinedParameter, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
         public float InternalTemperatureWarning { get; set; }
@@ -124,7 +124,7 @@ namespace Robotic.Pressure
                 return true;
 
             if (throwException)
-                throw new ManagedException(ErrorCodes.PressureTankLow, "Pressure level too low in the tank");
+                throw new ManagedException(ErrorCodes.PressureThresholdReached, "Pressure level too low in the tank");
 
             return false;
         }
@@ -137,7 +137,7 @@ namespace Robotic.Pressure
         {
             _module.GetPressuresInformationFromBoard();
             if (_module.ReadPumpOperationTimeout())
-                throw new ManagedException(ErrorCodes.PressurePumpTimeout, "Pump operation time too long");
+                throw new ManagedException(ErrorCodes.PumpOperationTimeout, "Pump operation time too long");
         }
 
         /// <summary>
@@ -148,23 +148,23 @@ namespace Robotic.Pressure
         /// </summary>
         public void CheckThermocyclersCalibrationMatchesParameters()
         {
-            var calibThermo1 = _module.GetThermocyclerCalibrationFromParameters(ThermoID.ThermoID1);
-            var calibThermo2 = _module.GetThermocyclerCalibrationFromParameters(ThermoID.ThermoID2);
+            var calibThermo1 = _module.GetThermocyclerCalibrationFromParameters(ThermoID.TC1);
+            var calibThermo2 = _module.GetThermocyclerCalibrationFromParameters(ThermoID.TC2);
 
             // The board values must be fetched before the Read calls below, which return what was
             // last fetched.
-            _module.GetThermocyclerCalibrationFromBoard(ThermoID.ThermoID1);
-            _module.GetThermocyclerCalibrationFromBoard(ThermoID.ThermoID2);
+            _module.GetThermocyclerCalibrationFromBoard(ThermoID.TC1);
+            _module.GetThermocyclerCalibrationFromBoard(ThermoID.TC2);
 
-            if (!calibThermo1.scaleADCT.CompareFloats(_module.ReadThermocyclerADCSlope(ThermoID.ThermoID1))
-                || !calibThermo1.offsetADCT.CompareFloats(_module.ReadThermocyclerADCOffset(ThermoID.ThermoID1))
-                || calibThermo1.dac0V != _module.ReadThermocyclerDAC10V(ThermoID.ThermoID1))
-                throw new ManagedException(ErrorCodes.PressureThermo1NotCalibrated, "Pressure valves not calibrated");
+            if (!calibThermo1.SlopeADC.CompareFloats(_module.ReadThermocyclerADCSlope(ThermoID.TC1))
+                || !calibThermo1.OffsetADC.CompareFloats(_module.ReadThermocyclerADCOffset(ThermoID.TC1))
+                || calibThermo1.DAC10V != _module.ReadThermocyclerDAC10V(ThermoID.TC1))
+                throw new ManagedException(ErrorCodes.TC1PressureValvesNotCalibrated, "Pressure valves not calibrated");
 
-            if (!calibThermo2.scaleADCT.CompareFloats(_module.ReadThermocyclerADCSlope(ThermoID.ThermoID2))
-                || !calibThermo2.offsetADCT.CompareFloats(_module.ReadThermocyclerADCOffset(ThermoID.ThermoID2))
-                || calibThermo2.dac0V != _module.ReadThermocyclerDAC10V(ThermoID.ThermoID2))
-                throw new ManagedException(ErrorCodes.PressureThermo2NotCalibrated, "Pressure valves not calibrated");
+            if (!calibThermo2.SlopeADC.CompareFloats(_module.ReadThermocyclerADCSlope(ThermoID.TC2))
+                || !calibThermo2.OffsetADC.CompareFloats(_module.ReadThermocyclerADCOffset(ThermoID.TC2))
+                || calibThermo2.DAC10V != _module.ReadThermocyclerDAC10V(ThermoID.TC2))
+                throw new ManagedException(ErrorCodes.TC2PressureValvesNotCalibrated, "Pressure valves not calibrated");
         }
 
         /// <summary>
@@ -180,11 +180,11 @@ namespace Robotic.Pressure
             var internalTemp = _inputOutputSensors.ReadInternalTemperature();
             if (internalTemp >= InternalTemperatureMax)
             {
-                newTemperatureStatus = ErrorCodes.InternalTemperatureTooHigh;
+                newTemperatureStatus = ErrorCodes.InternalTemperatureExcessive;
             }
             else if (internalTemp >= InternalTemperatureWarning)
             {
-                newTemperatureStatus = ErrorCodes.InternalTemperatureTooHighWarning;
+                newTemperatureStatus = ErrorCodes.InternalTemperatureWarning;
             }
 
             // The event fires only when the status changes, including a return to null, or when a

@@ -2,7 +2,6 @@ using CommunicationPocos;
 using DalFacade;
 using System.Text.Json;
 using Robotic.BoardCommunication;
-using CommonDataEnumTypes=CommonData.EnumTypes;
 using Robotic.RoboticCommand;
 
 namespace Robotic.Robot

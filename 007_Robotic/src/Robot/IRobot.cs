@@ -1,6 +1,5 @@
 using CommonData.EnumTypes;
-using CommonData.Models;
-using Utility.Mapper;
+using CommonDataEnumTypes;
 using CommonException;
 using Robotic.BoardCommunication;
 using Robotic.RoboticCommand;
@@ -44,7 +43,7 @@ namespace Robotic.Robot
         /// <summary>
         /// The optional flags choose which of X, Y and Z are updated.
         /// </summary>
-        void UpdateLocationParameterValue((float,float,float) position, RoboticLocation locationToSave,(bool,bool,bool)? savePosition = null);
+        void UpdateLocationParameterValue((float X, float Y, float Z) position, RoboticLocation locationToSave,(bool saveX, bool saveY, bool saveZ)? savePosition = null);
         /// <summary>
         /// Persists whether a chip is held, with the location to return it to on error.
         /// zOffsetPickUp is optional.
@@ -77,7 +76,7 @@ namespace Robotic.Robot
         void SetAllAxisMPS(MovementSet moveSet);
         (float X, float Y, float Z) GetRoboticLocationPosition(RoboticLocation location);
         (float X, float Y, float Z) GetCurrentPositionMm();
-        (bool RobotAtRestPosition, bool LidThermo1Opened, bool LidThermo2Opened) GetSensorStates();
+        (bool XHomeSensor, bool YHomeSensor, bool ZHomeSensor) GetSensorStates();
         /// <summary>
         /// Simulation flag of the robot submodule
         /// </summary>

@@ -81,7 +81,7 @@ namespace Robotic.Robot
                 Trace.TraceError("Impossible to read pinch parameter : " + e.Message);
                 // The original exception survives only in the trace; callers always get
                 // ERR_PARAMETER_NOT_FOUND.
-                throw new ManagedException(ErrorCodes.ERR_PARAMETER_NOT_FOUND, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
         #endregion
@@ -119,7 +119,7 @@ namespace Robotic.Robot
             _pinchCommand = _cmdManager.RunCmd(() =>
             {
                 // The sensor status that marks this request as done.
-                CommonDataEnumTypes.PinchStatus state = (request == CommonDataEnumTypes.PinchRequest.Open) ? CommonDataEnumTypes.PinchStatus.Close : CommonDataEnumTypes.PinchStatus.Open;
+                CommonDataEnumTypes.PinchStatus state = (request == CommonDataEnumTypes.PinchRequest.Open) ? CommonDataEnumTypes.PinchStatus.NotOpen : CommonDataEnumTypes.PinchStatus.Open;
                 Stopwatch sw = Stopwatch.StartNew();
                 //This command is sent to a solenoid valve
                 //SET PINCH STATE
@@ -151,10 +151,10 @@ namespace Robotic.Robot
                     {
                         case CommonDataEnumTypes.PinchRequest.Open:
                             SetPinchState(CommonDataEnumTypes.PinchRequest.Close);
-                            throw new ManagedException(ErrorCodes.ERR_PINCH_OPENNING, "Opening pinch error");
+                            throw new ManagedException(ErrorCodes.PinchNotOpened, "Opening pinch error");
                         case CommonDataEnumTypes.PinchRequest.Close:
                             SetPinchState(CommonDataEnumTypes.PinchRequest.Open);
-                            throw new ManagedException(ErrorCodes.ERR_PINCH_CLOSING, "Closing pinch error");
+                            throw new ManagedException(ErrorCodes.PinchNotClosed, "Closing pinch error");
                     }
                 }
 
@@ -162,7 +162,7 @@ namespace Robotic.Robot
                 
             });
 
-            if (mode == CommonDataEnumTypes.CallingMode.Asynchronous)
+            if (mode == CommonDataEnumTypes.CallingMode.Nonblocking)
                 return _pinchCommand;
             else
                 return _cmdManager.WaitEndCmd(_pinchCommand, -1, throwException);

@@ -143,7 +143,7 @@ namespace Robotic.Robot
         /// <summary>
         /// Sensor states.
         /// </summary>
-        public (bool xState, bool yState, bool zState) GetSensorStates() => (_axisDrivers.X.HomeSensorActive(), _axisDrivers.Y.HomeSensorActive(), _axisDrivers.Z.HomeSensorActive());
+        public (bool XHomeSensor, bool YHomeSensor, bool ZHomeSensor) GetSensorStates() => (_axisDrivers.X.HomeSensorActive(), _axisDrivers.Y.HomeSensorActive(), _axisDrivers.Z.HomeSensorActive());
 
         /// <summary>
         /// All axis drivers.
@@ -177,7 +177,7 @@ namespace Robotic.Robot
             AxisDrivers.X.UnitConversionMMValue = 3175;
             AxisDrivers.X.UnitConversionFullStepValue = 100000;
             AxisDrivers.X.MicrostepsValue = 128;
-            AxisDrivers.X.ErrorCodeBase = ErrorCodes.RobotError_XSTEP_NOT_OK;
+            AxisDrivers.X.ErrorCodeBase = ErrorCodes.BaseErrorAxisX;
             AxisDrivers.X.LoadAxisParameters();
             AxisDrivers.X.Module = this;
         }
@@ -190,7 +190,7 @@ namespace Robotic.Robot
             AxisDrivers.Y.UnitConversionMMValue = 3175;
             AxisDrivers.Y.UnitConversionFullStepValue = 100000;
             AxisDrivers.Y.MicrostepsValue = 128;
-            AxisDrivers.Y.ErrorCodeBase = ErrorCodes.RobotError_YSTEP_NOT_OK;
+            AxisDrivers.Y.ErrorCodeBase = ErrorCodes.BaseErrorAxisY;
             AxisDrivers.Y.LoadAxisParameters();
             AxisDrivers.Y.Module = this;
         }
@@ -203,7 +203,7 @@ namespace Robotic.Robot
             AxisDrivers.Z.UnitConversionMMValue = 254;
             AxisDrivers.Z.UnitConversionFullStepValue = 10000;
             AxisDrivers.Z.MicrostepsValue = 128;
-            AxisDrivers.Z.ErrorCodeBase = ErrorCodes.RobotError_ZSTEP_NOT_OK;
+            AxisDrivers.Z.ErrorCodeBase = ErrorCodes.BaseErrorAxisZ;
             AxisDrivers.Z.LoadAxisParameters();
             AxisDrivers.Z.Module = this;
         }
@@ -246,22 +246,22 @@ namespace Robotic.Robot
                 // Each approach location keeps the lid's X, uses the conflict-area Y start and
                 // sits at flying Z. This assumes TCopenlid1 to 4 were loaded above; if one is
                 // missing, a KeyNotFoundException lands in the catch.
-                var ATmp = _locations[RoboticLocation.TCopenlid1];
-                _locations.Add(RoboticLocation.TCopenlid1approach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
-                var BTmp = _locations[RoboticLocation.TCopenlid3];
-                _locations.Add(RoboticLocation.TCopenlid3approach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                var ATmp = _locations[RoboticLocation.TC1_LidClosed];
+                _locations.Add(RoboticLocation.TC1_LidClosedApproach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                var BTmp = _locations[RoboticLocation.TC1_LidOpen];
+                _locations.Add(RoboticLocation.TC1_LidOpenApproach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
 
-                ATmp = _locations[RoboticLocation.TCopenlid2];
-                _locations.Add(RoboticLocation.TCopenlid2approach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
-                BTmp = _locations[RoboticLocation.TCopenlid4];
-                _locations.Add(RoboticLocation.TCopenlid4approach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                ATmp = _locations[RoboticLocation.TC2_LidClosed];
+                _locations.Add(RoboticLocation.TC2_LidClosedApproach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                BTmp = _locations[RoboticLocation.TC2_LidOpen];
+                _locations.Add(RoboticLocation.TC2_LidOpenApproach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
             }
             catch (Exception e)
             {
                 // Any failure here, including a missing or unreadable parameter, is reported as
                 // ParameterLoadingError. The original message goes only to the trace.
                 Trace.TraceError($"Impossible to read robot parameter : {e.Message}");
-                throw new ManagedException(ErrorCodes.ParameterLoadingError, "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 
@@ -280,34 +280,34 @@ namespace Robotic.Robot
             // pairs with lid4.
             RoboticLocation approach, thermoLid, grabbingLoc;
 
-            if (thermo == ThermoID.Thermo1)
+            if (thermo == ThermoID.TC1)
             {
                 if (action == LidRequest.Open)
                 {
-                    approach = RoboticLocation.TCopenlid1approach;
-                    thermoLid = RoboticLocation.TCopenlid1;
-                    grabbingLoc = RoboticLocation.TCopenlid3;
+                    approach = RoboticLocation.TC1_LidClosedApproach;
+                    thermoLid = RoboticLocation.TC1_LidClosed;
+                    grabbingLoc = RoboticLocation.TC1_LidOpen;
                 }
                 else  // Close lid1
                 {
-                    approach = RoboticLocation.TCopenlid3approach;
-                    thermoLid = RoboticLocation.TCopenlid3;
-                    grabbingLoc = RoboticLocation.TCopenlid1;
+                    approach = RoboticLocation.TC1_LidOpenApproach;
+                    thermoLid = RoboticLocation.TC1_LidOpen;
+                    grabbingLoc = RoboticLocation.TC1_LidClosed;
                 }
             }
-            else if (thermo == ThermoID.Thermo2)
+            else if (thermo == ThermoID.TC2)
             {
                 if (action == LidRequest.Open)
                 {
-                    approach = RoboticLocation.TCopenlid2approach;
-                    thermoLid = RoboticLocation.TCopenlid2;
-                    grabbingLoc = RoboticLocation.TCopenlid4;
+                    approach = RoboticLocation.TC2_LidClosedApproach;
+                    thermoLid = RoboticLocation.TC2_LidClosed;
+                    grabbingLoc = RoboticLocation.TC2_LidOpen;
                 }
                 else  // Close lid2
                 {
-                    approach = RoboticLocation.TCopenlid4approach;
-                    thermoLid = RoboticLocation.TCopenlid4;
-                    grabbingLoc = RoboticLocation.TCopenlid2;
+                    approach = RoboticLocation.TC2_LidOpenApproach;
+                    thermoLid = RoboticLocation.TC2_LidOpen;
+                    grabbingLoc = RoboticLocation.TC2_LidClosed;
                 }
             }
             else
@@ -317,19 +317,19 @@ namespace Robotic.Robot
 
             // The approach move leaves Y at the conflict-area start and Z at flying height, so the
             // Y move that follows is the one that engages the lid.
-            GoToLocation(approach, false, CallingMode.WaitEnd, throwException);
+            GoToLocation(approach, false, CallingMode.Blocking, throwException);
             // configSet4 is used only for the lid drag, and configSet0 is restored at the end. If
             // any move throws, configSet4 stays active.
-            SetAllAxisMPS(MovementSet.configSet4);
+            SetAllAxisMPS(MovementSet.LidMovement);
             // X is put in free wheel before the Y engage move. The X move after it is absolute, so
             // it re-establishes the position.
-            AxisDrivers.X.FreeWheel(CallingMode.WaitEnd);
-            AxisDrivers.Y.AbsoluteMoveMm(_locations[thermoLid].Y, CallingMode.WaitEnd, throwException);
-            AxisDrivers.X.AbsoluteMoveMm(_locations[grabbingLoc].X, CallingMode.WaitEnd, throwException);
+            AxisDrivers.X.FreeWheel(CallingMode.Blocking);
+            AxisDrivers.Y.AbsoluteMoveMm(_locations[thermoLid].Y, CallingMode.Blocking, throwException);
+            AxisDrivers.X.AbsoluteMoveMm(_locations[grabbingLoc].X, CallingMode.Blocking, throwException);
             // Backing Y out to the approach Y releases the lid before the movement set is
             // restored.
-            AxisDrivers.Y.AbsoluteMoveMm(_locations[approach].Y, CallingMode.WaitEnd, throwException);
-            SetAllAxisMPS(MovementSet.configSet0);
+            AxisDrivers.Y.AbsoluteMoveMm(_locations[approach].Y, CallingMode.Blocking, throwException);
+            SetAllAxisMPS(MovementSet.NoChip);
         }
 
         /// <summary>
@@ -387,9 +387,9 @@ namespace Robotic.Robot
 
             // The three axis drivers are created here, but they are not configured until
             // LoadParameters runs.
-            AxisDrivers.X = AxisDriverFactory.AxisDriver(RoboticAxisID.RoboticAxisID_X);
-            AxisDrivers.Y = AxisDriverFactory.AxisDriver(RoboticAxisID.RoboticAxisID_Y);
-            AxisDrivers.Z = AxisDriverFactory.AxisDriver(RoboticAxisID.RoboticAxisID_Z);
+            AxisDrivers.X = AxisDriverFactory.AxisDriver(RoboticAxisID.RobotAxisX);
+            AxisDrivers.Y = AxisDriverFactory.AxisDriver(RoboticAxisID.RobotAxisY);
+            AxisDrivers.Z = AxisDriverFactory.AxisDriver(RoboticAxisID.RobotAxisZ);
         }
         #endregion Constructor
 
@@ -424,13 +424,13 @@ namespace Robotic.Robot
             base.Initialize();
 
             // Initialize Z axis
-            AxisDrivers.Z.HomeSearch(CallingMode.WaitEnd);
+            AxisDrivers.Z.HomeSearch(CallingMode.Blocking);
             // Move Z axis to flying position
-            MoveToFlyingPosition(CallingMode.WaitEnd);
+            MoveToFlyingPosition(CallingMode.Blocking);
             // Initialize Y axis
-            AxisDrivers.Y.HomeSearch(CallingMode.WaitEnd);
+            AxisDrivers.Y.HomeSearch(CallingMode.Blocking);
             // Initialize X axis
-            AxisDrivers.X.HomeSearch(CallingMode.WaitEnd);
+            AxisDrivers.X.HomeSearch(CallingMode.Blocking);
 
             // Check if the instrument start with a chip in pinch
             if (GetInstrumentStateChipInPinch(out RoboticLocation? locationReturn))
@@ -448,7 +448,7 @@ namespace Robotic.Robot
                     if (autoOpenDoorStopWatch.ElapsedMilliseconds > 15000)
                     {
                         Trace.TraceError($"{nameof(Robot)}.{nameof(Initialize)}. Error when a chip is in pinch. Time out waiting the basket loading module at working area position. Can not return the chip to the working area");
-                        throw new ManagedException(ErrorCodes.ReturnChipInPinchTimeOutWaitingLoadingModuleAtWorkingAreaPosition, "Error init robot module when a chip is in pinch.The basket loading module is not at working area position");
+                        throw new ManagedException(ErrorCodes.InitRobotWithChipInPinchWANotReady, "Error init robot module when a chip is in pinch.The basket loading module is not at working area position");
                     }
                     Thread.Sleep(100);
                 }
@@ -460,20 +460,20 @@ namespace Robotic.Robot
 
                 // locationReturn.Value throws if the chip flag is set but no return location was
                 // stored.
-                MoveDropHeldChip(locationReturn.Value, MovementSet.configSet2, zOffsetDropHeldChip.Value, CallingMode.WaitEnd, true);
+                MoveDropHeldChip(locationReturn.Value, MovementSet.ScanChip, zOffsetDropHeldChip.Value, CallingMode.Blocking, true);
 
                 Trace.TraceInformation($"{nameof(Robot)}.{nameof(Initialize)}. End process with a chip in pinch. The chip sucessfull return to : {locationReturn}");
             }
 
             // Open Pinch
-            Pinch.MovePinch(PinchRequest.Open, CallingMode.WaitEnd, true);
+            Pinch.MovePinch(PinchRequest.Open, CallingMode.Blocking, true);
 
             // Force Close Pinch
-            Pinch.MovePinch(PinchRequest.Close, CallingMode.WaitEnd, true);
+            Pinch.MovePinch(PinchRequest.Close, CallingMode.Blocking, true);
 
-            // The status is UNCONFIGURED, not IDLE, so the commands marked AuthorizedStatus(IDLE)
-            // stay unavailable until another step changes the status.
-            ChangeStatus(methodByPassed: false, RobotStatus.UNCONFIGURED);
+            // Clearing the initialization flag leaves the robot READY, so the commands marked
+            // AuthorizedStatus(READY) become available.
+            ChangeStatus(false, ModuleStatus.Initialized);
 
             Trace.TraceInformation("Robot.Initialize - End");
         }
@@ -504,11 +504,11 @@ namespace Robotic.Robot
         {
             Trace.TraceInformation($"{nameof(ComputeAndSaveChipTilesZPositions)}, Chip: {chip}, Save ZB: {zB_Position}, Save ZG: {zG_Position}");
 
-            if (chip == ChipType.RubyS4NiO)
+            if (chip == ChipType.Ruby)
             {
                 return ComputeRubyZPositions(zB_Position, zG_Position);
             }
-            else if (chip == ChipType.CorningS4NiO)
+            else if (chip == ChipType.S4NiO)
             {
                 return ComputeS4NiOZPositions(zB_Position, zG_Position);
             }
@@ -844,6 +844,17 @@ namespace Robotic.Robot
             b0 = zB_Position - slope * yCenterWarningChamber;
             return 0;
         }
+
+        /// <summary>
+        /// S4NiO chambers have no tile location (no RoboticLocation member, no
+        /// "Robotic.Locations.*" parameter, see S4NiOChamber), so there is no position to compute
+        /// or save: returns -2, the "parameters cannot be loaded" result, and changes nothing.
+        /// </summary>
+        public int ComputeS4NiOZPositions(float zB_Position, float zG_Position)
+        {
+            Trace.TraceError($"{nameof(ComputeS4NiOZPositions)} error: no S4NiO tile location is defined (ZB: {zB_Position}, ZG: {zG_Position})");
+            return -2;
+        }
         #endregion  ComputeRubyZPositions
 
         #region GoToLocation
@@ -862,7 +873,7 @@ namespace Robotic.Robot
                 // Source of the probable issue:
                 // - XY axis already in Y axis problematic area - this could happen due to the use of Free Wheel commands - 
                 // - It will be better to use always absolute command mouvement
-                AxisDrivers.Y.AbsoluteMoveMm(_YConflictAreaStart, CallingMode.WaitEnd, true);
+                AxisDrivers.Y.AbsoluteMoveMm(_YConflictAreaStart, CallingMode.Blocking, true);
             }
         }
 
@@ -898,16 +909,16 @@ namespace Robotic.Robot
             if (AxisDrivers.Y.GetPositionMm() > _YConflictAreaStart)
             {
                 // Firstly Move Y
-                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(destY, CallingMode.NoWait);
+                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(destY, CallingMode.Nonblocking);
 
                 // Then move X
-                xAbsoluteMoveMmCommand = AxisDrivers.X.AbsoluteMoveMm(_locations[targetLoc].X, CallingMode.NoWait);
+                xAbsoluteMoveMmCommand = AxisDrivers.X.AbsoluteMoveMm(_locations[targetLoc].X, CallingMode.Nonblocking);
             }
             else
             {
                 // Otherwise Move X then Y (mirroring direction)
-                xAbsoluteMoveMmCommand = AxisDrivers.X.AbsoluteMoveMm(_locations[targetLoc].X, CallingMode.NoWait);
-                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(destY, CallingMode.NoWait);
+                xAbsoluteMoveMmCommand = AxisDrivers.X.AbsoluteMoveMm(_locations[targetLoc].X, CallingMode.Nonblocking);
+                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(destY, CallingMode.Nonblocking);
             }
 
             // This action runs while both axes move, before the waits. Any exception it raises
@@ -932,7 +943,7 @@ namespace Robotic.Robot
             if (doAdditionalYmove)
             {
                 // Move Y to the real destination
-                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(_locations[targetLoc].Y, CallingMode.WaitEnd, true);
+                yAbsoluteMoveMmCommand = AxisDrivers.Y.AbsoluteMoveMm(_locations[targetLoc].Y, CallingMode.Blocking, true);
             }
         }
         #endregion GoToLocation
@@ -947,9 +958,9 @@ namespace Robotic.Robot
             {
                 // Lid not detected closed - this means that it is open and needs to be closed - this might happen when coming from a manual intervention
                 string message = $"The thermocycler {thermo} lid is detected not closed";
-                Trace.TraceInformation($"{nameof(CheckAndCloseOpenedLid)} - Error: 0x{(uint)ErrorCodes.ThermocyclerLidNotClosed:X} - {message}");
+                Trace.TraceInformation($"{nameof(CheckAndCloseOpenedLid)} - Error: 0x{(uint)ErrorCodes.Lid_is_not_closed:X} - {message}");
 
-                MoveLid(thermo, LidRequest.Close, CallingMode.WaitEnd, true);
+                MoveLid(thermo, LidRequest.Close, CallingMode.Blocking, true);
             }
         }
         #endregion CheckAndCloseOpenedLid
@@ -1018,7 +1029,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveChip(RoboticLocation From, RoboticLocation To, MovementSet movementSet, CallingMode Mode, bool throwException = false)
         {
             Trace.TraceInformation($"{nameof(MoveChip)} from: {From}, to: {To}");
@@ -1029,11 +1040,11 @@ namespace Robotic.Robot
             IRoboticCmd command = CommandManager.RunCmd(() =>
             {
                 // Save instrument state chip in pinch in database
-                if (From >= RoboticLocation.TileA1_1 && From <= RoboticLocation.TileB1_1) // chip in instrument
+                if (From >= RoboticLocation.WorkingTray_1 && From <= RoboticLocation.WorkingTray_3) // chip in instrument
                 {
                     SaveInstrumentStateChipInPinch(false, From, 0);
                 }
-                else if (To >= RoboticLocation.TileA1_1 && To <= RoboticLocation.TileB1_1) // chip out instrument
+                else if (To >= RoboticLocation.WorkingTray_1 && To <= RoboticLocation.WorkingTray_3) // chip out instrument
                 {
                     SaveInstrumentStateChipInPinch(false, To, 0);
                 }
@@ -1043,25 +1054,25 @@ namespace Robotic.Robot
 
                     Trace.TraceError($"{nameof(Robot)}.MoveChipCommand. " +
                         $"Error in move chip command from {From} to {To}. Can not save the working area return location.");
-                    throw new ManagedException(ErrorCodes.WorkingChipInPinchReturnLocationFailureToSave, $"Error in move chip command. Can not save the working area return location");
+                    throw new ManagedException(ErrorCodes.MoveChipCanNotSaveReturnLocation, $"Error in move chip command. Can not save the working area return location");
                 }
 
                 // PickUpChip and MoveDropHeldChip run nested inside this command and are waited on
                 // inline. Their errors are rethrown so that the outer command fails.
-                IRoboticCmd cmd = PickUpChip(From, movementSet, 0, CallingMode.WaitEnd, throwException);
+                IRoboticCmd cmd = PickUpChip(From, movementSet, 0, CallingMode.Blocking, throwException);
                 if (cmd.IsTerminatedWithError == true)
                 {
                     throw cmd.Exception;
                 }
 
-                cmd = MoveDropHeldChip(To, movementSet, 0, CallingMode.WaitEnd, throwException);
+                cmd = MoveDropHeldChip(To, movementSet, 0, CallingMode.Blocking, throwException);
                 if (cmd.IsTerminatedWithError == true)
                 {
                     throw cmd.Exception;
                 }
             });
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             command = WaitEndCmd(command, -1, throwException);
 
@@ -1088,7 +1099,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command.</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error.</param>
         /// <returns>Robotic Command reference.</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd GrabAndMoveChipToTile(RoboticLocation From, RoboticLocation To, float zOffsetStart, float zOffsetEnd, CallingMode Mode, bool throwException = false)
         {
             Trace.TraceInformation($"{nameof(GrabAndMoveChipToTile)} from: {From} with zOffset: {zOffsetStart}mm, to: {To} with zOffset: {zOffsetEnd}mm");
@@ -1107,7 +1118,7 @@ namespace Robotic.Robot
                 if (!GetInstrumentStateChipInPinch(out _))
                 {
                     // Save instrument state chip in pinch in database
-                    if (From >= RoboticLocation.TileA1_1 && From <= RoboticLocation.TileB1_1) // chip in instrument
+                    if (From >= RoboticLocation.WorkingTray_1 && From <= RoboticLocation.WorkingTray_3) // chip in instrument
                     {
                         SaveInstrumentStateChipInPinch(false, From, zOffsetStart);
                     }
@@ -1117,11 +1128,11 @@ namespace Robotic.Robot
 
                         Trace.TraceError($"{nameof(Robot)}.{nameof(GrabAndMoveChipToTile)}. " +
                             $"Error in move chip to scan from {From}. Can not save the working area return location.");
-                        throw new ManagedException(ErrorCodes.ScanningChipInPinchReturnLocationFailureToSave, $"Error in move chip to scan command. Can not save the working area return location");
+                        throw new ManagedException(ErrorCodes.MoveChipToScanCanNotSaveReturnLocation, $"Error in move chip to scan command. Can not save the working area return location");
                     }
 
                     // Pick up scanning chip
-                    IRoboticCmd cmd = PickUpChip(From, MovementSet.configSet2, zOffsetStart, CallingMode.WaitEnd, throwException);
+                    IRoboticCmd cmd = PickUpChip(From, MovementSet.ScanChip, zOffsetStart, CallingMode.Blocking, throwException);
                     if (cmd.IsTerminatedWithError)
                     {
                         throw cmd.Exception;
@@ -1129,14 +1140,14 @@ namespace Robotic.Robot
                 }
 
                 // Move scanning chip to destination tile
-                IRoboticCmd cmdMoveGrabbedChip = MoveGrabbedChip(To, MovementSet.configSet2, zOffsetEnd, CallingMode.WaitEnd, throwException);
+                IRoboticCmd cmdMoveGrabbedChip = MoveGrabbedChip(To, MovementSet.ScanChip, zOffsetEnd, CallingMode.Blocking, throwException);
                 if (cmdMoveGrabbedChip.IsTerminatedWithError)
                 {
                     throw cmdMoveGrabbedChip.Exception;
                 }
             });
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             command = WaitEndCmd(command, -1, throwException);
 
@@ -1162,7 +1173,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveDropHeldChip(RoboticLocation To, MovementSet movementSet, float zOffsetDropHeld, CallingMode Mode, bool throwException = false)
         {
             Trace.TraceInformation($"{nameof(MoveDropHeldChip)} to: {To}, movementSet: {movementSet} with zOffset: {zOffsetDropHeld}mm");
@@ -1185,12 +1196,12 @@ namespace Robotic.Robot
                 try
                 {
                     SetAllAxisMPS(movementSet);
-                    MoveToFlyingPosition(CallingMode.WaitEnd, true);
+                    MoveToFlyingPosition(CallingMode.Blocking, true);
                     MoveXY(To, null);
                     // The drop height is the location's Z plus the offset, so a positive offset
                     // stops above the stored position.
-                    AxisDrivers.Z.AbsoluteMoveMm(_locations[To].Z + zOffsetDropHeld, CallingMode.WaitEnd, true);
-                    Pinch.MovePinch(PinchRequest.Open, CallingMode.WaitEnd, true);
+                    AxisDrivers.Z.AbsoluteMoveMm(_locations[To].Z + zOffsetDropHeld, CallingMode.Blocking, true);
+                    Pinch.MovePinch(PinchRequest.Open, CallingMode.Blocking, true);
                 }
                 catch (ManagedException managedException)
                 {
@@ -1209,18 +1220,18 @@ namespace Robotic.Robot
                     SaveInstrumentStateChipInPinch(false, null, null);
 
                     SetAllAxisMPS(movementSet);
-                    MoveToFlyingPosition(CallingMode.WaitEnd, true);
+                    MoveToFlyingPosition(CallingMode.Blocking, true);
                     ExitIfInConflictArea();
-                    Pinch.MovePinch(PinchRequest.Close, CallingMode.WaitEnd, true);
+                    Pinch.MovePinch(PinchRequest.Close, CallingMode.Blocking, true);
                 }
                 catch (ManagedException managedException)
                 {
-                    managedException.ContextReference = ContextReference.ChipReleased;
+                    managedException.ContextReference = ContextReference.AfterDropChip;
                     throw;
                 }
             });
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             command = WaitEndCmd(command, -1, throwException);
 
@@ -1246,7 +1257,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveGrabbedChip(RoboticLocation To, MovementSet movementSet, float zOffsetEnd, CallingMode Mode, bool throwException = false)
         {
             Trace.TraceInformation($"{nameof(MoveGrabbedChip)} to: {To}, {nameof(movementSet)}: {movementSet}, offset: {zOffsetEnd}");
@@ -1271,7 +1282,7 @@ namespace Robotic.Robot
                 {
                     SetAllAxisMPS(movementSet);
                     MoveXY(To, null);
-                    AxisDrivers.Z.AbsoluteMoveMm(_locations[To].Z + zOffsetEnd, CallingMode.WaitEnd, true);
+                    AxisDrivers.Z.AbsoluteMoveMm(_locations[To].Z + zOffsetEnd, CallingMode.Blocking, true);
                 }
                 catch (ManagedException managedException)
                 {
@@ -1280,7 +1291,7 @@ namespace Robotic.Robot
                 }
             });
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             command = WaitEndCmd(command, -1, throwException);
 
@@ -1306,7 +1317,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd PickUpChip(RoboticLocation From, MovementSet movementSet, float zOffsetStart, CallingMode Mode, bool throwException = false)
         {
             Trace.TraceInformation($"{nameof(PickUpChip)} from: {From}, {nameof(movementSet)}: {movementSet}");
@@ -1327,16 +1338,16 @@ namespace Robotic.Robot
                 // pickup move
                 try
                 {
-                    SetAllAxisMPS(MovementSet.configSet0);
-                    MoveToFlyingPosition(CallingMode.WaitEnd, true);
+                    SetAllAxisMPS(MovementSet.NoChip);
+                    MoveToFlyingPosition(CallingMode.Blocking, true);
                     // The pinch opens while X and Y travel, so the open adds no time of its own.
-                    MoveXY(From, () => Pinch.MovePinch(PinchRequest.Open, CallingMode.WaitEnd, true));
-                    AxisDrivers.Z.AbsoluteMoveMm(_locations[From].Z + zOffsetStart, CallingMode.WaitEnd, true);
-                    Pinch.MovePinch(PinchRequest.Close, CallingMode.WaitEnd, true);
+                    MoveXY(From, () => Pinch.MovePinch(PinchRequest.Open, CallingMode.Blocking, true));
+                    AxisDrivers.Z.AbsoluteMoveMm(_locations[From].Z + zOffsetStart, CallingMode.Blocking, true);
+                    Pinch.MovePinch(PinchRequest.Close, CallingMode.Blocking, true);
                 }
                 catch (ManagedException managedException)
                 {
-                    managedException.ContextReference = ContextReference.ChipPickUp;
+                    managedException.ContextReference = ContextReference.BeforeGrabChip;
                     throw;
                 }
 
@@ -1348,7 +1359,7 @@ namespace Robotic.Robot
                     SaveInstrumentStateChipInPinch(true, null);
 
                     SetAllAxisMPS(movementSet);
-                    MoveToFlyingPosition(CallingMode.WaitEnd, true);
+                    MoveToFlyingPosition(CallingMode.Blocking, true);
                     ExitIfInConflictArea();
                 }
                 catch (ManagedException managedException)
@@ -1358,7 +1369,7 @@ namespace Robotic.Robot
                 }
             });
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             command = WaitEndCmd(command, -1, throwException);
 
@@ -1383,30 +1394,30 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd GoToLocation(RoboticLocation To, bool approach, CallingMode Mode, bool throwException = false)
         {
             // Lids use
             RoboticLocation[] lidLocations = new RoboticLocation[4] { 
-                RoboticLocation.TCopenlid1, 
-                RoboticLocation.TCopenlid2, 
-                RoboticLocation.TCopenlid3, 
-                RoboticLocation.TCopenlid4};
+                RoboticLocation.TC1_LidClosed, 
+                RoboticLocation.TC2_LidClosed, 
+                RoboticLocation.TC1_LidOpen, 
+                RoboticLocation.TC2_LidOpen};
 
             RoboticLocation[] lidApproachLocations = new RoboticLocation[4] {
-                RoboticLocation.TCopenlid1approach,
-                RoboticLocation.TCopenlid2approach,
-                RoboticLocation.TCopenlid3approach,
-                RoboticLocation.TCopenlid4approach };
+                RoboticLocation.TC1_LidClosedApproach,
+                RoboticLocation.TC2_LidClosedApproach,
+                RoboticLocation.TC1_LidOpenApproach,
+                RoboticLocation.TC2_LidOpenApproach };
 
             Trace.TraceInformation($"{nameof(GoToLocation)} to: {To}");
 
             // Launch command
             IRoboticCmd command = CommandManager.RunCmd(() =>
             {
-                SetAllAxisMPS(MovementSet.configSet0);
+                SetAllAxisMPS(MovementSet.NoChip);
 
-                MoveToFlyingPosition(CallingMode.WaitEnd, true);
+                MoveToFlyingPosition(CallingMode.Blocking, true);
 
                 // Use of identification for lid locations
                 int lidIndex;
@@ -1430,23 +1441,23 @@ namespace Robotic.Robot
                 if (!approach || lidIndex >= 0)
                 {
                     // Move Z to destination (!approach means its Z-axis movement following thermo lid axis move after closing)
-                    IRoboticCmd cmd = AxisDrivers.Z.AbsoluteMoveMm(_locations[toLoc].Z, CallingMode.WaitEnd);
+                    IRoboticCmd cmd = AxisDrivers.Z.AbsoluteMoveMm(_locations[toLoc].Z, CallingMode.Blocking);
                     if (cmd.IsTerminatedWithError) throw cmd.Exception;
 
                     // When approach is false on a lid target, the head then moves Y to the lid and
                     // lowers to the lid's Z.
                     if (!approach && lidIndex >= 0) // This part is integrated to GoToLocation because of the thermocycler lids sensor failures. This integration will allow the system to check the Y position of the lid.
                     {
-                        cmd = AxisDrivers.Y.AbsoluteMoveMm(_locations[lidLocations[lidIndex]].Y, CallingMode.WaitEnd);
+                        cmd = AxisDrivers.Y.AbsoluteMoveMm(_locations[lidLocations[lidIndex]].Y, CallingMode.Blocking);
                         if (cmd.IsTerminatedWithError) throw cmd.Exception;
-                        cmd = AxisDrivers.Z.AbsoluteMoveMm(_locations[lidLocations[lidIndex]].Z, CallingMode.WaitEnd);
+                        cmd = AxisDrivers.Z.AbsoluteMoveMm(_locations[lidLocations[lidIndex]].Z, CallingMode.Blocking);
                         if (cmd.IsTerminatedWithError) throw cmd.Exception;
                     }
                 }
             }
             );
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             return WaitEndCmd(command, -1, throwException);
         }
@@ -1461,7 +1472,7 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveLid(ThermoID thermo, LidRequest request, CallingMode Mode, bool throwException = false)
         {
             // Launch command
@@ -1489,7 +1500,7 @@ namespace Robotic.Robot
             }
             );
 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             return WaitEndCmd(command, -1, throwException);
         }
@@ -1504,18 +1515,18 @@ namespace Robotic.Robot
         /// <param name="Mode">How to call the command</param>
         /// <param name="throwException">Indicate if a throw an exception must be done in case of error</param>
         /// <returns>Robotic Command reference</returns>       
-        [AuthorizedStatus(RobotStatus.IDLE)]
+        [AuthorizedStatus(ModuleStatus.READY)]
         public IRoboticCmd MoveToLidApproachPosition(ThermoID thermo, LidRequest request, CallingMode Mode, bool throwException = false)
         {
             RoboticLocation location;
 
-            if (thermo == ThermoID.Thermo1)
+            if (thermo == ThermoID.TC1)
             {
-                location = request == LidRequest.Open ? RoboticLocation.TCopenlid1approach : RoboticLocation.TCopenlid3approach;
+                location = request == LidRequest.Open ? RoboticLocation.TC1_LidClosedApproach : RoboticLocation.TC1_LidOpenApproach;
             }
-            else if (thermo == ThermoID.Thermo2)
+            else if (thermo == ThermoID.TC2)
             {
-                location = request == LidRequest.Open ? RoboticLocation.TCopenlid2approach : RoboticLocation.TCopenlid4approach;
+                location = request == LidRequest.Open ? RoboticLocation.TC2_LidClosedApproach : RoboticLocation.TC2_LidOpenApproach;
             }
             else
             {
@@ -1525,7 +1536,7 @@ namespace Robotic.Robot
             // Approach locations are not lid locations, so GoToLocation ends at the approach X,
             // the conflict Y start and the approach Z.
             IRoboticCmd command = GoToLocation(location, false, Mode, throwException); 
-            if (Mode == CallingMode.NoWait) return command;
+            if (Mode == CallingMode.Nonblocking) return command;
 
             return WaitEndCmd(command, -1, throwException);
         }
@@ -1540,14 +1551,14 @@ namespace Robotic.Robot
             LidStatus state;
             switch (thermo)
             {
-                case ThermoID.Thermo1:
+                case ThermoID.TC1:
                     state = ClosedLid1Sensor;
                     break;
-                case ThermoID.Thermo2:
+                case ThermoID.TC2:
                     state = ClosedLid2Sensor;
                     break;
                 default:
-                    state = LidStatus.Unknown;
+                    state = LidStatus.NotClosed;
                     break;
             }
             return state;

@@ -1,4 +1,4 @@
-using CommonData.EnumTypes;
+using CommonDataEnumTypes;
 namespace Robotic.RoboticCommand
 {
     /// <summary>

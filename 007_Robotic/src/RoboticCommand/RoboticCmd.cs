@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using CommonData;
 using CommunicationPocos;
-using CommonDataEnumTypes = CommonData.EnumTypes;
+using CommonDataEnumTypes;
 
 namespace Robotic.RoboticCommand
 {
@@ -25,11 +25,11 @@ namespace Robotic.RoboticCommand
 
         public CommonDataEnumTypes.RoboticStatusCmd StatusCmd => _statusCmd;
 
-        public bool CmdInProgress => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.InProgress;
+        public bool CmdInProgress => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.CmdInProgress;
 
-        public bool IsTerminatedSuccessfully => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.Successful;
+        public bool IsTerminatedSuccessfully => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedSuccesfully;
 
-        public bool IsTerminatedWithError => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.Error;
+        public bool IsTerminatedWithError => StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedWithError;
 
         public bool IsTerminated => IsTerminatedWithError || IsTerminatedSuccessfully;
 
@@ -73,7 +73,7 @@ namespace Robotic.RoboticCommand
             // The cause is wrapped so callers always receive an AggregateException, but
             // UpdateTaskStatus stores the unwrapped inner exception for commands that really ran.
             _exception = new AggregateException(e.Message, e);
-            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Error;
+            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedWithError;
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Robotic.RoboticCommand
             // With no task the command can only be in error; this keeps the exception given to the
             // exception-only constructor.
             if(_task == null) 
-                _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Error;
+                _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedWithError;
             else
             {
                 switch (_task.Status)
@@ -117,32 +117,32 @@ namespace Robotic.RoboticCommand
                     case System.Threading.Tasks.TaskStatus.WaitingToRun:
                     case System.Threading.Tasks.TaskStatus.Running:
                     case System.Threading.Tasks.TaskStatus.WaitingForChildrenToComplete:
-                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.InProgress;
+                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdInProgress;
                         break;
                     case System.Threading.Tasks.TaskStatus.RanToCompletion:
                         if(_task.IsFaulted)
                         {
                             _exception = _task.Exception.InnerException;
-                            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Error;
+                            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedWithError;
                         }
                         else
                         {
-                            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Successful;
+                            _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedSuccesfully;
                         }
 
                         break;
                     case System.Threading.Tasks.TaskStatus.Canceled:
-                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Canceled;
+                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.TaskCanceled;
                         break;
                     case System.Threading.Tasks.TaskStatus.Faulted:
                         // Only the first inner exception is kept; any others in the
                         // AggregateException are dropped.
                         _exception = _task.Exception.InnerException;
-                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.Error;
+                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedWithError;
                         break;
                     default:
                         // Reached only for a TaskStatus value that none of the cases above handle.
-                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.NotDefined;
+                        _statusCmd = CommonDataEnumTypes.RoboticStatusCmd.NoStatus;
                         break;
                 }
             }

@@ -53,11 +53,11 @@ namespace Robotic.RoboticCommand
         /// <param name="Mode">Synchronous or Asynchronous</param>
         /// <param name="throwException">Trigger to throw exception. Default false</param>
         /// <returns>Instance of created command</returns>
-        public IRoboticCmd RunCmd(Action cmd,CommonData.EnumTypes.CallingMode Mode, bool throwException = false) 
+        public IRoboticCmd RunCmd(Action cmd,CommonDataEnumTypes.CallingMode Mode, bool throwException = false) 
         {
             var k = RunCmd(cmd);
 
-            if (Mode == CommonData.EnumTypes.CallingMode.Synchronous)
+            if (Mode == CommonDataEnumTypes.CallingMode.Blocking)
                 return WaitEndCmd(k, -1, throwException);
             
             return k;

@@ -1,9 +1,7 @@
 using CommonData.Data;
 using CommunicationPocos;
 using DalFacade;
-using Utility.Manager;
 using Utility;
-using CommonDataEnumTypes= CommonData.EnumTypes;
 using Robotic.Pressure;
 using Robotic.Loading;
 

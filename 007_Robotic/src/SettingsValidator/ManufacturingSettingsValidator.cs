@@ -108,7 +108,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 			// Any read failure, including a missing parameter, is reported as one
 			// ManagedException. The original message appears only in the trace.
 			Trace.TraceError("Impossible to read manufacturing parameter : " + e.Message);
-			throw new ManagedException(ErrorCodes.IncorrectValueForParam, "Impossible to load a parameter");
+			throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
 		}
 
 	}
@@ -150,8 +150,8 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		{
 			foreach (var (module, tc) in new[]
 			{
-				(RoboticModuleName.ThermoCycler1, ".TC1"),
-				(RoboticModuleName.ThermoCycler2, ".TC2")
+				(RoboticModuleName.Thermocycler1, ".TC1"),
+				(RoboticModuleName.Thermocycler2, ".TC2")
 			})
 			{
 				// Build the parameter name for the status
@@ -171,8 +171,8 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 	{
 		foreach (var (module, tc) in new[]
 		{
-			(RoboticModuleName.ThermoCycler1, ".TC1"),
-			(RoboticModuleName.ThermoCycler2, ".TC2")
+			(RoboticModuleName.Thermocycler1, ".TC1"),
+			(RoboticModuleName.Thermocycler2, ".TC2")
 		})
 		{
 			// Build the parameter name for the status
@@ -278,8 +278,8 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		// Build the parameter name for the status
 		string tc = module switch
 		{
-			RoboticModuleName.ThermoCycler2 => ".TC2",
-			RoboticModuleName.ThermoCycler1 => ".TC1",
+			RoboticModuleName.Thermocycler2 => ".TC2",
+			RoboticModuleName.Thermocycler1 => ".TC1",
 			_ => ""
 		};
 
@@ -362,11 +362,11 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				Trace.TraceWarning($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckFullPressureUpAndDown)}: {errorMsg}");
 
 				// Add error result for each CheckFullPressureUpAndDown in the popup
-				if (thermocyclerList.Contains(ThermoID.Tc1))
+				if (thermocyclerList.Contains(ThermoID.TC1))
 				{
 					UpdateFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC1, RoboticModuleName.Pressure, SettingsMode.InStorage, false, errorMsg);
 				}
-				if (thermocyclerList.Contains(ThermoID.Tc2))
+				if (thermocyclerList.Contains(ThermoID.TC2))
 				{
 					UpdateFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC2, RoboticModuleName.Pressure, SettingsMode.InStorage, false, errorMsg);
 				}
@@ -383,7 +383,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				try
 				{
 					// Lock the lid
-					_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Robotic);
+					_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Blocking);
 					Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckFullPressureUpAndDown)}: Lid locked for {thermoId}");
 
 					if (_cancelRequested) return;
@@ -477,7 +477,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 
 					// Emit the result as soon as the sequence ends
 					bool success = errorMsg == string.Empty;
-					UpdateFunctionStatus(thermoId == ThermoID.Tc1 ? ManufacturingFunction.CheckFullPressureUpAndDownTC1 : ManufacturingFunction.CheckFullPressureUpAndDownTC2, RoboticModuleName.Pressure, SettingsMode.InStorage, success, errorMsg);
+					UpdateFunctionStatus(thermoId == ThermoID.TC1 ? ManufacturingFunction.CheckFullPressureUpAndDownTC1 : ManufacturingFunction.CheckFullPressureUpAndDownTC2, RoboticModuleName.Pressure, SettingsMode.InStorage, success, errorMsg);
 					if (success)
 					{
 						Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckFullPressureUpAndDown)}: Sequence succeeded for {thermoId}");
@@ -491,7 +491,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				{
 					Trace.TraceError($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckFullPressureUpAndDown)}: Exception for {thermoId}: {ex.Message}");
 					// UI update in case of unexpected exception
-					UpdateFunctionStatus(thermoId == ThermoID.Tc1 ? ManufacturingFunction.CheckFullPressureUpAndDownTC1 : ManufacturingFunction.CheckFullPressureUpAndDownTC2, RoboticModuleName.Pressure, SettingsMode.InStorage, false, ex.Message);
+					UpdateFunctionStatus(thermoId == ThermoID.TC1 ? ManufacturingFunction.CheckFullPressureUpAndDownTC1 : ManufacturingFunction.CheckFullPressureUpAndDownTC2, RoboticModuleName.Pressure, SettingsMode.InStorage, false, ex.Message);
 					// The rethrow ends the loop, so the remaining thermocyclers are not tested.
 					// The inner finally still releases this one, and the outer finally still stops
 					// the tank.
@@ -506,7 +506,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 					_pressure.StopRegulationThermocycler(thermoId);
 					// Clear setpoints
 					_pressure.SetRegulationThermocycler(thermoId, false, 0, 0);
-					_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Robotic);
+					_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Blocking);
 				}
 			}
 		}
@@ -675,13 +675,13 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 					Trace.TraceWarning($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressurization)}: {errorMsg}");
 
 					// Add error result for each TC in thermocyclerList in the popup
-					if (thermocyclerList.Contains(ThermoID.Tc1))
+					if (thermocyclerList.Contains(ThermoID.TC1))
 					{
-						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.ThermoCycler1, settingsMode, false, errorMsg);
+						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler1, settingsMode, false, errorMsg);
 					}
-					if (thermocyclerList.Contains(ThermoID.Tc2))
+					if (thermocyclerList.Contains(ThermoID.TC2))
 					{
-						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.ThermoCycler2, settingsMode, false, errorMsg);
+						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler2, settingsMode, false, errorMsg);
 					}
 					return;
 				}
@@ -696,7 +696,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 					try
 					{
 						// Lock the lid
-						_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Robotic);
+						_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Blocking);
 						Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressurization)}: Lid locked for {thermoId}");
 
 						if (_cancelRequested) return;
@@ -777,7 +777,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 						// Vérifier le résultat réel du scénario
 						if (_cancelRequested) return;
 						bool success = errorMsg == string.Empty;
-						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, settingsMode, success, errorMsg);
+						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, settingsMode, success, errorMsg);
 						if (success)
 						{
 							Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressurization)}: Sequence succeeded for {thermoId}");
@@ -790,7 +790,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 					catch (Exception ex)
 					{
 						Trace.TraceError($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressurization)}: Exception for {thermoId}: {ex.Message}");
-						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, settingsMode, false, ex.Message);
+						UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, settingsMode, false, ex.Message);
 						throw;
 					}
 					finally
@@ -800,7 +800,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 						_pressure.StopRegulationThermocycler(thermoId);
 						// Clear setpoints
 						_pressure.SetRegulationThermocycler(thermoId, false, 0, 0);
-						_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Robotic);
+						_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Blocking);
 					}
 				}
 			}
@@ -851,13 +851,13 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				Trace.TraceWarning($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressureHolding)}: {errorMsg}");
 
 				// Add error result for each TC in thermocyclerList in the popup
-				if (thermocyclerList.Contains(ThermoID.Tc1))
+				if (thermocyclerList.Contains(ThermoID.TC1))
 				{
-					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.ThermoCycler1, settingsMode, false, errorMsg);
+					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler1, settingsMode, false, errorMsg);
 				}
-				if (thermocyclerList.Contains(ThermoID.Tc2))
+				if (thermocyclerList.Contains(ThermoID.TC2))
 				{
-					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.ThermoCycler2, settingsMode, false, errorMsg);
+					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler2, settingsMode, false, errorMsg);
 				}
 				return;
 			}
@@ -871,7 +871,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				try
 				{
 					// Lock the lid
-					_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Robotic);
+					_pressure.ThermocyclerLidLock(thermoId, true, CallingMode.Blocking);
 					Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressureHolding)}: Lid locked for {thermoId}");
 
 					float previousSetpoint = 0f;
@@ -944,7 +944,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 
 					// Final result check
 					bool success = errorMsg == string.Empty;
-					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, settingsMode, success, errorMsg);
+					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, settingsMode, success, errorMsg);
 					if (success)
 					{
 						Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressureHolding)}: Sequence succeeded for {thermoId}");
@@ -957,7 +957,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				catch (Exception ex)
 				{
 					Trace.TraceError($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressureHolding)}: Exception for {thermoId}: {ex.Message}");
-					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, settingsMode, false, ex.Message);
+					UpdateFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, settingsMode, false, ex.Message);
 					throw;
 				}
 				finally
@@ -967,7 +967,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 					_pressure.StopRegulationThermocycler(thermoId);
 					// Clear setpoints
 					_pressure.SetRegulationThermocycler(thermoId, false, 0, 0);
-					_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Robotic);
+					_pressure.ThermocyclerLidLock(thermoId, false, CallingMode.Blocking);
 				}
 			}
 		}
@@ -1113,7 +1113,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 
 					if (_cancelRequested) return;
 					// Result check
-					UpdateFunctionStatus(ManufacturingFunction.CheckBimetalSafety, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, SettingsMode.InStorage, bimetalTriggered, errorMessage);
+					UpdateFunctionStatus(ManufacturingFunction.CheckBimetalSafety, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, SettingsMode.InStorage, bimetalTriggered, errorMessage);
 					if (bimetalTriggered)
 					{
 						Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckBimetalSafety)}: Sequence succeeded for {thermoId}");
@@ -1126,7 +1126,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				catch (Exception ex)
 				{
 					Trace.TraceError($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckBimetalSafety)}: Exception for {thermoId}: {ex.Message}");
-					UpdateFunctionStatus(ManufacturingFunction.CheckBimetalSafety, thermoId == ThermoID.Tc1 ? RoboticModuleName.ThermoCycler1 : RoboticModuleName.ThermoCycler2, SettingsMode.InStorage, false, ex.Message);
+					UpdateFunctionStatus(ManufacturingFunction.CheckBimetalSafety, thermoId == ThermoID.TC1 ? RoboticModuleName.Thermocycler1 : RoboticModuleName.Thermocycler2, SettingsMode.InStorage, false, ex.Message);
 					// The rethrow ends the task and skips the remaining thermocyclers. The
 					// exception stays inside the Task and is not rethrown to the caller.
 					throw;
@@ -1222,7 +1222,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		// The hash is checked over the whole file before filtering, so any edit to the file is
 		// rejected, even to parameters that would not be imported.
 		if (_parametersManager.ComputeHashKey(parameters) != hashKey)
-			throw new ManagedException(ErrorCodes.InstrumenParametersCorrupted, "Instrument parameters are corrupted");
+			throw new ManagedException(ErrorCodes.LoadedCorruptedParameters, "Instrument parameters are corrupted");
 
 		var paramsList = isPressure ? paramsListForImportExportPressure : paramsListForImportExportThermocycler;
 

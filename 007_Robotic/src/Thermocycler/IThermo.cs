@@ -1,13 +1,9 @@
 using CommonData;
-using CommonData.AllDatagram;
 using CommonDataEnumTypes;
 using Robotic.BoardCommunication;
-using Robotic.LumiCycler;
 using Robotic.RoboticCommand;
-using Robotic.Thermocycler.Temperature;
 using System.Collections.Generic;
 using System.ComponentModel;
-using static Robotic.Thermocycler.ThermoDriver;
 
 namespace Robotic.Thermocycler
 {

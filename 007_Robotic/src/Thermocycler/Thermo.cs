@@ -122,7 +122,7 @@ namespace Robotic.Thermocycler
             // idle state after (re)initialization.
             StopAllCycles();
 
-            ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.INIT);
+            ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.Initialized);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Robotic.Thermocycler
                 Trace.TraceError("Impossible to read thermocycler parameter : " + exception.Message);
                 // The original exception is only traced; callers see a generic parameter error
                 // whichever key was missing.
-                throw new ManagedException(ErrorCodes.PARAMETERS_UNKNOWN,
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter,
                     "Impossible to load a parameter");
             }
         }
@@ -192,7 +192,7 @@ namespace Robotic.Thermocycler
         /// Gets the min and max allowed temperature for programming.
         /// </summary>
         /// <returns>The min and max temperature.</returns>
-        public (float minTemp, float maxTemp) GetTemperatureRange() => (_param_MinTemperature, _param_MaxTemperature);
+        public (float min, float max) GetTemperatureRange() => (_param_MinTemperature, _param_MaxTemperature);
 
         #region Board Cmd Functions
 
@@ -314,12 +314,12 @@ namespace Robotic.Thermocycler
 
         public void StopAllCycles()
         {
-            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HeatingPlate1, 0, 0, false);
-            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HeatingPlate2, 0, 0, false);
-            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HeatingPlate3, 0, 0, false);
+            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HP1, 0, 0, false);
+            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HP2, 0, 0, false);
+            LaunchCycle(CommonDataEnumTypes.HeatingPlateID.HP3, 0, 0, false);
         }
 
-        public (bool isCycleEnded, ushort currentCycleStep, bool isHPInError, byte errorID) GetCycleStates(
+        public (bool started, ushort numberLoops, bool complete, byte id) GetCycleStates(
             CommonDataEnumTypes.HeatingPlateID HP)
         {
             BData_e_ReadCycleState bData = new BData_e_ReadCycleState();
@@ -383,13 +383,13 @@ namespace Robotic.Thermocycler
         {
             switch (HP)
             {
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate1:
+                case CommonDataEnumTypes.HeatingPlateID.HP1:
                     // A plate counts as regulated only when both of its PIDs are regulated; the
                     // plates use PID pairs 1-2, 3-4 and 5-6.
                     return _bdCurrentTempPID.rIsRegulatedPID1 && _bdCurrentTempPID.rIsRegulatedPID2;
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate2:
+                case CommonDataEnumTypes.HeatingPlateID.HP2:
                     return _bdCurrentTempPID.rIsRegulatedPID3 && _bdCurrentTempPID.rIsRegulatedPID4;
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate3:
+                case CommonDataEnumTypes.HeatingPlateID.HP3:
                     return _bdCurrentTempPID.rIsRegulatedPID5 && _bdCurrentTempPID.rIsRegulatedPID6;
                 default: return false;
             }
@@ -591,15 +591,15 @@ namespace Robotic.Thermocycler
             GetActivationStates(out sup, out fan, out pid1, out pid2, out pid3, out pid4, out pid5, out pid6, true);
             switch (HP)
             {
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate1:
+                case CommonDataEnumTypes.HeatingPlateID.HP1:
                     pid1 = activation;
                     pid2 = activation;
                     break;
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate2:
+                case CommonDataEnumTypes.HeatingPlateID.HP2:
                     pid3 = activation;
                     pid4 = activation;
                     break;
-                case CommonDataEnumTypes.HeatingPlateID.HeatingPlate3:
+                case CommonDataEnumTypes.HeatingPlateID.HP3:
                     pid5 = activation;
                     pid6 = activation;
                     break;
@@ -652,17 +652,17 @@ namespace Robotic.Thermocycler
         /// Get the state of the Thermocycler fan
         /// </summary>
         /// <returns>
-        ///  CommonDataEnumTypes.FanStatus.FANON for ON.
-        ///  CommonDataEnumTypes.FanStatus.FANOFF for OFF.
+        ///  CommonDataEnumTypes.FanStatus.On for ON.
+        ///  CommonDataEnumTypes.FanStatus.Off for OFF.
         /// </returns>
         public CommonDataEnumTypes.FanStatus GetFanState()
         {
             if (!_bdActivationStates.rVntActivation)
             {
-                return CommonDataEnumTypes.FanStatus.FANOFF;
+                return CommonDataEnumTypes.FanStatus.Off;
             }
 
-            return CommonDataEnumTypes.FanStatus.FANON;
+            return CommonDataEnumTypes.FanStatus.On;
         }
 
         /// <summary>
@@ -670,7 +670,7 @@ namespace Robotic.Thermocycler
         /// </summary>
         /// <returns>
         ///  CommonDataEnumTypes.LidLockStatus.LID_LOCK_CLOSED, for closed.
-        ///  CommonDataEnumTypes.LidLockStatus.LID_LOCK_OPENED, for opened.
+        ///  CommonDataEnumTypes.LidLockStatus.NotLocked, for opened.
         /// </returns>
         public CommonDataEnumTypes.LidLockStatus GetLidLockState()
         {
@@ -680,12 +680,12 @@ namespace Robotic.Thermocycler
 
             switch (ThermoID)
             {
-                case CommonDataEnumTypes.ThermoID.Thermocycler1:
+                case CommonDataEnumTypes.ThermoID.TC1:
                     return _inputOutputSensors.LockedLid1Sensor;
-                case CommonDataEnumTypes.ThermoID.Thermocycler2:
+                case CommonDataEnumTypes.ThermoID.TC2:
                     return _inputOutputSensors.LockedLid2Sensor;
                 default:
-                    return CommonDataEnumTypes.LidLockStatus.LID_LOCK_OPENED;
+                    return CommonDataEnumTypes.LidLockStatus.NotLocked;
             }
         }
 
@@ -695,12 +695,12 @@ namespace Robotic.Thermocycler
 
             switch (ThermoID)
             {
-                case CommonDataEnumTypes.ThermoID.Thermocycler1:
+                case CommonDataEnumTypes.ThermoID.TC1:
                     return _inputOutputSensors.UnlockedLid1Sensor;
-                case CommonDataEnumTypes.ThermoID.Thermocycler2:
+                case CommonDataEnumTypes.ThermoID.TC2:
                     return _inputOutputSensors.UnlockedLid2Sensor;
                 default:
-                    return CommonDataEnumTypes.LidUnlockStatus.LID_UNLOCK_OPENED;
+                    return CommonDataEnumTypes.LidUnlockStatus.NotUnlocked;
             }
         }
 
@@ -726,7 +726,7 @@ namespace Robotic.Thermocycler
         ///     float: HeatSink temperature
         ///     float: Board temperature
         /// </returns>
-        public (float HeatSinkTemperature, float BoardTemperature) GetOtherTemperatures()
+        public (float sup, float module) GetOtherTemperatures()
         {
             BData_s_ReadOtherDatas bOtherDatas = new BData_s_ReadOtherDatas();
             ThermoBoardDriver.ExecuteBoardCommand(bOtherDatas);
@@ -767,12 +767,12 @@ namespace Robotic.Thermocycler
             // it.
             if (ParametersManager.ComputeHashKey(parsedParameters) != hashKey)
             {
-                throw new ManagedException(ErrorCodes.FILE_CHECKSUM_ERROR, "Instrument parameters are corrupted");
+                throw new ManagedException(ErrorCodes.LoadedCorruptedParameters, "Instrument parameters are corrupted");
             }
 
             // Only adjustable parameters under the temperature measurement prefix are imported;
             // any other settings in the file are ignored.
-            var tcParams = parsedParameters.FindAll(a => paramsListForImportExport.Any(x => a.Name.StartsWith(x)) && a.Kind == ParameterKind.ADJUSTABLE);
+            var tcParams = parsedParameters.FindAll(a => paramsListForImportExport.Any(x => a.Name.StartsWith(x)) && a.Kind == ParameterKind.Adjustable);
             if (tcParams.Count <= 0)
             {
                 throw new ManagedException("No Thermo Offset parameters found!");

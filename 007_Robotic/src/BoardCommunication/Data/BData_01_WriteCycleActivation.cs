@@ -34,7 +34,7 @@ namespace Robotic.BoardCommunication.Data
             sIDEC = 0;
             sIDSL = 0;
             sIDEL = 0;
-            sNumThermo = ThermoID.THERMO_1;
+            sNumThermo = ThermoID.TC1;
         }
         #endregion
 

@@ -46,8 +46,8 @@ namespace Robotic.BoardCommunication.Data
             rNbIterDone = 0;
             rNbIterTot = 0;
 
-            rNumThermo = ThermoID.THERMO_1;
-            sNumThermo = ThermoID.THERMO_1;
+            rNumThermo = ThermoID.TC1;
+            sNumThermo = ThermoID.TC1;
             rError = false;
             rIdErr = 0;
         }
@@ -65,7 +65,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex retCode = ErrorCodesBoardDriverIndex.ERROR_CODE_NO_ERROR;
+            ErrorCodesBoardDriverIndex retCode = ErrorCodesBoardDriverIndex.NoError;
 
             base.ParseData(dataArray);
 
@@ -95,7 +95,7 @@ namespace Robotic.BoardCommunication.Data
             else
             {
                 /*bad shape!!*/
-                retCode = ErrorCodesBoardDriverIndex.ERROR_CODE_ANSWER_SHAPE_UNEXPECTED;
+                retCode = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return retCode;
         }

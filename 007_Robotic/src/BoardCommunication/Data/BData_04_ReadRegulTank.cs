@@ -24,7 +24,7 @@ namespace Robotic.BoardCommunication.Data
         /// </summary>
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex retCode = ErrorCodesBoardDriverIndex.ERROR_CODE_NO_ERROR;
+            ErrorCodesBoardDriverIndex retCode = ErrorCodesBoardDriverIndex.NoError;
 
             base.ParseData(dataArray);
 
@@ -37,7 +37,7 @@ namespace Robotic.BoardCommunication.Data
             else
             {
                 /*bad shape!!*/
-                retCode = ErrorCodesBoardDriverIndex.ERROR_CODE_ANSWER_SHAPE_UNEXPECTED;
+                retCode = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return retCode;
         }

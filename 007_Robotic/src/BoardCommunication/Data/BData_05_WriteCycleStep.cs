@@ -33,7 +33,7 @@ namespace Robotic.BoardCommunication.Data
             sPressureSetPoint = 0;
             sDuration = 0;
             sStepId = 0;
-            sNumThermo = ThermoID.THERMO_1;
+            sNumThermo = ThermoID.TC1;
         }
         #endregion
 

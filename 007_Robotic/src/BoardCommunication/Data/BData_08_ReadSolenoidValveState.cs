@@ -25,7 +25,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             if (dataArray.Length >= 1)
             {
@@ -34,7 +34,7 @@ namespace Robotic.BoardCommunication.Data
                 for (int i = 0, mask = 0x01; i < BData_07_WriteSolenoidValveState.SOLENOID_VALVE_COUNT; i++, mask <<= 1)
                     rSolenoidValveStates[i] = ((dataArray[0] & mask) == 0x00 ? 0 : 1);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

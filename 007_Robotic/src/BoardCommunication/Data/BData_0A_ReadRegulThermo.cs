@@ -34,7 +34,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Eight bytes are needed: 1 id, 1 flag, 2 setpoint and 4 slope; shorter replies leave
             // earlier values untouched and report invalid.
@@ -48,7 +48,7 @@ namespace Robotic.BoardCommunication.Data
                 rPressureSetPoint = Conversions.BytesToUshort(dataArray[2], dataArray[3]);
                 rPressureSlope = Conversions.BytesToFloat(dataArray[4], dataArray[5], dataArray[6], dataArray[7]);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

@@ -43,7 +43,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Fourteen bytes are required, 1 flag byte plus 12 float bytes plus 1 timeout byte;
             // shorter replies keep prior values.
@@ -67,7 +67,7 @@ namespace Robotic.BoardCommunication.Data
                 // Any nonzero value counts as a timeout.
                 rPumpOperationTimeout = (dataArray[13] != 0);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

@@ -39,7 +39,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Eleven bytes are needed: 1 id, 4 slope, 4 offset and 2 DAC; shorter replies report
             // invalid and keep prior values.
@@ -52,7 +52,7 @@ namespace Robotic.BoardCommunication.Data
                 rOffsetADC = Conversions.BytesToFloat(dataArray[5], dataArray[6], dataArray[7], dataArray[8]);
                 rDAC10V = Conversions.BytesToUshort(dataArray[9], dataArray[10]);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

@@ -23,7 +23,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Eight bytes are required; shorter replies keep earlier temperatures and report
             // invalid.
@@ -32,7 +32,7 @@ namespace Robotic.BoardCommunication.Data
                 rInTemperature = Conversions.BytesToFloat(dataArray[0], dataArray[1], dataArray[2], dataArray[3]);
                 rOutTemperature = Conversions.BytesToFloat(dataArray[4], dataArray[5], dataArray[6], dataArray[7]);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

@@ -25,7 +25,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.cNoError;
+            ErrorCodesBoardDriverIndex _ret = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Nine bytes are required; shorter replies keep earlier values and report invalid.
             if (dataArray.Length >= 9)
@@ -35,7 +35,7 @@ namespace Robotic.BoardCommunication.Data
                 // Only 0x01 counts as active.
                 rRegulLedActiv = (dataArray[8] == 0x01);
             }
-            else _ret = ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+            else _ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             return _ret;
         }
 

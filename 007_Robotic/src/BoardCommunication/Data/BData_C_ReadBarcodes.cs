@@ -22,7 +22,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.None;
+            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
 
             // Only the three length bytes are checked here; the strings after them are read at the
@@ -45,7 +45,7 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                error = ErrorCodesBoardDriverIndex.BRDDataIncomplete;
+                error = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return error;
         }

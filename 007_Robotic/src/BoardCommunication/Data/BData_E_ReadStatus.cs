@@ -56,7 +56,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.None;
+            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
 
             // Two bytes are needed, so an array of length 2 or more passes; extra bytes are
@@ -86,7 +86,7 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                error = ErrorCodesBoardDriverIndex.BRDDataIncomplete;
+                error = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return error;
         }

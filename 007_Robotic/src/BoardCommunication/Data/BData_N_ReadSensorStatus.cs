@@ -31,7 +31,7 @@ namespace Robotic.BoardCommunication.Data {
             rInternalSensor = false;
             rFlapSensor = false;
 
-            rDoorSensor = DoorStatus.Closed;
+            rDoorSensor = DoorStatus.Locked;
         }
 
 		#endregion constructor
@@ -59,11 +59,11 @@ namespace Robotic.BoardCommunication.Data {
 
 
                 // The door bit is the reverse of the others: a set bit means Open.
-                rDoorSensor = (dataArray[0] & 0x08) == 0x08 ? DoorStatus.Open : DoorStatus.Closed;//1 =Open ;   0=closed
+                rDoorSensor = (dataArray[0] & 0x08) == 0x08 ? DoorStatus.Unlocked : DoorStatus.Locked;//1 =Open ;   0=closed
             }
             else
             {
-                ret = ErrorCodesBoardDriverIndex.WrongDataLength;
+                ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
 
             return ret;

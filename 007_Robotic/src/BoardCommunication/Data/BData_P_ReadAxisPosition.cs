@@ -57,7 +57,7 @@ namespace Robotic.BoardCommunication.Data {
 				rPositionEncoder = (int)Conversions.BytesToUint(dataArray[3], dataArray[4], dataArray[5], dataArray[6]);
 			}
 			else {
-				ret = ErrorCodesBoardDriverIndex.WrongDataLength;
+				ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 			}
 
 			return ret;

@@ -24,9 +24,9 @@ namespace Robotic.BoardCommunication.Data {
 
 			FunctionCode = 0x51;
 
-			rPinchState = PinchStatus.Off;
-			rLid1State = LidStatus.Close;
-			rLid2State = LidStatus.Close;
+			rPinchState = PinchStatus.Open;
+			rLid1State = LidStatus.Closed;
+			rLid2State = LidStatus.Closed;
 		}
 
 		#endregion constructor
@@ -44,13 +44,13 @@ namespace Robotic.BoardCommunication.Data {
 
 			if (dataArray.Length >= 1)
             {
-                rPinchState = ((dataArray[0] & 0x01) != 0) ? PinchStatus.On : PinchStatus.Off;  // 1 = ON ; 0 = OFF
-                rLid1State = ((dataArray[0] & 0x02) == 0) ? LidStatus.Close : LidStatus.Open;  // 0 = Close ; 1 = Open
-                rLid2State = ((dataArray[0] & 0x04) == 0) ? LidStatus.Close : LidStatus.Open;  // 0 = Close ; 1 = Open
+                rPinchState = ((dataArray[0] & 0x01) != 0) ? PinchStatus.NotOpen : PinchStatus.Open;  // 1 = ON ; 0 = OFF
+                rLid1State = ((dataArray[0] & 0x02) == 0) ? LidStatus.Closed : LidStatus.NotClosed;  // 0 = Close ; 1 = Open
+                rLid2State = ((dataArray[0] & 0x04) == 0) ? LidStatus.Closed : LidStatus.NotClosed;  // 0 = Close ; 1 = Open
             }
             else
             {
-                ret = ErrorCodesBoardDriverIndex.WrongDataLength;
+                ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
 
             return ret;

@@ -103,7 +103,7 @@ namespace Robotic.BoardCommunication.Data {
 
 			// Nine bytes are the minimum, enough for the code and one channel block.
 			if (length < 9) {
-				return ErrorCodesBoardDriverIndex.WrongDataLength;
+				return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 			}
 
 			rCodePID = (char)dataArray[0];
@@ -111,7 +111,7 @@ namespace Robotic.BoardCommunication.Data {
 			// For code '0' all six blocks must be present, 1 + 6 * 8 = 49 bytes.
 			if (dataArray[0] == 0x30) {
 				if (length < 49) {
-					return ErrorCodesBoardDriverIndex.WrongDataLength;
+					return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 				}
 
 				// Only a flag byte equal to exactly 1 counts as regulated.

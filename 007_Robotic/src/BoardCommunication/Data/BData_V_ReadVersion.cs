@@ -1,6 +1,4 @@
 using Robotic.Com232;
-using CommonData.Bases;
-using CommonData.Resources;
 using CommonData.EnumTypes;
 using CommonException.Data;
 using System.Text;
@@ -41,7 +39,7 @@ namespace Robotic.BoardCommunication.Data
         /// <returns>Error code</returns>
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            var err = ErrorCodesBoardDriverIndex.NONE;
+            var err = ErrorCodesBoardDriverIndex.NoError;
             // An empty frame is rejected; any non-empty frame is accepted as a version of whatever
             // length it has.
             if (dataArray.Length >= 1)
@@ -53,7 +51,7 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                err = ErrorCodesBoardDriverIndex.ERR_BOARDDRIVER_BADRESPONSE_NBBYTES;
+                err = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return err;
         }

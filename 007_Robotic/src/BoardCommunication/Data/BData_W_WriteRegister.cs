@@ -1,8 +1,6 @@
 using CommonData.EnumTypes;
 using Robotic.Com232;
 using System.Collections.Generic;
-using CommonData.Bases;
-using CommonData.Resources;
 
 namespace Robotic.BoardCommunication.Data
 {

@@ -31,7 +31,7 @@ namespace Robotic.BoardCommunication.Data
             base.ParseData(dataArray);
             // An empty reply returns early and leaves all previous states in place.
             if (dataArray.Length < 1)
-                return ErrorCodesBoardDriverIndex.cErrorResp_Invalid;
+                return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 
             rAlimActivation = (dataArray[0] & 0x80) != 0;
             rVntActivation = (dataArray[0] & 0x40) != 0;
@@ -43,7 +43,7 @@ namespace Robotic.BoardCommunication.Data
             rPidActivation[0x01] = (dataArray[0] & 0x02) != 0;
             rPidActivation[0x00] = (dataArray[0] & 0x01) != 0;
 
-            return ErrorCodesBoardDriverIndex.cNoError;
+            return ErrorCodesBoardDriverIndex.NoError;
         }
 
         public override string ParsedDataToString()

@@ -44,9 +44,9 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                return ErrorCodesBoardDriverIndex.BRDDataIncomplete;
+                return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
-            return ErrorCodesBoardDriverIndex.None;
+            return ErrorCodesBoardDriverIndex.NoError;
         }
         public override string BuiltDataToString()
         {

@@ -31,12 +31,12 @@ namespace Robotic.BoardCommunication.Data
             rAverageCurrent_mA = 0;
             rMinCurrent_mA = 0;
             rMaxCurrent_mA = 0;
-            _instrumentType = CommonDataEnumTypes.InstrumentType.InstrumentTypeESEQQUANT;
+            _instrumentType = CommonDataEnumTypes.InstrumentType.ExAnalyzer;
         }
 
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.None;
+            ErrorCodesBoardDriverIndex error = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
 
             // Nine bytes: mask, two-byte sample count, then two bytes each for average, minimum
@@ -68,7 +68,7 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                error = ErrorCodesBoardDriverIndex.BRDDataIncomplete;
+                error = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return error;
         }

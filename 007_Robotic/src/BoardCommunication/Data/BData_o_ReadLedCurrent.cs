@@ -73,7 +73,7 @@ namespace Robotic.BoardCommunication.Data {
             }
             else
             {
-                ret = ErrorCodesBoardDriverIndex.WrongDataLength;
+                ret = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
 
             return ret;

@@ -46,7 +46,7 @@ namespace Robotic.BoardCommunication.Data {
 			// Fewer than 16 bytes returns WrongDataLength before any property is changed; extra
 			// bytes are ignored.
 			if (dataArray.Length < 16) {
-				return ErrorCodesBoardDriverIndex.WrongDataLength;
+				return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 			}
 
 			rMaxTemperature = Conversions.BytesToFloat(dataArray[0], dataArray[1], dataArray[2], dataArray[3]);

@@ -21,7 +21,7 @@ namespace Robotic.BoardCommunication.Data {
 			BoardDataId = "BData_p_WritePinchRequest";
 			FunctionCode = 0x70;
 
-			sPinchState = PinchRequest.PinchOff;
+			sPinchState = PinchRequest.Open;
 		}
 
         #endregion constructor
@@ -30,7 +30,7 @@ namespace Robotic.BoardCommunication.Data {
 
         public override byte[] BuildData() {
 			// Only PinchOn sends 1; every other PinchRequest value sends 0.
-			List<byte> dataList = new List<byte>() { (byte)((sPinchState == PinchRequest.PinchOn) ? 1 : 0) };
+			List<byte> dataList = new List<byte>() { (byte)((sPinchState == PinchRequest.Close) ? 1 : 0) };
 			return dataList.ToArray();
 		}
 

@@ -32,8 +32,8 @@ namespace Robotic.BoardCommunication.Data {
 			rHeatsinkTemperature  = 0;
 			rBoardTemperature  = 0;
 
-			rLidUnlocked = LidUnlockStatus.None;
-            rLidLocked = LidLockStatus.None;
+			rLidUnlocked = LidUnlockStatus.NotUnlocked;
+            rLidLocked = LidLockStatus.NotLocked;
 
             rFanSpeed = 0;
 		}
@@ -47,7 +47,7 @@ namespace Robotic.BoardCommunication.Data {
 
 			// A reply shorter than 11 bytes changes nothing.
 			if (dataArray.Length < 11) {
-				return ErrorCodesBoardDriverIndex.WrongDataLength;
+				return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
 			}
 
 			rHeatsinkTemperature  = Conversions.BytesToFloat (dataArray[0], dataArray[1], dataArray[2], dataArray[3]);
@@ -56,8 +56,8 @@ namespace Robotic.BoardCommunication.Data {
 
             // Bit 0 sets rLidUnlocked and bit 1 sets rLidLocked; both flags are read
             // independently, so both or neither may be set.
-            rLidUnlocked = ((dataArray[8] & (1 << 0)) != 0) ? LidUnlockStatus.Unlocked : LidUnlockStatus.None;
-            rLidLocked = ((dataArray[8] & (1 << 1)) != 0) ? LidLockStatus.Locked : LidLockStatus.None;
+            rLidUnlocked = ((dataArray[8] & (1 << 0)) != 0) ? LidUnlockStatus.Unlocked : LidUnlockStatus.NotUnlocked;
+            rLidLocked = ((dataArray[8] & (1 << 1)) != 0) ? LidLockStatus.Locked : LidLockStatus.NotLocked;
 
 			rFanSpeed = Conversions.BytesToUshort(dataArray[9], dataArray[10]);
 			return ErrorCodesBoardDriverIndex.NoError;

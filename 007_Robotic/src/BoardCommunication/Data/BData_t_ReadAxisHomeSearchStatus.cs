@@ -1,7 +1,5 @@
 using Robotic.Com232;
 using System.Collections.Generic;
-using CommonData.Bases;
-using CommonData.Resources;
 using CommonData.EnumTypes;
 using CommonException.Data;
 
@@ -63,7 +61,7 @@ namespace Robotic.BoardCommunication.Data
         /// <returns></returns>
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            var err = ErrorCodesBoardDriverIndex.NONE;
+            var err = ErrorCodesBoardDriverIndex.NoError;
             // The base parse runs before the length check, so it also sees a short or empty
             // response.
             base.ParseData(dataArray);
@@ -79,7 +77,7 @@ namespace Robotic.BoardCommunication.Data
             {
                 // On a short response the previous status value is kept, so callers must check the
                 // returned error before using it.
-                err = ErrorCodesBoardDriverIndex.ERR_BOARDDRIVER_BADRESPONSE_NBBYTES;
+                err = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return err;
         }

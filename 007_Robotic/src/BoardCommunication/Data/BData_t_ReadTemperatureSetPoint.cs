@@ -1,6 +1,4 @@
 using Robotic.Com232;
-using CommonData.Bases;
-using CommonData.Resources;
 using System.Collections.Generic;
 using CommonData.EnumTypes;
 using CommonException.Data;
@@ -99,7 +97,7 @@ namespace Robotic.BoardCommunication.Data
             // answer carries.
             if (size < 5)
             {
-                return ErrorCodesBoardDriverIndex.ERR_BOARDDRIVER_BADRESPONSE_NBBYTES;
+                return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
 
             // The echoed code is stored before it is validated, so an unknown code is still logged
@@ -111,7 +109,7 @@ namespace Robotic.BoardCommunication.Data
             {
                 if (size < 25)
                 {
-                    return ErrorCodesBoardDriverIndex.ERR_BOARDDRIVER_BADRESPONSE_NBBYTES;
+                    return ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
                 }
 
                 // Each float occupies four consecutive bytes, so PID n starts at offset 1 + 4 × (n
@@ -151,7 +149,7 @@ namespace Robotic.BoardCommunication.Data
             }
 
             // A code outside '0' to '6' changes no temperature yet still reports success.
-            return ErrorCodesBoardDriverIndex.NONE;
+            return ErrorCodesBoardDriverIndex.NoError;
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ using CommonData.EnumTypes;
 using CommonException.Data;
 using Robotic.Com232;
 using System.Collections.Generic;
-using CommonData.Bases;
-using CommonData.Resources;
 
 
 namespace Robotic.BoardCommunication.Data
@@ -76,7 +74,7 @@ namespace Robotic.BoardCommunication.Data
         /// <returns></returns>
         public override ErrorCodesBoardDriverIndex ParseData(byte[] dataArray)
         {
-            var err = ErrorCodesBoardDriverIndex.NONE;
+            var err = ErrorCodesBoardDriverIndex.NoError;
             base.ParseData(dataArray);
             // Three bytes are always required, even when sRegisterSize asks for fewer.
             if (dataArray.Length >= 3)
@@ -99,7 +97,7 @@ namespace Robotic.BoardCommunication.Data
             }
             else
             {
-                err = ErrorCodesBoardDriverIndex.ERR_BOARDDRIVER_BADRESPONSE_NBBYTES;
+                err = ErrorCodesBoardDriverIndex.AnswerInsufficientDataLength;
             }
             return err;
         }

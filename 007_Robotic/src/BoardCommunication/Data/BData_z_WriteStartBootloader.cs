@@ -1,6 +1,4 @@
 using Robotic.Com232;
-using CommonData.Bases;
-using CommonData.Resources;
 using CommonData.EnumTypes;
 using CommonException.Data;
 

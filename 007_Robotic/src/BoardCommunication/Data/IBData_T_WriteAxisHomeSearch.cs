@@ -6,7 +6,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Write axis home search sequence
     /// </summary>
-    public interface IBData_T_WriteAxisHomeSearch
+    public interface IBData_T_WriteAxisHomeSearch : Com232.IBoardData
     {
         /// <summary>
         /// Gets or sets a value indicating which axis

@@ -5,7 +5,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Write Temperature Set Point for a Thermo-resistance PID
     /// </summary>
-    public interface IBData_T_WriteTemperatureSetPoint
+    public interface IBData_T_WriteTemperatureSetPoint : Com232.IBoardData
     {
         #region Variables
         /// <summary>

@@ -5,7 +5,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Write a content in a L6470 register in a motor driver
     /// </summary>
-    public interface IBData_W_WriteRegister
+    public interface IBData_W_WriteRegister : Com232.IBoardData
     {
         /// <summary>
         /// Gets or sets the axis to write register

@@ -5,7 +5,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Read status of the axis home search sequence
     /// </summary>
-    public interface  IBData_t_ReadAxisHomeSearchStatus
+    public interface  IBData_t_ReadAxisHomeSearchStatus : Com232.IBoardData
     {
         /// <summary>
         /// Gets or sets a value indicating which axis

@@ -5,7 +5,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Read Resistance temperature value for a particular PID
     /// </summary>
-    public interface IBData_t_ReadTemperatureSetPoint
+    public interface IBData_t_ReadTemperatureSetPoint : Com232.IBoardData
     {
         /// <summary>
         /// Gets or sets a value indicating which PID

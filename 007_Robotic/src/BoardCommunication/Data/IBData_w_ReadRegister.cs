@@ -5,7 +5,7 @@ namespace Robotic.BoardCommunication.Data
     /// <summary>
     /// Read content of a L6470 register in a motor driver
     /// </summary>
-    public interface IBData_w_ReadRegister
+    public interface IBData_w_ReadRegister : Com232.IBoardData
     {
         /// <summary>
         /// Gets or sets the axis to read register

@@ -52,14 +52,14 @@ public class PowerMeter : IPowerMeter, IDisposable
             }
             catch (Exception ex)
             {
-                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterCommunication_ControlCannotBeReachedError, $"Power Meter error: {ex.Message}");
+                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterError, $"Power Meter error: {ex.Message}");
             }
 
             // Checked outside the try so the "not found" message is not wrapped a second time by
             // the catch above.
             if (count == 0)
             {
-                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterCommunication_ControlCannotBeReachedError, $"Power Meter error: {"No power meter device could be found."}");
+                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterError, $"Power Meter error: {"No power meter device could be found."}");
             }
 
             return sRsrcName;
@@ -172,7 +172,7 @@ public class PowerMeter : IPowerMeter, IDisposable
         catch (Exception ex)
         {
             Dispose();
-            throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterCommunication_ControlCannotBeReachedError, $"Power Meter error: {ex.Message}");
+            throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterError, $"Power Meter error: {ex.Message}");
         }
     }
 
@@ -191,7 +191,7 @@ public class PowerMeter : IPowerMeter, IDisposable
         catch (Exception ex)
         {
             Dispose();
-            throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterCommunication_ControlCannotBeReachedError, $"Power Meter error: {ex.Message}");
+            throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.PowerMeterError, $"Power Meter error: {ex.Message}");
         }
     }
 

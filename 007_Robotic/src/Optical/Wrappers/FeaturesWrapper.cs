@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Robotic.Common;
 
 namespace Robotic.Optical.Wrappers
 {

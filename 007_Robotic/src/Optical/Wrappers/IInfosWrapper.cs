@@ -1,5 +1,5 @@
 using CommonData.Data;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 
 namespace Robotic.Optical.Wrappers
 {
