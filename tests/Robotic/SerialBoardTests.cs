@@ -23,7 +23,7 @@ internal sealed class FakeBoardPort : ISerialPortCom
     {
         var frame = new List<byte> { (byte)'#', functionCode, (byte)data.Length };
         frame.AddRange(data);
-        var crc = Utility.Crc.Crc16(frame.ToArray(), frame.Count);
+        var crc = global::Utility.Crc.Crc16(frame.ToArray(), frame.Count);
         frame.Add((byte)(crc >> 8));
         frame.Add((byte)(crc & 0xFF));
         return frame.ToArray();
