@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Windows;
+using ServiceSoftware.Views.Credentials;
 
 namespace ParametersTool;
 
@@ -35,7 +36,7 @@ public partial class App
                     }
                     catch (CommonException.ManagedException exception)
                     {
-                        if (exception.Code != CommonException.ExceptionCode.RuntimeException_ParameterIsNotExist)
+                        if (exception.Code != CommonException.Data.ErrorCodes.LoadedCorruptedParameters)
                             throw;
                     }
 

@@ -102,7 +102,7 @@ namespace ParametersTool
             // The check runs after _parameters has been replaced, so a caller catching this
             // exception still holds the loaded list. The prototype update relies on that.
             if(parameters.AreLoadedParametersCorrupted()) {
-                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.InstrumentParametersCorrupted, "Instrument parameters are corrupted");
+                throw new CommonException.ManagedException(CommonException.Data.ErrorCodes.LoadedCorruptedParameters, "Instrument parameters are corrupted");
             }
         }
 
@@ -147,8 +147,8 @@ namespace ParametersTool
             if (id < 0) {
                 var newParameter = new Parameter() {
                     Name = "Instrument.SoftwareVersion",
-                    Kind = ParameterKind.read_only,
-                    Unit = Unit.__,
+                    Kind = ParameterKind.Constant,
+                    Unit = Unit.None,
                     Value = _version
                 };
                 _parameters.Add(newParameter);
@@ -294,7 +294,7 @@ namespace ParametersTool
                     // when it is raised, so the merge below works on it.
                     LoadParametersFile(Proto_Beta1Path);
                 } catch (CommonException.ManagedException ex) {
-                    if(ex.Code != CommonException.Data.ErrorCodes.InstrumentParametersCorrupted) {
+                    if(ex.Code != CommonException.Data.ErrorCodes.LoadedCorruptedParameters) {
                         throw;
                     }
                 }
@@ -504,7 +504,7 @@ namespace ParametersTool
                         if (add) {
                             // New adjustable entries arrive flagged as not adjusted, so they
                             // appear under the "Non adjusted adjustable" filter.
-                            if (newParameter.Kind == ParameterKind.adjustable) { // adjustable param are not adjusted after merging
+                            if (newParameter.Kind == ParameterKind.Adjustable) { // adjustable param are not adjusted after merging
                                 newParameter.IsAdjusted = false;
                             }
                             _parameters.Add(newParameter);
@@ -516,7 +516,7 @@ namespace ParametersTool
                             // Only pairs where either side is read_only are replaced. When both
                             // are adjustable, or both are another kind, the existing entry and its
                             // adjusted value are kept.
-                            if ((_parameters[idInParams].Kind == ParameterKind.read_only) || (newParameter.Kind == ParameterKind.read_only)) {
+                            if ((_parameters[idInParams].Kind == ParameterKind.Constant) || (newParameter.Kind == ParameterKind.Constant)) {
                                 // only update parameters in case one of those concerned is read_only
                                 _parameters[idInParams] = newParameter; // replace parameter in tge list
                                 ++_updated;
@@ -747,15 +747,15 @@ namespace ParametersTool
 
         private void RadioButton_ConstantOnly() {
             // The "Constant only" filter maps to the read_only kind.
-            _displayedParameters = _parameters.FindAll(a => a.Kind == ParameterKind.read_only).ToList();
+            _displayedParameters = _parameters.FindAll(a => a.Kind == ParameterKind.Constant).ToList();
             ReloadTreeView(_displayedParameters);
         }
         private void RadioButton_AdjustableOnly() {
-            _displayedParameters = _parameters.FindAll(a => a.Kind == ParameterKind.adjustable).ToList();
+            _displayedParameters = _parameters.FindAll(a => a.Kind == ParameterKind.Adjustable).ToList();
             ReloadTreeView(_displayedParameters);
         }
         private void RadioButton_NonAdjustedAdjustable() {
-            _displayedParameters = _parameters.FindAll(a => !a.IsAdjusted && a.Kind == ParameterKind.adjustable).ToList();
+            _displayedParameters = _parameters.FindAll(a => !a.IsAdjusted && a.Kind == ParameterKind.Adjustable).ToList();
             // Expanded so every entry still needing adjustment is visible at once.
             ReloadTreeView(_displayedParameters, true);
         }

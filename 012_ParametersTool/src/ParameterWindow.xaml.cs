@@ -60,39 +60,39 @@ public partial class ParameterWindow : BorderlessWindow
                 TextBoxValue.Text = _parameter.Value.ToString();
                 // The stored value holds the three coordinates. They are spread over the X/Y/Z
                 // boxes, and the caret goes to the end of X for editing.
-                if (_parameter.Unit is Unit.MM or Unit.PX)
+                if (_parameter.Unit is Unit.Position or Unit.PositionMicroStep)
                 {
                     var positions = _parameter.GetValue().GetPositions();
                     TextBlockX.Text = "X";
                     TextBlockY.Text = "Y";
                     TextBlockZ.Text = "Z";
-                    TextBoxXValue.Text = positions.x.ToString();
-                    TextBoxYValue.Text = positions.y.ToString();
-                    TextBoxZValue.Text = positions.z.ToString();
+                    TextBoxXValue.Text = positions.pos.ToString();
+                    TextBoxYValue.Text = positions.pos2.ToString();
+                    TextBoxZValue.Text = positions.pos3.ToString();
                     TextBoxXValue.Focus();
                     TextBoxXValue.CaretIndex = TextBoxXValue.Text.Length;
                 }
-                else if (_parameter.Unit == Unit.RGB)
+                else if (_parameter.Unit == Unit.Color)
                 {
                     var colors = _parameter.GetValue().GetColors();
                     TextBlockX.Text = "R1";
                     TextBlockY.Text = "G1";
                     TextBlockZ.Text = "B1";
-                    TextBoxXValue.Text = colors.color1[0].ToString();
-                    TextBoxYValue.Text = colors.color1[1].ToString();
-                    TextBoxZValue.Text = colors.color1[2].ToString();
-                    TextBoxR2Value.Text = colors.color2[0].ToString();
-                    TextBoxG2Value.Text = colors.color2[1].ToString();
-                    TextBoxB2Value.Text = colors.color2[2].ToString();
-                    TextBoxDelay1Value.Text = colors.delay1.ToString();
-                    TextBoxDelay2Value.Text = colors.delay2.ToString();
+                    TextBoxXValue.Text = colors.color[0].ToString();
+                    TextBoxYValue.Text = colors.color[1].ToString();
+                    TextBoxZValue.Text = colors.color[2].ToString();
+                    TextBoxR2Value.Text = colors.colorMinus[0].ToString();
+                    TextBoxG2Value.Text = colors.colorMinus[1].ToString();
+                    TextBoxB2Value.Text = colors.colorMinus[2].ToString();
+                    TextBoxDelay1Value.Text = colors.exposureTime.ToString();
+                    TextBoxDelay2Value.Text = colors.delayAfter.ToString();
                     // Blinking maps to index 0 ("Blink") and fixed to index 1, matching the order
                     // of BlinkSelection.
-                    BlinkBoxValue.SelectedIndex = colors.isBlinking ? 0 : 1;
+                    BlinkBoxValue.SelectedIndex = colors.preset ? 0 : 1;
                     TextBoxXValue.Focus();
                     TextBoxXValue.CaretIndex = TextBoxXValue.Text.Length;
                 }
-                else if (_parameter.Unit == Unit.ENUM)
+                else if (_parameter.Unit == Unit.Bool)
                 {
                     // A boolean may be stored either as a JSON string ("true"/"false") or as a
                     // JSON bool. Both forms are accepted here.
@@ -248,7 +248,7 @@ public partial class ParameterWindow : BorderlessWindow
     /// </summary>
     private void ComboBoxUnit_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
-        if ((Unit)ComboBoxUnit.SelectedValue is Unit.MM or Unit.PX)
+        if ((Unit)ComboBoxUnit.SelectedValue is Unit.Position or Unit.PositionMicroStep)
         {
             TextBoxValue.Visibility = Visibility.Hidden;
 
@@ -280,7 +280,7 @@ public partial class ParameterWindow : BorderlessWindow
             BoolBoxValue.Visibility = Visibility.Hidden;
             BlinkBoxValue.Visibility = Visibility.Hidden;
         }
-        else if ((Unit)ComboBoxUnit.SelectedValue == Unit.RGB)
+        else if ((Unit)ComboBoxUnit.SelectedValue == Unit.Color)
         {
             TextBoxValue.Visibility = Visibility.Hidden;
 
@@ -313,7 +313,7 @@ public partial class ParameterWindow : BorderlessWindow
             BlinkBoxValue.Visibility = Visibility.Visible;
 
         }
-        else if ((Unit)ComboBoxUnit.SelectedValue == Unit.ENUM)
+        else if ((Unit)ComboBoxUnit.SelectedValue == Unit.Bool)
         {
             TextBoxValue.Visibility = Visibility.Hidden;
 

@@ -5,13 +5,10 @@ using GalvoTro.Injection;
 using GalvoTro.Injection.Containers;
 using GalvoTro.Injection.Exceptions;
 using GalvoTro.WPF.Core.BootStrappers;
-using GalvoTro.WPF.Core.Logging;
-using GalvoTro.WPF.Core.MvvmWindow;
 using GalvoTro.WPF.Core.Navigation;
 using SnapshotLogsTool.Helpers;
 using SnapshotLogsTool.Navigation;
 using SnapshotLogsTool.Views;
-using InjectionManager = GalvoTro.Injection.InjectionManager;
 
 namespace SnapshotLogsTool
 {

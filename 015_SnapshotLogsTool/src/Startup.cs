@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using GalvoTro.CoreComponents.Extensions;
-using GalvoTro.WPF.Core.Logging;
 using SnapshotLogsTool.Helpers;
 
 namespace SnapshotLogsTool

@@ -1,6 +1,7 @@
 using GalvoTro.Injection.Configuration;
 using GalvoTro.Injection.Containers;
 using GalvoTro.WPF.Core.BootStrappers;
+using LogExplorer.Interfaces;
 using LogExplorer.Managers;
 using LogExplorer.Navigation;
 using LogExplorer.Views;

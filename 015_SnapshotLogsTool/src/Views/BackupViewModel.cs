@@ -14,7 +14,6 @@ using GalvoTro.CoreComponents.Extensions;
 using GalvoTro.WPF.Core.Browsers;
 using GalvoTro.WPF.Core.Commands;
 using GalvoTro.WPF.Core.UiWorkerThread;
-using GalvoTro.WPF.Core.Utils;
 using Microsoft.Win32;
 
 namespace SnapshotLogsTool.Views

@@ -6,7 +6,7 @@ using System.Linq;
 using GalvoTro.WPF.Core.CustomCollections;
 using LogExplorer.Adapters;
 using LogExplorer.Interfaces;
-using static CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace LogExplorer.Managers
 {
@@ -74,15 +74,15 @@ namespace LogExplorer.Managers
 
                 var ll = (LoaderLocation)loader;
                 var orl = (RoboticLocation)original;
-                // TC0_Wash shows the original NCT name instead of a loader slot.
-                if (ll == LoaderLocation.TC0_Wash) return orl.ToString();
+                // An NCT on the working area shows the original NCT name instead of a loader slot.
+                if (ll == LoaderLocation.WorkingArea) return orl.ToString();
 
                 if (orl == RoboticLocation.NCT_1)
                 {
                     switch (ll)
                     {
-                        case LoaderLocation.Chuck: return "R_1";
-                        case LoaderLocation.Imager: return "I_1";
+                        case LoaderLocation.ReturnToUserPosition: return "R_1";
+                        case LoaderLocation.InsertPosition: return "I_1";
                         default: return $"L{(int)loader}_1";
                     }
                 }
@@ -90,8 +90,8 @@ namespace LogExplorer.Managers
                 {
                     switch (ll)
                     {
-                        case LoaderLocation.Chuck: return "R_2";
-                        case LoaderLocation.Imager: return "I_2";
+                        case LoaderLocation.ReturnToUserPosition: return "R_2";
+                        case LoaderLocation.InsertPosition: return "I_2";
                         default: return $"L{(int)loader}_2";
                     }
                 }
@@ -99,8 +99,8 @@ namespace LogExplorer.Managers
                 {
                     switch (ll)
                     {
-                        case LoaderLocation.Chuck: return "R_3";
-                        case LoaderLocation.Imager: return "I_3";
+                        case LoaderLocation.ReturnToUserPosition: return "R_3";
+                        case LoaderLocation.InsertPosition: return "I_3";
                         default: return $"L{(int)loader}_3";
                     }
                 }
@@ -108,15 +108,15 @@ namespace LogExplorer.Managers
 
             switch (rl)
             {
-                case RoboticLocation.TC1_ML1: return "TC1_1";
-                case RoboticLocation.TC1_ML2: return "TC1_2";
-                case RoboticLocation.TC1_ML3: return "TC1_3";
-                case RoboticLocation.TC2_ML1: return "TC2_1";
-                case RoboticLocation.TC2_ML2: return "TC2_2";
-                case RoboticLocation.TC2_ML3: return "TC2_3";
-                case RoboticLocation.WA_WML1: return "WA_1";
-                case RoboticLocation.WA_WML2: return "WA_2";
-                case RoboticLocation.WA_WML3: return "WA_3";
+                case RoboticLocation.TC1_1: return "TC1_1";
+                case RoboticLocation.TC1_2: return "TC1_2";
+                case RoboticLocation.TC1_3: return "TC1_3";
+                case RoboticLocation.TC2_1: return "TC2_1";
+                case RoboticLocation.TC2_2: return "TC2_2";
+                case RoboticLocation.TC2_3: return "TC2_3";
+                case RoboticLocation.WorkingTray_1: return "WA_1";
+                case RoboticLocation.WorkingTray_2: return "WA_2";
+                case RoboticLocation.WorkingTray_3: return "WA_3";
             }
 
             return "O_1";

@@ -10,7 +10,7 @@ internal class MainPanelNavigation : WindowNavigator, IMainPanelNavigation
     public MainPanelNavigation()
     {
         // The order of these calls is the order of the menu entries.
-        PanelCommands = ObservableCollectionSource.GetDefaultView(out var collection, true);
+        PanelCommands = ObservableCollectionSource.GetDefaultView<INavigationCommand>(out var collection, true);
         collection.Add(AddNavigationView<LogView>("Logs"));
         collection.Add(AddNavigationView<InstrumentView>("Instrument"));
         collection.Add(AddNavigationView<ManufacturingOrderView>("Manufacturing orders"));

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using GalvoTro.WPF.Core.Navigation;
-using LogExplorer.Models;
 
 namespace LogExplorer.Views;
 

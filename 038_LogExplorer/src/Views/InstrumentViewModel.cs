@@ -3,6 +3,7 @@ using GalvoTro.WPF.Core;
 using GalvoTro.WPF.Core.Browsers;
 using GalvoTro.WPF.Core.Commands;
 using LogExplorer.Adapters;
+using LogExplorer.Interfaces;
 using LogExplorer.Managers;
 using LogExplorer.Navigation;
 using System;
@@ -461,18 +462,19 @@ namespace LogExplorer.Views
                 NctColors[index] = brush;
             }
 
-            // Slot 0 maps to L11, not L1. Slot 10 shows chips whose location is Any.
-            UpdateColor(0, LoaderLocation.NctLoaded_L11);
-            UpdateColor(1, LoaderLocation.NctLoaded_L2);
-            UpdateColor(2, LoaderLocation.NctLoaded_L3);
-            UpdateColor(3, LoaderLocation.NctLoaded_L4);
-            UpdateColor(4, LoaderLocation.NctLoaded_L5);
-            UpdateColor(5, LoaderLocation.NctLoaded_L6);
-            UpdateColor(6, LoaderLocation.NctLoaded_L7);
-            UpdateColor(7, LoaderLocation.NctLoaded_L8);
-            UpdateColor(8, LoaderLocation.NctLoaded_L9);
-            UpdateColor(9, LoaderLocation.NctLoaded_L10);
-            UpdateColor(10, LoaderLocation.Any);
+            // Slots 0 to 7 are the loader slots 1 to 8; 8, 9 and 10 are the insert position, the
+            // return position and the working area.
+            UpdateColor(0, LoaderLocation.Slot1);
+            UpdateColor(1, LoaderLocation.Slot2);
+            UpdateColor(2, LoaderLocation.Slot3);
+            UpdateColor(3, LoaderLocation.Slot4);
+            UpdateColor(4, LoaderLocation.Slot5);
+            UpdateColor(5, LoaderLocation.Slot6);
+            UpdateColor(6, LoaderLocation.Slot7);
+            UpdateColor(7, LoaderLocation.Slot8);
+            UpdateColor(8, LoaderLocation.InsertPosition);
+            UpdateColor(9, LoaderLocation.ReturnToUserPosition);
+            UpdateColor(10, LoaderLocation.WorkingArea);
         }
 
         private void UpdateNctToolTips()
@@ -483,17 +485,17 @@ namespace LogExplorer.Views
                 NctToolTips[index] = last == null ? string.Empty : last.NctId.ToString();
             }
 
-            UpdateToolTip(0, LoaderLocation.NctLoaded_L11);
-            UpdateToolTip(1, LoaderLocation.NctLoaded_L2);
-            UpdateToolTip(2, LoaderLocation.NctLoaded_L3);
-            UpdateToolTip(3, LoaderLocation.NctLoaded_L4);
-            UpdateToolTip(4, LoaderLocation.NctLoaded_L5);
-            UpdateToolTip(5, LoaderLocation.NctLoaded_L6);
-            UpdateToolTip(6, LoaderLocation.NctLoaded_L7);
-            UpdateToolTip(7, LoaderLocation.NctLoaded_L8);
-            UpdateToolTip(8, LoaderLocation.NctLoaded_L9);
-            UpdateToolTip(9, LoaderLocation.NctLoaded_L10);
-            UpdateToolTip(10, LoaderLocation.Any);
+            UpdateToolTip(0, LoaderLocation.Slot1);
+            UpdateToolTip(1, LoaderLocation.Slot2);
+            UpdateToolTip(2, LoaderLocation.Slot3);
+            UpdateToolTip(3, LoaderLocation.Slot4);
+            UpdateToolTip(4, LoaderLocation.Slot5);
+            UpdateToolTip(5, LoaderLocation.Slot6);
+            UpdateToolTip(6, LoaderLocation.Slot7);
+            UpdateToolTip(7, LoaderLocation.Slot8);
+            UpdateToolTip(8, LoaderLocation.InsertPosition);
+            UpdateToolTip(9, LoaderLocation.ReturnToUserPosition);
+            UpdateToolTip(10, LoaderLocation.WorkingArea);
         }
 
         private void UpdateChipColors()
@@ -503,7 +505,7 @@ namespace LogExplorer.Views
                 var chip = allChipsAdapters.LastOrDefault(c => c.Location == location);
                 // The order of checks is selected, then cancelled, then normal, so a highlighted
                 // chip shows Tan even if it is cancelled.
-                var brush = chip == null ? new SolidColorBrush(Colors.White) : (chip.IsSelected ? new SolidColorBrush(Colors.Tan) : (chip.State == ChipState.Cancelled ? new SolidColorBrush(Colors.Red) : new SolidColorBrush(Colors.RoyalBlue)));
+                var brush = chip == null ? new SolidColorBrush(Colors.White) : (chip.IsSelected ? new SolidColorBrush(Colors.Tan) : (chip.Cancelled ? new SolidColorBrush(Colors.Red) : new SolidColorBrush(Colors.RoyalBlue)));
                 ChipColors[index] = brush;
             }
 
@@ -605,7 +607,7 @@ namespace LogExplorer.Views
             void UpdateColor(Features featureType)
             {
                 var feature = allFeaturesAdapters.FirstOrDefault(f => f.FeatureType == featureType);
-                var brush = feature == null ? new SolidColorBrush(Colors.White) : (feature.Status == CommonDataEnumTypes.FeatureStatus.OK ? new SolidColorBrush(Colors.Green) : new SolidColorBrush(Colors.Red));
+                var brush = feature == null ? new SolidColorBrush(Colors.White) : (feature.Status == CommonDataEnumTypes.FeatureStatus.Available ? new SolidColorBrush(Colors.Green) : new SolidColorBrush(Colors.Red));
                 // This relies on Features values running from 0 without gaps, the same as the list
                 // size set up in CreateFeatureColorsAndToolTips.
                 FeatureColors![(int)featureType] = brush;

@@ -11,8 +11,8 @@ using GalvoTro.WPF.Core.Browsers;
 using GalvoTro.WPF.Core.Commands;
 using GalvoTro.WPF.Core.CustomCollections;
 using LogExplorer.Adapters;
-using LogExplorer.Behaviors;
 using LogExplorer.Helpers;
+using LogExplorer.Interfaces;
 using LogExplorer.Managers;
 using LogExplorer.Navigation;
 
