@@ -3,7 +3,6 @@ using ServiceSoftware.Configuration;
 using ServiceSoftware.Helpers;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Navigation;
-using ServiceSoftware.Resources.TraceSource;
 using ServiceSoftware.Views;
 using ServiceSoftware.Views.CommonComponents;
 using ServiceSoftware.Views.Feature;

@@ -83,13 +83,13 @@ namespace ServiceSoftware.Adapters
 				case ModuleStatus.Unknown:
 					LedLightColor = Colors.LightGray;
 					break;
-				case ModuleStatus.Started:
+				case ModuleStatus.READY:
 					LedLightColor = Colors.Green;
 					break;
-				case ModuleStatus.Busy:
+				case ModuleStatus.Initialized:
 					LedLightColor = Colors.OrangeRed;
 					break;
-				case ModuleStatus.Fault:
+				case ModuleStatus.InFault:
 					LedLightColor = Colors.Red;
 					break;
 				// Any status not listed falls back to the Unknown grey.

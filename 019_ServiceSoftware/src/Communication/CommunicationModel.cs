@@ -1,6 +1,5 @@
 using System.Windows;
 using GalvoTro.WPF.Core;
-using ServiceSoftware.Communication.Device_Model;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Resources.Helpers;
 

@@ -248,11 +248,11 @@ namespace ServiceSoftware.Communication
         public void Disconnect()
         {
             // Disconnect is ignored unless currently connected, so calling it twice or while
-            // connecting does nothing; the state is set to Disconnecting first so trace forwarding
+            // connecting does nothing; the state is set to Disconnected first so trace forwarding
             // stops before the proxy closes.
             if (_connectionState == ConnectionState.Connected)
             {
-                _connectionState = ConnectionState.Disconnecting;
+                _connectionState = ConnectionState.Disconnected;
                 _clientProxy.Disconnect();
             }
         }
@@ -604,7 +604,7 @@ namespace ServiceSoftware.Communication
         /// </summary>
         /// <param name="position"></param>
         /// <param name="locationToSave"></param>
-        public void OverridePositionParameterValue((float X, float Y, float Z) position, CommonDataEnumTypes.RoboticLocation locationToSave)
+        public void OverridePositionParameterValue((float, float, float) position, CommonDataEnumTypes.RoboticLocation locationToSave)
         {
             // The tuple is wrapped in a location poco because the remote call only accepts that
             // type.
@@ -678,7 +678,7 @@ namespace ServiceSoftware.Communication
         /// Move a chip from a specific location to the camera at position relative to requested image
         /// </summary>
         /// <param name="From">Original location on the worktable</param>
-        /// <param name="tile">Tile on the chip (0 to 15)</param>
+        /// <param name="tile">Chamber of the chip (A1 to H2)</param>
         /// <param name="image">Type of image</param>
         /// <param name="zOffset">Offset in mm relative to the Z focus point</param>
         /// <returns></returns>
@@ -695,74 +695,85 @@ namespace ServiceSoftware.Communication
 
             switch (image)
             {
-                case CommonDataEnumTypes.RubyTileImage.Background:
+                case CommonDataEnumTypes.RubyTileImage.i1:
                     switch (tile)
                     {
-                        case CommonDataEnumTypes.RubyChamber.Tile0:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile0; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile1:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile1; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile2:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile2; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile3:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile3; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile4:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile4; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile5:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile5; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile6:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile6; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile7:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile7; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile8:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile8; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile9:  location = CommonDataEnumTypes.RoboticLocation.BackgroundTile9; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile10: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile10; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile11: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile11; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile12: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile12; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile13: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile13; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile14: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile14; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile15: location = CommonDataEnumTypes.RoboticLocation.BackgroundTile15; break;
+                        case CommonDataEnumTypes.RubyChamber.A1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.A2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.B1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.B2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.C1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.C2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.D1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.D2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.E1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.E2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.F1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.F2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.G1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.G2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G2_1; break;
+                        case CommonDataEnumTypes.RubyChamber.H1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H1_1; break;
+                        case CommonDataEnumTypes.RubyChamber.H2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H2_1; break;
                     }
                     break;
-                case CommonDataEnumTypes.RubyTileImage.Standard:
+                case CommonDataEnumTypes.RubyTileImage.i2:
                     switch (tile)
                     {
-                        case CommonDataEnumTypes.RubyChamber.Tile0:  location = CommonDataEnumTypes.RoboticLocation.StandardTile0; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile1:  location = CommonDataEnumTypes.RoboticLocation.StandardTile1; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile2:  location = CommonDataEnumTypes.RoboticLocation.StandardTile2; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile3:  location = CommonDataEnumTypes.RoboticLocation.StandardTile3; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile4:  location = CommonDataEnumTypes.RoboticLocation.StandardTile4; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile5:  location = CommonDataEnumTypes.RoboticLocation.StandardTile5; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile6:  location = CommonDataEnumTypes.RoboticLocation.StandardTile6; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile7:  location = CommonDataEnumTypes.RoboticLocation.StandardTile7; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile8:  location = CommonDataEnumTypes.RoboticLocation.StandardTile8; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile9:  location = CommonDataEnumTypes.RoboticLocation.StandardTile9; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile10: location = CommonDataEnumTypes.RoboticLocation.StandardTile10; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile11: location = CommonDataEnumTypes.RoboticLocation.StandardTile11; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile12: location = CommonDataEnumTypes.RoboticLocation.StandardTile12; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile13: location = CommonDataEnumTypes.RoboticLocation.StandardTile13; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile14: location = CommonDataEnumTypes.RoboticLocation.StandardTile14; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile15: location = CommonDataEnumTypes.RoboticLocation.StandardTile15; break;
+                        case CommonDataEnumTypes.RubyChamber.A1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.A2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.B1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.B2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.C1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.C2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.D1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.D2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.E1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.E2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.F1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.F2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.G1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.G2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G2_2; break;
+                        case CommonDataEnumTypes.RubyChamber.H1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H1_2; break;
+                        case CommonDataEnumTypes.RubyChamber.H2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H2_2; break;
                     }
                     break;
-                case CommonDataEnumTypes.RubyTileImage.Crop:
+                case CommonDataEnumTypes.RubyTileImage.i3:
                     switch (tile)
                     {
-                        // Crop positions pair each tile with its mirror, numbers adding up to 15
-                        // (Tile3 pairs with Tile12), matching the Tile0..Tile15 range.
-                        case CommonDataEnumTypes.RubyChamber.Tile0:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile0Tile15; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile1:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile1Tile14; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile2:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile2Tile13; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile3:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile3Tile12; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile4:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile4Tile11; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile5:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile5Tile10; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile6:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile6Tile9; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile7:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile7Tile8; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile8:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile8Tile7; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile9:  location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile9Tile6; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile10: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile10Tile5; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile11: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile11Tile4; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile12: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile12Tile3; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile13: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile13Tile2; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile14: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile14Tile1; break;
-                        case CommonDataEnumTypes.RubyChamber.Tile15: location = CommonDataEnumTypes.RoboticLocation.PositionGripRubyTile15Tile0; break;
+                        case CommonDataEnumTypes.RubyChamber.A1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.A2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_A2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.B1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.B2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_B2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.C1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.C2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_C2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.D1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.D2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_D2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.E1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.E2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_E2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.F1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.F2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_F2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.G1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.G2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_G2_3; break;
+                        case CommonDataEnumTypes.RubyChamber.H1: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H1_3; break;
+                        case CommonDataEnumTypes.RubyChamber.H2: location = CommonDataEnumTypes.RoboticLocation.RubyTile_H2_3; break;
                     }
                     break;
             }
 
             return _clientRobot.GrabAndMoveChipToTile(From, location, zOffset);
+        }
+
+        /// <summary>
+        /// Move a S4NiO chip tile to the camera. RoboticLocation declares no S4NiO tile position,
+        /// so there is no target to send to the robot and the request is refused.
+        /// </summary>
+        public RoboticCmdPoco MoveS4NiOTileToCamera(
+            CommonDataEnumTypes.RoboticLocation From,
+            CommonDataEnumTypes.S4NiOChamber tile,
+            CommonDataEnumTypes.S4NiOTileImage image,
+            float zOffset = 0)
+        {
+            throw new NotSupportedException($"No robotic location is declared for S4NiO tile {tile} image {image}.");
         }
 
         /// <summary>
@@ -783,9 +794,9 @@ namespace ServiceSoftware.Communication
         /// <returns></returns>
         public RoboticCmdPoco MoveChipBackToWA(CommonDataEnumTypes.RoboticLocation To)
         {
-            // The movement set is fixed to MediumFast for putting the held chip back on the
+            // The movement set is fixed to ScanChip for putting the held chip back on the
             // worktable.
-            return _clientRobot.MoveHeldChip(To, CommonDataEnumTypes.MovementSet.MediumFast);
+            return _clientRobot.MoveHeldChip(To, CommonDataEnumTypes.MovementSet.ScanChip);
         }
 
         public RobotSensorStatesPoco GetRobotSensors()

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using CommonDataEnumTypes;
 using CommunicationPocos;
 using GalvoTro.WPF.Core;
+using UiWorkerThread = GalvoTro.WPF.Core.UiWorkerThread;
 using GalvoTro.WPF.Core.Commands;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Resources.Helpers;
@@ -150,7 +151,7 @@ namespace ServiceSoftware.Helpers
         {
             if (_isMainServiceActived)
             {
-                if (_communicationService.OpticalProperties.Status != ModuleStatus.Initialized)
+                if (_communicationService.OpticalProperties.Status != ModuleStatus.READY)
                 {
                     _selectedLed = null;
                     UiWorkerThread.UiThreadDispatcher.Dispatch(
@@ -213,9 +214,9 @@ namespace ServiceSoftware.Helpers
                 // EnableSelectedLed does.
                 IsSelectedLedEnabled = false;
 
-                RoboticCmdPoco cmd = _communicationService.MoveLedOnCamera(_selectedLed.FlashLedID, CallingMode.Start);
+                RoboticCmdPoco cmd = _communicationService.MoveLedOnCamera(_selectedLed.FlashLedID, CallingMode.Nonblocking);
 
-                while (cmd.StatusCmd == RoboticStatusCmd.CmdRunning)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     // Each status query takes the previous command object and replaces it with the
@@ -223,7 +224,7 @@ namespace ServiceSoftware.Helpers
                     cmd = _communicationService.CheckOpticalCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.CmdSucceeded)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{nameof(GoToSelectedLedInternal)} FlashLedID:{_selectedLed.FlashLedID} - {cmd.ErrorMessage}");
                     // Shown through the UI dispatcher because this runs off the UI thread. A null
@@ -252,15 +253,15 @@ namespace ServiceSoftware.Helpers
         {
             try
             {
-                RoboticCmdPoco cmd = _communicationService.MoveGrabbedChipToZOffset(_selectedLed.ZOffsetScan, CallingMode.Start);
+                RoboticCmdPoco cmd = _communicationService.MoveGrabbedChipToZOffset(_selectedLed.ZOffsetScan, CallingMode.Nonblocking);
 
-                while (cmd.StatusCmd == RoboticStatusCmd.CmdRunning)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckOpticalCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.CmdSucceeded)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{nameof(MoveChipToZOffset)} FlashLedID:{_selectedLed.FlashLedID} - {cmd.ErrorMessage}");
                     UiWorkerThread.UiThreadDispatcher.Dispatch(() => { _ = new CustomMessageBox("Error", cmd.ErrorMessage ?? "", nameof(MoveChipToZOffset), MessageButtons.Ok, MessageType.Error).ShowDialog(); });
@@ -309,31 +310,31 @@ namespace ServiceSoftware.Helpers
                             {                                     
                                 new LedElement
                                 {
-                                    LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Blue), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Blue), FlashLedID = FlashLedsID.Led1, MinAllowedRange = 0, 
+                                    LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Blue), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Blue), FlashLedID = FlashLedsID.Led1_Blue, MinAllowedRange = 0, 
 								},
                                 new LedElement
 								{
-	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Teal), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Teal), FlashLedID = FlashLedsID.Led2, MinAllowedRange = 0, 
+	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Teal), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Teal), FlashLedID = FlashLedsID.Led2_Teal, MinAllowedRange = 0, 
 								},
                                 new LedElement
 								{
-	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green), FlashLedID = FlashLedsID.Led3, MinAllowedRange = 0, 
+	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green), FlashLedID = FlashLedsID.Led3_Green, MinAllowedRange = 0, 
 								},
                                 new LedElement
                                 {
-                                    LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow), FlashLedID = FlashLedsID.Led4, MinAllowedRange = 0,
+                                    LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow), FlashLedID = FlashLedsID.Led4_Yellow, MinAllowedRange = 0,
 								},
                                 new LedElement
 								{
-	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), FlashLedID = FlashLedsID.Led5, MinAllowedRange = 0, 
+	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), FlashLedID = FlashLedsID.Led5_Red, MinAllowedRange = 0, 
 								},
                                 new LedElement
 								{
-	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.DarkRed), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.DarkRed), FlashLedID = FlashLedsID.Led6, MinAllowedRange = 0, 
+	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.DarkRed), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.DarkRed), FlashLedID = FlashLedsID.Led6_DeepRed, MinAllowedRange = 0, 
 								},
                                 new LedElement
 								{
-	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.MediumPurple), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.MediumPurple), FlashLedID = FlashLedsID.Led7, MinAllowedRange = 0, 
+	                                LedColor1Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.MediumPurple), LedColor2Value = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.MediumPurple), FlashLedID = FlashLedsID.Led7_Purple, MinAllowedRange = 0, 
 								}
 							};
             // Syncs with the connection state at startup and fills the list when the service is
@@ -421,10 +422,10 @@ namespace ServiceSoftware.Helpers
         {
             if (_isMainServiceActived)
             {
-                FeatureStatus statusLed = _communicationService.GetFeature(Features.MainLedSweep).Status;
-                FeatureStatus statusWhiteLed = _communicationService.GetFeature(Features.SingleLed).Status;
+                FeatureStatus statusLed = _communicationService.GetFeature(Features.Optical).Status;
+                FeatureStatus statusWhiteLed = _communicationService.GetFeature(Features.Optical).Status;
 
-                if (statusLed == FeatureStatus.Running || statusWhiteLed == FeatureStatus.Running)
+                if (statusLed == FeatureStatus.InFault || statusWhiteLed == FeatureStatus.InFault)
                 {
                     IsSelectedLedEnabled = false;
                 }
@@ -494,10 +495,10 @@ namespace ServiceSoftware.Helpers
         {
             if (_isMainServiceActived)
             {
-                FeaturePoco statusLed = _communicationService.GetFeature(Features.MainLedSweep);
-                FeaturePoco statusWhiteLed = _communicationService.GetFeature(Features.SingleLed);
-                if (statusLed.Status == FeatureStatus.Idle &&
-                    statusWhiteLed.Status == FeatureStatus.Idle)
+                FeaturePoco statusLed = _communicationService.GetFeature(Features.Optical);
+                FeaturePoco statusWhiteLed = _communicationService.GetFeature(Features.Optical);
+                if (statusLed.Status == FeatureStatus.Available &&
+                    statusWhiteLed.Status == FeatureStatus.Available)
                 {
                     IsSelectedLedEnabled = true;
                 }
@@ -510,7 +511,7 @@ namespace ServiceSoftware.Helpers
         /// </summary>
         public void ExecuteActivateDeactivateWhiteLed()
         {
-            if (_communicationService.OpticalProperties.Status != ModuleStatus.Initialized)
+            if (_communicationService.OpticalProperties.Status != ModuleStatus.READY)
             {
                 UiWorkerThread.UiThreadDispatcher.Dispatch(
                     () => { _ = new CustomMessageBox("Error", "Optical Module not initialized", string.Empty, MessageButtons.Ok, MessageType.Error).ShowDialog(); });

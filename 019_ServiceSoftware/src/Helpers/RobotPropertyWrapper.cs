@@ -6,6 +6,7 @@ using System.Threading;
 using CommonDataEnumTypes;
 using CommunicationPocos;
 using GalvoTro.WPF.Core;
+using UiWorkerThread = GalvoTro.WPF.Core.UiWorkerThread;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Resources.Helpers;
 
@@ -165,13 +166,13 @@ namespace ServiceSoftware.Helpers
 
                     RoboticCmdPoco cmd = _communicationService.MoveRubyTileToCamera(ChipWALocation!.Value, chamber, image, zOffset);
 
-                    while (cmd.StatusCmd == RoboticStatusCmd.CmdRunning)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckRobotCmdStatus(cmd);
                     }
 
-                    if (cmd.StatusCmd != RoboticStatusCmd.CmdSucceeded)
+                    if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError($"{nameof(MoveChipTileToCamera)} {cmd.ErrorMessage}");
                         UiWorkerThread.UiThreadDispatcher.Dispatch(() => { _ = new CustomMessageBox("Error", cmd.ErrorMessage ?? "", nameof(MoveChipTileToCamera), MessageButtons.Ok, MessageType.Error).ShowDialog(); });
@@ -230,13 +231,13 @@ namespace ServiceSoftware.Helpers
                     // the move fails.
                     ChipWALocation = null;
                     TileOnCamera = null;
-                    while (cmd.StatusCmd == RoboticStatusCmd.CmdRunning)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckOpticalCmdStatus(cmd);
                     }
 
-                    if (cmd.StatusCmd != RoboticStatusCmd.CmdSucceeded)
+                    if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError($"{nameof(MoveChipBackToWA)} {cmd.ErrorMessage}");
                         UiWorkerThread.UiThreadDispatcher.Dispatch(() => { _ = new CustomMessageBox("Error", cmd.ErrorMessage ?? "", nameof(MoveChipBackToWA), MessageButtons.Ok, MessageType.Error).ShowDialog(); });

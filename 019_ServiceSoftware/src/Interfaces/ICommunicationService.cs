@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceProcess;
 using System.Windows.Threading;
-using static CommonData.Data.CommonDataEnumTypes;
+using CommonDataEnumTypes;
 
 namespace ServiceSoftware.Interfaces
 {
@@ -32,6 +32,11 @@ namespace ServiceSoftware.Interfaces
         /// </summary>
         event Action<bool> ConnectionChanged;
 
+
+        /// <summary>
+        /// Connects to the server.
+        /// </summary>
+        void Connect();
 
         /// <summary>
         /// Disconnects from the server.

@@ -2,17 +2,14 @@ using System;
 using System.ComponentModel;
 using System.ServiceProcess;
 using System.Threading.Tasks;
-using CommonData.Managers.Log;
 using CommunicationPocos;
 using GalvoTro.WPF.Core.Commands;
 using GalvoTro.WPF.Core.CustomCollections;
 using GalvoTro.WPF.Core.Navigation;
 using ServiceSoftware.Adapters;
-using ServiceSoftware.Configuration.Const.Injection;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Resources.Helpers;
 using ServiceSoftware.Views.CommonComponents;
-using DependencyProperties = ServiceSoftware.Configuration.Const.Injection.DependencyProperties;
 
 namespace ServiceSoftware.Navigation;
 
@@ -131,8 +128,8 @@ internal class LeftDrawerNavigator : WindowNavigator, ILeftDrawerNavigator
         {
             CommunicationService_PressureChanged(new PressurePoco() { Status = connected ? _communicationService.PressureProperties.Status : CommonDataEnumTypes.ModuleStatus.Unknown });
             CommunicationService_RobotChanged(new RobotPoco() { Status = connected ? _communicationService.RobotProperties.Status : CommonDataEnumTypes.ModuleStatus.Unknown });
-            CommunicationService_ThermocyclerChanged(new ThermoPoco() { Id = CommonDataEnumTypes.ThermoID.Thermo_1, Status = connected ? _communicationService.ThermocyclerProperties(CommonDataEnumTypes.ThermoID.Thermo_1).Status : CommonDataEnumTypes.ModuleStatus.Unknown });
-            CommunicationService_ThermocyclerChanged(new ThermoPoco() { Id = CommonDataEnumTypes.ThermoID.Thermo_2, Status = connected ? _communicationService.ThermocyclerProperties(CommonDataEnumTypes.ThermoID.Thermo_2).Status : CommonDataEnumTypes.ModuleStatus.Unknown });
+            CommunicationService_ThermocyclerChanged(new ThermoPoco() { Id = CommonDataEnumTypes.ThermoID.TC1, Status = connected ? _communicationService.ThermocyclerProperties(CommonDataEnumTypes.ThermoID.TC1).Status : CommonDataEnumTypes.ModuleStatus.Unknown });
+            CommunicationService_ThermocyclerChanged(new ThermoPoco() { Id = CommonDataEnumTypes.ThermoID.TC2, Status = connected ? _communicationService.ThermocyclerProperties(CommonDataEnumTypes.ThermoID.TC2).Status : CommonDataEnumTypes.ModuleStatus.Unknown });
             CommunicationService_OpticalChanged(new OpticalPoco() { Status = connected ? _communicationService.OpticalProperties.Status : CommonDataEnumTypes.ModuleStatus.Unknown });
             CommunicationService_LoadingModuleChanged(new LoadingPoco() { Status = connected ? _communicationService.LoadingModuleProperties.Status : CommonDataEnumTypes.ModuleStatus.Unknown });
         }
@@ -161,7 +158,7 @@ internal class LeftDrawerNavigator : WindowNavigator, ILeftDrawerNavigator
     /// </summary>
     private void CommunicationService_ThermocyclerChanged(ThermoPoco thermoPoco)
     {
-        if (thermoPoco.Id == CommonDataEnumTypes.ThermoID.Thermo_1)
+        if (thermoPoco.Id == CommonDataEnumTypes.ThermoID.TC1)
         {
             _thermocycler1.ModuleStatus = thermoPoco.Status;
             UpdateThermocycler1Command();
@@ -228,7 +225,7 @@ internal class LeftDrawerNavigator : WindowNavigator, ILeftDrawerNavigator
         UpdateThermocycler1Command();
 
         Task.Run(() => {
-            _communicationService.ThermocyclerInitialize(CommonDataEnumTypes.ThermoID.Thermo_1);
+            _communicationService.ThermocyclerInitialize(CommonDataEnumTypes.ThermoID.TC1);
         }).ContinueWith(t =>
         {
             ExceptionListener.ManageException(t, nameof(ExecuteInitializeThermocycler1Command));
@@ -243,7 +240,7 @@ internal class LeftDrawerNavigator : WindowNavigator, ILeftDrawerNavigator
         UpdateThermocycler2Command();
 
         Task.Run(() => {
-            _communicationService.ThermocyclerInitialize(CommonDataEnumTypes.ThermoID.Thermo_2);
+            _communicationService.ThermocyclerInitialize(CommonDataEnumTypes.ThermoID.TC2);
         }).ContinueWith(t =>
         {
             ExceptionListener.ManageException(t, nameof(ExecuteInitializeThermocycler2Command));
@@ -287,12 +284,12 @@ internal class LeftDrawerNavigator : WindowNavigator, ILeftDrawerNavigator
     /// and the module is not in Error. Example: running, idle, Warning gives enabled; running,
     /// idle, Error gives disabled.
     /// </summary>
-    private  void UpdateRobotCommand() => _robot.IsEnabled = _running && !_initializeRobotInProgress && _robot.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
-    private void UpdatePressureCommand() => _pressure.IsEnabled = _running && !_initializePressureInProgress && _pressure.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
-    private void UpdateThermocycler1Command() => _thermocycler1.IsEnabled = _running && !_initializeThermocycler1InProgress && _thermocycler1.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
-    private void UpdateThermocycler2Command() => _thermocycler2.IsEnabled = _running && !_initializeThermocycler2InProgress && _thermocycler2.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
-    private void UpdateOpticalCommand() => _optical.IsEnabled = _running && !_initializeOpticalInProgress && _optical.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
-    private  void UpdateLoadingModuleCommand() => _loadingModule.IsEnabled = _running && !_initializeLoadingInProgress && _loadingModule.ModuleStatus != CommonDataEnumTypes.ModuleStatus.Error;
+    private  void UpdateRobotCommand() => _robot.IsEnabled = _running && !_initializeRobotInProgress && _robot.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
+    private void UpdatePressureCommand() => _pressure.IsEnabled = _running && !_initializePressureInProgress && _pressure.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
+    private void UpdateThermocycler1Command() => _thermocycler1.IsEnabled = _running && !_initializeThermocycler1InProgress && _thermocycler1.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
+    private void UpdateThermocycler2Command() => _thermocycler2.IsEnabled = _running && !_initializeThermocycler2InProgress && _thermocycler2.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
+    private void UpdateOpticalCommand() => _optical.IsEnabled = _running && !_initializeOpticalInProgress && _optical.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
+    private  void UpdateLoadingModuleCommand() => _loadingModule.IsEnabled = _running && !_initializeLoadingInProgress && _loadingModule.ModuleStatus != CommonDataEnumTypes.ModuleStatus.InFault;
 
     protected override void OnNavigationExecuted(INavigationCommand command) { }
     #endregion

@@ -242,9 +242,9 @@ public class PressureManufacturingViewModel : NotifierBase
             // flag ends up false on success, on error and on cancellation.
             await WrapperCore.WrapAsync(() =>
             {
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TC1, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TC2, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TankControl, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC1, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC2, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTankPressurization, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
                 // Setting SN to empty also writes the empty serial number to the module through
                 // the SN setter.
                 SN = string.Empty;
@@ -271,7 +271,7 @@ public class PressureManufacturingViewModel : NotifierBase
             ActionInProgress = true;
             await WrapperCore.WrapAsync(() =>
             {
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TC1, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC1, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
                 UpdateManufacturingStatus();
             }, () => {
                 ActionInProgress = false;
@@ -294,7 +294,7 @@ public class PressureManufacturingViewModel : NotifierBase
             ActionInProgress = true;
             await WrapperCore.WrapAsync(() =>
             {
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TC2, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckFullPressureUpAndDownTC2, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
                 UpdateManufacturingStatus();
             }, () => {
                 ActionInProgress = false;
@@ -317,7 +317,7 @@ public class PressureManufacturingViewModel : NotifierBase
             ActionInProgress = true;
             await WrapperCore.WrapAsync(() =>
             {
-                _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressure_TankControl, CommonDataEnumTypes.RoboticModuleName.PressureModule, SettingsMode.Manufacturing);
+                _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTankPressurization, CommonDataEnumTypes.RoboticModuleName.Pressure, SettingsMode.InStorage);
                 UpdateManufacturingStatus();
             }, () => {
                 ActionInProgress = false;
@@ -350,11 +350,11 @@ public class PressureManufacturingViewModel : NotifierBase
         // A function counts as passed only when a Manufacturing-mode entry exists and its Status
         // is true; a missing entry shows as red.
         bool IsFunctionOk(ManufacturingFunction function) 
-            => manufacturingFunctions.FirstOrDefault(mf => mf.Function == function && mf.SettingsMode == SettingsMode.Manufacturing)?.Status == true;
+            => manufacturingFunctions.FirstOrDefault(mf => mf.Function == function && mf.SettingsMode == SettingsMode.InStorage)?.Status == true;
 
-        TankControl_Color = IsFunctionOk(ManufacturingFunction.Pressure_TankControl) ? Colors.Green : Colors.Red;
-        Pressure_TC1_Color = IsFunctionOk(ManufacturingFunction.Pressure_TC1) ? Colors.Green : Colors.Red;
-        Pressure_TC2_Color = IsFunctionOk(ManufacturingFunction.Pressure_TC2) ? Colors.Green : Colors.Red;
+        TankControl_Color = IsFunctionOk(ManufacturingFunction.CheckTankPressurization) ? Colors.Green : Colors.Red;
+        Pressure_TC1_Color = IsFunctionOk(ManufacturingFunction.CheckFullPressureUpAndDownTC1) ? Colors.Green : Colors.Red;
+        Pressure_TC2_Color = IsFunctionOk(ManufacturingFunction.CheckFullPressureUpAndDownTC2) ? Colors.Green : Colors.Red;
     }
 
     private void ExecuteTankControl()
@@ -448,21 +448,21 @@ public class PressureManufacturingViewModel : NotifierBase
                 {
                     _communicationService.CheckFullPressureUpAndDown(new()
                     {
-                        thermoList = [CommonDataEnumTypes.ThermoID.Thermo1]
+                        thermoList = [CommonDataEnumTypes.ThermoID.TC1]
                     });
                 }
                 else if (!TC1_Selected && TC2_Selected)
                 {
                     _communicationService.CheckFullPressureUpAndDown(new()
                     {
-                        thermoList = [CommonDataEnumTypes.ThermoID.Thermo2]
+                        thermoList = [CommonDataEnumTypes.ThermoID.TC2]
                     });
                 }
                 else if (TC1_Selected && TC2_Selected)
                 {
                     _communicationService.CheckFullPressureUpAndDown(new()
                     {
-                        thermoList = [CommonDataEnumTypes.ThermoID.Thermo1, CommonDataEnumTypes.ThermoID.Thermo2]
+                        thermoList = [CommonDataEnumTypes.ThermoID.TC1, CommonDataEnumTypes.ThermoID.TC2]
                     });
                 }
             });

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using CommonData.Data;
 using CommonData.Managers;
+using EnvironmentHelpers = CommonData.Managers.EnvironmentHelpers;
 using CommonDataEnumTypes;
 using CommunicationPocos;
 using GalvoTro.WPF.Core;
@@ -1030,26 +1031,26 @@ namespace ServiceSoftware.UserControls
                     return mf != null && mf.Status;
                 }
 
-                Pressure_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.PressureControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Pressure_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.PressureControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Pressure_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressurization, SettingsMode.InStorage, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Pressure_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressurization, SettingsMode.InStorage, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                Holding_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.Hold, SettingsMode.Bench, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Holding_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.Hold, SettingsMode.Bench, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Holding_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressureHolding, SettingsMode.InStorage, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Holding_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressureHolding, SettingsMode.InStorage, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                Temp_Calib_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.TemperatureCalibration, SettingsMode.Bench, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Temp_Calib_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.TemperatureCalibration, SettingsMode.Bench, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Temp_Calib_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckTemperatureCompensation, SettingsMode.InStorage, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Temp_Calib_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckTemperatureCompensation, SettingsMode.InStorage, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                Temp_Ctrl_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.TemperatureControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Temp_Ctrl_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.TemperatureControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Temp_Ctrl_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckTemperatureCompensation, SettingsMode.InStorage, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Temp_Ctrl_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckTemperatureCompensation, SettingsMode.InStorage, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                SecurityCtrl_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.SecurityControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                SecurityCtrl_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.SecurityControl, SettingsMode.Bench, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                SecurityCtrl_TC1_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckBimetalSafety, SettingsMode.InStorage, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                SecurityCtrl_TC2_Bench_Color = IsFunctionOk(ManufacturingFunction.CheckBimetalSafety, SettingsMode.InStorage, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                Pressure_TC1_Instrument_Color = IsFunctionOk(ManufacturingFunction.PressureControl, SettingsMode.Instrument, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Pressure_TC2_Instrument_Color = IsFunctionOk(ManufacturingFunction.PressureControl, SettingsMode.Instrument, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Pressure_TC1_Instrument_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressurization, SettingsMode.Instrument, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Pressure_TC2_Instrument_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressurization, SettingsMode.Instrument, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
 
-                Holding_TC1_Instrument_Color = IsFunctionOk(ManufacturingFunction.Hold, SettingsMode.Instrument, RoboticModuleName.Thermocycler_1) ? Colors.Green : Colors.Red;
-                Holding_TC2_Instrument_Color = IsFunctionOk(ManufacturingFunction.Hold, SettingsMode.Instrument, RoboticModuleName.Thermocycler_2) ? Colors.Green : Colors.Red;
+                Holding_TC1_Instrument_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressureHolding, SettingsMode.Instrument, RoboticModuleName.Thermocycler1) ? Colors.Green : Colors.Red;
+                Holding_TC2_Instrument_Color = IsFunctionOk(ManufacturingFunction.CheckThermocyclerPressureHolding, SettingsMode.Instrument, RoboticModuleName.Thermocycler2) ? Colors.Green : Colors.Red;
             }
         }
 
@@ -1160,17 +1161,17 @@ namespace ServiceSoftware.UserControls
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
                     // Reset all manufacturing functions status
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
 
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
 
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.TemperatureCalibration, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.TemperatureCalibration, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTemperatureCompensation, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTemperatureCompensation, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
 
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.SecurityControl, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.SecurityControl, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckBimetalSafety, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckBimetalSafety, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
 
                     // Each setter also writes an empty serial number to the service, so the stored
                     // values are cleared as well as the displayed ones.
@@ -1214,7 +1215,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1237,7 +1238,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1261,7 +1262,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1284,7 +1285,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1308,7 +1309,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_1, SettingsMode.Instrument);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler1, SettingsMode.Instrument);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1331,7 +1332,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Pressurization, RoboticModuleName.Thermocycler_2, SettingsMode.Instrument);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressurization, RoboticModuleName.Thermocycler2, SettingsMode.Instrument);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1355,7 +1356,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_1, SettingsMode.Instrument);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler1, SettingsMode.Instrument);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1378,7 +1379,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.Hold, RoboticModuleName.Thermocycler_2, SettingsMode.Instrument);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckThermocyclerPressureHolding, RoboticModuleName.Thermocycler2, SettingsMode.Instrument);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1401,7 +1402,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.TemperatureCalibration, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTemperatureCompensation, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1424,7 +1425,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.TemperatureCalibration, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckTemperatureCompensation, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1447,7 +1448,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.SecurityControl, RoboticModuleName.Thermocycler_1, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckBimetalSafety, RoboticModuleName.Thermocycler1, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1470,7 +1471,7 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 await EnvironmentHelpers.WrapperCore.WrapAsync(() =>
                 {
-                    _communicationService.ResetFunctionStatus(ManufacturingFunction.SecurityControl, RoboticModuleName.Thermocycler_2, SettingsMode.Bench);
+                    _communicationService.ResetFunctionStatus(ManufacturingFunction.CheckBimetalSafety, RoboticModuleName.Thermocycler2, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 }, () =>
                 {
@@ -1504,19 +1505,19 @@ namespace ServiceSoftware.UserControls
                         _communicationService.CheckBimetalSafety(
                             new ThermoListPoco
                             {
-                                thermoList = new List<ThermoID> { ThermoID.Thermo1 }
+                                thermoList = new List<ThermoID> { ThermoID.TC1 }
                             });
                     if (!_securityCtrl_TC1_Bench_Selected && _securityCtrl_TC2_Bench_Selected)
                         _communicationService.CheckBimetalSafety(
                             new ThermoListPoco
                             {
-                                thermoList = new List<ThermoID> { ThermoID.Thermo2 }
+                                thermoList = new List<ThermoID> { ThermoID.TC2 }
                             });
                     if (_securityCtrl_TC1_Bench_Selected && _securityCtrl_TC2_Bench_Selected)
                         _communicationService.CheckBimetalSafety(
                             new ThermoListPoco
                             {
-                                thermoList = new List<ThermoID> { ThermoID.Thermo1, ThermoID.Thermo2 }
+                                thermoList = new List<ThermoID> { ThermoID.TC1, ThermoID.TC2 }
                             });
                 });
             }
@@ -1568,16 +1569,16 @@ namespace ServiceSoftware.UserControls
                         var thermoListPoco = new List<ThermoID>();
 
                         if (Pressure_TC1_Bench_Selected)
-                            thermoListPoco.Add(ThermoID.Thermo1);
+                            thermoListPoco.Add(ThermoID.TC1);
                         if (Pressure_TC2_Bench_Selected)
-                            thermoListPoco.Add(ThermoID.Thermo2);
+                            thermoListPoco.Add(ThermoID.TC2);
 
                         if(thermoListPoco.Count > 0)
                             _communicationService.CheckThermocyclerPressurization(
                                 new ThermoListPoco
                                 {
                                     thermoList = thermoListPoco
-                                }, SettingsMode.Bench);
+                                }, SettingsMode.InStorage);
                     // Runs on the worker thread, so the color setters raise PropertyChanged off
                     // the UI thread.
                     UpdateManufacturingStatus();
@@ -1606,16 +1607,16 @@ namespace ServiceSoftware.UserControls
                     var thermoListPoco = new List<ThermoID>();
 
                     if (Holding_TC1_Bench_Selected)
-                        thermoListPoco.Add(ThermoID.Thermo1);
+                        thermoListPoco.Add(ThermoID.TC1);
                     if (Holding_TC2_Bench_Selected)
-                        thermoListPoco.Add(ThermoID.Thermo2);
+                        thermoListPoco.Add(ThermoID.TC2);
 
                     if (thermoListPoco.Count > 0)
                         _communicationService.CheckThermocyclerPressureHolding(
                             new ThermoListPoco
                             {
                                 thermoList = thermoListPoco
-                            }, SettingsMode.Bench);
+                            }, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
                 });
 
@@ -1642,9 +1643,9 @@ namespace ServiceSoftware.UserControls
                    var thermoListPoco = new List<ThermoID>();
 
                    if (Pressure_TC1_Instrument_Selected)
-                       thermoListPoco.Add(ThermoID.Thermo1);
+                       thermoListPoco.Add(ThermoID.TC1);
                    if (Pressure_TC2_Instrument_Selected)
-                       thermoListPoco.Add(ThermoID.Thermo2);
+                       thermoListPoco.Add(ThermoID.TC2);
 
                    if (thermoListPoco.Count > 0)
                        _communicationService.CheckThermocyclerPressurization(
@@ -1677,9 +1678,9 @@ namespace ServiceSoftware.UserControls
                     var thermoListPoco = new List<ThermoID>();
 
                     if (Holding_TC1_Instrument_Selected)
-                        thermoListPoco.Add(ThermoID.Thermo1);
+                        thermoListPoco.Add(ThermoID.TC1);
                     if (Holding_TC2_Instrument_Selected)
-                        thermoListPoco.Add(ThermoID.Thermo2);
+                        thermoListPoco.Add(ThermoID.TC2);
 
                     if (thermoListPoco.Count > 0)
                         _communicationService.CheckThermocyclerPressureHolding(

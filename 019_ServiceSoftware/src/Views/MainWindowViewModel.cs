@@ -10,7 +10,6 @@ using CommunicationPocos;
 using GalaSoft.MvvmLight.Messaging;
 using GalvoTro.WPF.Core;
 using GalvoTro.WPF.Core.Commands;
-using CommonDataEnumTypes = CommonData.EnumTypes.EnumTypes;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Views.Feature;
 using ServiceSoftware.Views.Pressure;
@@ -190,22 +189,21 @@ internal class MainWindowViewModel : NotifierBase
                 return true;
             }
 
+            // Solenoids and PressureAdjust name no declared ManufacturingFunction, so no status
+            // exists for them.
             ManufacturingFunction[] PRESSURE_FUNCTIONS = {
-                ManufacturingFunction.Pressure,
-                ManufacturingFunction.Solenoids,
-                ManufacturingFunction.PressureAdjust
+                ManufacturingFunction.CheckTankPressurization
             };
 
+            // ThermocyclerAdjust, Absorbance and Cassette name no declared ManufacturingFunction,
+            // so no status exists for them.
             ManufacturingFunction[] THERMOCYCLER_FUNCTIONS = {
-                ManufacturingFunction.ThermocyclerAdjust,
-                ManufacturingFunction.Thermocyclers,
-                ManufacturingFunction.Absorbance,
-                ManufacturingFunction.Cassette
+                ManufacturingFunction.CheckThermocyclerPressurization
             };
 
-            BenchPressureManufacturingState = AllFunctionsOk(PRESSURE_FUNCTIONS, SettingsMode.Bench) ? Colors.Green : Colors.Red;
+            BenchPressureManufacturingState = AllFunctionsOk(PRESSURE_FUNCTIONS, SettingsMode.InStorage) ? Colors.Green : Colors.Red;
             InstrumentPressureManufacturingState = AllFunctionsOk(PRESSURE_FUNCTIONS, SettingsMode.Instrument) ? Colors.Green : Colors.Red;
-            BenchThermocyclersManufacturingState = AllFunctionsOk(THERMOCYCLER_FUNCTIONS, SettingsMode.Bench) ? Colors.Green : Colors.Red;
+            BenchThermocyclersManufacturingState = AllFunctionsOk(THERMOCYCLER_FUNCTIONS, SettingsMode.InStorage) ? Colors.Green : Colors.Red;
             InstrumentThermocyclersManufacturingState = AllFunctionsOk(THERMOCYCLER_FUNCTIONS, SettingsMode.Instrument) ? Colors.Green : Colors.Red;
         }
     }
@@ -239,8 +237,8 @@ internal class MainWindowViewModel : NotifierBase
         IsMainServiceActived = connected;
         // On disconnect the state shows Offline and the mode falls back to Bench rather than
         // keeping the last known values.
-        InstrumentState = connected ? _communicationService.InstrumentState : CommonDataEnumTypes.InstrumentState.Offline;
-        InstrumentMode = connected ? _communicationService.InstrumentMode : CommonDataEnumTypes.InstrumentMode.Bench;
+        InstrumentState = connected ? _communicationService.InstrumentState : CommonDataEnumTypes.InstrumentState.NotStarted;
+        InstrumentMode = connected ? _communicationService.InstrumentMode : CommonDataEnumTypes.InstrumentMode.Unknown;
 
         UpdateManufacturingStatus();
 

@@ -32,14 +32,6 @@ namespace ServiceSoftware.Communication.Clients
 
         public ClientGlobalInstrument(IClientProxy clientProxy) : base(clientProxy) { }
 
-        /// <summary>
-        /// Pass a command poco returned by one of the Launch methods to get its updated state.
-        /// </summary>
-        public RoboticCmdPoco CheckCmdStatus(RoboticCmdPoco cmdPoco)
-        {
-            return (RoboticCmdPoco)ServerCall(cmdPoco);
-        }
-
         public void StartThermoCycleService(RoboticPoco roboticPoco)
         {
             ServerCall(roboticPoco);

@@ -52,11 +52,6 @@ namespace ServiceSoftware.Communication.Clients
             ServerCall();
         }
 
-        public void PrepareCameraForCapture()
-        {
-            ServerCall();
-        }
-
         public void TakePhoto(int currentInLed, int selectedLed)
         {
             ServerCall(currentInLed, selectedLed);

@@ -22,8 +22,11 @@ namespace ServiceSoftware.Communication.Clients
 
 		public void Initialize() => ServerCall();
 
+		/// <summary>
+		/// The pressure contract has no version call; the version is the one GetProperties reports.
+		/// </summary>
 		public string ReadSavedVersion()
-			=> (string)ServerCall();
+			=> GetProperties().Version;
 
 		public void SetRegulationTank(bool activation, ushort pressure)
 			=> ServerCall(activation, pressure);
@@ -62,9 +65,6 @@ namespace ServiceSoftware.Communication.Clients
 
 		public bool ReadThermoPressureError(ThermoID thermo)
 			=> (bool)ServerCall(thermo);
-
-		public RoboticCmdPoco WaitCmd(RoboticCmdPoco roboticCmd, int timeOut)
-			=> (RoboticCmdPoco)ServerCall(roboticCmd, timeOut);
 
 		public bool? GetElectrovalveThermocycler(ThermoID thermo)
 			=> (bool?)ServerCall(thermo);

@@ -23,8 +23,11 @@ namespace ServiceSoftware.Communication.Clients
 
 		public void Initialize() => ServerCall();
 
+		/// <summary>
+		/// The robot contract has no version call; the version is the one GetProperties reports.
+		/// </summary>
 		public string ReadSavedVersion()
-			=> (string)ServerCall();
+			=> GetProperties().Version;
 
 		public RoboticCmdPoco MovePinchCommand(PinchRequest request, CallingMode mode)
 			=>(RoboticCmdPoco) ServerCall(request, mode);
@@ -48,42 +51,11 @@ namespace ServiceSoftware.Communication.Clients
 		public PinchStatus ReadSavedPinchState()
 			=> (PinchStatus)ReadSavedPinchStateInt();
 
-		public int ReadSavedPinchStateInt()
-			=> (int)ServerCall();
-
-		public RoboticCmdPoco AxisAbsoluteMove(RoboticAxisID Axis, uint AbsPos, CallingMode Mode)
-			=> (RoboticCmdPoco)ServerCall(Axis, AbsPos, Mode);
-
-		public RoboticCmdPoco AxisAbsoluteMoveMm(RoboticAxisID Axis, float AbsPosMm, CallingMode Mode)
-			=> (RoboticCmdPoco)ServerCall(Axis, AbsPosMm, Mode);
-
 		/// <summary>
-		/// Direction is a raw byte whose meaning is decided by the server; the distance is
-		/// unsigned, so the sign cannot carry direction.
+		/// The server exposes the raw pinch state as GetPinchStateInt.
 		/// </summary>
-		public RoboticCmdPoco AxisRelativeMove(RoboticAxisID Axis, uint Pos, byte Direction, CallingMode Mode)
-			=> (RoboticCmdPoco)ServerCall(Axis, Pos, Direction, Mode);
-
-		public RoboticCmdPoco AxisRelativeMoveMm(RoboticAxisID Axis, float PosMm, byte Direction, CallingMode Mode)
-			=> (RoboticCmdPoco)ServerCall(Axis, PosMm, Direction, Mode);
-
-		public RoboticCmdPoco AxisHomeSearch(RoboticAxisID Axis, CallingMode Mode)
-			=>(RoboticCmdPoco) ServerCall(Axis, Mode);
-
-		public RoboticCmdPoco AxisGoHomePosition(RoboticAxisID Axis, CallingMode Mode)
-			=> (RoboticCmdPoco)ServerCall(Axis, Mode);
-		
-		public void AxisFreeWheel(RoboticAxisID Axis)
-			=> ServerCall(Axis);
-
-		public void AxisSoftStopAndHold(RoboticAxisID Axis)
-			=> ServerCall(Axis);
-
-		public bool IsAxisFreeWheel(RoboticAxisID Axis)
-			=> (bool)ServerCall(Axis);
-
-		public bool IsAxisPositionOK(RoboticAxisID Axis)
-			=> (bool)ServerCall(Axis);
+		public int ReadSavedPinchStateInt()
+			=> (int)ServerCall(methodName: "GetPinchStateInt");
 
 		public RoboticCmdPoco MoveChip(RoboticLocation From, RoboticLocation To, MovementSet movementSet)
 			=> (RoboticCmdPoco)ServerCall(From, To, movementSet);

@@ -25,8 +25,11 @@ namespace ServiceSoftware.Communication.Clients
 		public string GetVersion(ThermoID thermo)
 			=> (string)ServerCall(thermo);
 
+		/// <summary>
+		/// The thermocycler contract serves the version as GetVersion.
+		/// </summary>
 		public string ReadSavedVersion(ThermoID thermo)
-			=> (string)ServerCall(thermo);
+			=> GetVersion(thermo);
 
 		public void UpdateStatesThermo()
 			=> ServerCall();
@@ -37,9 +40,6 @@ namespace ServiceSoftware.Communication.Clients
 		/// </summary>
 		public PIDPoco GetPIDStatus(ThermoID thermo, char pid)
 			=> (PIDPoco)ServerCall(thermo, (byte)pid) ;
-
-		public bool ReadThermalFuseInFault(ThermoID thermo)
-			=> (bool) ServerCall(thermo) ;
 
 		public void SetTemperature(ThermoID thermo, char pid, float temperature)
 			=> ServerCall(thermo, (byte)pid, temperature) ;

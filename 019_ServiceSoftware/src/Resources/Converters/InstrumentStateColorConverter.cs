@@ -21,19 +21,16 @@ namespace ServiceSoftware.Resources.Converters
             // listed below falls to black.
             switch ((InstrumentState)value)
             {                
-                case InstrumentState.Unknown:
+                case InstrumentState.NotStarted:
                     colorBrush = new SolidColorBrush(Colors.Gray);
                     break;
                 // Both transitional states share one colour, so the display cannot tell starting
                 // from stopping.
-                case InstrumentState.Starting:
+                case InstrumentState.Initializing:
                 case InstrumentState.Stopping:
                     colorBrush = new SolidColorBrush(Colors.LightSteelBlue);
                     break;
-                case InstrumentState.Error:
-                    colorBrush = new SolidColorBrush(Colors.Red);
-                    break;
-                case InstrumentState.Running:
+                case InstrumentState.Ready:
                     colorBrush = new SolidColorBrush(Colors.Green);
                     break;
                 default:

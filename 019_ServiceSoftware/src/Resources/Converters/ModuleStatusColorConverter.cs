@@ -14,17 +14,16 @@ namespace ServiceSoftware.Resources.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The cast throws on null. Any status not listed here, including Error, falls through
-            // to white.
+            // The cast throws on null. Any status not listed here falls through to white.
             switch ((ModuleStatus)value)
             {
                 case ModuleStatus.Unknown:
                     return new SolidColorBrush(Colors.Gray);
-                case ModuleStatus.Connected:
+                case ModuleStatus.READY:
                     return new SolidColorBrush(Colors.Green);
-                case ModuleStatus.Warning:
+                case ModuleStatus.UnknownPosition:
                     return new SolidColorBrush(Colors.Orange);
-                case ModuleStatus.FatalError:
+                case ModuleStatus.InFault:
                     return new SolidColorBrush(Colors.Red);
             }
 

@@ -14,8 +14,8 @@ namespace ServiceSoftware.Resources.Helpers
             string title,
             string message,
             string stackTrace,
-            MessageButtons Buttons,
-            MessageType Type)
+            MessageButtons Buttons = MessageButtons.Ok,
+            MessageType Type = MessageType.Error)
         {
             InitializeComponent();
             txtTitle.Text = " Service Software - " + title;

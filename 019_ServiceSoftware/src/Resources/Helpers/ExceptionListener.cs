@@ -20,7 +20,7 @@ namespace ServiceSoftware.Resources.Helpers
         /// Takes the innermost exception of a faulted task. A task with no exception does nothing,
         /// so this can be attached as a continuation to any task.
         /// </summary>
-        public static void ManageException(Task task, string methodName = null)
+        public static void ManageException(this Task task, string methodName = null)
         {
             var ex = task.Exception?.GetBaseException();
             if (ex == null)

@@ -1,5 +1,3 @@
-using ServiceSoftware.Cores;
-using ServiceSoftware.Properties;
 using System.Windows;
 
 namespace ServiceSoftware.Resources.Helpers

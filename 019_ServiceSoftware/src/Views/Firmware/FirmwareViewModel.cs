@@ -8,9 +8,7 @@ using ServiceSoftware.Resources.Helpers;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using CommonData.Communication;
 using ServiceSoftware.Helpers;
-using CommonData.Communication.RobotCmd;
 using System.Windows;
 using Castle.Core.Internal;
 using GalvoTro.WPF.Core;
@@ -286,7 +284,7 @@ namespace ServiceSoftware.Views.Firmware
                             cmdResult = _communicationService.CheckRobotCmdStatus(DownloadCmdList.ElementAt(index).Value);
                             // Acknowledged means the download is still running. Any other status
                             // ends it.
-                            if (cmdResult.StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.Acknowledged)
+                            if (cmdResult.StatusCmd == CommonDataEnumTypes.RoboticStatusCmd.CmdInProgress)
                                 index++;
                             else
                             {
@@ -299,7 +297,7 @@ namespace ServiceSoftware.Views.Firmware
                                 RefreshOneFirmwareProperties(element.Key);
                                 DownloadCmdList.Remove(element.Key);
                                 // Manage errors
-                                if (cmdResult.StatusCmd != CommonDataEnumTypes.RoboticStatusCmd.SuccessfullyExecuted)
+                                if (cmdResult.StatusCmd != CommonDataEnumTypes.RoboticStatusCmd.CmdTerminatedSuccesfully)
                                 {
                                     string errorMsg = $"Downloading error on board '{BoardsFirmware[(int)element.Key].BoardName}'{Environment.NewLine}{cmdResult.ErrorMessage}";
                                     Trace.TraceError("ExecuteDownloadFirmware - Terminated with error: {0}", errorMsg);

@@ -4,19 +4,11 @@ using CommonData;
 using System;
 using ServiceSoftware.Interfaces;
 using CommunicationPocos;
-using ServiceSoftware.Server.Interfaces;
-using ServiceSoftware.Models;
 using System.ServiceProcess;
-using Exceptions.Base.CommonPocos;
-using Exceptions.Base.VendorExceptionPocos;
-using Exceptions.Base.VendorExceptionPocos.CommunicationException;
 using Microsoft.Win32;
 using Utility;
-using Exceptions.VendorExceptions.HidCommunicationException;
 using System.CodeDom.Compiler;
-using CommonPocos;
 using System.Management;
-using Exceptions.Base.InternalLogicException;
 using System.Windows.Media;
 
 using static System.Net.Mime.MediaTypeNames;
@@ -412,10 +404,10 @@ namespace ServiceSoftware.Views.IMFPanel
             _blinkDelay = new string[2] { "500", "500" };
             _imfAreaBackgroundColorList = new Brush[Enum.GetValues(typeof(CommonDataEnumTypes.ImfArea)).Length];
 
-            // Out-of-range sentinel, so CABINET never equals the current area and the first
+            // Out-of-range sentinel, so Logo never equals the current area and the first
             // selection builds the background array rather than returning early.
             _selectedArea = (CommonDataEnumTypes.ImfArea)(-1);
-            ExecuteSelectArea(CommonDataEnumTypes.ImfArea.CABINET);
+            ExecuteSelectArea(CommonDataEnumTypes.ImfArea.Logo);
 
             // Seeds command state from the current status, because the events only report later
             // changes.

@@ -1,7 +1,6 @@
 using GalvoTro.WPF.Core;
 using CommonData;
 using System.Windows.Media;
-using ServiceSoftware.Models;
 
 namespace ServiceSoftware.Views.Loading
 {

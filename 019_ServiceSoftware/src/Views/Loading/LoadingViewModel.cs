@@ -1,13 +1,11 @@
 #nullable enable
 
-using CommonConstants;
 using CommonData;
 using CommonException;
 using CommonException.Data;
 using CommunicationInterfaces;
 using CommunicationPocos;
 using LiveCharts;
-using LiveCharts.Configurations;
 using LiveCharts.Defaults;
 using ServiceSoftware.Interfaces;
 using System;
@@ -606,9 +604,9 @@ namespace ServiceSoftware.Views.Loading
             AxisIndex.Add("Basket", BasketIndex);
             AxisIndex.Add("Fork", ForkIndex);
 
-            AxisID.Add("Lift", RoboticAxisID.Lift);
-            AxisID.Add("Basket", RoboticAxisID.Basket);
-            AxisID.Add("Fork", RoboticAxisID.Fork);
+            AxisID.Add("Lift", RoboticAxisID.LoadingAxisLift);
+            AxisID.Add("Basket", RoboticAxisID.LoadingAxisBasket);
+            AxisID.Add("Fork", RoboticAxisID.LoadingAxisFork);
 
 
             WorkingArea = new LoaderLocationDisplay { Location = LoaderLocation.WorkingArea, Title = "Working area", color = NotSelectedTransferLiftColor, IsNctOnSlot = NctIsNotOnLocation };
@@ -871,7 +869,7 @@ namespace ServiceSoftware.Views.Loading
             BasketLocationsSsw.Clear();
             ForkLocationsSsw.Clear();
 
-            foreach (var lift in _positions.positions.Where(l => l.axis == RoboticAxisID.Lift))
+            foreach (var lift in _positions.positions.Where(l => l.axis == RoboticAxisID.LoadingAxisLift))
             {
                 LiftLocationsSsw.Add(new LiftLocationTuple()
                 {
@@ -886,7 +884,7 @@ namespace ServiceSoftware.Views.Loading
                 });
             }
 
-            foreach (var _basket in _positions.positions.Where(l => l.axis == RoboticAxisID.Basket))
+            foreach (var _basket in _positions.positions.Where(l => l.axis == RoboticAxisID.LoadingAxisBasket))
             {
 
                 BasketLocationsSsw.Add(new BasketLocationTuple()
@@ -898,7 +896,7 @@ namespace ServiceSoftware.Views.Loading
                 });
             }
 
-            foreach (var _fork in _positions.positions.Where(l => l.axis == RoboticAxisID.Fork))
+            foreach (var _fork in _positions.positions.Where(l => l.axis == RoboticAxisID.LoadingAxisFork))
             {
                 // Fork locations with raw values 6 and 10 are not offered as buttons.
                 if ((_fork.EnumLocation != 6) && (_fork.EnumLocation != 10))
@@ -947,17 +945,17 @@ namespace ServiceSoftware.Views.Loading
 
         void GetCurrentRobotPosition()
         {
-            AxisCurrentPosition[0] = _communicationService.AxisGetPositionMm(RoboticAxisID.Lift);
-            AxisCurrentPosition[1] = _communicationService.AxisGetPositionMm(RoboticAxisID.Basket);
-            AxisCurrentPosition[2] = _communicationService.AxisGetPositionMm(RoboticAxisID.Fork);
+            AxisCurrentPosition[0] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisLift);
+            AxisCurrentPosition[1] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisBasket);
+            AxisCurrentPosition[2] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisFork);
 
-            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.Lift);
-            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.Basket);
-            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.Fork);
+            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisLift);
+            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisBasket);
+            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisFork);
 
-            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.Lift);
-            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.Basket);
-            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.Fork);
+            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisLift);
+            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisBasket);
+            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisFork);
         }
 
         void GetSensorStates()
@@ -975,9 +973,9 @@ namespace ServiceSoftware.Views.Loading
         void ExecuteAbsMoveOneAxis(object sender)
         {
             // Get current status of main modules
-            if (_communicationService.LoadingModuleProperties.Status != ModuleStatus.InStandby)
+            if (_communicationService.LoadingModuleProperties.Status != ModuleStatus.READY)
             {
-                throw new ManagedException(ErrorCodes.EXP_WRONG_MODULE_STATUS, "Not authorized status");
+                throw new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
             }
 
             // sender must be one of the keys "Lift", "Basket" or "Fork". Any other value makes the
@@ -999,16 +997,16 @@ namespace ServiceSoftware.Views.Loading
                 {
                     // The basket uses its own movement parameter set. Lift and fork use the
                     // default set.
-                    if (_axis == RoboticAxisID.Basket)
+                    if (_axis == RoboticAxisID.LoadingAxisBasket)
                     {
-                      _communicationService.AxisSetMPS(_axis, MovementSet.RB_ElveLio);
+                      _communicationService.AxisSetMPS(_axis, MovementSet.Fork_190_190);
                     }
                     else
                     {
-                        _communicationService.AxisSetMPS(_axis, MovementSet.DefaultMove);
+                        _communicationService.AxisSetMPS(_axis, MovementSet.Fork_LowAccDec);
                     }
                     
-                    return _communicationService.AxisAbsoluteMoveMm(_axis, _absPos, CallingMode.Synchronous);
+                    return _communicationService.AxisAbsoluteMoveMm(_axis, _absPos, CallingMode.Blocking);
                 }, nameof(ExecuteAbsMoveOneAxis), "Axis moved"))
                 .ContinueWith(t =>
                 {
@@ -1037,7 +1035,7 @@ namespace ServiceSoftware.Views.Loading
             // A fork move sets the fork-in-motion flag. Any other axis refuses to start while the
             // fork is moving. This throw happens before the try block, so it reaches the caller's
             // OnlyOnFaulted continuation.
-            if (axis == RoboticAxisID.Fork)
+            if (axis == RoboticAxisID.LoadingAxisFork)
                 NotifyForkInMotion(true);
             else if (_forkMovementInProgress)
                 throw new Exception("Unable to move because fork is in motion");
@@ -1056,7 +1054,7 @@ namespace ServiceSoftware.Views.Loading
 
                 // Commands are started synchronously, but the status is still polled every 200 ms
                 // until it leaves InProgress.
-                while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+                while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
@@ -1064,7 +1062,7 @@ namespace ServiceSoftware.Views.Loading
 
                 // Any final status other than Terminated is reported as an error, with the trace
                 // and a modal box shown on the UI thread.
-                if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+                if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{functionName} Axis:{axis} - {_cmd.ErrorMessage}");
 
@@ -1093,7 +1091,7 @@ namespace ServiceSoftware.Views.Loading
                 // become usable again after any axis command.
                 _absoluteMoveInProgress = false;
                 _relativeMoveInProgress = false;
-                if (axis == RoboticAxisID.Fork)
+                if (axis == RoboticAxisID.LoadingAxisFork)
                     NotifyForkInMotion(false);
 
                 // Command states are raised again after the flags change, so bound buttons
@@ -1123,8 +1121,8 @@ namespace ServiceSoftware.Views.Loading
             Task.Run(() =>
                 ExecuteAxisCommand(_axis, () =>
                 {
-                    _communicationService.AxisSetMPS(_axis, MovementSet.Init);
-                    return _communicationService.AxisHomeSearch(_axis, CallingMode.Synchronous);
+                    _communicationService.AxisSetMPS(_axis, MovementSet.InitMovement);
+                    return _communicationService.AxisHomeSearch(_axis, CallingMode.Blocking);
                 }, nameof(ExecuteInitOneAxis), "Axis initialized"))
                 .ContinueWith(t =>
                 {
@@ -1142,16 +1140,16 @@ namespace ServiceSoftware.Views.Loading
             Task.Run(() =>
                 ExecuteAxisCommand(_axis, () =>
                 {
-                    if (_axis == RoboticAxisID.Basket)
+                    if (_axis == RoboticAxisID.LoadingAxisBasket)
                     {
-                        _communicationService.AxisSetMPS(_axis, MovementSet.RB_ElveLio);
+                        _communicationService.AxisSetMPS(_axis, MovementSet.Fork_190_190);
                     }
                     else
                     {
-                        _communicationService.AxisSetMPS(_axis, MovementSet.DefaultMove);
+                        _communicationService.AxisSetMPS(_axis, MovementSet.Fork_LowAccDec);
                     }
                     
-                    return _communicationService.AxisGoHomePosition(_axis, CallingMode.Synchronous);
+                    return _communicationService.AxisGoHomePosition(_axis, CallingMode.Blocking);
                 }, nameof(ExecuteGoHomeOneAxis), "Axis moved to home"))
                 .ContinueWith(t =>
                 {
@@ -1167,8 +1165,8 @@ namespace ServiceSoftware.Views.Loading
             ExecuteAxisCommand(axis, () =>
             {
                 // Relative jogs always use the Init movement parameter set, whatever the axis.
-                _communicationService.AxisSetMPS(axis, MovementSet.Init);
-                return _communicationService.AxisRelativeMoveMm(axis, Pos, Direction, CallingMode.Synchronous);
+                _communicationService.AxisSetMPS(axis, MovementSet.InitMovement);
+                return _communicationService.AxisRelativeMoveMm(axis, Pos, Direction, CallingMode.Blocking);
             }, nameof(RelativeMoveAxisInternal), "");
         }
 
@@ -1288,15 +1286,15 @@ namespace ServiceSoftware.Views.Loading
         #region Insert To WorkinArea To Lift
         void MoveWorkingAreaToLiftCmd(LoaderLocation location)
         {
-            var _cmd = _communicationService.MoveNctFromWaToSlot(location, CallingMode.Synchronous, MeasureEveryNct: false);
+            var _cmd = _communicationService.MoveNctFromWaToSlot(location, CallingMode.Blocking, throwException: true);
 
-            while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+            while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
             {
                 Thread.Sleep(200);
                 _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
             }
 
-            if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+            if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
             {
                 Trace.TraceError($"Move WorkingArea to {location} ", _cmd.ErrorCode, _cmd.ErrorMessage);
                 UiThreadDispatcher.Dispatch(() =>
@@ -1361,15 +1359,15 @@ namespace ServiceSoftware.Views.Loading
 
         void MoveLiftToWorkingAreaCmd(LoaderLocation location)
         {
-            var _cmd = _communicationService.MoveNctFromSlotToWa(location, CallingMode.Synchronous, MeasureEveryNct: false);
+            var _cmd = _communicationService.MoveNctFromSlotToWa(location, CallingMode.Blocking, throwException: true);
 
-            while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+            while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
             {
                 Thread.Sleep(200);
                 _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
             }
 
-            if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+            if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
             {
                 Trace.TraceError($"Move {location} To WorkingArea", _cmd.ErrorCode, _cmd.ErrorMessage);
                 UiThreadDispatcher.Dispatch(() =>
@@ -1429,15 +1427,15 @@ namespace ServiceSoftware.Views.Loading
         #region Lift to return user
         void MoveLiftToReturnUserCmd(LoaderLocation location)
         {
-            var _cmd = _communicationService.MoveNctFromLoaderToOutside(location, CallingMode.Synchronous, true);
+            var _cmd = _communicationService.MoveNctFromLoaderToOutside(location, CallingMode.Blocking, true);
 
-            while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+            while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
             {
                 Thread.Sleep(200);
                 _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
             }
 
-            if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+            if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
             {
                 Trace.TraceError($"Move {location} to retrieve area", _cmd.ErrorCode, _cmd.ErrorMessage);
                 UiThreadDispatcher.Dispatch(() =>
@@ -1492,17 +1490,17 @@ namespace ServiceSoftware.Views.Loading
         void MoveInsertToLiftCmd(LoaderLocation location)
         {
 
-            // MeasureEveryNct is set to true only for inserts. The transfers between the working
-            // area and the lift pass false.
-            var _cmd = _communicationService.MoveNctFromInsertToLoader(location, CallingMode.Synchronous, LoaderFreeSlot: false, MeasureEveryNct: true);
+            // Only inserts check that an NCT is inserted. The transfers between the working area
+            // and the lift have no such check.
+            var _cmd = _communicationService.MoveNctFromInsertToLoader(location, CallingMode.Blocking, checkNctInserted: true, throwException: true);
 
-            while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+            while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
             {
                 Thread.Sleep(200);
                 _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
             }
 
-            if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+            if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
             {
                 Trace.TraceError($"Move insert area to {location}", _cmd.ErrorCode, _cmd.ErrorMessage);
                 UiThreadDispatcher.Dispatch(() =>
@@ -1557,15 +1555,15 @@ namespace ServiceSoftware.Views.Loading
         #region Return Retrive Area
         void MoveReturnToRetrieveAreaCmd(LoaderLocation location)
         {
-            var _cmd = _communicationService.MoveNctFromInsertToOutside(location, CallingMode.Synchronous, true);
+            var _cmd = _communicationService.MoveNctFromInsertToOutside(location, CallingMode.Blocking, true);
 
-            while (_cmd.StatusCmd == RoboticStatusCmd.InProgress)
+            while (_cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
             {
                 Thread.Sleep(200);
                 _cmd = _communicationService.CheckLoadingCmdStatus(_cmd);
             }
 
-            if (_cmd.StatusCmd != RoboticStatusCmd.Terminated)
+            if (_cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
             {
                 Trace.TraceError($"Move insert area to outside by using free slot {location}", _cmd.ErrorCode, _cmd.ErrorMessage);
                 UiThreadDispatcher.Dispatch(() =>

@@ -4,7 +4,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
-using CommonDataEnumTypes = CommonData.CommonDataEnum.Types;
 
 
 namespace ServiceSoftware.Views.Optical

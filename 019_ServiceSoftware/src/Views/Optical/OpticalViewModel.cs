@@ -142,7 +142,7 @@ namespace ServiceSoftware.Views.Optical
                 SelectedTileChamber = -1;
                 SelectedImageID = -1;
                 
-                if(_selectedChipType == (int)CommonDataEnumTypes.ChipType.RUBY)
+                if(_selectedChipType == (int)CommonDataEnumTypes.ChipType.Ruby)
                 {
                     foreach (var chamber in Enum.GetNames(typeof(RubyChamber)))
                     {
@@ -179,11 +179,11 @@ namespace ServiceSoftware.Views.Optical
             {
                 switch (_selectedLocationWA)
                 {
-                    case RoboticLocation.WA01:
+                    case RoboticLocation.WorkingTray_1:
                         return 0;
-                    case RoboticLocation.WA02:
+                    case RoboticLocation.WorkingTray_2:
                         return 1;
-                    case RoboticLocation.WA03:
+                    case RoboticLocation.WorkingTray_3:
                         return 2;
                     default:
                         _informationBar.Enqueue("Invalid WA!");
@@ -195,13 +195,13 @@ namespace ServiceSoftware.Views.Optical
                 switch (value)
                 {
                     case 0:
-                        _selectedLocationWA = RoboticLocation.WA01;
+                        _selectedLocationWA = RoboticLocation.WorkingTray_1;
                         return;
                     case 1:
-                        _selectedLocationWA = RoboticLocation.WA02;
+                        _selectedLocationWA = RoboticLocation.WorkingTray_2;
                         return;
                     case 2:
-                        _selectedLocationWA = RoboticLocation.WA03;
+                        _selectedLocationWA = RoboticLocation.WorkingTray_3;
                         return;
                     default:
                         _informationBar.Enqueue("Invalid WA!");
@@ -592,12 +592,12 @@ namespace ServiceSoftware.Views.Optical
             // and fills them.
             TileChambersList = new ObservableCollection<string>();
             TileImagesIDList = new ObservableCollection<string>();
-            SelectedChipType = (int)CommonDataEnumTypes.ChipType.RUBY;
+            SelectedChipType = (int)CommonDataEnumTypes.ChipType.Ruby;
             CanSelectChip = true;
             SelectedIncrementValue = "1.0";
             LedTemperatureRegulationActiveColor = Colors.Gray;
             // Set directly on the field to skip the SelectedLocationWA setter and its validation.
-            _selectedLocationWA = RoboticLocation.WA01;
+            _selectedLocationWA = RoboticLocation.WorkingTray_1;
             // Reads the axis state once at start-up. Any failure is routed to ExceptionListener
             // inside UpdateLedAxisInfos instead of aborting construction.
             UpdateLedAxisInfos();
@@ -693,13 +693,13 @@ namespace ServiceSoftware.Views.Optical
                 }
                 switch (_robotPropertyWrapper.ChipWALocation.Value)
                 {
-                    case RoboticLocation.WA01:
+                    case RoboticLocation.WorkingTray_1:
                         SelectedLocationWA = 0;
                         break;
-                    case RoboticLocation.WA02:
+                    case RoboticLocation.WorkingTray_2:
                         SelectedLocationWA = 1;
                         break;
-                    case RoboticLocation.WA03:
+                    case RoboticLocation.WorkingTray_3:
                         SelectedLocationWA = 2;
                         break;
                     default:
@@ -759,7 +759,7 @@ namespace ServiceSoftware.Views.Optical
             try
             {
                 UpdateLedAxisInfos();
-                LedAxisHomeSensorColor = _communicationService.AxisHomeSensorActive(RoboticAxisID.Led)
+                LedAxisHomeSensorColor = _communicationService.AxisHomeSensorActive(RoboticAxisID.OpticalAxisLeds)
                     ? Colors.Green
                     : Colors.Gray;
 
@@ -797,7 +797,7 @@ namespace ServiceSoftware.Views.Optical
         /// </summary>
         private void UpdateWarmupText()
         {
-            if(_instrumentMode == CommonDataEnumTypes.InstrumentMode.Optical)
+            if(_instrumentMode == CommonDataEnumTypes.InstrumentMode.Service)
             {
                 var isWarmedUp = _communicationService.GetWarmupState();
                 WarmupText = isWarmedUp ? "Warm-up complete" : "Warm-up in progress";
@@ -943,7 +943,7 @@ namespace ServiceSoftware.Views.Optical
                     // A null command means nothing was started. The early return still passes
                     // through finally, so the in-progress flag is cleared.
                     if (cmd == null) return;
-                    while (cmd.StatusCmd == RoboticStatusCmd.RUNNING)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckRobotCmdStatus(cmd);
@@ -958,7 +958,7 @@ namespace ServiceSoftware.Views.Optical
                         CalibrationProgressInformation.UpdateChannelsProgressInformation(0);
                     }
 
-                    if (cmd.StatusCmd is not RoboticStatusCmd.DONE)
+                    if (cmd.StatusCmd is not RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError("Execute Flat Field Calibration - " + cmd.ErrorMessage, cmd.ErrorCode, cmd.ErrorMessage);
                         UiThreadDispatcher.Dispatch(() =>
@@ -1117,7 +1117,7 @@ namespace ServiceSoftware.Views.Optical
         {
             Task.Run(() =>
             {
-                ExecuteAxisCommand(RoboticAxisID.Led, () => _communicationService.AxisHomeSearch(RoboticAxisID.Led, CallingMode.OPTICAL), nameof(ExecuteInitLedAxis), "Axis initialized");
+                ExecuteAxisCommand(RoboticAxisID.OpticalAxisLeds, () => _communicationService.AxisHomeSearch(RoboticAxisID.OpticalAxisLeds, CallingMode.Nonblocking), nameof(ExecuteInitLedAxis), "Axis initialized");
             })
             .ContinueWith(t => { lock (_communicationService) { ExceptionListener.ManageException(t, nameof(ExecuteInitLedAxis)); } }, TaskContinuationOptions.OnlyOnFaulted);
         }
@@ -1126,7 +1126,7 @@ namespace ServiceSoftware.Views.Optical
         {
             Task.Run(() =>
             {
-                ExecuteAxisCommand(RoboticAxisID.Led, () => _communicationService.AxisGoHomePosition(RoboticAxisID.Led, CallingMode.OPTICAL), nameof(ExecuteInitLedAxis), "Axis moved");
+                ExecuteAxisCommand(RoboticAxisID.OpticalAxisLeds, () => _communicationService.AxisGoHomePosition(RoboticAxisID.OpticalAxisLeds, CallingMode.Nonblocking), nameof(ExecuteInitLedAxis), "Axis moved");
             })
             .ContinueWith(t => { lock (_communicationService) { ExceptionListener.ManageException(t, nameof(ExecuteGoHomeLedAxis)); } }, TaskContinuationOptions.OnlyOnFaulted);
         }
@@ -1135,7 +1135,7 @@ namespace ServiceSoftware.Views.Optical
         {
             Task.Run(() => 
             {
-                ExecuteAxisCommand(RoboticAxisID.Led, () => _communicationService.AxisRelativeMoveMm(RoboticAxisID.Led, Pos, Direction, CallingMode.OPTICAL), nameof(ExecuteInitLedAxis), "Axis moved");
+                ExecuteAxisCommand(RoboticAxisID.OpticalAxisLeds, () => _communicationService.AxisRelativeMoveMm(RoboticAxisID.OpticalAxisLeds, Pos, Direction, CallingMode.Nonblocking), nameof(ExecuteInitLedAxis), "Axis moved");
             })
             .ContinueWith(t => { lock (_communicationService) { ExceptionListener.ManageException(t, nameof(RelativeMoveLedAxisInternal)); } }, TaskContinuationOptions.OnlyOnFaulted);
         }
@@ -1160,7 +1160,7 @@ namespace ServiceSoftware.Views.Optical
 
             Task.Run(() => 
             {
-                ExecuteAxisCommand(RoboticAxisID.Led, () => _communicationService.AxisAbsoluteMoveMm(RoboticAxisID.Led, absPos, CallingMode.OPTICAL), nameof(ExecuteInitLedAxis), "Axis moved");
+                ExecuteAxisCommand(RoboticAxisID.OpticalAxisLeds, () => _communicationService.AxisAbsoluteMoveMm(RoboticAxisID.OpticalAxisLeds, absPos, CallingMode.Nonblocking), nameof(ExecuteInitLedAxis), "Axis moved");
             })
             .ContinueWith(t => { lock (_communicationService) { ExceptionListener.ManageException(t, nameof(ExecuteAbsMoveLedAxis)); } }, TaskContinuationOptions.OnlyOnFaulted);
         }
@@ -1177,13 +1177,13 @@ namespace ServiceSoftware.Views.Optical
 
         private void ExecuteFreeWheelLedAxis()
         {
-            _communicationService.AxisFreeWheel(RoboticAxisID.Led);
+            _communicationService.AxisFreeWheel(RoboticAxisID.OpticalAxisLeds);
             _informationBar.Enqueue("Axis in FreeWheel");
         }
 
         private void ExecuteStopHoldLedAxis()
         {
-            _communicationService.AxisSoftStopAndHold(RoboticAxisID.Led);
+            _communicationService.AxisSoftStopAndHold(RoboticAxisID.OpticalAxisLeds);
             _informationBar.Enqueue("Axis position held");
         }
 
@@ -1199,13 +1199,13 @@ namespace ServiceSoftware.Views.Optical
             try
             {
                 var cmd = axisCmd();
-                while (cmd.StatusCmd == RoboticStatusCmd.RUNNING)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckOpticalCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd is not RoboticStatusCmd.DONE)
+                if (cmd.StatusCmd is not RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{functionName} Axis:{axis} - {cmd.ErrorMessage}");
                     UiThreadDispatcher.Dispatch(() =>
@@ -1239,7 +1239,7 @@ namespace ServiceSoftware.Views.Optical
             {
                 LoadParameters(_communicationService.CameraParameters);
             }
-            _instrumentMode = connected ? _communicationService.InstrumentMode : InstrumentMode.None;
+            _instrumentMode = connected ? _communicationService.InstrumentMode : InstrumentMode.Unknown;
             RefreshScreen();
         }
 
@@ -1285,7 +1285,7 @@ namespace ServiceSoftware.Views.Optical
         /// </summary>
         private static System.Drawing.Bitmap GetAutoAdjustedImage(byte[] data, int width, int height)
         {
-            using Mat raw = new Mat(height, width, MatType.CV_8UC1, data);
+            using Mat raw = Mat.FromPixelData(height, width, MatType.CV_8UC1, data);
             using Mat outMat = new Mat();
             var histSize = new int[] { 256 };
             var range = new Rangef[] { new Rangef(0, 256) };
@@ -1374,11 +1374,11 @@ namespace ServiceSoftware.Views.Optical
         {
             try
             {
-                LedAxisCurrentPositionMm = _communicationService.AxisGetPositionMm(RoboticAxisID.Led);
+                LedAxisCurrentPositionMm = _communicationService.AxisGetPositionMm(RoboticAxisID.OpticalAxisLeds);
 
-                LedAxisInitState = _communicationService.AxisIsPositionOK(RoboticAxisID.Led);
+                LedAxisInitState = _communicationService.AxisIsPositionOK(RoboticAxisID.OpticalAxisLeds);
 
-                LedAxisFreeWheelState = _communicationService.AxisIsFreeWheel(RoboticAxisID.Led);
+                LedAxisFreeWheelState = _communicationService.AxisIsFreeWheel(RoboticAxisID.OpticalAxisLeds);
             }
             catch (Exception ex)
             {
@@ -1565,7 +1565,7 @@ namespace ServiceSoftware.Views.Optical
                         {
                             Task.Delay(500).Wait();
                             cmd = _communicationService.CheckOpticalCmdStatus(cmd);
-                        } while (cmd.StatusCmd != RoboticStatusCmd.DONE && cmd.StatusCmd != RoboticStatusCmd.ABORTED);
+                        } while (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully && cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedWithError);
 
                         if (_stopAskByUser)
                         {
@@ -1602,7 +1602,7 @@ namespace ServiceSoftware.Views.Optical
             }
 
             AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(), string.Empty);
-            AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(_autoAdjustLedPositionsOneLed ? (int)FlashLedsID.UV_365nm : (int)obj.LedId);
+            AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(_autoAdjustLedPositionsOneLed ? (int)FlashLedsID.Led1_Blue : (int)obj.LedId);
 
             PowerMeterViewModel.PowerMeterValue = obj.PowerMw;
         }
@@ -1671,7 +1671,7 @@ namespace ServiceSoftware.Views.Optical
                         {
                             Task.Delay(500).Wait();
                             cmd = _communicationService.CheckOpticalCmdStatus(cmd);
-                        } while (cmd.StatusCmd != RoboticStatusCmd.DONE && cmd.StatusCmd != RoboticStatusCmd.ABORTED);
+                        } while (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully && cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedWithError);
 
                         if (_stopAskByUser)
                         {
@@ -1816,13 +1816,13 @@ namespace ServiceSoftware.Views.Optical
                     // 1 - Start Measure Ratio sequence
                     cmd = _communicationService.LaunchRatioMeasurement();
                     if (cmd == null) return;
-                    while (cmd.StatusCmd == RoboticStatusCmd.RUNNING)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckRobotCmdStatus(cmd);
                     }
 
-                    if (cmd.StatusCmd is not RoboticStatusCmd.DONE)
+                    if (cmd.StatusCmd is not RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError("Launch Ratio Measurement - " + cmd.ErrorMessage, cmd.ErrorCode, cmd.ErrorMessage);
                         UiThreadDispatcher.Dispatch(() =>

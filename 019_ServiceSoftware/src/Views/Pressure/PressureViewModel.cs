@@ -745,8 +745,8 @@ namespace ServiceSoftware.Views.Pressure
                         LidLockUnlockPoco lidlocPoco = _communicationService.GetLidLockStatuses(ThermoID.TC1);
                         LidLockStatusTC1 = lidlocPoco.LockStatus;
                         LidUnlockStatusTC1 = lidlocPoco.UnlockStatus;
-                        LidLockTC1Color = LidLockStatusTC1 == LidLockStatus.LidIsLock ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
-                        LidUnlockTC1Color = LidUnlockStatusTC1 == LidUnlockStatus.LidIsUnlock ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
+                        LidLockTC1Color = LidLockStatusTC1 == LidLockStatus.Locked ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
+                        LidUnlockTC1Color = LidUnlockStatusTC1 == LidUnlockStatus.Unlocked ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
                     }
                 }
                 catch { }
@@ -760,8 +760,8 @@ namespace ServiceSoftware.Views.Pressure
                         LidLockUnlockPoco lidlocPoco = _communicationService.GetLidLockStatuses(ThermoID.TC2);
                         LidLockStatusTC2 = lidlocPoco.LockStatus;
                         LidUnlockStatusTC2 = lidlocPoco.UnlockStatus;
-                        LidLockTC2Color = LidLockStatusTC2 == LidLockStatus.LidIsLock ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
-                        LidUnlockTC2Color = LidUnlockStatusTC2 == LidUnlockStatus.LidIsUnlock ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
+                        LidLockTC2Color = LidLockStatusTC2 == LidLockStatus.Locked ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
+                        LidUnlockTC2Color = LidUnlockStatusTC2 == LidUnlockStatus.Unlocked ? System.Windows.Media.Colors.Green : System.Windows.Media.Colors.Gray;
                     }
                 }
                 catch { }
@@ -898,7 +898,7 @@ namespace ServiceSoftware.Views.Pressure
         /// </summary>
         private void UpdateDoorProperties(DoorPoco doorPoco)
         {
-            DoorStateLedColor = doorPoco.DoorStatus == DoorStatus.Close
+            DoorStateLedColor = doorPoco.DoorStatus == DoorStatus.Locked
                 ? System.Windows.Media.Colors.Green
                 : System.Windows.Media.Colors.Gray; 
         }
@@ -1189,10 +1189,10 @@ namespace ServiceSoftware.Views.Pressure
             System.Diagnostics.Trace.TraceInformation($"UserAction - Electrovalve thermocycler {thermo}, request : {lidLockValue}");
             try
             {
-                var roboticCmdPoco = _communicationService.ThermocyclerLidLock(thermo, lidLockValue, CallingMode.CallByUser);
+                var roboticCmdPoco = _communicationService.ThermocyclerLidLock(thermo, lidLockValue, CallingMode.Nonblocking);
 
                 // Wait end of the lid lock
-                if (roboticCmdPoco.StatusCmd == RoboticStatusCmd.InProgress)
+                if (roboticCmdPoco.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     // Polls the command status every 200 ms until it leaves InProgress. The loop
                     // has no time limit, so it ends only when the service reports another status
@@ -1202,7 +1202,7 @@ namespace ServiceSoftware.Views.Pressure
                         Task.Delay(200).Wait();
                         roboticCmdPoco = _communicationService.CheckPressureCmdStatus(roboticCmdPoco);
 
-                        lockMode = roboticCmdPoco.StatusCmd != RoboticStatusCmd.InProgress;
+                        lockMode = roboticCmdPoco.StatusCmd != RoboticStatusCmd.CmdInProgress;
                     } while (!lockMode);
                 }
 
@@ -1217,7 +1217,7 @@ namespace ServiceSoftware.Views.Pressure
 
                 // Any final status other than Ok, including one reached after polling, becomes an
                 // exception. It is handled by the OnlyOnFaulted continuation of the caller.
-                if (roboticCmdPoco.StatusCmd != RoboticStatusCmd.Ok)
+                if (roboticCmdPoco.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     string errorMessage = $"UserAction error - Lid lock thermocycler {thermo}, {nameof(ExecuteLidLockThermocycler)} " +
                         $"error code : {roboticCmdPoco.StatusCmd}{Environment.NewLine}{roboticCmdPoco.ErrorMessage}";

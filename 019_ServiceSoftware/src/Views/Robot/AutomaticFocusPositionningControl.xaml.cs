@@ -1,7 +1,6 @@
 using CommonData.Data;
 using CommunicationPocos;
 using MaterialDesignThemes.Wpf;
-using ServiceSoftware.Cores;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using CommonData;
-using CommonData.Helpers;
 using CommonData.Managers.EnvironmentHelpers;
 
 using CommonDataEnumTypes;
@@ -40,12 +39,9 @@ using System.Windows.Threading;
 
 using Utility;
 
-using static CommonException.Data;
+using CommonException.Data;
 using static CommonException.ManagedException;
-using static ServiceSoftware.Properties.Settings;
 
-using SelectedLed = CommunicationPocos.RoboticPropertiesPoco.SelectedLed;
-using ProcessImageHelper = ServiceSoftware.Helpers.ProcessImageHelper;
 using Color = System.Windows.Media.Color;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 
@@ -1027,9 +1023,9 @@ namespace ServiceSoftware.Views.Robot
             AxisIndex.Add("X", 0);
             AxisIndex.Add("Y", 1);
             AxisIndex.Add("Z", 2);
-            AxisID.Add("X", RoboticAxisID.X);
-            AxisID.Add("Y", RoboticAxisID.Y);
-            AxisID.Add("Z", RoboticAxisID.Z);
+            AxisID.Add("X", RoboticAxisID.RobotAxisX);
+            AxisID.Add("Y", RoboticAxisID.RobotAxisY);
+            AxisID.Add("Z", RoboticAxisID.RobotAxisZ);
 
             ZFocus_Score = new SeriesCollection
             {
@@ -1141,13 +1137,13 @@ namespace ServiceSoftware.Views.Robot
                 // throws.
                 switch (_robotPropertyWrapper.ChipWALocation)
                 {
-                    case RoboticLocation.WorkingTray1:
+                    case RoboticLocation.WorkingTray_1:
                         ExecuteSelectChipLocation("W0");
                         break;
-                    case RoboticLocation.WorkingTray2:
+                    case RoboticLocation.WorkingTray_2:
                         ExecuteSelectChipLocation("W1");
                         break;
-                    case RoboticLocation.WorkingTray3:
+                    case RoboticLocation.WorkingTray_3:
                         ExecuteSelectChipLocation("W2");
                         break;
                     default:
@@ -1201,14 +1197,14 @@ namespace ServiceSoftware.Views.Robot
         }
 
         /// <summary>
-        /// On the tab at index 1, the flash LED is forced to L2, unless a process is running, in
+        /// On the tab at index 1, the flash LED is forced to the blue LED, unless a process is running, in
         /// which case the current LED is left alone.
         /// </summary>
         public void ForceBlueChannelIfNeeded()
         {
             if (_selectedAdjustTabIndex == 1 && !_robotPropertyWrapper.ProcessInProgress)
             {
-                _robotPropertyWrapper.ForceSelectedLed(FlashLedsID.L2);
+                _robotPropertyWrapper.ForceSelectedLed(FlashLedsID.Led1_Blue);
             }
         }
 
@@ -1278,13 +1274,13 @@ namespace ServiceSoftware.Views.Robot
                         return;
                     }
                     // Polls every 200 ms until the robot leaves the Doing state.
-                    while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckRobotCmdStatus(cmd);
                     }
 
-                    if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                    if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError("Adjust Z Focus - " + cmd.ErrorMessage, cmd.ErrorCode, cmd.ErrorMessage);
                         UiThreadDispatcher.Dispatch(() =>
@@ -1398,13 +1394,13 @@ namespace ServiceSoftware.Views.Robot
                     {
                         return;
                     }
-                    while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                    while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
                         cmd = _communicationService.CheckRobotCmdStatus(cmd);
                     }
 
-                    if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                    if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                     {
                         Trace.TraceError("Find Best Z Focus - " + cmd.ErrorMessage, cmd.ErrorCode, cmd.ErrorMessage);
                         UiThreadDispatcher.Dispatch(() =>
@@ -1582,7 +1578,7 @@ namespace ServiceSoftware.Views.Robot
             };
 
             _communicationService.SendParameters(parameters);
-            _communicationService.StartVideoStream();
+            _communicationService.StartVideoStream(0);
         }
 
         /// <summary>
@@ -1751,7 +1747,7 @@ namespace ServiceSoftware.Views.Robot
             if (idx != null)
             {
                 ThermoID thermoId;
-                LidRequest tcLidReq = LidRequest.MoveToOpen;
+                LidRequest tcLidReq = LidRequest.Open;
                 if (idx == 1)
                 {
                     thermoId = ThermoID.TC1;
@@ -1760,7 +1756,7 @@ namespace ServiceSoftware.Views.Robot
                         return;
                     }
 
-                    if (Thermocycler2LidStatus == LidStatus.LidOpened)
+                    if (Thermocycler2LidStatus == LidStatus.NotClosed)
                     {
                         throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                     }
@@ -1773,7 +1769,7 @@ namespace ServiceSoftware.Views.Robot
                         return;
                     }
 
-                    if (Thermocycler1LidStatus == LidStatus.LidOpened)
+                    if (Thermocycler1LidStatus == LidStatus.NotClosed)
                     {
                         throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                     }
@@ -1802,7 +1798,7 @@ namespace ServiceSoftware.Views.Robot
             if (idx != null)
             {
                 ThermoID thermoId;
-                LidRequest tcLidReq = LidRequest.MoveToClose;
+                LidRequest tcLidReq = LidRequest.Close;
                 if (idx == 1)
                 {
                     thermoId = ThermoID.TC1;
@@ -1811,7 +1807,7 @@ namespace ServiceSoftware.Views.Robot
                         return;
                     }
 
-                    if (Thermocycler2LidStatus == LidStatus.LidOpened)
+                    if (Thermocycler2LidStatus == LidStatus.NotClosed)
                     {
                         throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                     }
@@ -1824,7 +1820,7 @@ namespace ServiceSoftware.Views.Robot
                         return;
                     }
 
-                    if (Thermocycler1LidStatus == LidStatus.LidOpened)
+                    if (Thermocycler1LidStatus == LidStatus.NotClosed)
                     {
                         throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                     }
@@ -1853,14 +1849,14 @@ namespace ServiceSoftware.Views.Robot
             LidMoveInProgress = true;
             try
             {
-                var cmd = _communicationService.MoveLid(thId, lidReq, CallingMode.EWS, true);
-                while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                var cmd = _communicationService.MoveLid(thId, lidReq, CallingMode.Nonblocking, true);
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckRobotCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"Move Lid {lidReq} - {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
                     UiThreadDispatcher.Dispatch(() =>
@@ -1902,7 +1898,7 @@ namespace ServiceSoftware.Views.Robot
         {
             RobotLocationSs locationSs = new RobotLocationSs()
             {
-                Location = loc,
+                Location = (RoboticLocation)loc,
                 Adjustable = true,
                 BackgroundColor = NotSelectedItemColor,
                 TextColor = NotSelectedItemTextColor
@@ -1922,29 +1918,29 @@ namespace ServiceSoftware.Views.Robot
             WALocations.Clear();
             
             //TC1
-            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.TC1_S1_C1; i <= AdjustableRoboticLocation.TC1_S1_C3; i++)
+            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.TC1_1; i <= AdjustableRoboticLocation.TC1_3; i++)
             {
                 TCLocations.Add(RobotLocationSsBuilder(i));
             }
             //TC2
-            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.TC2_S2_C1; i <= AdjustableRoboticLocation.TC2_S2_C3; i++)
+            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.TC2_1; i <= AdjustableRoboticLocation.TC2_3; i++)
             {
                 TCLocations.Add(RobotLocationSsBuilder(i));
             }
             //WA
-            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.WorkingTray1; i <= AdjustableRoboticLocation.WorkingTray3; i++)
+            for (AdjustableRoboticLocation i = AdjustableRoboticLocation.WorkingTray_1; i <= AdjustableRoboticLocation.WorkingTray_3; i++)
             {
                 WALocations.Add(RobotLocationSsBuilder(i));
             }
             //Lids
-            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC1_S1_C1_Lid_Close));
-            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC1_S1_C1_Lid_Open));
-            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC2_S2_C1_Lid_Close));
-            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC2_S2_C1_Lid_Open));
+            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC1_LidClosed));
+            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC1_LidOpen));
+            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC2_LidClosed));
+            LidsLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC2_LidOpen));
             //Parameters/Settings/XY Tiles
-            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC1_S1_C1_XY_Start));
-            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.TC2_S2_C1_XY_Start));
-            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.Tiles_Collect_Position));
+            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.RubyTile_A1_1));
+            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.RubyTile_A2_1));
+            XYSettingsTileLocations.Add(RobotLocationSsBuilder(AdjustableRoboticLocation.RubyTile_H1_1));
         }
 
         private void ExecuteMoveChipToWA()
@@ -2053,15 +2049,15 @@ namespace ServiceSoftware.Views.Robot
             ClosePinch.RaiseCanExecuteChanged();
             try
             {
-                RoboticCmdPoco cmd = _communicationService.MovePinch(request, CallingMode.EWS);
-                while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                RoboticCmdPoco cmd = _communicationService.MovePinch(request, CallingMode.Nonblocking);
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     PinchMovementDuration = _communicationService.RobotProperties.PinchMovementDuration / 1000f;
                     cmd = _communicationService.CheckRobotCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"PinchMove request:{request} - {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
                     UiThreadDispatcher.Dispatch(() =>
@@ -2122,36 +2118,36 @@ namespace ServiceSoftware.Views.Robot
             {
                 switch (From)
                 {
-                    case RoboticLocation.TC1_S1_C1:
-                    case RoboticLocation.TC1_S1_C2:
-                    case RoboticLocation.TC1_S1_C3:
+                    case RoboticLocation.TC1_1:
+                    case RoboticLocation.TC1_2:
+                    case RoboticLocation.TC1_3:
                         if (_disabledThermo == ThermoID.TC1)
                         {
                             return;
                         }
-                        if (Thermocycler1LidStatus == LidStatus.LidClosed)
+                        if (Thermocycler1LidStatus == LidStatus.Closed)
                         {
                             throw new ManagedException("Transfer impossible because the lid is closed");
                         }
 
-                        if (Thermocycler2LidStatus == LidStatus.LidOpened)
+                        if (Thermocycler2LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Transfer impossible because the other lid is not closed");
                         }
                         break;
-                    case RoboticLocation.TC2_S2_C1:
-                    case RoboticLocation.TC2_S2_C2:
-                    case RoboticLocation.TC2_S2_C3:
+                    case RoboticLocation.TC2_1:
+                    case RoboticLocation.TC2_2:
+                    case RoboticLocation.TC2_3:
                         if (_disabledThermo == ThermoID.TC2)
                         {
                             return;
                         }
-                        if (Thermocycler2LidStatus == LidStatus.LidClosed)
+                        if (Thermocycler2LidStatus == LidStatus.Closed)
                         {
                             throw new ManagedException("Transfer impossible because the lid is closed");
                         }
 
-                        if (Thermocycler1LidStatus == LidStatus.LidOpened)
+                        if (Thermocycler1LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Transfer impossible because the other lid is not closed");
                         }
@@ -2164,36 +2160,36 @@ namespace ServiceSoftware.Views.Robot
                 // validated before anything moves.
                 switch (To)
                 {
-                    case RoboticLocation.TC1_S1_C1:
-                    case RoboticLocation.TC1_S1_C2:
-                    case RoboticLocation.TC1_S1_C3:
+                    case RoboticLocation.TC1_1:
+                    case RoboticLocation.TC1_2:
+                    case RoboticLocation.TC1_3:
                         if (_disabledThermo == ThermoID.TC1)
                         {
                             return;
                         }
-                        if (Thermocycler1LidStatus == LidStatus.LidClosed)
+                        if (Thermocycler1LidStatus == LidStatus.Closed)
                         {
                             throw new ManagedException("Transfer impossible because the lid is closed");
                         }
 
-                        if (Thermocycler2LidStatus == LidStatus.LidOpened)
+                        if (Thermocycler2LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Transfer impossible because the other lid is not closed");
                         }
                         break;
-                    case RoboticLocation.TC2_S2_C1:
-                    case RoboticLocation.TC2_S2_C2:
-                    case RoboticLocation.TC2_S2_C3:
+                    case RoboticLocation.TC2_1:
+                    case RoboticLocation.TC2_2:
+                    case RoboticLocation.TC2_3:
                         if (_disabledThermo == ThermoID.TC2)
                         {
                             return;
                         }
-                        if (Thermocycler2LidStatus == LidStatus.LidClosed)
+                        if (Thermocycler2LidStatus == LidStatus.Closed)
                         {
                             throw new ManagedException("Transfer impossible because the lid is closed");
                         }
 
-                        if (Thermocycler1LidStatus == LidStatus.LidOpened)
+                        if (Thermocycler1LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Transfer impossible because the other lid is not closed");
                         }
@@ -2204,13 +2200,13 @@ namespace ServiceSoftware.Views.Robot
 
 
                 var cmd = _communicationService.MoveChip(From, To, movementSet);
-                while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckRobotCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"MoveChip From:{From} To:{To}- {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
                     UiThreadDispatcher.Dispatch(() =>
@@ -2271,13 +2267,13 @@ namespace ServiceSoftware.Views.Robot
             LocationPositionPoco position = _communicationService.GetCurrentPosition();
             (AxisCurrentPosition[0], AxisCurrentPosition[1], AxisCurrentPosition[2]) = position.CurrentRobotPosition;
             
-            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.X);
-            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.Y);
-            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.Z);
+            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisX);
+            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisY);
+            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisZ);
 
-            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.X);
-            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.Y);
-            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.Z);
+            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisX);
+            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisY);
+            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisZ);
         }
 
         /// <summary>
@@ -2300,11 +2296,11 @@ namespace ServiceSoftware.Views.Robot
 
             if (_disabledThermo != ThermoID.TC1)
             {
-                LidClosedSensorColorTC1 = (_lidsStatus[(int)ThermoID.TC1] ==  LidStatus.LidClosed) ? Colors.Green : Colors.Gray;
+                LidClosedSensorColorTC1 = (_lidsStatus[(int)ThermoID.TC1] ==  LidStatus.Closed) ? Colors.Green : Colors.Gray;
             }
             if (_disabledThermo != ThermoID.TC2)
             {
-                LidClosedSensorColorTC2 = (_lidsStatus[(int)ThermoID.TC2] == LidStatus.LidClosed) ? Colors.Green : Colors.Gray;
+                LidClosedSensorColorTC2 = (_lidsStatus[(int)ThermoID.TC2] == LidStatus.Closed) ? Colors.Green : Colors.Gray;
             }
         }
 
@@ -2327,7 +2323,7 @@ namespace ServiceSoftware.Views.Robot
 
                 Task.Run(() =>
                 {
-                    MoveChip(From, To, MovementSet.LoadChip);
+                    MoveChip(From, To, MovementSet.PartitionedChip);
                 }
                 ).ContinueWith(t =>
                 {
@@ -2355,7 +2351,7 @@ namespace ServiceSoftware.Views.Robot
 
                 Task.Run(() =>
                 {
-                    MoveChip(From, To, MovementSet.UnloadChip);
+                    MoveChip(From, To, MovementSet.NonPartitionedChip);
                 }
                 ).ContinueWith(t =>
                 {
@@ -2387,7 +2383,7 @@ namespace ServiceSoftware.Views.Robot
         private void ExecuteAbsMoveOneAxis(object sender)
         {
             // Absolute moves are refused unless the robot module reports Connected.
-            if (_communicationService.RobotProperties.Status != ModuleStatus.Connected)
+            if (_communicationService.RobotProperties.Status != ModuleStatus.READY)
             {
                 throw new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
             }
@@ -2402,7 +2398,7 @@ namespace ServiceSoftware.Views.Robot
             }
             Task.Run(() =>
             {
-                ExecuteAxisCommand(axis, () => { return _communicationService.AxisAbsoluteMoveMm(axis, absPos, CallingMode.EWS); }, nameof(ExecuteAbsMoveOneAxis), "Axis moved");
+                ExecuteAxisCommand(axis, () => { return _communicationService.AxisAbsoluteMoveMm(axis, absPos, CallingMode.Nonblocking); }, nameof(ExecuteAbsMoveOneAxis), "Axis moved");
             }
             ).ContinueWith(t =>
             {
@@ -2437,13 +2433,13 @@ namespace ServiceSoftware.Views.Robot
             try
             {
                 RoboticCmdPoco cmd = axisCmd();
-                while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckRobotCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{functionName} Axis:{axis} - {cmd.ErrorMessage}");
                     UiThreadDispatcher.Dispatch(() =>
@@ -2471,7 +2467,7 @@ namespace ServiceSoftware.Views.Robot
             RoboticAxisID axis = AxisID[sender as string];
             Task.Run(() =>
             {
-                ExecuteAxisCommand(axis, () => { return _communicationService.AxisHomeSearch(axis, CallingMode.EWS); }, nameof(ExecuteInitOneAxis), "Axis initialized");
+                ExecuteAxisCommand(axis, () => { return _communicationService.AxisHomeSearch(axis, CallingMode.Nonblocking); }, nameof(ExecuteInitOneAxis), "Axis initialized");
             }
             ).ContinueWith(t =>
             {
@@ -2486,7 +2482,7 @@ namespace ServiceSoftware.Views.Robot
             RoboticAxisID axis = AxisID[sender as string];
             Task.Run(() =>
             {
-                ExecuteAxisCommand(axis, () => { return _communicationService.AxisGoHomePosition(axis, CallingMode.EWS); }, nameof(ExecuteGoHomeOneAxis), "Axis moved to home");
+                ExecuteAxisCommand(axis, () => { return _communicationService.AxisGoHomePosition(axis, CallingMode.Nonblocking); }, nameof(ExecuteGoHomeOneAxis), "Axis moved to home");
             }
             ).ContinueWith(t =>
             {
@@ -2498,7 +2494,7 @@ namespace ServiceSoftware.Views.Robot
         }
 
         /// <summary>
-        /// Saves the Z tile positions for Chip4X from the calculated B and G focus positions.
+        /// Saves the Z tile positions for the Ruby chip from the calculated B and G focus positions.
         /// Return codes: 0 updated, -1 unknown chip, -2 no first tile position, -3 identical y tile
         /// positions, anything else a generic error.
         /// </summary>
@@ -2506,7 +2502,7 @@ namespace ServiceSoftware.Views.Robot
         {
             try
             {
-                int ret = _communicationService.ComputeAndSaveChipTilesZPositions(ChipType.Chip4X, ZB_Calculated, ZG_Calculated);
+                int ret = _communicationService.ComputeAndSaveChipTilesZPositions(ChipType.Ruby, ZB_Calculated, ZG_Calculated);
 
                 if (ret == 0)
                 {
@@ -2543,7 +2539,7 @@ namespace ServiceSoftware.Views.Robot
         /// </summary>
         private void MoveAxisInternal(RoboticAxisID axis, float Pos, byte Direction)
         { 
-            ExecuteAxisCommand(axis, () => { return _communicationService.AxisRelativeMoveMm(axis, Pos, Direction, CallingMode.EWS); }, nameof(MoveAxisInternal), "");
+            ExecuteAxisCommand(axis, () => { return _communicationService.AxisRelativeMoveMm(axis, Pos, Direction, CallingMode.Nonblocking); }, nameof(MoveAxisInternal), "");
         }
 
         /// <summary>
@@ -2555,13 +2551,13 @@ namespace ServiceSoftware.Views.Robot
             try
             {
                 var cmd = _communicationService.GoToLocation(To, approach);
-                while (cmd.StatusCmd == RoboticStatusCmd.Doing)
+                while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     Thread.Sleep(200);
                     cmd = _communicationService.CheckRobotCmdStatus(cmd);
                 }
 
-                if (cmd.StatusCmd != RoboticStatusCmd.Success)
+                if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     Trace.TraceError($"{nameof(MoveToLocationInternal)} Location:{To} Approach:{approach} - {cmd.ErrorMessage}");
                     UiThreadDispatcher.Dispatch(() =>
@@ -2593,7 +2589,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.X, IncrementValueToSend, 1);
+                MoveAxisInternal(RoboticAxisID.RobotAxisX, IncrementValueToSend, 1);
             }
             ).ContinueWith(t =>
             {
@@ -2615,7 +2611,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.X, IncrementValueToSend, 0);
+                MoveAxisInternal(RoboticAxisID.RobotAxisX, IncrementValueToSend, 0);
             }
             ).ContinueWith(t =>
             {
@@ -2637,7 +2633,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.Y, IncrementValueToSend, 1);
+                MoveAxisInternal(RoboticAxisID.RobotAxisY, IncrementValueToSend, 1);
             }
             ).ContinueWith(t =>
             {
@@ -2659,7 +2655,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.Y, IncrementValueToSend, 0);
+                MoveAxisInternal(RoboticAxisID.RobotAxisY, IncrementValueToSend, 0);
             }
             ).ContinueWith(t =>
             {
@@ -2681,7 +2677,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.Z, IncrementValueToSend, 1);
+                MoveAxisInternal(RoboticAxisID.RobotAxisZ, IncrementValueToSend, 1);
             }
             ).ContinueWith(t =>
             {
@@ -2703,7 +2699,7 @@ namespace ServiceSoftware.Views.Robot
 
             Task.Run(() =>
             {
-                MoveAxisInternal(RoboticAxisID.Z, IncrementValueToSend, 0);
+                MoveAxisInternal(RoboticAxisID.RobotAxisZ, IncrementValueToSend, 0);
             }
             ).ContinueWith(t =>
             {
@@ -3090,7 +3086,7 @@ namespace ServiceSoftware.Views.Robot
         }
 
         /// <summary>
-        /// If the gripper holds a chip but no tile is recorded, RC1/UV is assumed as the tile on
+        /// If the gripper holds a chip but no tile is recorded, A1/i1 is assumed as the tile on
         /// camera, and the tray reported by the service is taken as its source.
         /// </summary>
         public void UpdateChipInPinchState()
@@ -3103,7 +3099,7 @@ namespace ServiceSoftware.Views.Robot
                 {
                     if (_robotPropertyWrapper.TileOnCamera == null)
                     {
-                        _robotPropertyWrapper.TileOnCamera = (RubyChamber.RC1, RubyTileImage.UV);
+                        _robotPropertyWrapper.TileOnCamera = (RubyChamber.A1, RubyTileImage.i1);
                         _robotPropertyWrapper.ChipWALocation = chipInPinchState.WALocation;
                     }
                 }

@@ -162,7 +162,7 @@ namespace ServiceSoftware.Views.Thermocycler
             if (_thermoViewModel.SelectedIndex == 0)
             {
                 // Controls stay enabled unless this exact unit is the disabled one.
-                bool isThermo0Enabled = _thermoViewModel.DisabledThermo != CommonDataEnumTypes.ThermoID.Thermo0;
+                bool isThermo0Enabled = _thermoViewModel.DisabledThermo != CommonDataEnumTypes.ThermoID.TC1;
 
                 LoadPartition1.IsEnabled = isThermo0Enabled;
                 LoadThermocycle11.IsEnabled = isThermo0Enabled;
@@ -179,7 +179,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
             if (_thermoViewModel.SelectedIndex == 1)
             {
-                bool isThermo1Enabled = _thermoViewModel.DisabledThermo != CommonDataEnumTypes.ThermoID.Thermo1;
+                bool isThermo1Enabled = _thermoViewModel.DisabledThermo != CommonDataEnumTypes.ThermoID.TC2;
 
                 LoadPartition2.IsEnabled = isThermo1Enabled;
                 LoadThermocycle21.IsEnabled = isThermo1Enabled;
@@ -206,7 +206,7 @@ namespace ServiceSoftware.Views.Thermocycler
             // Any Tag containing "TC1" maps to Thermo0 and every other Tag, including "TC2", maps
             // to Thermo1. The UI numbers units from 1 while ThermoID numbers them from 0. A button
             // with a null Tag throws here.
-            var tc = obj.Tag.ToString().Contains("TC1") ? CommonDataEnumTypes.ThermoID.Thermo0 : CommonDataEnumTypes.ThermoID.Thermo1;
+            var tc = obj.Tag.ToString().Contains("TC1") ? CommonDataEnumTypes.ThermoID.TC1 : CommonDataEnumTypes.ThermoID.TC2;
 
             var args = new OpenFileDialogArguments()
             {
@@ -229,7 +229,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
             // Same Tag-to-unit mapping as the import handler; both must stay in step with the Tag
             // values in the XAML.
-            var tc = obj.Tag.ToString().Contains("TC1") ? CommonDataEnumTypes.ThermoID.Thermo0 : CommonDataEnumTypes.ThermoID.Thermo1;
+            var tc = obj.Tag.ToString().Contains("TC1") ? CommonDataEnumTypes.ThermoID.TC1 : CommonDataEnumTypes.ThermoID.TC2;
 
             var args = new SaveFileDialogArguments()
             {

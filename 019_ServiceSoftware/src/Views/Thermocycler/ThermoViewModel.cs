@@ -15,7 +15,6 @@ using CommonDataEnumTypes;
 
 using CommonException;
 
-using GalaSoft.MvvmLight.Timer;
 
 using GalvoTro.WPF.Core;
 using GalvoTro.WPF.Core.Commands;
@@ -2318,15 +2317,15 @@ namespace ServiceSoftware.Views.Thermocycler
                 {
                     // Each thermocycler has its own try block, so a failure on TC1 does not skip
                     // TC2.
-                    if(_disabledThermo is not ThermoID.ThermocyclerOne)
+                    if(_disabledThermo is not ThermoID.TC1)
                     {
-                        var state = _communicationService.GetElectrovalveThermocycler(ThermoID.ThermocyclerOne);
+                        var state = _communicationService.GetElectrovalveThermocycler(ThermoID.TC1);
 
                         if (state != null)
                         {
                             _lidLockThermocyclerCdeInProgress[0] = false;
                             _toggleLidLockThermocyclerCde[0].RaiseCanExecuteChanged();
-                            UpdateLidLockThermocycler(ThermoID.ThermocyclerOne, state.Value);
+                            UpdateLidLockThermocycler(ThermoID.TC1, state.Value);
                         }
                         else
                         {
@@ -2334,7 +2333,7 @@ namespace ServiceSoftware.Views.Thermocycler
                             _toggleLidLockThermocyclerCde[0].RaiseCanExecuteChanged();
                         }
 
-                        UpdateOffsetsTemperature(ThermoID.ThermocyclerOne);
+                        UpdateOffsetsTemperature(ThermoID.TC1);
                     }
                 }
                 catch (Exception e)
@@ -2344,15 +2343,15 @@ namespace ServiceSoftware.Views.Thermocycler
 
                 try
                 {
-                    if (_disabledThermo is not ThermoID.ThermocyclerTwo)
+                    if (_disabledThermo is not ThermoID.TC2)
                     {
-                        var state = _communicationService.GetElectrovalveThermocycler(ThermoID.ThermocyclerTwo);
+                        var state = _communicationService.GetElectrovalveThermocycler(ThermoID.TC2);
 
                         if (state != null)
                         {
                             _lidLockThermocyclerCdeInProgress[1] = false;
                             _toggleLidLockThermocyclerCde[1].RaiseCanExecuteChanged();
-                            UpdateLidLockThermocycler(ThermoID.ThermocyclerTwo, state.Value);
+                            UpdateLidLockThermocycler(ThermoID.TC2, state.Value);
                         }
                         else
                         {
@@ -2360,7 +2359,7 @@ namespace ServiceSoftware.Views.Thermocycler
                             _toggleLidLockThermocyclerCde[1].RaiseCanExecuteChanged();
                         }
 
-                        UpdateOffsetsTemperature(ThermoID.ThermocyclerTwo);
+                        UpdateOffsetsTemperature(ThermoID.TC2);
                     }
                 }
                 catch (Exception e)
@@ -2370,8 +2369,8 @@ namespace ServiceSoftware.Views.Thermocycler
             }
             else
             {
-                UpdateLidLockThermocycler(ThermoID.ThermocyclerOne, false);
-                UpdateLidLockThermocycler(ThermoID.ThermocyclerTwo, false);
+                UpdateLidLockThermocycler(ThermoID.TC1, false);
+                UpdateLidLockThermocycler(ThermoID.TC2, false);
             }
         }
 
@@ -2384,7 +2383,7 @@ namespace ServiceSoftware.Views.Thermocycler
             {
                 var offsets = _communicationService.GetOffsetsTemperature(thermo);
 
-                if (thermo == ThermoID.ThermocyclerOne)
+                if (thermo == ThermoID.TC1)
                 {
                     OffsetTemperatureTC1HP1S1 = offsets.Values[0];
                     OffsetTemperatureTC1HP1S2 = offsets.Values[1];
@@ -2407,7 +2406,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
         private void UpdateLidLockThermocycler(ThermoID thermo, bool isLock)
         {
-            if (thermo == ThermoID.ThermocyclerOne)
+            if (thermo == ThermoID.TC1)
             {
                 LidLockThermocycler1 = isLock;
             }
@@ -2422,8 +2421,8 @@ namespace ServiceSoftware.Views.Thermocycler
         /// least one selected XML file that exists.
         /// </summary>
         private bool CanExecuteSendLaunchTC1()
-            => _disabledThermo is not ThermoID.ThermocyclerOne &&
-               _communicationService.IsMainServiceActive() && CyclingStatus1 == ThermocyclingStatus.NotLaunched
+            => _disabledThermo is not ThermoID.TC1 &&
+               _communicationService.IsMainServiceActive() && CyclingStatus1 == ThermocyclingStatus.Stopped
                && (_xmlFilePartition[0].Exists ||
                    _xmlFileThermocycleHP1[0].Exists ||
                    _xmlFileThermocycleHP2[0].Exists ||
@@ -2432,8 +2431,8 @@ namespace ServiceSoftware.Views.Thermocycler
             ;
 
         private bool CanExecuteSendLaunchTC2()
-            => _disabledThermo is not ThermoID.ThermocyclerTwo &&
-               _communicationService.IsMainServiceActive() && CyclingStatus2 == ThermocyclingStatus.NotLaunched
+            => _disabledThermo is not ThermoID.TC2 &&
+               _communicationService.IsMainServiceActive() && CyclingStatus2 == ThermocyclingStatus.Stopped
                && (_xmlFilePartition[1].Exists ||
                    _xmlFileThermocycleHP1[1].Exists ||
                    _xmlFileThermocycleHP2[1].Exists ||
@@ -2442,24 +2441,24 @@ namespace ServiceSoftware.Views.Thermocycler
             ;
 
         private void ExecuteLaunchTC1()
-            => ExecuteLaunch(ThermoID.ThermocyclerOne);
+            => ExecuteLaunch(ThermoID.TC1);
 
         private void ExecuteLaunchTC2()
-            => ExecuteLaunch(ThermoID.ThermocyclerTwo);
+            => ExecuteLaunch(ThermoID.TC2);
 
         private bool CanExecuteSendStopTC1()
-            => _disabledThermo is not ThermoID.ThermocyclerOne &&
-               _communicationService.IsMainServiceActive() && CyclingStatus1 != ThermocyclingStatus.NotLaunched;
+            => _disabledThermo is not ThermoID.TC1 &&
+               _communicationService.IsMainServiceActive() && CyclingStatus1 != ThermocyclingStatus.Stopped;
 
         private bool CanExecuteSendStopTC2()
-            => _disabledThermo is not ThermoID.ThermocyclerTwo &&
-               _communicationService.IsMainServiceActive() && CyclingStatus2 != ThermocyclingStatus.NotLaunched;
+            => _disabledThermo is not ThermoID.TC2 &&
+               _communicationService.IsMainServiceActive() && CyclingStatus2 != ThermocyclingStatus.Stopped;
 
         private void ExecuteStopTC1()
-            => ExecuteStop(ThermoID.ThermocyclerOne);
+            => ExecuteStop(ThermoID.TC1);
 
         private void ExecuteStopTC2()
-            => ExecuteStop(ThermoID.ThermocyclerTwo);
+            => ExecuteStop(ThermoID.TC2);
 
         /// <summary>
         /// thermoPid has two characters: a thermocycler digit ('0' or '1') and a PID digit ('1' to
@@ -2549,12 +2548,12 @@ namespace ServiceSoftware.Views.Thermocycler
             // HP2, '5' and '6' to HP3. Any other digit leaves the command enabled.
             var isEnabled = thermoPid[1] switch
             {
-                '1' => _peltierStatus[thermo, 0, 0] == PeltierStatus.Off,
-                '2' => _peltierStatus[thermo, 0, 1] == PeltierStatus.Off,
-                '3' => _peltierStatus[thermo, 1, 0] == PeltierStatus.Off,
-                '4' => _peltierStatus[thermo, 1, 1] == PeltierStatus.Off,
-                '5' => _peltierStatus[thermo, 2, 0] == PeltierStatus.Off,
-                '6' => _peltierStatus[thermo, 2, 1] == PeltierStatus.Off,
+                '1' => _peltierStatus[thermo, 0, 0] == PeltierStatus.NotActivated,
+                '2' => _peltierStatus[thermo, 0, 1] == PeltierStatus.NotActivated,
+                '3' => _peltierStatus[thermo, 1, 0] == PeltierStatus.NotActivated,
+                '4' => _peltierStatus[thermo, 1, 1] == PeltierStatus.NotActivated,
+                '5' => _peltierStatus[thermo, 2, 0] == PeltierStatus.NotActivated,
+                '6' => _peltierStatus[thermo, 2, 1] == PeltierStatus.NotActivated,
                 _ => false,
             };
 
@@ -2618,11 +2617,11 @@ namespace ServiceSoftware.Views.Thermocycler
 
                 if (fanNumber.Value == 1)
                 {
-                    _communicationService.ActivateFan(ThermoID.ThermocyclerOne, activate);
+                    _communicationService.ActivateFan(ThermoID.TC1, activate);
                 }
                 else if (fanNumber.Value == 2)
                 {
-                    _communicationService.ActivateFan(ThermoID.ThermocyclerTwo, activate);
+                    _communicationService.ActivateFan(ThermoID.TC2, activate);
                 }
             }
             catch (Exception e)
@@ -2661,21 +2660,21 @@ namespace ServiceSoftware.Views.Thermocycler
                     var command = LidRequest.Open;
                     if (id.Value == 1)
                     {
-                        if (Thermocycler2LidStatus == LidStatus.Opened)
+                        if (Thermocycler2LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                         }
 
-                        _communicationService.MoveLid(ThermoID.ThermocyclerOne, command, CallingMode.User);
+                        _communicationService.MoveLid(ThermoID.TC1, command, CallingMode.Blocking);
                     }
                     else
                     {
-                        if (Thermocycler1LidStatus == LidStatus.Opened)
+                        if (Thermocycler1LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                         }
 
-                        _communicationService.MoveLid(ThermoID.ThermocyclerTwo, command, CallingMode.User);
+                        _communicationService.MoveLid(ThermoID.TC2, command, CallingMode.Blocking);
                     }
                 }
             }
@@ -2701,21 +2700,21 @@ namespace ServiceSoftware.Views.Thermocycler
                     var command = LidRequest.Close;
                     if (id.Value == 1)
                     {
-                        if (Thermocycler2LidStatus == LidStatus.Opened)
+                        if (Thermocycler2LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                         }
 
-                        _communicationService.MoveLid(ThermoID.ThermocyclerOne, command, CallingMode.User);
+                        _communicationService.MoveLid(ThermoID.TC1, command, CallingMode.Blocking);
                     }
                     else
                     {
-                        if (Thermocycler1LidStatus == LidStatus.Opened)
+                        if (Thermocycler1LidStatus == LidStatus.NotClosed)
                         {
                             throw new ManagedException("Impossible to open or close the lid because the other lid is not closed");
                         }
 
-                        _communicationService.MoveLid(ThermoID.ThermocyclerTwo, command, CallingMode.User);
+                        _communicationService.MoveLid(ThermoID.TC2, command, CallingMode.Blocking);
                     }
                 }
             }
@@ -2777,16 +2776,16 @@ namespace ServiceSoftware.Views.Thermocycler
 
             try
             {
-                var resultRobotic = _communicationService.ThermocyclerLidLock(thermo, lidLockValue, CallingMode.Service);
+                var resultRobotic = _communicationService.ThermocyclerLidLock(thermo, lidLockValue, CallingMode.Nonblocking);
 
-                if (resultRobotic.StatusCmd == RoboticStatusCmd.Waiting)
+                if (resultRobotic.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
                     while (true)
                     {
                         Task.Delay(200).Wait();
 
                         resultRobotic = _communicationService.CheckThermoCmdStatus(resultRobotic, thermo);
-                        resultCmdOk   = resultRobotic.StatusCmd != RoboticStatusCmd.Waiting;
+                        resultCmdOk   = resultRobotic.StatusCmd != RoboticStatusCmd.CmdInProgress;
 
                         if (resultCmdOk)
                         {
@@ -2797,7 +2796,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
                 // Any final status other than Done is logged and thrown. The continuation in the
                 // caller reports the exception.
-                if (resultRobotic.StatusCmd != RoboticStatusCmd.Done)
+                if (resultRobotic.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
                     var msg = $"UserAction error - Lid lock thermocycler {thermo}, {nameof(ExecuteLidLockThermocycler)} error code : {resultRobotic.StatusCmd}{Environment.NewLine}{resultRobotic.ErrorMessage}";
                     Trace.TraceInformation(msg);
@@ -2814,13 +2813,13 @@ namespace ServiceSoftware.Views.Thermocycler
 
         private void ExecuteLidLockThermocycler1()
         {
-            if (_disabledThermo is ThermoID.ThermocyclerOne and not null)
+            if (_disabledThermo is ThermoID.TC1)
             {
                 return;
             }
 
             // The current bound value is sent as the requested lock state.
-            Task.Run(() => ExecuteLidLockThermocycler(ThermoID.ThermocyclerOne, LidLockThermocycler1))
+            Task.Run(() => ExecuteLidLockThermocycler(ThermoID.TC1, LidLockThermocycler1))
                 .ContinueWith(// Manage thrown exceptions inside the task
                     t =>
                     {
@@ -2836,12 +2835,12 @@ namespace ServiceSoftware.Views.Thermocycler
 
         private void ExecuteLidLockThermocycler2()
         {
-            if (_disabledThermo == ThermoID.ThermocyclerTwo)
+            if (_disabledThermo == ThermoID.TC2)
             {
                 return;
             }
 
-            Task.Run(() => ExecuteLidLockThermocycler(ThermoID.ThermocyclerTwo, LidLockThermocycler2))
+            Task.Run(() => ExecuteLidLockThermocycler(ThermoID.TC2, LidLockThermocycler2))
                 .ContinueWith(// Manage thrown exceptions inside the task
                     t =>
                     {
@@ -2855,7 +2854,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
         private bool CanExecuteLidLockThermocycler1()
         {
-            if(_disabledThermo == ThermoID.ThermocyclerOne)
+            if(_disabledThermo == ThermoID.TC1)
             {
                 return false;
             }
@@ -2865,7 +2864,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
         private bool CanExecuteLidLockThermocycler2()
         {
-            if (_disabledThermo == ThermoID.ThermocyclerTwo)
+            if (_disabledThermo == ThermoID.TC2)
             {
                 return false;
             }
@@ -2892,7 +2891,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
                     if (thermoSelectedInt == 1)
                     {
-                        thermoID = ThermoID.ThermocyclerOne;
+                        thermoID = ThermoID.TC1;
                         offsets = new[]
                             {
                                 OffsetTemperatureTC1HP1S1, OffsetTemperatureTC1HP1S2, OffsetTemperatureTC1HP2S1,
@@ -2902,7 +2901,7 @@ namespace ServiceSoftware.Views.Thermocycler
                     }
                     else if (thermoSelectedInt == 2)
                     {
-                        thermoID = ThermoID.ThermocyclerTwo;
+                        thermoID = ThermoID.TC2;
                         offsets = new[]
                             {
                                 OffsetTemperatureTC2HP1S1, OffsetTemperatureTC2HP1S2, OffsetTemperatureTC2HP2S1,
@@ -2941,11 +2940,11 @@ namespace ServiceSoftware.Views.Thermocycler
 
                     if (thermoSelectedInt == 1)
                     {
-                        thermoID = ThermoID.ThermocyclerOne;
+                        thermoID = ThermoID.TC1;
                     }
                     else if (thermoSelectedInt == 2)
                     {
-                        thermoID = ThermoID.ThermocyclerTwo;
+                        thermoID = ThermoID.TC2;
                     }
                     else
                     {
@@ -2990,7 +2989,7 @@ namespace ServiceSoftware.Views.Thermocycler
             {
                 float[] offsets;
 
-                if (thermoID == ThermoID.ThermocyclerOne)
+                if (thermoID == ThermoID.TC1)
                 {
                     offsets = new[]
                         {
@@ -3482,8 +3481,8 @@ namespace ServiceSoftware.Views.Thermocycler
 
             var setPointHP = new Dictionary<ThermoID, Dictionary<char, float>>
             {
-                [ThermoID.ThermocyclerOne] = new Dictionary<char, float>(),
-                [ThermoID.ThermocyclerTwo] = new Dictionary<char, float>()
+                [ThermoID.TC1] = new Dictionary<char, float>(),
+                [ThermoID.TC2] = new Dictionary<char, float>()
             };
 
             try
@@ -3492,61 +3491,61 @@ namespace ServiceSoftware.Views.Thermocycler
                 _communicationService.GetPressures();
                 LidStatuses = _communicationService.GetLidsStatuses().LidStatuses;
 
-                if (_disabledThermo is not ThermoID.ThermocyclerOne)
+                if (_disabledThermo is not ThermoID.TC1)
                 {
                     
                     // Each GetPIDStatus call uses a PID number from '1' to '6', and the order is
                     // HP1 S1, HP1 S2, HP2 S1, HP2 S2, HP3 S1, HP3 S2. That is the same order as
                     // the offsets array and the _thermocyclingPointsTC1 keys 0 to 5.
-                    var pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '1');
+                    var pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '1');
                     TemperatureTC1HP1S1 = pidStatus.TemperaturePID;
                     StatusTC1HP1S1             = pidStatus.PeltierStatus;
                     var pwmHP1 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['1'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['1'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '2');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '2');
                     TemperatureTC1HP1S2 = pidStatus.TemperaturePID;
                     StatusTC1HP1S2             = pidStatus.PeltierStatus;
                     var pwmHP2 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['2'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['2'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '3');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '3');
                     TemperatureTC1HP2S1 = pidStatus.TemperaturePID;
                     StatusTC1HP2S1        = pidStatus.PeltierStatus;
                     var pwmHP3 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['3'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['3'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '4');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '4');
                     TemperatureTC1HP2S2 = pidStatus.TemperaturePID;
                     StatusTC1HP2S2        = pidStatus.PeltierStatus;
                     var pwmHP4 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['4'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['4'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '5');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '5');
                     TemperatureTC1HP3S1 = pidStatus.TemperaturePID;
                     StatusTC1HP3S1   = pidStatus.PeltierStatus;
                     var pwmHP5 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['5'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['5'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerOne, '6');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC1, '6');
                     TemperatureTC1HP3S2 = pidStatus.TemperaturePID;
                     StatusTC1HP3S2        = pidStatus.PeltierStatus;
                     var pwmHP6 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerOne]['6'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC1]['6'] = pidStatus.TemperaturSetPointPID;
 
-                    StatusTC1ThermalFuse        = IsThermalFuseInFault(ThermoID.ThermocyclerOne);
-                    CurrentPressureThermocycler1 = _communicationService.ReadPressureThermocycler(ThermoID.ThermocyclerOne);
-                    var pressureSetpointTC1    = _communicationService.ReadPressureSetpoint(ThermoID.ThermocyclerOne);
-                    CurrentHeatsinkTemperatureThermocycler1 = _communicationService.GetThermocyclerHeatsinkTemperature(ThermoID.ThermocyclerOne);
+                    StatusTC1ThermalFuse        = IsThermalFuseInFault(ThermoID.TC1);
+                    CurrentPressureThermocycler1 = _communicationService.ReadPressureThermocycler(ThermoID.TC1);
+                    var pressureSetpointTC1    = _communicationService.ReadPressureSetpoint(ThermoID.TC1);
+                    CurrentHeatsinkTemperatureThermocycler1 = _communicationService.GetThermocyclerHeatsinkTemperature(ThermoID.TC1);
 
-                    var lidLockStatus = _communicationService.GetLidLockStatuses(ThermoID.ThermocyclerOne);
+                    var lidLockStatus = _communicationService.GetLidLockStatuses(ThermoID.TC1);
                     LidLockStatusTC1       = lidLockStatus.LockStatus;
                     LidUnlockStatusTC1     = lidLockStatus.UnlockStatus;
                     LidClosedSensorColorTC1  = LidStatuses[0] == LidStatus.Closed ? Colors.Green : Colors.Gray;
                     LidLockColorTC1          = LidLockStatusTC1 == LidLockStatus.Locked ? Colors.Green : Colors.Gray;
                     LidUnlockColorTC1        = LidUnlockStatusTC1==LidUnlockStatus.Unlocked ? Colors.Green : Colors.Gray;
 
-                    FanStatusTC1            = _communicationService.GetFanStatus(ThermoID.ThermocyclerOne);
+                    FanStatusTC1            = _communicationService.GetFanStatus(ThermoID.TC1);
                     FanActiveColorTC1       = FanStatusTC1 == FanStatus.On ? Colors.Green : Colors.Gray;
 
                     // Access to the recording lists is locked because ExecuteClear and ExecuteSave
@@ -3618,12 +3617,12 @@ namespace ServiceSoftware.Views.Thermocycler
                                 // of them with the same index.
                                 if (_thermocyclingPointsTC1.Count > 0)
                                 {
-                                    _thermocyclingPointsTC1[0].Add((TemperatureTC1HP1S1, setPointHP[ThermoID.ThermocyclerOne]['1']));
-                                    _thermocyclingPointsTC1[1].Add((TemperatureTC1HP1S2, setPointHP[ThermoID.ThermocyclerOne]['2']));
-                                    _thermocyclingPointsTC1[2].Add((TemperatureTC1HP2S1, setPointHP[ThermoID.ThermocyclerOne]['3']));
-                                    _thermocyclingPointsTC1[3].Add((TemperatureTC1HP2S2, setPointHP[ThermoID.ThermocyclerOne]['4']));
-                                    _thermocyclingPointsTC1[4].Add((TemperatureTC1HP3S1, setPointHP[ThermoID.ThermocyclerOne]['5']));
-                                    _thermocyclingPointsTC1[5].Add((TemperatureTC1HP3S2, setPointHP[ThermoID.ThermocyclerOne]['6']));
+                                    _thermocyclingPointsTC1[0].Add((TemperatureTC1HP1S1, setPointHP[ThermoID.TC1]['1']));
+                                    _thermocyclingPointsTC1[1].Add((TemperatureTC1HP1S2, setPointHP[ThermoID.TC1]['2']));
+                                    _thermocyclingPointsTC1[2].Add((TemperatureTC1HP2S1, setPointHP[ThermoID.TC1]['3']));
+                                    _thermocyclingPointsTC1[3].Add((TemperatureTC1HP2S2, setPointHP[ThermoID.TC1]['4']));
+                                    _thermocyclingPointsTC1[4].Add((TemperatureTC1HP3S1, setPointHP[ThermoID.TC1]['5']));
+                                    _thermocyclingPointsTC1[5].Add((TemperatureTC1HP3S2, setPointHP[ThermoID.TC1]['6']));
                                     // The heatsink has no setpoint, so a fixed value is stored in
                                     // its place. ExecuteSave never writes that value, and the
                                     // chart never draws it.
@@ -3693,58 +3692,58 @@ namespace ServiceSoftware.Views.Thermocycler
                     }
                 }
 
-                if (_disabledThermo is not ThermoID.ThermocyclerTwo)
+                if (_disabledThermo is not ThermoID.TC2)
                 {
-                    var pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '1');
+                    var pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '1');
                     TemperatureTC2HP1S1 = pidStatus.TemperaturePID;
                     StatusTC2HP1S1 = pidStatus.PeltierStatus;
                     var pwmHP1 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['1'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['1'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '2');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '2');
                     TemperatureTC2HP1S2 = pidStatus.TemperaturePID;
                     StatusTC2HP1S2 = pidStatus.PeltierStatus;
                     var pwmHP2 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['2'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['2'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '3');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '3');
                     TemperatureTC2HP2S1 = pidStatus.TemperaturePID;
                     StatusTC2HP2S1 = pidStatus.PeltierStatus;
                     var pwmHP3 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['3'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['3'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '4');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '4');
                     TemperatureTC2HP2S2 = pidStatus.TemperaturePID;
                     StatusTC2HP2S2 = pidStatus.PeltierStatus;
                     var pwmHP4 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['4'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['4'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '5');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '5');
                     TemperatureTC2HP3S1 = pidStatus.TemperaturePID;
                     StatusTC2HP3S1 = pidStatus.PeltierStatus;
                     var pwmHP5 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['5'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['5'] = pidStatus.TemperaturSetPointPID;
 
-                    pidStatus = _communicationService.GetPIDStatus(ThermoID.ThermocyclerTwo, '6');
+                    pidStatus = _communicationService.GetPIDStatus(ThermoID.TC2, '6');
                     TemperatureTC2HP3S2 = pidStatus.TemperaturePID;
                     StatusTC2HP3S2 = pidStatus.PeltierStatus;
                     var pwmHP6 = pidStatus.PWM;
-                    setPointHP[ThermoID.ThermocyclerTwo]['6'] = pidStatus.TemperaturSetPointPID;
+                    setPointHP[ThermoID.TC2]['6'] = pidStatus.TemperaturSetPointPID;
 
-                    StatusTC2ThermalFuse = IsThermalFuseInFault(ThermoID.ThermocyclerTwo);
+                    StatusTC2ThermalFuse = IsThermalFuseInFault(ThermoID.TC2);
 
-                    CurrentPressureThermocycler2 = _communicationService.ReadPressureThermocycler(ThermoID.ThermocyclerTwo);
-                    var pressureSetpointTC2 = _communicationService.ReadPressureSetpoint(ThermoID.ThermocyclerTwo);
-                    CurrentHeatsinkTemperatureThermocycler2 = _communicationService.GetThermocyclerHeatsinkTemperature(ThermoID.ThermocyclerTwo);
+                    CurrentPressureThermocycler2 = _communicationService.ReadPressureThermocycler(ThermoID.TC2);
+                    var pressureSetpointTC2 = _communicationService.ReadPressureSetpoint(ThermoID.TC2);
+                    CurrentHeatsinkTemperatureThermocycler2 = _communicationService.GetThermocyclerHeatsinkTemperature(ThermoID.TC2);
 
-                    var lidLockStatus       = _communicationService.GetLidLockStatuses(ThermoID.ThermocyclerTwo);
+                    var lidLockStatus       = _communicationService.GetLidLockStatuses(ThermoID.TC2);
                     LidLockStatusTC2       = lidLockStatus.LockStatus;
                     LidUnlockStatusTC2     = lidLockStatus.UnlockStatus;
                     LidClosedSensorColorTC2  = LidStatuses[1] == LidStatus.Closed ? Colors.Green : Colors.Gray;
                     LidLockColorTC2          = LidLockStatusTC2 == LidLockStatus.Locked ? Colors.Green : Colors.Gray;
                     LidUnlockColorTC2        = LidUnlockStatusTC2==LidUnlockStatus.Unlocked ? Colors.Green : Colors.Gray;
 
-                    FanStatusTC2 = _communicationService.GetFanStatus(ThermoID.ThermocyclerTwo);
+                    FanStatusTC2 = _communicationService.GetFanStatus(ThermoID.TC2);
                     FanActiveColorTC2 = FanStatusTC2 == FanStatus.On ? Colors.Green : Colors.Gray;
 
                     lock (_lock)
@@ -3806,12 +3805,12 @@ namespace ServiceSoftware.Views.Thermocycler
                                 _pressurePointsTC2.Add((CurrentPressureThermocycler2, pressureSetpointTC2));
                                 if (_thermocyclingPointsTC2.Count > 0)
                                 {
-                                    _thermocyclingPointsTC2[0].Add((TemperatureTC2HP1S1, setPointHP[ThermoID.ThermocyclerTwo]['1']));
-                                    _thermocyclingPointsTC2[1].Add((TemperatureTC2HP1S2, setPointHP[ThermoID.ThermocyclerTwo]['2']));
-                                    _thermocyclingPointsTC2[2].Add((TemperatureTC2HP2S1, setPointHP[ThermoID.ThermocyclerTwo]['3']));
-                                    _thermocyclingPointsTC2[3].Add((TemperatureTC2HP2S2, setPointHP[ThermoID.ThermocyclerTwo]['4']));
-                                    _thermocyclingPointsTC2[4].Add((TemperatureTC2HP3S1, setPointHP[ThermoID.ThermocyclerTwo]['5']));
-                                    _thermocyclingPointsTC2[5].Add((TemperatureTC2HP3S2, setPointHP[ThermoID.ThermocyclerTwo]['6']));
+                                    _thermocyclingPointsTC2[0].Add((TemperatureTC2HP1S1, setPointHP[ThermoID.TC2]['1']));
+                                    _thermocyclingPointsTC2[1].Add((TemperatureTC2HP1S2, setPointHP[ThermoID.TC2]['2']));
+                                    _thermocyclingPointsTC2[2].Add((TemperatureTC2HP2S1, setPointHP[ThermoID.TC2]['3']));
+                                    _thermocyclingPointsTC2[3].Add((TemperatureTC2HP2S2, setPointHP[ThermoID.TC2]['4']));
+                                    _thermocyclingPointsTC2[4].Add((TemperatureTC2HP3S1, setPointHP[ThermoID.TC2]['5']));
+                                    _thermocyclingPointsTC2[5].Add((TemperatureTC2HP3S2, setPointHP[ThermoID.TC2]['6']));
                                     _thermocyclingPointsTC2[6].Add((TemperatureTC2Heatsink, -999.9f));
                                 }
 
@@ -3889,10 +3888,10 @@ namespace ServiceSoftware.Views.Thermocycler
 
                 // The ETA is the current clock time plus the seconds left. It stays blank while no
                 // cycle is launched.
-                GlobalCycleTC1ETA = CyclingStatus1 == ThermocyclingStatus.NotLaunched ? "" : $"{DateTime.Now.AddSeconds(amplificationProgress.TimeLeftTC1):hh:mm:ss}";
-                GlobalCycleTC2ETA = CyclingStatus2 == ThermocyclingStatus.NotLaunched ? "" : $"{DateTime.Now.AddSeconds(amplificationProgress.TimeLeftTC2):hh:mm:ss}";
-                TextETA1 = CyclingStatus1 == ThermocyclingStatus.NotLaunched ? "" : "Cycle ETA:";
-                TextETA2 = CyclingStatus2 == ThermocyclingStatus.NotLaunched ? "" : "Cycle ETA:";
+                GlobalCycleTC1ETA = CyclingStatus1 == ThermocyclingStatus.Stopped ? "" : $"{DateTime.Now.AddSeconds(amplificationProgress.TimeLeftTC1):hh:mm:ss}";
+                GlobalCycleTC2ETA = CyclingStatus2 == ThermocyclingStatus.Stopped ? "" : $"{DateTime.Now.AddSeconds(amplificationProgress.TimeLeftTC2):hh:mm:ss}";
+                TextETA1 = CyclingStatus1 == ThermocyclingStatus.Stopped ? "" : "Cycle ETA:";
+                TextETA2 = CyclingStatus2 == ThermocyclingStatus.Stopped ? "" : "Cycle ETA:";
 
                 StartPIDRegulation.RaiseCanExecuteChanged();
                 StopPIDRegulation.RaiseCanExecuteChanged();
@@ -3913,14 +3912,14 @@ namespace ServiceSoftware.Views.Thermocycler
         {
             return status switch
             {
-                PeltierStatus.Off               => Colors.Gray,
-                PeltierStatus.Stabilized        => Colors.Green,
-                PeltierStatus.StabilizationTime => Colors.Orange,
-                PeltierStatus.Undershoot        => Colors.Red,
-                PeltierStatus.Overshoot         => Colors.Red,
-                PeltierStatus.OverTemperature   => Colors.Red,
-                PeltierStatus.Error             => Colors.Red,
-                PeltierStatus.MaxDuration => Colors.Red,
+                PeltierStatus.NotActivated      => Colors.Gray,
+                PeltierStatus.Regulated         => Colors.Green,
+                PeltierStatus.NotRegulated      => Colors.Orange,
+                PeltierStatus.Error0x01         => Colors.Red,
+                PeltierStatus.Error0x02         => Colors.Red,
+                PeltierStatus.Error0x04         => Colors.Red,
+                PeltierStatus.Error0x08         => Colors.Red,
+                PeltierStatus.Error0x10         => Colors.Red,
                 _                               => Colors.Gray
             };
         }
@@ -3948,8 +3947,8 @@ namespace ServiceSoftware.Views.Thermocycler
             if (connected)
             {
                 _disabledThermo = _communicationService.GetDisabledThermocycler().CurrentDisabledThermocycler;
-                TC1PannelEnabled = _disabledThermo is not ThermoID.ThermocyclerOne;
-                TC2PannelEnabled = _disabledThermo is not ThermoID.ThermocyclerTwo;
+                TC1PannelEnabled = _disabledThermo is not ThermoID.TC1;
+                TC2PannelEnabled = _disabledThermo is not ThermoID.TC2;
 
                 OpenThermocyclerLid.RaiseCanExecuteChanged();
                 CloseThermocyclerLid.RaiseCanExecuteChanged();
@@ -3991,15 +3990,15 @@ namespace ServiceSoftware.Views.Thermocycler
         {
             switch (roboticPoco.ThermoId)
             {
-                case ThermoID.ThermocyclerOne:
+                case ThermoID.TC1:
                     CyclingStatus1 = roboticPoco.ThermocyclingStatus;
-                    LedColorThermocycler1 = CyclingStatus1 == ThermocyclingStatus.NotLaunched ? Colors.Gray : Colors.Green;
+                    LedColorThermocycler1 = CyclingStatus1 == ThermocyclingStatus.Stopped ? Colors.Gray : Colors.Green;
                     LaunchTC1.RaiseCanExecuteChanged();
                     StopTC1.RaiseCanExecuteChanged();
                     break;
-                case ThermoID.ThermocyclerTwo:
+                case ThermoID.TC2:
                     CyclingStatus2 = roboticPoco.ThermocyclingStatus;
-                    LedColorThermocycler2 = CyclingStatus2 == ThermocyclingStatus.NotLaunched ? Colors.Gray : Colors.Green;
+                    LedColorThermocycler2 = CyclingStatus2 == ThermocyclingStatus.Stopped ? Colors.Gray : Colors.Green;
                     LaunchTC2.RaiseCanExecuteChanged();
                     StopTC2.RaiseCanExecuteChanged();
                     break;

@@ -169,8 +169,8 @@ namespace ServiceSoftware.Views.Tools
         /// </summary>
         private void OnConnectionChanged(bool connected)
         {
-            _instrumentState = connected ? _communicationService.InstrumentState : InstrumentState.Failed;
-            _instrumentMode = connected ? _communicationService.InstrumentMode : InstrumentMode.None;
+            _instrumentState = connected ? _communicationService.InstrumentState : InstrumentState.NotStarted;
+            _instrumentMode = connected ? _communicationService.InstrumentMode : InstrumentMode.Unknown;
             IsMainServiceActive = connected;
 
             UpdateSerialNumber();
@@ -186,7 +186,7 @@ namespace ServiceSoftware.Views.Tools
             // through the same path as a real ShutdownStateChanged event.
             var poco = new InstrumentPoco
             {
-                ShutdownState = connected ? _communicationService.ShutdownState : ShutdownState.NotReady
+                ShutdownState = connected ? _communicationService.ShutdownState : ShutdownState.Unknown
             };
 
             OnShutdownStateChanged(poco);
@@ -220,10 +220,10 @@ namespace ServiceSoftware.Views.Tools
         private void OnShutdownStateChanged(InstrumentPoco instrumentPoco)
         {
             ShutdownContent =
-                instrumentPoco.ShutdownState == ShutdownState.InProgress ? "Prepare for shutdown" : "Ready to shutdown";
-            ShutdownColor = instrumentPoco.ShutdownState == ShutdownState.NotReady
+                instrumentPoco.ShutdownState == ShutdownState.NotAuthorized ? "Prepare for shutdown" : "Ready to shutdown";
+            ShutdownColor = instrumentPoco.ShutdownState == ShutdownState.Unknown
                 ? Colors.Gray
-                : instrumentPoco.ShutdownState == ShutdownState.Ready
+                : instrumentPoco.ShutdownState == ShutdownState.Authorized
                     ? Colors.Green
                     : Colors.Red;
 
@@ -249,8 +249,8 @@ namespace ServiceSoftware.Views.Tools
         /// </summary>
         private bool CanExecuteStopAll()
         {
-            return _isMainServiceActive && _instrumentMode == InstrumentMode.Normal &&
-                   _instrumentState == InstrumentState.Idle;
+            return _isMainServiceActive && _instrumentMode == InstrumentMode.User &&
+                   _instrumentState == InstrumentState.Ready;
         }
 
         private bool CanExecuteRestartController()
@@ -270,7 +270,7 @@ namespace ServiceSoftware.Views.Tools
         private bool CanExecutePrepareShutdown()
         {
             return _isMainServiceActive &&
-                   (_instrumentState == InstrumentState.Idle || _instrumentState == InstrumentState.ShuttingDown);
+                   (_instrumentState == InstrumentState.Ready || _instrumentState == InstrumentState.Stopping);
         }
 
         private bool CanExecuteSetSerialNumber()
@@ -326,7 +326,7 @@ namespace ServiceSoftware.Views.Tools
         {
             // Only the switch out of an idle Normal mode triggers a Stop all, so only that case
             // asks for confirmation; every other state switches straight away.
-            if (_instrumentMode == InstrumentMode.Normal && _instrumentState == InstrumentState.Idle)
+            if (_instrumentMode == InstrumentMode.User && _instrumentState == InstrumentState.Ready)
             {
                 var result = new CustomMessageBox("Switch mode",
                         "As switching to \"Service Mode\" cause a \"Stop all\", do you want to continue?", string.Empty,
