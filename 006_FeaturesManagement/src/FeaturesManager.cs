@@ -131,22 +131,22 @@ namespace FeaturesManagement
             // instrument has not disabled that thermocycler; any other ThermoID gives false.
             switch (TC)
             {
-                case ThermoID.One:
-                    return (_features[Features.ThermoPressure1].Status == FeatureStatus.Available &&  
-                        _features[Features.ThermoHeating1].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoPowerSupply1].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoLidLock1].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoFuse1].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoLid1].Status == FeatureStatus.Available 
-                        && _instrument.GetCurrentDisabledThermocycler() != ThermoID.One);
-                case ThermoID.Two:
-                    return (_features[Features.ThermoPressure2].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoHeating2].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoPowerSupply2].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoLidLock2].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoFuse2].Status == FeatureStatus.Available &&
-                        _features[Features.ThermoLid2].Status == FeatureStatus.Available
-                        && _instrument.GetCurrentDisabledThermocycler() != ThermoID.Two);
+                case ThermoID.TC1:
+                    return (_features[Features.PressureTC1].Status == FeatureStatus.Available &&  
+                        _features[Features.HeatingPlatesTC1].Status == FeatureStatus.Available &&
+                        _features[Features.ThermoPowerSupplyTC1].Status == FeatureStatus.Available &&
+                        _features[Features.LidLockTC1].Status == FeatureStatus.Available &&
+                        _features[Features.ThermalFuseTC1].Status == FeatureStatus.Available &&
+                        _features[Features.LidTC1].Status == FeatureStatus.Available 
+                        && _instrument.GetCurrentDisabledThermocycler() != ThermoID.TC1);
+                case ThermoID.TC2:
+                    return (_features[Features.PressureTC2].Status == FeatureStatus.Available &&
+                        _features[Features.HeatingPlatesTC2].Status == FeatureStatus.Available &&
+                        _features[Features.ThermoPowerSupplyTC2].Status == FeatureStatus.Available &&
+                        _features[Features.LidLockTC2].Status == FeatureStatus.Available &&
+                        _features[Features.ThermalFuseTC2].Status == FeatureStatus.Available &&
+                        _features[Features.LidTC2].Status == FeatureStatus.Available
+                        && _instrument.GetCurrentDisabledThermocycler() != ThermoID.TC2);
                 default:
                     return false;
 
@@ -179,8 +179,8 @@ namespace FeaturesManagement
         public bool IsLoadingModuleInFault()
         {
             // True if any one of the four loading-related features is in fault.
-            return _features[Features.LoadingModule].Status == FeatureStatus.InFault || _features[Features.LoadingTwoNct].Status == FeatureStatus.InFault ||
-                _features[Features.LoadingModuleOutput].Status == FeatureStatus.InFault || _features[Features.LoadingModuleNctPresenceCheck].Status == FeatureStatus.InFault;
+            return _features[Features.Loading].Status == FeatureStatus.InFault || _features[Features.LoadingTwoChipPlatesInserted].Status == FeatureStatus.InFault ||
+                _features[Features.LoadingModuleOutput].Status == FeatureStatus.InFault || _features[Features.LoadingChipPlateRemoved].Status == FeatureStatus.InFault;
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace FeaturesManagement
 
             // A LoadingModule change is mirrored onto LoadingModuleNctPresenceCheck before
             // availability is recomputed, because the mandatory check reads both features.
-            if (feature == Features.LoadingModule)
+            if (feature == Features.Loading)
             {
                 OnFeatureLoadingChange(status, error, msg, acknowledgeable);
             }
@@ -324,7 +324,7 @@ namespace FeaturesManagement
         {
             if (status == FeatureStatus.Available)
             {
-                _features[Features.LoadingModuleNctPresenceCheck].SetAvailable();
+                _features[Features.LoadingChipPlateRemoved].SetAvailable();
                 return;
             }
 
@@ -333,7 +333,7 @@ namespace FeaturesManagement
             // presence check unchanged.
             if ((error & ErrorCodes.MaskDevicesLoadingHardwareMove) == ErrorCodes.RoboticHwExceptionLoadingMoveActuatorFault)
             {
-                _features[Features.LoadingModuleNctPresenceCheck].SetInFault(_features[Features.LoadingModule].ReasonInFault);
+                _features[Features.LoadingChipPlateRemoved].SetInFault(_features[Features.Loading].ReasonInFault);
                 return;
             }
         }
@@ -354,9 +354,9 @@ namespace FeaturesManagement
         private void OnLoadingNctBadInsertion(bool badlyInserted)
         {
             if (badlyInserted)
-                _features[Features.LoadingTwoNct].SetInFault(new ManagedException(ErrorCodes.LoadingModuleBadInsertion, "Bad Chip plate inserted"));
+                _features[Features.LoadingTwoChipPlatesInserted].SetInFault(new ManagedException(ErrorCodes.BadNctInsertion, "Bad Chip plate inserted"));
             else
-                _features[Features.LoadingTwoNct].SetAvailable();
+                _features[Features.LoadingTwoChipPlatesInserted].SetAvailable();
 
             // Raised for both outcomes, faulted and available, unlike OnFeatureChangeStatus, which
             // raises it only on Available.
@@ -384,15 +384,15 @@ namespace FeaturesManagement
                         _features[Features.InternalTemperatureWarning].SetAvailable();
                         _features[Features.InternalTemperatureExcessive].SetAvailable();
                         break;
-                    case ErrorCodes.InstrumentCtrlWarnning:
+                    case ErrorCodes.InternalTemperatureWarning:
                         //Warning just inform the user that the internal temperature is increase and that instruments can do that action
-                        _features[Features.InternalTemperatureWarning].SetInFault(new ManagedException(ErrorCodes.InstrumentCtrlWarnning, "Internal temperature warning"));
+                        _features[Features.InternalTemperatureWarning].SetInFault(new ManagedException(ErrorCodes.InternalTemperatureWarning, "Internal temperature warning"));
                         _features[Features.InternalTemperatureExcessive].SetAvailable();
                         break;
-                    case ErrorCodes.ErrorInstrumentCtrlTemperature:
+                    case ErrorCodes.InternalTemperatureExcessive:
                         //Error block instruments different action
                         _features[Features.InternalTemperatureWarning].SetAvailable();
-                        _features[Features.InternalTemperatureExcessive].SetInFault(new ManagedException(ErrorCodes.ErrorInstrumentCtrlTemperature, "Excessive internal temperature"));
+                        _features[Features.InternalTemperatureExcessive].SetInFault(new ManagedException(ErrorCodes.InternalTemperatureExcessive, "Excessive internal temperature"));
                         break;
                 }
             }
@@ -436,8 +436,8 @@ namespace FeaturesManagement
 
             if (managedException.Code == ErrorCodes.OpticalModuleCouldntInitializeAfterHardwareError ||
                 managedException.Code == ErrorCodes.OpticalModuleFanError ||
-                managedException.Code == ErrorCodes.AbnormalLedTemperatureWarning ||
-                managedException.Code == ErrorCodes.AbnormalCurrentOfLedsWarning)
+                managedException.Code == ErrorCodes.AbnormalLedTemperature ||
+                managedException.Code == ErrorCodes.AbnormalCurrentLed)
             {
                 _features[Features.Instrument].SetInFault(managedException);
             }
@@ -457,57 +457,57 @@ namespace FeaturesManagement
             // robotic class faults both LoadingModule and Robot.
             ErrorCodes managedExceptionCode = (managedException.Code & ErrorCodes.MaskClass);
 
-            if (managedExceptionCode == ErrorCodes.HardwarePressoExceptionBase)
+            if (managedExceptionCode == ErrorCodes.BaseErrorBoardLoadingPressure)
             {
                 _features[Features.Pressure].SetInFault(managedException);
 
                 // Execute shutdown if shutdown is not in progress.
-                if (_instrument.InstrumentState != InstrumentState.ShuttingDown)
+                if (_instrument.InstrumentState != InstrumentState.Stopping)
                 {
                     _instrument.StopAll();
                 }
             }
 
-            if (managedExceptionCode == ErrorCodes.HardwareRoboticExceptionBase)
+            if (managedExceptionCode == ErrorCodes.BaseErrorBoardRobot)
             {
-                _features[Features.LoadingModule].SetInFault(managedException);
+                _features[Features.Loading].SetInFault(managedException);
                 _features[Features.Robot].SetInFault(managedException);
 
                 // Execute shutdown if shutdown is not in progress.
-                if (_instrument.InstrumentState != InstrumentState.ShuttingDown)
+                if (_instrument.InstrumentState != InstrumentState.Stopping)
                 {
                     _instrument.StopAll();
                 }
             }
 
-            if (managedExceptionCode == ErrorCodes.HardwareExceptionZoneBase)
+            if (managedExceptionCode == ErrorCodes.BaseErrorBoardTC1)
             {
-                _features[Features.ThermoPressure1].SetInFault(managedException);
+                _features[Features.PressureTC1].SetInFault(managedException);
 
                 // Execute shutdown if shutdown is not in progress.
-                if (_instrument.InstrumentState != InstrumentState.ShuttingDown)
+                if (_instrument.InstrumentState != InstrumentState.Stopping)
                 {
                     _instrument.StopAll();
                 }
             }
 
-            if (managedExceptionCode == ErrorCodes.HardwareDeviceExceptionBase)
+            if (managedExceptionCode == ErrorCodes.BaseErrorBoardTC2)
             {
-                _features[Features.ThermoPressure2].SetInFault(managedException);
+                _features[Features.PressureTC2].SetInFault(managedException);
 
                 // Execute shutdown if shutdown is not in progress.
-                if (_instrument.InstrumentState != InstrumentState.ShuttingDown)
+                if (_instrument.InstrumentState != InstrumentState.Stopping)
                 {
                     _instrument.StopAll();
                 }
             }
 
-            if (managedExceptionCode == ErrorCodes.IMFManagerBase)
+            if (managedExceptionCode == ErrorCodes.BaseErrorBoardIMF)
             {
                 _features[Features.IMF].SetInFault(managedException);
 
                 // Execute shutdown if shutdown is not in progress.
-                if (_instrument.InstrumentState != InstrumentState.ShuttingDown)
+                if (_instrument.InstrumentState != InstrumentState.Stopping)
                 {
                     _instrument.StopAll();
                 }
@@ -527,29 +527,29 @@ namespace FeaturesManagement
         {
             switch (instrumentState)
             {
-                case InstrumentState.Starting:
-                    _imf.SetAreasStates(ImfEvent.InstrumentStarting);
+                case InstrumentState.Initializing:
+                    _imf.SetAreasStates(ImfEvent.InstrumentInitializing);
                     break;
-                case InstrumentState.Running:
+                case InstrumentState.Ready:
                     // The Error level takes precedence over Silent; faults at any other level
                     // leave the panel state unchanged.
                     if (GetFeatures(FeatureStatus.InFault).Count() == 0)
                         _imf.SetAreasStates(ImfEvent.InstrumentReady);
-                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Error).Count() != 0)
-                        _imf.SetAreasStates(ImfEvent.InstrumentProblemDetected);
-                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Silent).Count() != 0)
-                        _imf.SetAreasStates(ImfEvent.InstrumentWarningDetected);
+                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Fault).Count() != 0)
+                        _imf.SetAreasStates(ImfEvent.FeatureInFault);
+                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Warning).Count() != 0)
+                        _imf.SetAreasStates(ImfEvent.FeatureInWarning);
                     break;
-                case InstrumentState.ShuttingDown:
-                    _imf.SetAreasStates(ImfEvent.InstrumentShuttingDown);
+                case InstrumentState.Stopping:
+                    _imf.SetAreasStates(ImfEvent.InstrumentStopping);
                     break;
                 case InstrumentState.Stopped:
                     if (GetFeatures(FeatureStatus.InFault).Count() == 0)
-                        _imf.SetAreasStates(ImfEvent.InstrumentShutdown);
-                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Error).Count() != 0)
-                        _imf.SetAreasStates(ImfEvent.InstrumentProblemDetected);
-                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Silent).Count() != 0)
-                        _imf.SetAreasStates(ImfEvent.InstrumentWarningDetected);
+                        _imf.SetAreasStates(ImfEvent.InstrumentStopped);
+                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Fault).Count() != 0)
+                        _imf.SetAreasStates(ImfEvent.FeatureInFault);
+                    else if (GetFeatures(FeatureStatus.InFault).Where(x => x.Level == FeatureLevel.Warning).Count() != 0)
+                        _imf.SetAreasStates(ImfEvent.FeatureInWarning);
                     break;
                 default:
                     break;
@@ -570,7 +570,7 @@ namespace FeaturesManagement
         {
             // Saves whether the loading module was Available at shutdown, so the state is
             // persisted for later use.
-            _dalRobotic.SetFlagLM(_features[Features.LoadingModule].Status == FeatureStatus.Available);
+            _dalRobotic.SetFlagLM(_features[Features.Loading].Status == FeatureStatus.Available);
         }
 
         private void BindFeaturesObject()
@@ -580,24 +580,24 @@ namespace FeaturesManagement
             UnsubFeaturesEvent();
 
             IFeature pressure = new FeaturePressure(_instrument.Pressure);
-            IFeature heating1 = new FeatureThermoHeating(ThermoID.One);
-            IFeature heating2 = new FeatureThermoHeating(ThermoID.Two);
-            IFeature fuse1 = new FeatureThermalFuse(ThermoID.One, _instrument);
-            IFeature fuse2 = new FeatureThermalFuse(ThermoID.Two, _instrument);
-            IFeature ps1 = new FeatureThermoPowerSupply(ThermoID.One, _instrument);
-            IFeature ps2 = new FeatureThermoPowerSupply(ThermoID.Two, _instrument);
+            IFeature heating1 = new FeatureThermoHeating(ThermoID.TC1);
+            IFeature heating2 = new FeatureThermoHeating(ThermoID.TC2);
+            IFeature fuse1 = new FeatureThermalFuse(ThermoID.TC1, _instrument);
+            IFeature fuse2 = new FeatureThermalFuse(ThermoID.TC2, _instrument);
+            IFeature ps1 = new FeatureThermoPowerSupply(ThermoID.TC1, _instrument);
+            IFeature ps2 = new FeatureThermoPowerSupply(ThermoID.TC2, _instrument);
             IFeature thermo1 = new FeatureThermocycler(_instrument.Thermo1);
             IFeature thermo2 = new FeatureThermocycler(_instrument.Thermo2);
             IFeature optical = new FeatureOptical(_instrument.Optical);
             IFeature robot = new FeatureRobot(_instrument.Robot);
             IFeature loading = new FeatureLoading(_instrument.Loading, _dalRobotic);
             IFeature workingArea = new FeatureWorkingArea();
-            IFeature pressure1 = new FeatureThermoPressure(ThermoID.One);
-            IFeature pressure2 = new FeatureThermoPressure(ThermoID.Two);
-            IFeature thermoLid1 = new FeatureThermoLid(ThermoID.One);
-            IFeature thermoLid2 = new FeatureThermoLid(ThermoID.Two);
-            IFeature lidLock1 = new FeatureThermoLidLock(ThermoID.One);
-            IFeature lidLock2 = new FeatureThermoLidLock(ThermoID.Two);
+            IFeature pressure1 = new FeatureThermoPressure(ThermoID.TC1);
+            IFeature pressure2 = new FeatureThermoPressure(ThermoID.TC2);
+            IFeature thermoLid1 = new FeatureThermoLid(ThermoID.TC1);
+            IFeature thermoLid2 = new FeatureThermoLid(ThermoID.TC2);
+            IFeature lidLock1 = new FeatureThermoLidLock(ThermoID.TC1);
+            IFeature lidLock2 = new FeatureThermoLidLock(ThermoID.TC2);
             IFeature loadingModuleInput = new FeatureLoadingModuleInput();
             IFeature loadingModuleOutput = new FeatureLoadingModuleOutput();
             IFeature loadingTwoNct = new FeatureLoadingTwoNctInserted();
@@ -650,7 +650,7 @@ namespace FeaturesManagement
         {
 
             // Either thermocycler is enough, but the mandatory features must all be Available.
-            return AreMandatoriesFeaturesReady() && (IsThermocyclerReady(ThermoID.One) || IsThermocyclerReady(ThermoID.Two));
+            return AreMandatoriesFeaturesReady() && (IsThermocyclerReady(ThermoID.TC1) || IsThermocyclerReady(ThermoID.TC2));
         }
 
         /// <summary>
@@ -671,8 +671,8 @@ namespace FeaturesManagement
             // Robot, loading, NCT presence check and global pressure gate both thermocycling and
             // scanning.
             return _features[Features.Robot].Status == FeatureStatus.Available &&
-                   _features[Features.LoadingModule].Status == FeatureStatus.Available &&
-                   _features[Features.LoadingModuleNctPresenceCheck].Status == FeatureStatus.Available &&
+                   _features[Features.Loading].Status == FeatureStatus.Available &&
+                   _features[Features.LoadingChipPlateRemoved].Status == FeatureStatus.Available &&
                    _features[Features.Pressure].Status == FeatureStatus.Available;
         }
     }

@@ -46,8 +46,8 @@ namespace Robotic
             container.Register<IPressureCheck, PressureCheck>();
             container.Register<IRobot, Robot.Robot>();
             container.Register<IThermoFactory, ThermoFactory>();
-            // Registered as a singleton so every consumer shares one thermocycler instance.
-            container.Register<IThermo, Thermocycler.Thermo>(LifeTime.Singleton);
+            // Transient: the thermo factory builds and keeps one per thermocycler id.
+            container.Register<IThermo, Thermocycler.Thermo>(LifeTime.Transient);
             container.Register<ILedsBlock, LedsBlock>();
             container.Register<ICameraModule, CameraModule>();
             container.Register<ICameraBoardDriver, CameraBoardDriver>();
@@ -59,11 +59,11 @@ namespace Robotic
             container.Register<IInfosCamera, InfosCamera>();
             container.Register<IOpticalModule, OpticalModule>();
             container.Register<IBoardDriverFactory, BoardDriverFactory>();
-            // Registered as a singleton so every consumer shares one board driver.
-            container.Register<IBoardDriver, BoardDriver>(LifeTime.Singleton);
+            // Transient: the board driver factory builds and keeps one per board.
+            container.Register<IBoardDriver, BoardDriver>(LifeTime.Transient);
             container.Register<IAxisDriverFactory, AxisDriverFactory>();
-            // Registered as a singleton so every consumer shares one axis driver.
-            container.Register<IAxisDriver, AxisDriver>(LifeTime.Singleton);
+            // Transient: the axis driver factory builds and keeps one per axis.
+            container.Register<IAxisDriver, AxisDriver>(LifeTime.Transient);
             container.Register<IPinch, Pinch>();
             container.Register<ILoadingPositions, LoadingPositions>();
             container.Register<IInsertionArea, InsertionArea>();

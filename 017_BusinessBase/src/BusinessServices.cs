@@ -191,7 +191,7 @@ namespace Business.Base
             if (IsJobAlreadyStarted(jobId)) return true;
             // check if chips aren't already processed (due to restart) (completed or fail)
             var chips = _locationManager.GetChipsByJob(jobId);
-            return chips.Any(a => (a.State == ChipState.Completed || a.State == ChipState.Fail));
+            return chips.Any(a => (a.State == ChipState.Completed || a.State == ChipState.Failed));
         }
 
         /// <summary>
@@ -221,12 +221,12 @@ namespace Business.Base
 
             if (string.IsNullOrEmpty(jobID))
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_JOB_NULL, "Job ID is null");
+                throw new ManagedException(ErrorCodes.NullJobID, "Job ID is null");
             }
 
             if (IsChipsJobAlreadyStartedOrCompletedOrFail(jobID))
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED, "Chip association is not allowed on a job already started completed or failed");
+                throw new ManagedException(ErrorCodes.JobAssociationNotAllowedBadJobState, "Chip association is not allowed on a job already started completed or failed");
             }
 
             // At least one program is required; the all-empty case is rejected before parsing
@@ -234,7 +234,7 @@ namespace Business.Base
             if (string.IsNullOrEmpty(partitionCycleContent) && string.IsNullOrEmpty(amplificationCycleContent) &&
                 string.IsNullOrEmpty(releaseCycleContent) && string.IsNullOrEmpty(scanProgramContent))
             {
-                throw new ManagedException(ErrorCodes.PROGRAM_EMPTY, "No XML program defined for the chip");
+                throw new ManagedException(ErrorCodes.NoXmlProgramDefined, "No XML program defined for the chip");
             }
 
             // Check XML program validity
@@ -258,32 +258,32 @@ namespace Business.Base
             currentChip = _locationManager.GetChip(chipID);
             if (currentChip == null)
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_CHIP_UNKNOW, $"Chip {chipID} not found", $"Chip {chipID} not found in the database");
+                throw new ManagedException(ErrorCodes.ChipNotFound, $"Chip {chipID} not found", $"Chip {chipID} not found in the database");
             }
 
             // NctId.Value is read without a null check; a chip without a plate throws
             // InvalidOperationException here rather than a ManagedException.
             if (_locationManager.IsNctToEject(currentChip.NctId.Value))
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_CHIP_TO_RETRIEVE, "Chip association is not allowed on a Chip plate waiting to be ejected");
+                throw new ManagedException(ErrorCodes.JobAssociationNotAllowedNctWaitingEjection, "Chip association is not allowed on a Chip plate waiting to be ejected");
             }
 
             INctDal currentNct = _locationManager.GetNct(currentChip.NctId.Value);
             // Association needs the plate to be in one of the lift slots Position101 to
             // Position108, a range that depends on the declared order of LoaderLocation.
-            if (currentNct.LoaderLocationId < LoaderLocation.Position101 || currentNct.LoaderLocationId > LoaderLocation.Position108)
+            if (currentNct.LoaderLocationId < LoaderLocation.Slot1 || currentNct.LoaderLocationId > LoaderLocation.Slot8)
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_NOT_IN_THE_LIFT, "Chip association is not allowed while Chip plate is not inside the lift");
+                throw new ManagedException(ErrorCodes.JobAssociationNotAllowedNctNotInLift, "Chip association is not allowed while Chip plate is not inside the lift");
             }
 
-            if (currentChip.CurrentLocation != RoboticLocation.OnBoard)
+            if (currentChip.CurrentLocation != RoboticLocation.Loader)
             {
-                throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_CHIP_NOT_IN_THE_LIFT, "Chip association is not allowed while chip is not in the lift");
+                throw new ManagedException(ErrorCodes.AssociationForbiddenChipNotInTheLift, "Chip association is not allowed while chip is not in the lift");
             }
 
             // Create chip for database
             string barcodeChip = chipID;
-            ChipType chipType = ChipType.Regular;
+            ChipType chipType = ChipType.Ruby;
             long? nctId = currentNct.Id;
             // Records which programs were supplied as a letter code, e.g. partition plus scan only
             // gives "PS", and all four give "PARS".
@@ -294,12 +294,12 @@ namespace Business.Base
             string jobIdChip = jobID;
             var thermoCycleProgram = amplificationCycleContent;
             var scanProgram = scanProgramContent;
-            var chipState = ChipState.BeingProcessed;
+            var chipState = ChipState.NotStarted;
             RoboticLocation? currentLocation = null;
             RoboticLocation? originalLocation = null;
 
             // Save chip in Database
-            IChipDal chipToBeAdded = new ChipDal(barcodeChip, null, chipType, nctId, chipsProgramOk, jobIdChip, thermoCycleProgram, scanProgram, chipState, currentLocation, originalLocation, chambersMaskToScan, null, null);
+            IChipDal chipToBeAdded = new ChipDal(barcodeChip, null, chipType, nctId, chipsProgramOk, jobIdChip, thermoCycleProgram, scanProgram, chipState, currentLocation, originalLocation, chambersMaskToScan, null, null, ChipFlags.NotDone, ChipFlags.NotDone, ChipFlags.NotDone, null, false);
             IJobDal jobToBeAdded = new JobDal(jobID);
             NctDal nctDal = new NctDal(
                 currentNct.Id,
@@ -316,7 +316,7 @@ namespace Business.Base
             // verify chip plate is uniqueCycle and that all chips are not in process
             foreach (var chipOfCurrentPlate in _locationManager.GetChipsByNct(currentChip.NctId.Value).Where(c => !c.BarCode.Equals(chipID)))
             {
-                if (chipOfCurrentPlate.State == ChipState.BeingProcessed)
+                if (chipOfCurrentPlate.State == ChipState.NotStarted)
                 {
                     if (chipOfCurrentPlate.JobId.Equals(jobID))
                     {
@@ -324,20 +324,20 @@ namespace Business.Base
                         // are stored per chip and may differ.
                         var (partition, amplification, release, scan) = _locationManager.GetChipPrograms(chipOfCurrentPlate.BarCode, true);
                         if (partition != partitionCycleContent)
-                            throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_NOT_SAME_PARTITION_PROGRAM, $"XML partition program is not the same on all the chips on Chip plate: " +
+                            throw new ManagedException(ErrorCodes.XmlPartitionProgramDiffersOnNct, $"XML partition program is not the same on all the chips on Chip plate: " +
                                                                                                         $"Job {chipOfCurrentPlate.JobId}. Chip {chipID} does not have the same partition program as the chip {chipOfCurrentPlate.BarCode}");
                         if (release != releaseCycleContent)
-                            throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_NOT_SAME_RELEASE_PROGRAM, $"XML release program is not the same on all the chips on Chip plate: " +
+                            throw new ManagedException(ErrorCodes.XmlReleaseProgramDiffersOnNct, $"XML release program is not the same on all the chips on Chip plate: " +
                                                                                                         $"Job {chipOfCurrentPlate.JobId}. Chip {chipID} does not have the same release program as the chip {chipOfCurrentPlate.BarCode}");
                     }
                     else
-                        throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_CHIP_PLATE_IN_PROGRESS, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} already associated to {chipOfCurrentPlate.JobId}");
+                        throw new ManagedException(ErrorCodes.AssocationForbiddenNctStillInProgress, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} already associated to {chipOfCurrentPlate.JobId}");
                 }
                 else if (!chipOfCurrentPlate.IsReadyToBeAssociatedOrEjected())
-                    throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_CHIP_PLATE_IN_PROGRESS, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} in process");
+                    throw new ManagedException(ErrorCodes.AssocationForbiddenNctStillInProgress, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} in process");
                 // Every other chip of the plate must also be in the lift, whatever its state.
-                if (chipOfCurrentPlate.CurrentLocation != RoboticLocation.OnBoard)
-                    throw new ManagedException(ErrorCodes.CHIP_ASSOCIATION_NOT_ALLOWED_CHIP_PLATE_IN_PROGRESS, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} not in the lift");
+                if (chipOfCurrentPlate.CurrentLocation != RoboticLocation.Loader)
+                    throw new ManagedException(ErrorCodes.AssocationForbiddenNctStillInProgress, $"Chip association is not allowed while Chip plate still in progress: {chipOfCurrentPlate.BarCode} not in the lift");
             }
 
             // Save chip on database
@@ -365,7 +365,7 @@ namespace Business.Base
                 IJobDal jobDal = _dalSupervisionFacade.GetJob(job.JobID, true);
                 if (jobDal == null)
                 {
-                    throw new ManagedException(ErrorCodes.JOB_NOT_FOUND, "Run not found", $"Job {job.JobID} not found in the database");
+                    throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", $"Job {job.JobID} not found in the database");
                 }
             }
 
@@ -395,12 +395,12 @@ namespace Business.Base
             IChipDal chipDal = _dalSupervisionFacade.GetChipsByBarcode(barcodeChip, true);
             // Chips that were never started or have already ended keep their state, so cancelling
             // twice or cancelling a finished job does not change results.
-            if (chipDal.State == ChipState.None || chipDal.State == ChipState.Completed || chipDal.State == ChipState.Fail)
+            if (chipDal.State == ChipState.NoJobDefined || chipDal.State == ChipState.Completed || chipDal.State == ChipState.Failed)
             {
                 return;
             }
 
-            _locationManager.UpdateChipStatus(barcodeChip, ChipState.Fail, true);
+            _locationManager.UpdateChipStatus(barcodeChip, ChipState.Failed, true);
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace Business.Base
             // Check if instrument is OK
             if (!_locationManager.IsInstrumentAvailable())
             {
-                throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                throw new ManagedException(ErrorCodes.Instrument_NotReady,
                     "The instrument is not in ready to use");
             }
 
@@ -423,7 +423,7 @@ namespace Business.Base
             // plates.
             if (chipIds.All(a => string.IsNullOrEmpty(a)))
             {
-                throw new ManagedException(ErrorCodes.LOAD_NCT_NOT_POSSIBLE_BARCODE_NULL,
+                throw new ManagedException(ErrorCodes.EmptyBarcodesOnNCT,
                     "Chip plate load impossible: no barcodes are present");
             }
 
@@ -458,18 +458,18 @@ namespace Business.Base
                     {
                         doublons += alreadyRegisteredChip + " ";
                     }
-                    throw new ManagedException(ErrorCodes.LOAD_NCT_NOT_POSSIBLE_BARCODES_ALREADY_REGISTERED,
+                    throw new ManagedException(ErrorCodes.BarcodeAlreadyPresent,
                         $"The barcodes {doublons}are already in the instrument or on the same Chip plate");
                 }
                 else
                 {
-                    throw new ManagedException(ErrorCodes.LOAD_NCT_NOT_POSSIBLE_BARCODES_ALREADY_REGISTERED,
+                    throw new ManagedException(ErrorCodes.BarcodeAlreadyPresent,
                         $"The barcode {alreadyRegistered[0]} is already in the instrument or on the same Chip plate");
                 }
             }
 
             // Check if Chip plate is present
-            INctDal nctToLoad = _dalSupervisionFacade.GetNct(LoaderLocation.InsertLocationAtTheLifeSlot0);
+            INctDal nctToLoad = _dalSupervisionFacade.GetNct(LoaderLocation.InsertPosition);
             if (nctToLoad == null)
             {
                 throw new ManagedException("Nothing to load");
@@ -480,7 +480,7 @@ namespace Business.Base
             if (!_globalInstrument.Loading.InsertionArea.IsNctInserted())
             {
                 _globalInstrument.Loading.InsertedNctRemoved();
-                throw new ManagedException(ErrorCodes.NCT_REMOVED_BEFORE_LOAD,
+                throw new ManagedException(ErrorCodes.NctRemovedAfterLoadingRequest,
                     "Chip plate removed before loading");
             }
 
@@ -523,7 +523,7 @@ namespace Business.Base
         {
             if (!_locationManager.IsInstrumentAvailable())
             {
-                throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                throw new ManagedException(ErrorCodes.Instrument_NotReady,
                     "The instrument is not in ready to use");
             }
 
@@ -542,7 +542,7 @@ namespace Business.Base
             // Checks if instrument is OK
             if (!_locationManager.IsInstrumentAvailable())
             {
-                throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                throw new ManagedException(ErrorCodes.Instrument_NotReady,
                     "The instrument is not in ready to use");
             }
 
@@ -550,7 +550,7 @@ namespace Business.Base
             // RequestNctInsertion, so the two movements never overlap.
             if (_nctInsertRequested)
             {
-                throw new ManagedException(ErrorCodes.EJECT_NCT_NOT_POSSIBLE_INSERT_IN_PROGRESS,
+                throw new ManagedException(ErrorCodes.UnloadingRequestWhileWaitingForInsertion,
                     "Impossible to request a Chip plate unloading when a Chip plate insertion is being requested");
             }
 
@@ -558,18 +558,18 @@ namespace Business.Base
             INctDal nctDal = _dalSupervisionFacade.GetNct(nctId);
             if (nctDal == null)
             {
-                throw new ManagedException(ErrorCodes.NOT_FOUND_NCT, "Chip plate not found",
+                throw new ManagedException(ErrorCodes.NctNotFound, "Chip plate not found",
                     $"Chip plate {nctId} not found in the database");
             }
 
-            if (nctDal.LoaderLocationId < LoaderLocation.Position101 || nctDal.LoaderLocationId > LoaderLocation.Position108)
+            if (nctDal.LoaderLocationId < LoaderLocation.Slot1 || nctDal.LoaderLocationId > LoaderLocation.Slot8)
             {
-                throw new ManagedException(ErrorCodes.EJECT_NCT_NOT_POSSIBLE_ON_LOADER, "Forbidden to request eject Chip plate outside the lift");
+                throw new ManagedException(ErrorCodes.EjectNctOutsideLift, "Forbidden to request eject Chip plate outside the lift");
             }
 
             if (!IsNctRetrievableForChipsOnNct(nctId))
             {
-                throw new ManagedException(ErrorCodes.CHIP_NOT_RETRIEVABLE, "Forbidden to eject Chip plate in process");
+                throw new ManagedException(ErrorCodes.EjectNctInNotAllowedRequestStatus, "Forbidden to eject Chip plate in process");
             }
 
             // The plate is marked for eject before the request, so association and insertion are
@@ -591,13 +591,13 @@ namespace Business.Base
             // Check chips aren't already processed (due to restart) (completed or fail)
             if (IsChipsJobAlreadyStartedOrCompletedOrFail(job.JobID))
             {
-                throw new ManagedException(ErrorCodes.JOB_ASSOCIATION_FORBIDDEN, "Forbidden to start a job already in process completed or failed");
+                throw new ManagedException(ErrorCodes.JobAlreadyInProcessCompletedOrFail, "Forbidden to start a job already in process completed or failed");
             }
 
             // Checks if instrument is ready
             if (!_locationManager.IsInstrumentAvailable())
             {
-                throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                throw new ManagedException(ErrorCodes.Instrument_NotReady,
                     "The instrument is not in ready to use");
             }
 
@@ -607,20 +607,20 @@ namespace Business.Base
             // no steps.
             if (!_globalInstrument.IsReadyForThermocycling)
             {
-                if (chips.Any(c => c.JobSteps.Value.HasFlag(JobStep.ReadyForThermocycling) || c.JobSteps.Value.HasFlag(JobStep.Thermocycling) || c.JobSteps.Value.HasFlag(JobStep.ThermocyclingDone)))
-                    throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                if (chips.Any(c => c.JobSteps.Value.HasFlag(JobStep.Partition) || c.JobSteps.Value.HasFlag(JobStep.Amplification) || c.JobSteps.Value.HasFlag(JobStep.Release)))
+                    throw new ManagedException(ErrorCodes.Instrument_NotReady,
                 "The instrument is not in ready to use");
             }
             if (!_globalInstrument.IsReadyForScanning)
             {
-                if (chips.Any(c => c.JobSteps.Value.HasFlag(JobStep.ReadyForScanning)))
-                    throw new ManagedException(ErrorCodes.LOAD_EJECT_NCT_NOT_POSSIBLE_INSTRUMENT_IN_FAULT,
+                if (chips.Any(c => c.JobSteps.Value.HasFlag(JobStep.Scan)))
+                    throw new ManagedException(ErrorCodes.Instrument_NotReady,
                 "The instrument is not in ready to use");
             }
 
             if (_featuresManager.IsInternalTemperatureExcessive())
             {
-                throw new ManagedException(ErrorCodes.LOAD_NCT_NOT_POSSIBLE_INTERNAL_TEMPERATURE, "Excessive internal temperature");
+                throw new ManagedException(ErrorCodes.InternalTemperatureExcessive, "Excessive internal temperature");
             }
 
             // Finally starts job
@@ -637,7 +637,7 @@ namespace Business.Base
         private bool IsNctRetrievableForChipsOnNct(List<IChipDal> chipsOnNCT)
         {
             return chipsOnNCT.All(a =>
-                a.IsReadyToBeAssociatedOrEjected() && a.CurrentLocation == RoboticLocation.OnBoard);
+                a.IsReadyToBeAssociatedOrEjected() && a.CurrentLocation == RoboticLocation.Loader);
         }
 
         private bool IsNctRetrievableForChipsOnNct(long nctId)
@@ -661,17 +661,17 @@ namespace Business.Base
 
             // A chip already flagged as amplified reports 100 wherever it is, even after leaving
             // the thermocycler.
-            if (chip.AmplifiedFlag == ChipFlags.Ok)
+            if (chip.AmplifiedFlag == ChipFlags.OK)
             {
                 percentage = 100;
             }
-            else if (chip.CurrentLocation == RoboticLocation.OnBoard_OMega
-                 || chip.CurrentLocation == RoboticLocation.OnBoard_OAlpha
-                 || chip.CurrentLocation == RoboticLocation.OnBoard_OFirst)
+            else if (chip.CurrentLocation == RoboticLocation.TC1_1
+                 || chip.CurrentLocation == RoboticLocation.TC1_2
+                 || chip.CurrentLocation == RoboticLocation.TC1_3)
             {
-                if (_globalInstrument.TC1thermocyclingStatus == ThermocyclingStatus.InProgress)
+                if (_globalInstrument.TC1thermocyclingStatus == ThermocyclingStatus.Thermocycling)
                 {
-                    (List<ushort> AmplificationStepsList, List<ushort> TotalAmplificationsList) = _globalInstrument.GetAmplificationStepsStatus(ThermoID.ThermoAlpha);
+                    (List<ushort> AmplificationStepsList, List<ushort> TotalAmplificationsList) = _globalInstrument.GetAmplificationStepsStatus(ThermoID.TC1);
 
                     // For TC1 the enum value itself is the list index, so OnBoard_OMega,
                     // OnBoard_OAlpha and OnBoard_OFirst must hold the lowest values, matching the
@@ -688,18 +688,18 @@ namespace Business.Base
                     }
                 }
             }
-            else if (chip.CurrentLocation == RoboticLocation.OnBoard_OMegaPrime
-                || chip.CurrentLocation == RoboticLocation.OnBoard_OAlphaPrime
-                || chip.CurrentLocation == RoboticLocation.OnBoard_OSecond)
+            else if (chip.CurrentLocation == RoboticLocation.TC2_1
+                || chip.CurrentLocation == RoboticLocation.TC2_2
+                || chip.CurrentLocation == RoboticLocation.TC2_3)
             {
-                if (_globalInstrument.TC2thermocyclingStatus == ThermocyclingStatus.InProgress)
+                if (_globalInstrument.TC2thermocyclingStatus == ThermocyclingStatus.Thermocycling)
                 {
-                    (List<ushort> AmplificationStepsList, List<ushort> TotalAmplificationsList) = _globalInstrument.GetAmplificationStepsStatus(ThermoID.ThermoBeta);
+                    (List<ushort> AmplificationStepsList, List<ushort> TotalAmplificationsList) = _globalInstrument.GetAmplificationStepsStatus(ThermoID.TC2);
 
                     // TC2 positions are rebased onto the first prime location so the index into
                     // the ThermoBeta lists starts at 0; this relies on the three prime locations
                     // being consecutive enum values.
-                    int index = (int)chip.CurrentLocation.Value - (int)RoboticLocation.OnBoard_OMegaPrime;
+                    int index = (int)chip.CurrentLocation.Value - (int)RoboticLocation.TC2_1;
 
                     if (TotalAmplificationsList != null && TotalAmplificationsList[index] > 0)
                     {
@@ -774,11 +774,11 @@ namespace Business.Base
                     // This is computed per plate group, not per chip: a cancelled chip is reported
                     // as Cancelled only if every chip of its plate is back on board in a settled
                     // state, otherwise as FailedOnInstrument.
-                    var allChipBeingScan = nctgroup.All(c => c.CurrentLocation == RoboticLocation.OnBoard && (c.State == ChipState.None || c.State == ChipState.BeingProcessed || c.State == ChipState.Completed || c.State == ChipState.Fail));
+                    var allChipBeingScan = nctgroup.All(c => c.CurrentLocation == RoboticLocation.Loader && (c.State == ChipState.NoJobDefined || c.State == ChipState.NotStarted || c.State == ChipState.Completed || c.State == ChipState.Failed));
                     var progressionStatus = chip.Cancelled switch
                     {
                         true when allChipBeingScan => ChipStatus.Cancelled,
-                        true => ChipStatus.FailedOnInstrument,
+                        true => ChipStatus.Cancelling,
                         _ => ((ChipStatus)Enum.Parse(typeof(ChipStatus), $"{chip.State}"))
                     };
                     var chipReadStatus = new ChipOnBoardPoco
@@ -831,7 +831,7 @@ namespace Business.Base
             }
 
             nctPoco.NCT_ID = nctDal.Id.ToString();
-            nctPoco.NctStatus = NctInsertionStatus.Loading;
+            nctPoco.NctStatus = NctInsertionStatus.NewNCT;
             nctPoco.ChipsList = new List<String> { "", "", "" };
             List<IChipDal> chips = _dalSupervisionFacade.GetChipsByNct(nctDal.Id);
             if (chips.Count > 0)
@@ -847,7 +847,7 @@ namespace Business.Base
             }
             else
             {
-                nctPoco.NctStatus = NctInsertionStatus.NoBarcodeRead;
+                nctPoco.NctStatus = NctInsertionStatus.NoBarcode;
             }
             return nctPoco;
         }
@@ -858,7 +858,7 @@ namespace Business.Base
         /// <returns></returns>
         public NCTPoco GetNctOnLoadingLocation()
         {
-            return GetNctFromLoaderLocation(LoaderLocation.InsertLocationAtTheLifeSlot0);
+            return GetNctFromLoaderLocation(LoaderLocation.InsertPosition);
         }
 
         /// <summary>
@@ -867,7 +867,7 @@ namespace Business.Base
         /// <returns></returns>
         public NCTPoco GetNctOnRetrievePosition()
         {
-            return GetNctFromLoaderLocation(LoaderLocation.ReturnLocationNormalSlot);
+            return GetNctFromLoaderLocation(LoaderLocation.ReturnToUserPosition);
         }
 
         /// <summary>
@@ -894,7 +894,7 @@ namespace Business.Base
                 Status = featureInstrument.Status,
                 Acknowledgeable = featureInstrument.Acknowledgeable,
                 Level = featureInstrument.Level,
-                Error = featureInstrument.ReasonInFault?.Code ?? ErrorCodes.Success,
+                Error = featureInstrument.ReasonInFault?.Code ?? ErrorCodes.NoError,
                 ErrorMessage = featureInstrument.ReasonInFault?.Message ?? ""
             };
         }
@@ -1014,33 +1014,33 @@ namespace Business.Base
 
             if (GetNctsToEject().Count > 0)
             {
-                throw new ManagedException(ErrorCodes.INSERT_NCT_NOT_POSSIBLE_EJECT_IN_PROGRESS,
+                throw new ManagedException(ErrorCodes.InsertionRequestWhileWaitingForUnloading,
                     "Impossible to request a Chip plate insertion when a Chip plate is being unloaded");
             }
 
             if (_locationManager.IsLoaderFull())
             {
-                throw new ManagedException(ErrorCodes.INSERT_NCT_NOT_POSSIBLE_LOADER_FULL,
+                throw new ManagedException(ErrorCodes.InsertionRequestWhenLoaderFull,
                     "Impossible to request a Chip plate insertion when the loader is full");
             }
 
             if (!_globalInstrument.Loading.InsertionArea.IsInsertionAreaEmpty())
             {
-                throw new ManagedException(ErrorCodes.INSERT_NCT_NOT_POSSIBLE_INSERT_LOCATION_FULL,
+                throw new ManagedException(ErrorCodes.InsertionRequestWhenInsertAreaNotEmpty,
                     "Impossible to request a Chip plate insertion when the insert area is not empty");
             }
 
             // Insertion is refused while any of these features is not Ok, including faults that
             // still need acknowledgement.
             List<Features> featuresMandatoryToInsertNct = new();
-            featuresMandatoryToInsertNct.Add(Features.RfidComFailed);
-            featuresMandatoryToInsertNct.Add(Features.ImfHostFailed);
-            featuresMandatoryToInsertNct.Add(Features.LidLifterPositionFailed);
+            featuresMandatoryToInsertNct.Add(Features.LoadingModuleInput);
+            featuresMandatoryToInsertNct.Add(Features.IMF);
+            featuresMandatoryToInsertNct.Add(Features.LoadingModuleOutput);
             foreach (Features featureId in featuresMandatoryToInsertNct)
             {
-                if (_featuresManager.GetFeature(featureId).Status != FeatureStatus.Ok)
+                if (_featuresManager.GetFeature(featureId).Status != FeatureStatus.Available)
                 {
-                    throw new ManagedException(ErrorCodes.INSERT_NCT_NOT_POSSIBLE_FEATURE_NOT_ACK,
+                    throw new ManagedException(ErrorCodes.InsertionRequestWhenLoadingFeatureInFault,
                         $"Impossible to request a Chip plate insertion without acknowledging the {featureId} feature");
                 }
             }
@@ -1048,7 +1048,7 @@ namespace Business.Base
             // The flag is set before the hardware command so a concurrent eject request is refused
             // at once.
             _nctInsertRequested = true;
-            _globalInstrument.Imf.SetAreasStates(ImfEvent.ninetyDegreesRotation);
+            _globalInstrument.Imf.SetAreasStates(ImfEvent.WaitNctInsertion);
         }
 
         /// <summary>
@@ -1060,7 +1060,7 @@ namespace Business.Base
             // either way.
             if (_nctInsertRequested)
             {
-                _globalInstrument.Imf.SetAreasStates(ImfEvent.killed);
+                _globalInstrument.Imf.SetAreasStates(ImfEvent.InsertAreaEmpty);
             }
             _nctInsertRequested = false;
         }
@@ -1084,13 +1084,13 @@ namespace Business.Base
             // Check flash led ID
             if (!Enum.TryParse(ChannelID, out FlashLedsID idChannelID))
             {
-                throw new ManagedException(ErrorCodes.ChannelIdUnknown, $"Channel {idChannelID} not correct or not found");
+                throw new ManagedException(ErrorCodes.ChannelIDErroneous, $"Channel {idChannelID} not correct or not found");
             }
             // TryParse also accepts numeric strings that name no member, so membership in the enum
             // is checked separately.
             if (!Enum.IsDefined(typeof(FlashLedsID), idChannelID))
             {
-                throw new ManagedException(ErrorCodes.ChannelIdUnknown, $"Channel {idChannelID} not correct or not found");
+                throw new ManagedException(ErrorCodes.ChannelIDErroneous, $"Channel {idChannelID} not correct or not found");
             }
 
             // Get the captureInfos
@@ -1132,7 +1132,7 @@ namespace Business.Base
             string logFileName = EnvironmentManager.GetThermocyclingLogFileName(System.Uri.EscapeDataString(chipID));
             if (!File.Exists(logFileName))
             {
-                throw new ManagedException(ErrorCodes.ThermocyclingLogFileNotFound, $"Thermocycling log file {logFileName} not found");
+                throw new ManagedException(ErrorCodes.ThermoLogFileNotFound, $"Thermocycling log file {logFileName} not found");
             }
 
             return File.ReadAllBytes(logFileName);
@@ -1204,7 +1204,7 @@ namespace Business.Base
                 if (_locationManager.IsLoaderFull())
                 {
                     _NCTstatus.id = nctDal.Id;
-                    _NCTstatus.state = NctInsertionStatus.ChipPlateLoaderFull;
+                    _NCTstatus.state = NctInsertionStatus.LoaderFull;
 
                     // Return Chip plate
                     ReturnInsertedNCT();
@@ -1212,12 +1212,12 @@ namespace Business.Base
                 else if (barcodeRead.All(x => string.IsNullOrEmpty(x)))
                 {
                     _NCTstatus.id = nctDal.Id;
-                    _NCTstatus.state = NctInsertionStatus.NoBarcodeRead;
+                    _NCTstatus.state = NctInsertionStatus.NoBarcode;
                 }
                 else
                 {
                     _NCTstatus.id = nctDal.Id;
-                    _NCTstatus.state = NctInsertionStatus.Loading;
+                    _NCTstatus.state = NctInsertionStatus.NewNCT;
                 }
 
                 List<string> chipIDs = new();
@@ -1284,11 +1284,11 @@ namespace Business.Base
             {
                 // The plate is moved back to the insertion location in the database before the
                 // eject, because ReturnInsertedNCT looks the plate up at that location.
-                _locationManager.UpdateMoveNct((long)nctId, LoaderLocation.InsertLocationAtTheLifeSlot0);
+                _locationManager.UpdateMoveNct((long)nctId, LoaderLocation.InsertPosition);
             }
 
             // The Real status is set before the eject so that the later ejection event reports it.
-            _NCTstatus.state = NctInsertionStatus.Real;
+            _NCTstatus.state = NctInsertionStatus.NCT_re_inserted;
             ReturnInsertedNCT();
         }
 
@@ -1316,7 +1316,7 @@ namespace Business.Base
                 List<string> chipIds = new();
                 // The list always holds three entries in gate order, with an empty string for an
                 // empty gate, so receivers can rely on a fixed position per gate.
-                RoboticLocation[] roboticLocations = { RoboticLocation.Nct1102ChipGate1, RoboticLocation.Nct1102ChipGate2, RoboticLocation.Nct1102ChipGate3 };
+                RoboticLocation[] roboticLocations = { RoboticLocation.NCT_1, RoboticLocation.NCT_2, RoboticLocation.NCT_3 };
                 foreach (var position in roboticLocations)
                 {
                     IChipDal chipDal = chipsFind.Find(a => a.OriginalLocation == position);
@@ -1340,7 +1340,7 @@ namespace Business.Base
         private void OnNctEjected()
         {
             _nctInsertRequested = false;
-            INctDal nct = _dalSupervisionFacade.GetNct(LoaderLocation.ReturnLocationNormalSlot);
+            INctDal nct = _dalSupervisionFacade.GetNct(LoaderLocation.ReturnToUserPosition);
             if (nct == null)
             {
                 return;
@@ -1353,7 +1353,7 @@ namespace Business.Base
 
             string tiffDir = EnvironmentManager.QX700InstrumentControllerImagesScanFolder.FullName;
             List<string> chipIds = new();
-            RoboticLocation[] roboticLocations = { RoboticLocation.Nct1102ChipGate1, RoboticLocation.Nct1102ChipGate2, RoboticLocation.Nct1102ChipGate3 };
+            RoboticLocation[] roboticLocations = { RoboticLocation.NCT_1, RoboticLocation.NCT_2, RoboticLocation.NCT_3 };
             foreach (var position in roboticLocations)
             {
                 IChipDal chipDal = ChipOutOfTheInstrument.Find(a => a.OriginalLocation == position);
@@ -1404,7 +1404,7 @@ namespace Business.Base
             {
                 (temperatureMin, temperatureMax) = _globalInstrument.Thermo2.GetTemperatureRange();
             }
-            float pressureMax = _globalInstrument.Pressure.GetPressureRange().m_PressureMax;
+            float pressureMax = _globalInstrument.Pressure.GetPressureRange().MaxPressure;
             return new(temperatureMin, temperatureMax, pressureMax);
         }
 
@@ -1448,7 +1448,7 @@ namespace Business.Base
 
         private void NotifyFeatureStatusChanged(FeaturePoco poco)
         {
-            if (poco.Feature == Features.ImfHostFailed && poco.Status == FeatureStatus.Recovering)
+            if (poco.Feature == Features.IMF && poco.Status == FeatureStatus.InFault)
             {
                 // When the insertion mechanism host starts recovering, clients are told of an
                 // ejection with three empty barcodes and ImfKilled before the feature change
@@ -1462,7 +1462,7 @@ namespace Business.Base
         {
             // The id is set to 0 because no plate record exists yet at this point of the
             // insertion.
-            _NCTstatus.state = NctInsertionStatus.NCT_Inserted_Init;
+            _NCTstatus.state = NctInsertionStatus.Initialization;
             _NCTstatus.id = 0;
         }
 

@@ -45,19 +45,19 @@ namespace Robotic.Communication
         {
             switch (axisID)
             {
-                case RoboticAxisID.X:
+                case RoboticAxisID.RobotAxisX:
                     return _robot.AxisDrivers.X;
-                case RoboticAxisID.Y:
+                case RoboticAxisID.RobotAxisY:
                     return _robot.AxisDrivers.Y;
-                case RoboticAxisID.Z:
+                case RoboticAxisID.RobotAxisZ:
                     return _robot.AxisDrivers.Z;
-                case RoboticAxisID.LedsWheel:
+                case RoboticAxisID.OpticalAxisLeds:
                     return _ledsBlock.LedsAxisDriver;
-                case RoboticAxisID.Lift:
+                case RoboticAxisID.LoadingAxisLift:
                     return _loading.AxisDrivers.Lift;
-                case RoboticAxisID.Fork:
+                case RoboticAxisID.LoadingAxisFork:
                     return _loading.AxisDrivers.Fork;
-                case RoboticAxisID.Basket:
+                case RoboticAxisID.LoadingAxisBasket:
                     return _loading.AxisDrivers.Basket;
                 default:
                     throw new ManagedException($"{nameof(ServerRobot)}, {nameof(GetAxisDriver)} - Unknown axis ID : {axisID} !!!");
@@ -151,12 +151,12 @@ namespace Robotic.Communication
         /// </summary>
         public void FreeWheel(RoboticAxisID Axis)
         {
-            GetAxisDriver(Axis).FreeWheel();
+            GetAxisDriver(Axis).FreeWheel(CallingMode.Blocking);
         }
 
         public void SoftStopAndHold(RoboticAxisID Axis)
         {
-            GetAxisDriver(Axis).SoftStopAndHold();
+            GetAxisDriver(Axis).SoftStopAndHold(CallingMode.Blocking);
         }
 
         /// <summary>

@@ -277,30 +277,30 @@ namespace Robotic.Communication
         public TCProgramsProgressPoco GetAmplificationProgress()
         {
             var poco = new TCProgramsProgressPoco();
-            var res = _globalInstrument.GetAmplificationStepsStatus(ThermoID.Thermocycler0);
-            poco.CurrentStepsCountTC1 = res.CurrentStepsCount;
+            var res = _globalInstrument.GetAmplificationStepsStatus(ThermoID.TC1);
+            poco.CurrentStepsCountTC1 = res.startStepIndexes;
             // A null total is replaced by three zeros so the client always receives a list of
             // three entries.
-            if (res.TotalStepsCount == null)
+            if (res.endStepIndexes == null)
             {
                 poco.TotalStepsCountTC1 = new() { 0, 0, 0 };
             }
             else
             {
-                poco.TotalStepsCountTC1 = res.TotalStepsCount;
+                poco.TotalStepsCountTC1 = res.endStepIndexes;
             }
-            res = _globalInstrument.GetAmplificationStepsStatus(ThermoID.Thermocycler1);
-            poco.CurrentStepsCountTC2 = res.CurrentStepsCount;
-            if (res.TotalStepsCount == null)
+            res = _globalInstrument.GetAmplificationStepsStatus(ThermoID.TC2);
+            poco.CurrentStepsCountTC2 = res.startStepIndexes;
+            if (res.endStepIndexes == null)
             {
                 poco.TotalStepsCountTC2 = new() { 0, 0, 0 };
             }
             else
             {
-                poco.TotalStepsCountTC2 = res.TotalStepsCount;
+                poco.TotalStepsCountTC2 = res.endStepIndexes;
             }
-            poco.TimeLeftTC1 = _globalInstrument.GetGlobalCycleDurationLeft(ThermoID.Thermocycler0);
-            poco.TimeLeftTC2 = _globalInstrument.GetGlobalCycleDurationLeft(ThermoID.Thermocycler1);
+            poco.TimeLeftTC1 = _globalInstrument.GetGlobalCycleDurationLeft(ThermoID.TC1);
+            poco.TimeLeftTC2 = _globalInstrument.GetGlobalCycleDurationLeft(ThermoID.TC2);
             return poco;
 
         }

@@ -137,7 +137,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
 

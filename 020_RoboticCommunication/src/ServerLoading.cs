@@ -6,7 +6,6 @@ using Robotic.Communication;
 using System;
 using System.Collections.Generic;
 using CommonException.Extensions;
-using CommonData.Loading;
 using CommonData;
 using Robotic.Loading;
 using Robotic.RoboticCommand;
@@ -126,7 +125,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
         public RoboticCmdPoco MoveNctFromSlotToWa(LoaderLocation slot, CallingMode mode, bool throwException)
@@ -137,7 +136,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
         public RoboticCmdPoco MoveNctFromWaToSlot(LoaderLocation slot, CallingMode mode, bool throwException)
@@ -148,7 +147,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
         public RoboticCmdPoco MoveNctFromInsertToLoader(LoaderLocation slot, CallingMode mode, bool checkNctInserted, bool throwException)
@@ -159,7 +158,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
         public RoboticCmdPoco MoveNctFromInsertToOutside(LoaderLocation slot, CallingMode mode, bool throwException)
@@ -170,7 +169,7 @@ namespace Robotic.Communication
                 IdCmd = action.Id,
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
         /// <summary>
@@ -186,7 +185,7 @@ namespace Robotic.Communication
             {
                 returnList.positions.Add(new LoadingPositionPoco()
                 {
-                    axis = RoboticAxisID.LOADINGLIFT, 
+                    axis = RoboticAxisID.LoadingAxisLift, 
                     EnumLocation = (int)item.Key,
                     PositionMm = item.Value.Value,
                     Adjustable = item.Value.Adjustable
@@ -196,7 +195,7 @@ namespace Robotic.Communication
             {
                 returnList.positions.Add(new LoadingPositionPoco()
                 {
-                    axis = RoboticAxisID.LOADINGBASKET,
+                    axis = RoboticAxisID.LoadingAxisBasket,
                     EnumLocation = (int)item.Key,
                     PositionMm = item.Value.Value,
                     Adjustable = item.Value.Adjustable
@@ -206,7 +205,7 @@ namespace Robotic.Communication
             {
                 returnList.positions.Add(new LoadingPositionPoco()
                 {
-                    axis = RoboticAxisID.LOADINGFORK,
+                    axis = RoboticAxisID.LoadingAxisFork,
                     EnumLocation = (int)item.Key,
                     PositionMm = item.Value.Value,
                     Adjustable = item.Value.Adjustable
@@ -219,7 +218,7 @@ namespace Robotic.Communication
         }
         public LoadingSensorStatesPoco GetLoadingSensors()
         {
-            var sensors = _loadingModule.GetSensorStates();
+            (bool liftHomeSensor, bool basketHomeSensor, bool forkHomeSensor, bool internalSensor, bool flapSensor, bool externalSensor) sensors = _loadingModule.GetSensorStates();
             return new LoadingSensorStatesPoco() { 
                 LiftHomeSensor = sensors.liftHomeSensor,
                 BasketHomeSensor = sensors.basketHomeSensor,
@@ -270,16 +269,16 @@ namespace Robotic.Communication
         {
             var action = _cmdManager.GetCmdById(cmdPoco.IdCmd);
             if (action == null)
-                return new RoboticCmdPoco() { IdCmd = cmdPoco.IdCmd, StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.Aborted };
+                return new RoboticCmdPoco() { IdCmd = cmdPoco.IdCmd, StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.TaskCanceled };
             // This call waits for the command to finish, so a status request can block until the
             // move ends.
-            action = _loadingModule.WaitEndCmd(action);
+            action = _loadingModule.WaitEndCmd(action, -1);
             return new RoboticCmdPoco() 
             {
                 IdCmd = action.Id, 
                 StatusCmd = action.StatusCmd,
                 ErrorMessage = action.Exception?.Message,
-                ErrorCode = action.Exception?.GetManagedExceptionErrorCode()
+                ErrorCode = action.Exception.GetManagedExceptionErrorCode()
             };
         }
 

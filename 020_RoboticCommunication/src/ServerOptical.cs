@@ -10,7 +10,6 @@ using GalvoTro.Communication.Grpc.Server;
 using Robotic.ImageHelpers;
 using Robotic.Optical;
 using Robotic.RoboticCommand;
-using Robotic.Telemetry;
 
 namespace Robotic.Communication
 {
@@ -116,8 +115,8 @@ namespace Robotic.Communication
                     new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.Driver, Name = "Driver", ExpectedVersion = versions.ExpectedVersions.Driver_Version, Version = versions.CurrentVersions.Driver_Version },
                     new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.Firmware, Name = "Firmware", ExpectedVersion = versions.ExpectedVersions.FirmwareVersion, Version = versions.CurrentVersions.FirmwareVersion },
                     new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.FPGA, Name = "FPGA", ExpectedVersion = versions.ExpectedVersions.FPGA_Version, Version = versions.CurrentVersions.FPGA_Version },
-                    new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.ApiWrapper, Name = "USB Cam (API)", ExpectedVersion = versions.ExpectedVersions.Dll_UsbCam_Version, Version = versions.CurrentVersions.Dll_UsbCam_Version },
-                    new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.Api, Name = "USB Display (API)", ExpectedVersion = versions.ExpectedVersions.Dll_UsbDisplay_Version, Version = versions.CurrentVersions.Dll_UsbDisplay_Version },
+                    new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.USBCam, Name = "USB Cam (API)", ExpectedVersion = versions.ExpectedVersions.Dll_UsbCam_Version, Version = versions.CurrentVersions.Dll_UsbCam_Version },
+                    new CameraBoardPropertiesPoco{ InfoID = CameraInfosID.USBDisplay, Name = "USB Display (API)", ExpectedVersion = versions.ExpectedVersions.Dll_UsbDisplay_Version, Version = versions.CurrentVersions.Dll_UsbDisplay_Version },
                 },
                 CameraSerialNumber = versions.CurrentVersions.SerialNumber
             };
@@ -153,7 +152,7 @@ namespace Robotic.Communication
             }
             if (_opticalModule.IsReady == false)
             {
-                var allocatedException = new ManagedException(ErrorCodes.UNEXPECTED_EXCEPTION, "Not authorized status");
+                var allocatedException = new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
                 throw allocatedException;
             }
             _cameraBusy = true;
@@ -176,7 +175,7 @@ namespace Robotic.Communication
             }
             if (_opticalModule.IsReady == false)
             {
-                var allocatedException = new ManagedException(ErrorCodes.UNEXPECTED_EXCEPTION, "Not authorized status");
+                var allocatedException = new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
                 throw allocatedException;
             }
             Task.Run(() =>
@@ -184,7 +183,7 @@ namespace Robotic.Communication
                 try
                 {
                     _cameraBusy = true;
-                    _opticalModule.PrepareCameraForCapture(ImageCapturedType.Snapshot);
+                    _opticalModule.PrepareCameraForCapture(ImageCapturedType.Standard);
                     _opticalModule.CaptureImage(currentInLed, ConvertIntToFlashLed(selectedLed));
                 }
                 catch (Exception e)
@@ -243,10 +242,10 @@ namespace Robotic.Communication
                 return new RoboticCmdPoco
                 {
                     IdCmd = cmdPoco.IdCmd,
-                    StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.NU
+                    StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.NoStatus
                 };
             }
-            var cmdAnswer = _opticalModule.WaitEndCmd(cmd);
+            var cmdAnswer = _opticalModule.WaitEndCmd(cmd, -1);
 
             return new RoboticCmdPoco
             {

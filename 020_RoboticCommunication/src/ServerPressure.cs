@@ -127,8 +127,8 @@ namespace Robotic.Communication
         {
             return thermo switch
             {
-                CommonDataEnumTypes.ThermoID.Thermo1 => _pressure.TC1LidLockDuration,
-                CommonDataEnumTypes.ThermoID.Thermo2 => _pressure.TC2LidLockDuration,
+                CommonDataEnumTypes.ThermoID.TC1 => _pressure.TC1LidLockDuration,
+                CommonDataEnumTypes.ThermoID.TC2 => _pressure.TC2LidLockDuration,
                 _ => 0,
             };
         }
@@ -148,9 +148,9 @@ namespace Robotic.Communication
                 PressureValvesADCSlopeBoard = _pressure.ReadThermocyclerADCSlope(thermo),
                 PressureValvesADCOffsetBoard = _pressure.ReadThermocyclerADCOffset(thermo),
                 PressureValvesDACBoard = _pressure.ReadThermocyclerDAC10V(thermo),
-                PressureValvesADCSlopeParameter = parameters.pressureValvesADCSlope,
-                PressureValvesADCOffsetParameter = parameters.pressureValvesADCOffset,
-                PressureValvesDACParameter = parameters.pressureValves10DAC,
+                PressureValvesADCSlopeParameter = parameters.SlopeADC,
+                PressureValvesADCOffsetParameter = parameters.OffsetADC,
+                PressureValvesDACParameter = parameters.DAC10V,
             };
         }
 
@@ -158,9 +158,9 @@ namespace Robotic.Communication
         {
             var parameters = _pressure.GetThermocyclerCalibrationFromParameters(thermo);
             _pressure.SetThermocyclerCalibrationBoard(thermo,
-                                                      parameters.pressureValvesADCSlope,
-                                                      parameters.pressureValvesADCOffset,
-                                                      parameters.pressureValves10DAC);
+                                                      parameters.SlopeADC,
+                                                      parameters.OffsetADC,
+                                                      parameters.DAC10V);
         }
 
         public void CopyPressureValveConfigurationToParameters(CommonDataEnumTypes.ThermoID thermo)
@@ -193,10 +193,10 @@ namespace Robotic.Communication
                 return new RoboticCmdPoco
                 {
                     IdCmd = cmdPoco.IdCmd,
-                    StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.NU
+                    StatusCmd = CommonDataEnumTypes.RoboticStatusCmd.NoStatus
                 };
             }
-            var cmdAnswer = _pressure.WaitEndCmd(cmd);
+            var cmdAnswer = _pressure.WaitEndCmd(cmd, -1);
 
             return new RoboticCmdPoco
             {

@@ -74,14 +74,14 @@ namespace Robotic.Communication
         {
             // The result of Initialize is discarded, so the caller gets no command id or outcome
             // from this call.
-            _ = _robot.Initialize();
+            _robot.Initialize();
         }
 
         public RoboticCmdPoco MovePinchCommand(PinchRequest request, CallingMode mode)
         {
             try
             {
-                var res = _robot.Pinch.MovePinch(request, mode);
+                var res = _robot.Pinch.MovePinch(request, mode, false);
                 var cmd = new RoboticCmdPoco()
                 {
                     IdCmd = res.Id,
@@ -96,7 +96,7 @@ namespace Robotic.Communication
             {
                 // Any exception from MovePinch marks the robot Faulty before the same exception is
                 // passed on to the caller unchanged.
-                _ = _robot.ChangeStatus(true, ModuleStatus.Faulty);
+                _robot.ChangeStatus(true, ModuleStatus.InFault);
                 throw;
             }
         }
@@ -111,13 +111,13 @@ namespace Robotic.Communication
                 return new RoboticCmdPoco()
                 {
                     IdCmd = cmdPoco.IdCmd,
-                    StatusCmd = RoboticStatusCmd.ITEM_NOT_FOUND
+                    StatusCmd = RoboticStatusCmd.NoStatus
                 };
 
             }
 
             // Blocks until the command ends, so the reply always reports a final status.
-            var cmd = _robot.WaitEndCmd(IRoboticCmd);
+            var cmd = _robot.WaitEndCmd(IRoboticCmd, -1);
 
             var response = new RoboticCmdPoco()
             {
@@ -133,7 +133,7 @@ namespace Robotic.Communication
 
         public void SetPinchState(PinchRequest state)
         {
-            _ = _robot.Pinch.SetPinchState(state);
+            _robot.Pinch.SetPinchState(state);
         }
 
         public PinchStatus GetPinchState()
@@ -160,7 +160,7 @@ namespace Robotic.Communication
 
         public RoboticCmdPoco MoveChip(RoboticLocation From, RoboticLocation To, MovementSet movementSet)
         {
-            var cmd = _robot.MoveChip(From, To, movementSet, CallingMode.NEW);
+            var cmd = _robot.MoveChip(From, To, movementSet, CallingMode.Nonblocking);
             return new RoboticCmdPoco()
             {
                 IdCmd = cmd.Id,
@@ -174,7 +174,7 @@ namespace Robotic.Communication
         {
             // Saved before the move is attempted, so it is updated even if the move fails.
             _lastRoboticLocation = To;
-            var cmd = _robot.GrabAndMoveChipToTile(From, To, radOffset: 0, zOffset: zOffset, mode: CallingMode.NEW);
+            var cmd = _robot.GrabAndMoveChipToTile(From, To, zOffsetStart: 0, zOffsetEnd: zOffset, Mode: CallingMode.Nonblocking);
             return new RoboticCmdPoco()
             {
                 IdCmd = cmd.Id,
@@ -186,7 +186,7 @@ namespace Robotic.Communication
 
         public RoboticCmdPoco MoveHeldChip(RoboticLocation To, MovementSet movementSet)
         {
-            var cmd = _robot.MoveDropHeldChip(To, movementSet, radOffset: 0, mode: CallingMode.NEW);
+            var cmd = _robot.MoveDropHeldChip(To, movementSet, zOffsetDropHeld: 0, Mode: CallingMode.Nonblocking);
             return new RoboticCmdPoco()
             {
                 IdCmd = cmd.Id,
@@ -205,12 +205,12 @@ namespace Robotic.Communication
                 // No chip in the pinches
                 return new RoboticCmdPoco()
                 {
-                    StatusCmd = RoboticStatusCmd.ITEM_NOT_FOUND
+                    StatusCmd = RoboticStatusCmd.NoStatus
                 };
             }
             // Uses the target of the last GrabAndMoveChipToTile as the reference location, with a
             // fixed movement set.
-            var cmd = _robot.MoveGrabbedChip(_lastRoboticLocation, MovementSet.MMS_1IMAGING_2MIXING, zOffset, Mode);
+            var cmd = _robot.MoveGrabbedChip(_lastRoboticLocation, MovementSet.ScanChip, zOffset, Mode);
             return new RoboticCmdPoco()
             {
                 IdCmd = cmd.Id,
@@ -223,7 +223,7 @@ namespace Robotic.Communication
 
         public RoboticCmdPoco GoToLocation(RoboticLocation To, bool approach)
         {
-            var cmd = _robot.GoToLocation(To, approach, CallingMode.NEW);
+            var cmd = _robot.GoToLocation(To, approach, CallingMode.Nonblocking);
             return new RoboticCmdPoco()
             {
                 IdCmd = cmd.Id,
@@ -283,8 +283,8 @@ namespace Robotic.Communication
             {
                 LidStatuses = new LidStatus[]
                 {
-                    _robot.GetLidState(ThermoID.THERMO_LEFT),
-                    _robot.GetLidState(ThermoID.THERMO_RIGHT)
+                    _robot.GetLidState(ThermoID.TC1),
+                    _robot.GetLidState(ThermoID.TC2)
                 }
             };
             return robotPoco;

@@ -26,10 +26,10 @@ namespace Robotic.Communication
         {
             _cmdManager = cmdManager;
             _thermoFactory = thermoFactory;
-            _thermocycler1 = _thermoFactory.Thermo(ThermoID.THERMO_LEFT);
+            _thermocycler1 = _thermoFactory.Thermo(ThermoID.TC1);
             // Both units feed the same handler, which tells them apart by the sender.
             _thermocycler1.PropertyChanged += Thermocycler_PropertyChanged;
-            _thermocycler2 = _thermoFactory.Thermo(ThermoID.THERMO_RIGHT);
+            _thermocycler2 = _thermoFactory.Thermo(ThermoID.TC2);
             _thermocycler2.PropertyChanged += Thermocycler_PropertyChanged;
         }
 
@@ -75,7 +75,7 @@ namespace Robotic.Communication
         public void Initialize(ThermoID thermo)
         {
             var tc = _thermoFactory.Thermo(thermo);
-            _ = tc.Initialize();
+            tc.Initialize();
         }
 
         public string GetVersion(ThermoID thermo)
@@ -151,7 +151,7 @@ namespace Robotic.Communication
             bool regulationState = thermoObject.ReadRegulationStatePID(pid);
             bool activation = thermoObject.ReadActivationPID(pid);
 
-            PeltierStatus peltierStatus = PeltierStatus.PELTIER_OFF;
+            PeltierStatus peltierStatus = PeltierStatus.NotActivated;
 
             // When several error bits are set, the highest one tested wins, e.g. error 0x05 gives
             // PELTIER_REACH_PWM_VOLT_LIMIT, not the thermistor fault.
@@ -159,38 +159,38 @@ namespace Robotic.Communication
             {
                 if ((error & 0x01) != 0)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_THERMISTOR_IN_FAULT;
+                    peltierStatus = PeltierStatus.Error0x01;
                 }
                 if ((error & 0x02) != 0)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_THERMISTORS_DIFFER_IN_FAULT;
+                    peltierStatus = PeltierStatus.Error0x02;
                 }
                 if ((error & 0x04) != 0)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_REACH_PWM_VOLT_LIMIT;
+                    peltierStatus = PeltierStatus.Error0x04;
                 }
                 if ((error & 0x08) != 0)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_PELTIER_SHORT_CIRCUIT;
+                    peltierStatus = PeltierStatus.Error0x08;
                 }
                 if ((error & 0x10) != 0)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_TEMPERATURE_CONSIGN_NOT_REACHABLE;
+                    peltierStatus = PeltierStatus.Error0x10;
                 }
             }
             else if (activation == false)
             {
-                peltierStatus = PeltierStatus.PELTIER_OFF;
+                peltierStatus = PeltierStatus.NotActivated;
             }
             else
             {
                 if (activation && regulationState)
                 {
-                    peltierStatus = PeltierStatus.PELTIER_RUN_PID;
+                    peltierStatus = PeltierStatus.Regulated;
                 }
                 if (activation && (regulationState == false))
                 {
-                    peltierStatus = PeltierStatus.PELTIER_WAIT_END_REGULATION;
+                    peltierStatus = PeltierStatus.NotRegulated;
                 }
             }
 
@@ -218,7 +218,7 @@ namespace Robotic.Communication
 
         public void ActivateFan(ThermoID thermo, bool activate)
         {
-            _ = _thermoFactory.Thermo(thermo).ActivateFan(activate);
+            _thermoFactory.Thermo(thermo).ActivateFan(activate);
         }
 
         public FanStatus GetFanStatus(ThermoID thermo)
@@ -231,7 +231,7 @@ namespace Robotic.Communication
         {
             var temperatureHeatsink = _thermoFactory.Thermo(thermo).GetOtherTemperatures();
             // Only the heatsink value of the returned temperatures is used.
-            return temperatureHeatsink.temperatureHeatsink;
+            return temperatureHeatsink.sup;
         }
 
         public LidLockUnlockPoco GetLidLockStatuses(ThermoID thermo)
@@ -257,15 +257,15 @@ namespace Robotic.Communication
                 return new RoboticCmdPoco()
                 {
                     IdCmd = cmdPoco.IdCmd,
-                    StatusCmd = RoboticStatusCmd.ITEM_NOT_FOUND
+                    StatusCmd = RoboticStatusCmd.NoStatus
                 };
 
             }
             // Any id other than THERMO_LEFT is waited on by the right unit.
-            if (thermo == ThermoID.THERMO_LEFT)
+            if (thermo == ThermoID.TC1)
             {
                 // Blocks until the command ends, so the reply always carries a final status.
-                var cmd = _thermocycler1.WaitEndCmd(ICmd);
+                var cmd = _thermocycler1.WaitEndCmd(ICmd, -1);
                 return new RoboticCmdPoco()
                 {
                     IdCmd = cmd.Id,
@@ -278,7 +278,7 @@ namespace Robotic.Communication
 
             else
             {
-                var cmd = _thermocycler2.WaitEndCmd(ICmd);
+                var cmd = _thermocycler2.WaitEndCmd(ICmd, -1);
                 return new RoboticCmdPoco()
                 {
                     IdCmd = cmd.Id,

@@ -6,7 +6,6 @@ using CommonData.Managers.XMLParser;
 using CommonException;
 using DalFacade.Library.Interfaces;
 using DalFacade.Library.Interfaces.SupervisionPoco;
-using ErrorManager.Core.Managers;
 using Robotic;
 using Robotic.Pressure;
 using Robotic.Thermocycler;
@@ -83,7 +82,7 @@ internal class ThermoLogFile : IThermoLogFile
         var nct = _dalSupervisionFacade.GetNct(_nctId);
         var jobIds =
             (from chip in chips
-             where chip.State == CommonData.CommonDataEnumTypes.ChipState.Amplification
+             where chip.State == CommonDataEnumTypes.ChipState.WaitForThermocycling
              select chip.JobId).Distinct();
         // Every chip on the thermocycler is logged, not just those in Amplification; an
         // unsupported location throws from the ChipThermoLogFile constructor.
@@ -394,11 +393,11 @@ internal class ThermoLogFile : IThermoLogFile
     {
         _chips.ForEach(c =>
         {
-            if (startHP1 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HPID_1)
+            if (startHP1 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HP1)
                 c.AmplificationStepInfo.indiceStart = Indice;
-            if (startHP2 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HPID_2)
+            if (startHP2 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HP2)
                 c.AmplificationStepInfo.indiceStart = Indice;
-            if (startHP3 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HPID_3)
+            if (startHP3 && c.GetHeatingPlate() == CommonDataEnumTypes.HeatingPlateID.HP3)
                 c.AmplificationStepInfo.indiceStart = Indice;
         });
     }
@@ -455,18 +454,18 @@ internal class ThermoLogFile : IThermoLogFile
             // grouping; both must change together.
             switch (CurrentLocation)
             {
-                case CommonDataEnumTypes.RoboticLocation.PurifAmplif:
-                case CommonDataEnumTypes.RoboticLocation.Thermo1:
+                case CommonDataEnumTypes.RoboticLocation.TC2_1:
+                case CommonDataEnumTypes.RoboticLocation.TC1_1:
                     HPFirstPID = '1';
                     HPSecondPID = '2';
                     break;
-                case CommonDataEnumTypes.RoboticLocation.Thermo2:
-                case CommonDataEnumTypes.RoboticLocation.Thermo5:
+                case CommonDataEnumTypes.RoboticLocation.TC1_2:
+                case CommonDataEnumTypes.RoboticLocation.TC2_2:
                     HPFirstPID = '3';
                     HPSecondPID = '4';
                     break;
-                case CommonDataEnumTypes.RoboticLocation.Thermo3:
-                case CommonDataEnumTypes.RoboticLocation.Thermo6:
+                case CommonDataEnumTypes.RoboticLocation.TC1_3:
+                case CommonDataEnumTypes.RoboticLocation.TC2_3:
                     HPFirstPID = '5';
                     HPSecondPID = '6';
                     break;
@@ -491,12 +490,12 @@ internal class ThermoLogFile : IThermoLogFile
 
         public CommonDataEnumTypes.HeatingPlateID GetHeatingPlate()
         {
-            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.PurifAmplif || CurrentLocation == CommonDataEnumTypes.RoboticLocation.Thermo1)
-                return CommonDataEnumTypes.HeatingPlateID.HPID_1;
-            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.Thermo2 || CurrentLocation == CommonDataEnumTypes.RoboticLocation.Thermo5)
-                return CommonDataEnumTypes.HeatingPlateID.HPID_2;
-            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.Thermo3 || CurrentLocation == CommonDataEnumTypes.RoboticLocation.Thermo6)
-                return CommonDataEnumTypes.HeatingPlateID.HPID_3;
+            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC2_1 || CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC1_1)
+                return CommonDataEnumTypes.HeatingPlateID.HP1;
+            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC1_2 || CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC2_2)
+                return CommonDataEnumTypes.HeatingPlateID.HP2;
+            if (CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC1_3 || CurrentLocation == CommonDataEnumTypes.RoboticLocation.TC2_3)
+                return CommonDataEnumTypes.HeatingPlateID.HP3;
             Trace.TraceError($"{nameof(GetHeatingPlate)} case Impossible", Environment.StackTrace);
             throw new ManagedException($"{nameof(GetHeatingPlate)} case Impossible");
         }

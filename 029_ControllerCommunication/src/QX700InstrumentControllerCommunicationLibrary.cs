@@ -37,7 +37,7 @@ public class QX700InstrumentControllerCommunicationLibrary : ILibraries.ILibrary
         Trace.TraceInformation("QX700InstrumentControllerCommunicationLibrary Start");
         // Stays null if Load has not run, so Start before Load creates no server instead of
         // throwing.
-        _communicationServer?.CreateServer();
+        _communicationServer?.CreateServer(ServerVisibility.LocalHost);
         // The result is discarded. The call only makes the container construct the module, and it
         // comes after CreateServer so the server exists first.
         container.Resolve<CommunicationInterfaces.IControllerCommunication>();
@@ -49,5 +49,5 @@ public class QX700InstrumentControllerCommunicationLibrary : ILibraries.ILibrary
         _communicationServer?.CloseServer();
     }
 
-    public CommonDataEnumTypes.LibraryName Name => CommonDataEnumTypes.LibraryName.QX700InstrumentControllerCommunicationLibrary;
+    public CommonDataEnumTypes.LibraryName Name => CommonDataEnumTypes.LibraryName.Communication;
 }

@@ -12,7 +12,7 @@ namespace FeaturesLibrary
 {
     public class FeatureLibrary : ILibrary, IDisposable
     {
-        public LibraryName Name => LibraryName.Features;
+        public LibraryName Name => LibraryName.Feature;
 
 
         /// <summary>

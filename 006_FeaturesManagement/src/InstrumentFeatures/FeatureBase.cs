@@ -66,7 +66,7 @@ namespace FeaturesManagement.InstrumentFeatures
             _reasonInFault  = null;
             _status = FeatureStatus.Available;
             _acknowledgeInProgress = false;
-            _level = FeatureLevel.Error;
+            _level = FeatureLevel.Fault;
         }
 
         /// <summary>
@@ -174,8 +174,8 @@ namespace FeaturesManagement.InstrumentFeatures
             _status = FeatureStatus.Available;
             _reasonInFault = null;
 
-            // Available always reports ErrorCodes.None and an empty message.
-            _featureChangeStatus?.Invoke(_feature, _status, ErrorCodes.None, string.Empty, _acknowledgeable, _level);
+            // Available always reports ErrorCodes.NoError and an empty message.
+            _featureChangeStatus?.Invoke(_feature, _status, ErrorCodes.NoError, string.Empty, _acknowledgeable, _level);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace FeaturesManagement.InstrumentFeatures
             _acknowledgeable = false;
             // The Silent level makes this fault show as a warning on the front panel instead of a
             // problem.
-            _level = FeatureLevel.Silent;
+            _level = FeatureLevel.Warning;
         }
 
         protected override void AcknowledgeTask()

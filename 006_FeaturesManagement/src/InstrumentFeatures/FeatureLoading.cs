@@ -24,7 +24,7 @@ namespace FeaturesManagement.InstrumentFeatures
         /// </summary>
         public event Action? OnAcknowledgeTwoNctInsertedAtSameTime;
 
-        public FeatureLoading(ILoading loading, IDalRoboticFacade dalRoboticFacade) : base(Features.Fea_Loading)
+        public FeatureLoading(ILoading loading, IDalRoboticFacade dalRoboticFacade) : base(Features.Loading)
         {
             _loading = loading;
             _dalRobotic = dalRoboticFacade;
@@ -37,7 +37,7 @@ namespace FeaturesManagement.InstrumentFeatures
         {
             // Any property change while the module is Idle clears the fault, so availability
             // follows the module rather than the acknowledgement.
-            if(_loading.Status == ModuleStatus.Idle)
+            if(_loading.Status == ModuleStatus.Initialized)
             {
                 SetAvailable();
             }
@@ -75,9 +75,9 @@ namespace FeaturesManagement.InstrumentFeatures
             // becomes 0x12345600.
             uint code =(uint)ex.Code & 0xFFFFFF00;
             
-            if(code == unchecked((uint)ErrorCodes.Thermo1_ACTUATORS_ERROR) ||
-                code == unchecked((uint)ErrorCodes.Thermo2_ACTUATORS_ERROR) ||
-                code == unchecked((uint)ErrorCodes.LoadingPutBackNct_ACTUATORS_ERROR))
+            if(code == unchecked((uint)ErrorCodes.BaseErrorAxisLift) ||
+                code == unchecked((uint)ErrorCodes.BaseErrorAxisBasket) ||
+                code == unchecked((uint)ErrorCodes.BaseErrorAxisFork))
             {
                 // Sub-code 0x03 in the low byte is excluded; every other sub-code of these
                 // families replaces the message, blocks acknowledgement and sets FBF007.
@@ -92,7 +92,7 @@ namespace FeaturesManagement.InstrumentFeatures
 
             // Two chips inserted at once is handled by its own feature, so it cannot be
             // acknowledged here.
-            if (ex.Code == ErrorCodes.Loading_CANNOT_RUN_SCENARIO_TWO_CHIPS_INSERTED)
+            if (ex.Code == ErrorCodes.TwoNctInsertedAtSameTime)
             {
                 _acknowledgeable = false;
             }

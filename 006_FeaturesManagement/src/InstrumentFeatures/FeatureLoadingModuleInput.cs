@@ -6,7 +6,7 @@ namespace FeaturesManagement.InstrumentFeatures
     /// </summary>
     public class FeatureLoadingModuleInput : FeatureBase
     {
-        public FeatureLoadingModuleInput() : base(Features.Fea_LoadingModuleInput)
+        public FeatureLoadingModuleInput() : base(Features.LoadingModuleInput)
         {
             _acknowledgeable = false;
         }

@@ -6,7 +6,7 @@ namespace FeaturesManagement.InstrumentFeatures
     /// </summary>
     public class FeatureLoadingModuleOutput : FeatureBase
     {
-        public FeatureLoadingModuleOutput() : base(Features.Fea_LoadingModuleOutput)
+        public FeatureLoadingModuleOutput() : base(Features.LoadingModuleOutput)
         {
             _acknowledgeable = true;
         }

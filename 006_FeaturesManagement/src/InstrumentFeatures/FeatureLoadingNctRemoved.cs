@@ -10,7 +10,7 @@ namespace FeaturesManagement.InstrumentFeatures
     {
         private readonly ILoading _loading;
 
-        public FeatureLoadingNctRemoved(ILoading loading) : base(Features.Fea_NctLoadingNctRemovedRemoved)
+        public FeatureLoadingNctRemoved(ILoading loading) : base(Features.LoadingChipPlateRemoved)
         {
             _loading = loading;
             _acknowledgeable = true;

@@ -27,7 +27,7 @@ namespace FeaturesManagement.InstrumentFeatures
 
         public event Action? OnAcknowledgeTwoNctInsertedAtSameTime;
 
-        public FeatureLoadingTwoNctInserted() : base(Features.Fea_Loading_NctInsertedAtSameTime)
+        public FeatureLoadingTwoNctInserted() : base(Features.LoadingTwoChipPlatesInserted)
         {
         }
 
@@ -36,14 +36,14 @@ namespace FeaturesManagement.InstrumentFeatures
             // Base runs first, then the step resets to Processing; a later fault moves it to
             // FaultDetected.
             base.SetAvailable();
-            _step = LoadingTwoNctInsertProcessSteps.Processing;
+            _step = LoadingTwoNctInsertProcessSteps.noProblem;
         }
 
         public override void SetInFault(IManagedException ex)
         {
             base.SetInFault(ex);
             // Only this step makes IsFeatureWaitAcknowledgement true.
-            _step = LoadingTwoNctInsertProcessSteps.FaultDetected;
+            _step = LoadingTwoNctInsertProcessSteps.WaitAcknowledgement;
         }
 
         private void AcknowledgeTwoNctInsertedAtSameTime() 
@@ -62,12 +62,12 @@ namespace FeaturesManagement.InstrumentFeatures
         {
             // Moving to this step ends the wait for acknowledgement without changing the feature
             // status.
-            _step = LoadingTwoNctInsertProcessSteps.BackToLiftInProgress;
+            _step = LoadingTwoNctInsertProcessSteps.NctComeBackToLift;
         }
 
         public bool IsFeatureWaitAcknowledgement() 
         {
-            return _step == LoadingTwoNctInsertProcessSteps.FaultDetected;
+            return _step == LoadingTwoNctInsertProcessSteps.WaitAcknowledgement;
         }
     }
 }

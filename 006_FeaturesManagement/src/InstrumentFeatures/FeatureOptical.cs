@@ -11,7 +11,7 @@ namespace FeaturesManagement.InstrumentFeatures
     {
         private readonly IOpticalModule _optical;
 
-        public FeatureOptical(IOpticalModule optical) : base(Features.Fea_Optical)
+        public FeatureOptical(IOpticalModule optical) : base(Features.Optical)
         {
             _optical = optical;
 
@@ -23,7 +23,7 @@ namespace FeaturesManagement.InstrumentFeatures
         {
             // Checked on every property change, so availability is re-reported for each change
             // while Idle.
-            if (_optical.Status == ModuleStatus.Idle)
+            if (_optical.Status == ModuleStatus.Initialized)
             {
                 SetAvailable();
             }

@@ -12,7 +12,7 @@ namespace FeaturesManagement.InstrumentFeatures
     {
         private readonly IPressure _pressure;
 
-        public FeaturePressure(IPressure pressure) : base(Features.Fea_Pressure)
+        public FeaturePressure(IPressure pressure) : base(Features.Pressure)
         {
             _pressure = pressure;
 
@@ -22,7 +22,7 @@ namespace FeaturesManagement.InstrumentFeatures
 
         private void Pressure_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (_pressure.Status == ModuleStatus.Idle)
+            if (_pressure.Status == ModuleStatus.Initialized)
             {
                 SetAvailable();
             }
@@ -58,7 +58,7 @@ namespace FeaturesManagement.InstrumentFeatures
 
                 
             // A pump error is withheld too.
-            if (exception.Code == ErrorCodes.Pressure_PUMP_ERROR)
+            if (exception.Code == ErrorCodes.PumpOperationTimeout)
             {
                 _acknowledgeable = false;
             }

@@ -12,7 +12,7 @@ namespace FeaturesManagement.InstrumentFeatures
     {
         private readonly IRobot _robot;
 
-        public FeatureRobot(IRobot robot) : base(Features.Fea_Robotic)
+        public FeatureRobot(IRobot robot) : base(Features.Robot)
         {
             _robot = robot;
 
@@ -22,7 +22,7 @@ namespace FeaturesManagement.InstrumentFeatures
 
         private void Robot_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (_robot.Status == ModuleStatus.Idle)
+            if (_robot.Status == ModuleStatus.Initialized)
             {
                 SetAvailable();
             }

@@ -12,7 +12,7 @@ namespace FeaturesManagement.InstrumentFeatures
         private IGlobalInstrument _globalInstrument;
 
         public FeatureThermalFuse(ThermoID thermo, IGlobalInstrument globalInstrument) :
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermalFuseThermo1 : Features.Fea_ThermalFuseThermo2)
+            base((thermo == ThermoID.TC1) ? Features.ThermalFuseTC1 : Features.ThermalFuseTC2)
         {
             _globalInstrument = globalInstrument;
 
@@ -24,7 +24,7 @@ namespace FeaturesManagement.InstrumentFeatures
             SetAvailable();
             // The thermocycler side is recovered from the feature id, since the ThermoID itself is
             // not stored.
-            _globalInstrument.ClearThermalFuseFault(Feature == Features.Fea_ThermalFuseThermo1 ? ThermoID.Left : ThermoID.Right);
+            _globalInstrument.ClearThermalFuseFault(Feature == Features.ThermalFuseTC1 ? ThermoID.TC1 : ThermoID.TC2);
         }
     }
 }

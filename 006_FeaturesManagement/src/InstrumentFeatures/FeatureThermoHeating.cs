@@ -7,7 +7,7 @@ namespace FeaturesManagement.InstrumentFeatures
     public class FeatureThermoHeating : FeatureBase
     {
         public FeatureThermoHeating(ThermoID thermo) : 
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermoHeatingThermo1 : Features.Fea_ThermoHeatingThermo2)
+            base((thermo == ThermoID.TC1) ? Features.HeatingPlatesTC1 : Features.HeatingPlatesTC2)
         {
         }
 

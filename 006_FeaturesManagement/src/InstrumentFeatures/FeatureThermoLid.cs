@@ -7,7 +7,7 @@ namespace FeaturesManagement.InstrumentFeatures
     public class FeatureThermoLid : FeatureBase
     {
         public FeatureThermoLid(ThermoID thermo) :
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermoThermoLidThermo1 : Features.Fea_ThermoThermoLidThermo2)
+            base((thermo == ThermoID.TC1) ? Features.LidTC1 : Features.LidTC2)
         {
             _acknowledgeable = false;
         }

@@ -7,7 +7,7 @@ namespace FeaturesManagement.InstrumentFeatures
     public class FeatureThermoLidLock : FeatureBase
     {
         public FeatureThermoLidLock(ThermoID thermo) : 
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermoThermoLidLockThermo1 : Features.Fea_ThermoThermoLidLockThermo2)
+            base((thermo == ThermoID.TC1) ? Features.LidLockTC1 : Features.LidLockTC2)
         {
             _acknowledgeable = true;
         }

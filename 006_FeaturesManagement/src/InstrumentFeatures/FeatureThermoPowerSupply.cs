@@ -12,7 +12,7 @@ namespace FeaturesManagement.InstrumentFeatures
         private IGlobalInstrument _globalInstrument;
 
         public FeatureThermoPowerSupply(ThermoID thermo, IGlobalInstrument globalInstrument) : 
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermoPowerSupplyThermo1 : Features.Fea_ThermoPowerSupplyThermo2)
+            base((thermo == ThermoID.TC1) ? Features.ThermoPowerSupplyTC1 : Features.ThermoPowerSupplyTC2)
         {
             _globalInstrument = globalInstrument;
         }
@@ -21,7 +21,7 @@ namespace FeaturesManagement.InstrumentFeatures
         {
             SetAvailable();
             // Side derived from the feature id: Thermo1 maps to Left, anything else to Right.
-            _globalInstrument.ClearPowerSupplyFault(Feature == Features.Fea_ThermoPowerSupplyThermo1 ? ThermoID.Left : ThermoID.Right);
+            _globalInstrument.ClearPowerSupplyFault(Feature == Features.ThermoPowerSupplyTC1 ? ThermoID.TC1 : ThermoID.TC2);
         }
     }
 }

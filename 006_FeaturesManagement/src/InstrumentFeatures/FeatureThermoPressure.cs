@@ -7,7 +7,7 @@ namespace FeaturesManagement.InstrumentFeatures
     public class FeatureThermoPressure : FeatureBase
     {
         public FeatureThermoPressure(ThermoID thermo) : 
-            base((thermo == ThermoID.Left) ? Features.Fea_ThermoThermoPressureThermo1 : Features.Fea_ThermoThermoPressureThermo2)
+            base((thermo == ThermoID.TC1) ? Features.PressureTC1 : Features.PressureTC2)
         {
         }
 

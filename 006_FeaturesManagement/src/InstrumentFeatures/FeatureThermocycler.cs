@@ -14,7 +14,7 @@ namespace FeaturesManagement.InstrumentFeatures
         private readonly IThermo _thermo;
 
         public FeatureThermocycler(IThermo thermo) : 
-            base((thermo.ThermoID == ThermoID.Left) ? Features.Fea_ThermoThermo1 : Features.Fea_ThermoThermo2)
+            base((thermo.ThermoID == ThermoID.TC1) ? Features.Thermo1 : Features.Thermo2)
         {
             _thermo = thermo;
 
@@ -25,7 +25,7 @@ namespace FeaturesManagement.InstrumentFeatures
         private void OnPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // Idle makes the feature available, even without an acknowledgement.
-            if (_thermo.Status == ModuleStatus.Idle)
+            if (_thermo.Status == ModuleStatus.Initialized)
             {
                 SetAvailable();
             }

@@ -6,7 +6,7 @@ namespace FeaturesManagement.InstrumentFeatures
     /// </summary>
     public class FeatureWorkingArea : FeatureBase
     {
-        public FeatureWorkingArea() : base(Features.Fea_WorkingArea)
+        public FeatureWorkingArea() : base(Features.WorkingArea)
         {
             _acknowledgeable = false;
         }

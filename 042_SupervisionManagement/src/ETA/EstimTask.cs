@@ -1,5 +1,3 @@
-using CommonDataEnumTypes = CommonData.CommonDataEnumTypes;
-
 using GalvoTro.TaskPlanner;
 using System.Drawing;
 

@@ -1,5 +1,3 @@
-using CommonDataEnumTypes = CommonData.CommonDataEnumTypes;
-
 using Castle.Core.Internal;
 
 namespace Supervision.Management.ETA

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Castle.Core.Internal;
-using CommonData.DTO;
 using CommonData.Managers.EnvironmentHelpers;
 using DalFacade.Library.Interfaces;
 using DalFacade.Library.Interfaces.SupervisionPoco;
@@ -62,7 +61,7 @@ namespace Supervision.Management.ETA
             _tc2 = tc2Disabled ? null : _tc2;
         }
 
-        public void UpdatePriorityList(List<(INctDal NctDal, string JobId)> priorityList)
+        public void UpdatePriorityList(List<(INctDal nctDal, string jobId)> priorityList)
         {
             lock (_lock)
             {
@@ -269,7 +268,7 @@ namespace Supervision.Management.ETA
 
             foreach (var chipResource in _chipsResource)
             {
-                if (chipResource.ChipState != CommonDataEnumTypes.ChipState.Finished)
+                if (chipResource.ChipState != CommonDataEnumTypes.ChipState.Completed)
                 {
                     var timeSpanStart = GetChipEtaDateTime(chipResource.Name);
                     chipResource.ETA = timeSpanStart;
@@ -325,7 +324,7 @@ namespace Supervision.Management.ETA
                 return null;
             }
 
-            var chip = chips.FirstOrDefault(a => a.State != CommonDataEnumTypes.ChipState.Canceled);
+            var chip = chips.FirstOrDefault(a => a.State != CommonDataEnumTypes.ChipState.Failed);
             if (chip == null)
             {
                 return null;
@@ -414,8 +413,8 @@ namespace Supervision.Management.ETA
             lock (_lock)
             {
                 var chips = _dalSupervisionFacade.GetChipsByJobAndNct(jobId, nctDal.Id).Where(c =>
-                    c.State != CommonDataEnumTypes.ChipState.Finished &&
-                    c.State != CommonDataEnumTypes.ChipState.Canceled);
+                    c.State != CommonDataEnumTypes.ChipState.Completed &&
+                    c.State != CommonDataEnumTypes.ChipState.Failed);
 
                 var barCodeList = new List<string>();
                 if (chips == null)
@@ -815,7 +814,7 @@ namespace Supervision.Management.ETA
         {
             // Only planned or failed tasks lose their conflict links before they are re-resolved.
             // Links on ongoing tasks stay, and completed tasks are left alone.
-            foreach (var task in _taskPlanner.Tasks.Cast<EstimTask>().Where(a => a.TaskState == EstimTaskState.Planned || a.IsTaskFailed()))
+            foreach (var task in _taskPlanner.Tasks.Cast<EstimTask>().Where(a => a.TaskState == EstimTaskState.NotStarted || a.IsTaskFailed()))
             {
                 task.ConflictLinks.ForEach(link => { _taskPlanner.Unrelate(link, task); });
             }
@@ -907,7 +906,7 @@ namespace Supervision.Management.ETA
                 return TimeSpan.Zero;
             }
 
-            if (chipResource.ChipState == CommonDataEnumTypes.ChipState.Canceled)
+            if (chipResource.ChipState == CommonDataEnumTypes.ChipState.Failed)
             {
                 return TimeSpan.Zero;
             }
@@ -945,9 +944,9 @@ namespace Supervision.Management.ETA
 
             // An ETD is given only to chips not yet started (Queued or ReadyBeforeLoad), and to
             // scan-only chips still in the Thermocycling state.
-            if (chipResource.ChipState != CommonDataEnumTypes.ChipState.Queued &&
-                chipResource.ChipState != CommonDataEnumTypes.ChipState.ReadyBeforeLoad &&
-                !(chipResource.ChipState == CommonDataEnumTypes.ChipState.Thermocycling && chipResource.ScanOnly))
+            if (chipResource.ChipState != CommonDataEnumTypes.ChipState.NotStarted &&
+                chipResource.ChipState != CommonDataEnumTypes.ChipState.WaitForThermocycling &&
+                !(chipResource.ChipState == CommonDataEnumTypes.ChipState.WaitForScanning && chipResource.ScanOnly))
             {
                 return TimeSpan.Zero;
             }
@@ -1017,7 +1016,7 @@ namespace Supervision.Management.ETA
                 if (chip != null)
                 {
                     chipRessource.ChipState = chip.State;
-                    if (chip.State == CommonDataEnumTypes.ChipState.Canceled)
+                    if (chip.State == CommonDataEnumTypes.ChipState.Failed)
                     {
                         // Canceled chips report no estimate.
                         chipRessource.ETA = default;
@@ -1026,7 +1025,7 @@ namespace Supervision.Management.ETA
                 }
                 else
                 {
-                    chipRessource.ChipState = CommonDataEnumTypes.ChipState.None;
+                    chipRessource.ChipState = CommonDataEnumTypes.ChipState.NoJobDefined;
                     chipRessource.ETA = default;
                     chipRessource.ETD = default;
                 }

@@ -1,5 +1,4 @@
 using CommonData.Interfaces;
-using CommonData.Managers.ServiceParameter;
 using CommonException;
 using CommonException.Data;
 using CommonDataEnumTypes;
@@ -42,7 +41,7 @@ namespace Supervision.Management.Managers
 				// under the StopAll context.
 				_errorManager.Handle(() =>
 				{
-					throw new ManagedException(ErrorCodes.DoorIsOpened, "Door opened");
+					throw new ManagedException(ErrorCodes.Door_opened, "Door opened");
 				}, new ErrorContext(ContextReference.StopAll));
 			}
 		}

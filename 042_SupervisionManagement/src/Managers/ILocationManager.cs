@@ -65,7 +65,7 @@ namespace Supervision.Management.Managers
         List<IChipDal> GetChipsByNct(long nctId);
         List<IChipDal> GetChipsByJob(string jobId);
         List<IChipDal> GetChipsByJobAndNct(string jobId, long nctId);
-        (string tp, string p, string a, string ts3) GetChipPrograms(string barCode, bool throwIfError = true);
+        (string partProg, string ampProg, string relProg, string scanProg) GetChipPrograms(string barCode, bool throwIfError = true);
         List<IChipDal> GetChipsByThermocycler(ThermoID thermocyclerId);
         List<IChipDal> GetChipsByWorkingArea();
         void CreateChips(List<string> chips, long nctId);

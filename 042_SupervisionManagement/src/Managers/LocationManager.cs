@@ -156,11 +156,11 @@ namespace Supervision.Management.Managers
             // not race with a booking, but it books nothing.
             lock (_thermocyclerBooking)
             {
-                if (!_thermocyclerBooking.ContainsKey(ThermoID.ThermoCycler1) && _featuresManager.IsThermocyclerReady(ThermoID.ThermoCycler1))
+                if (!_thermocyclerBooking.ContainsKey(ThermoID.TC1) && _featuresManager.IsThermocyclerReady(ThermoID.TC1))
                 {
                     return true;
                 }
-                else if (!_thermocyclerBooking.ContainsKey(ThermoID.ThermoCycler2) && _featuresManager.IsThermocyclerReady(ThermoID.ThermoCycler2))
+                else if (!_thermocyclerBooking.ContainsKey(ThermoID.TC2) && _featuresManager.IsThermocyclerReady(ThermoID.TC2))
                 {
                     return true;
                 }
@@ -171,8 +171,8 @@ namespace Supervision.Management.Managers
 
         public bool IsAtLeastOneLidFeatureAvailable()
         {
-            return _featuresManager.FeatureIsAvailable(Features.LiftInsertionCloseLid1)
-                || _featuresManager.FeatureIsAvailable(Features.LiftInsertionCloseLid2);
+            return _featuresManager.FeatureIsAvailable(Features.LidTC1)
+                || _featuresManager.FeatureIsAvailable(Features.LidTC2);
         }
 
         /// <summary>
@@ -185,9 +185,9 @@ namespace Supervision.Management.Managers
             // The sensors are refreshed first so the ClosedLid properties below hold fresh values.
             _inputOutputSensors.ReadLidSensors();
             // Lid1 close
-            var result = (_inputOutputSensors.ClosedLid1Sensor == LidStatus.Close || _globalInstrument.GetCurrentDisabledThermocycler() == ThermoID.ThermoCycler1);
+            var result = (_inputOutputSensors.ClosedLid1Sensor == LidStatus.Closed || _globalInstrument.GetCurrentDisabledThermocycler() == ThermoID.TC1);
             // Lid2 close
-            result &= (_inputOutputSensors.ClosedLid2Sensor == LidStatus.Close || _globalInstrument.GetCurrentDisabledThermocycler() == ThermoID.ThermoCycler2);
+            result &= (_inputOutputSensors.ClosedLid2Sensor == LidStatus.Closed || _globalInstrument.GetCurrentDisabledThermocycler() == ThermoID.TC2);
 
             return result;
         }
@@ -231,15 +231,15 @@ namespace Supervision.Management.Managers
                 List<ThermoID> thermoIds = new();
 
                 // Put last launched one at end.
-                if (_moduleReference.GlobalInstrument.LastThermocyclerLaunched == ThermoID.ThermoCycler1)
+                if (_moduleReference.GlobalInstrument.LastThermocyclerLaunched == ThermoID.TC1)
                 {
-                    thermoIds.Add(ThermoID.ThermoCycler2);
-                    thermoIds.Add(ThermoID.ThermoCycler1);
+                    thermoIds.Add(ThermoID.TC2);
+                    thermoIds.Add(ThermoID.TC1);
                 }
                 else
                 {
-                    thermoIds.Add(ThermoID.ThermoCycler1);
-                    thermoIds.Add(ThermoID.ThermoCycler2);
+                    thermoIds.Add(ThermoID.TC1);
+                    thermoIds.Add(ThermoID.TC2);
                 }
 
                 // Check for a free one                
@@ -569,17 +569,16 @@ namespace Supervision.Management.Managers
         public LoaderLocation GetNextNctLocation(INctDal nctDal)
         {
             // Ejected or returned ncts get ManualEjected, and no slot is booked for them.
-            if (nctDal.LoaderLocationId == LoaderLocation.ManualEjected) return LoaderLocation.ManualEjected;
+            if (nctDal.LoaderLocationId == LoaderLocation.ReturnToUserPosition) return LoaderLocation.ReturnToUserPosition;
             // A newly inserted nct gets a free slot booked. If none is free, it falls back to
             // ManualEjected instead of throwing.
-            if (nctDal.LoaderLocationId == LoaderLocation.InsertedByUser) return GetEmptySlot(nctDal.Id, false);
-            if (nctDal.LoaderLocationId == LoaderLocation.EjectedToUser) return LoaderLocation.ManualEjected;
+            if (nctDal.LoaderLocationId == LoaderLocation.InsertPosition) return GetEmptySlot(nctDal.Id, false);
             // First throws InvalidOperationException if this nct has no loader booking. Every
             // other location must already hold one.
             var keyValue = _loaderBooking.First(location => location.Value == nctDal.Id);
             // An nct on the working tray stays there while any of its chips still has a job step.
             // JobSteps is nullable, and a null value fails the > 0 test.
-            if (_supervisionFacade.GetChipsByNct(nctDal.Id).Any(chip => chip.JobSteps > 0) && keyValue.Key == LoaderLocation.Working) return LoaderLocation.Working;
+            if (_supervisionFacade.GetChipsByNct(nctDal.Id).Any(chip => chip.JobSteps > 0) && keyValue.Key == LoaderLocation.WorkingArea) return LoaderLocation.WorkingArea;
             // Otherwise a new slot is booked for the nct. This throws ArgumentOutOfRangeException
             // when the loader is full.
             return GetEmptySlot(nctDal.Id, true);
@@ -591,22 +590,22 @@ namespace Supervision.Management.Managers
             // copy. If the barcode is unknown, GetChip returns null and the next line throws
             // NullReferenceException.
             chipDal = GetChip(chipDal.BarCode);
-            if (chipDal.CurrentLocation == RoboticLocation.UntrackedInside
-                || chipDal.CurrentLocation == RoboticLocation.UntrackedOutside
-                || chipDal.CurrentLocation == RoboticLocation.OriginalPosition1
-                || chipDal.CurrentLocation == RoboticLocation.OriginalPosition2
-                || chipDal.CurrentLocation == RoboticLocation.OriginalPosition3)
+            if (chipDal.CurrentLocation == RoboticLocation.Loader
+                || chipDal.CurrentLocation == RoboticLocation.OutOfTheMachine
+                || chipDal.CurrentLocation == RoboticLocation.NCT_1
+                || chipDal.CurrentLocation == RoboticLocation.NCT_2
+                || chipDal.CurrentLocation == RoboticLocation.NCT_3)
             {
                 throw new ManagedException("No next location for chip " + chipDal.BarCode);
             }
             // Chip is in the working tray : next location is the booked thermocycler
-            if (chipDal.CurrentLocation == RoboticLocation.Hotel1
-                || chipDal.CurrentLocation == RoboticLocation.Hotel2
-                || chipDal.CurrentLocation == RoboticLocation.Hotel3)
+            if (chipDal.CurrentLocation == RoboticLocation.WorkingTray_1
+                || chipDal.CurrentLocation == RoboticLocation.WorkingTray_2
+                || chipDal.CurrentLocation == RoboticLocation.WorkingTray_3)
             {
                 // A chip in a hotel position with any other state falls through and reaches the
                 // final throw.
-                if (chipDal.State == ChipState.LifterHome)
+                if (chipDal.State == ChipState.WaitForThermocycling)
                 {
                     var thermo = GetBookedThermocyclerByNct(chipDal.NctId!.Value);
                     if (thermo != null)
@@ -614,36 +613,36 @@ namespace Supervision.Management.Managers
                         switch (thermo.Value)
                         {
                             // if booked TC1
-                            case ThermoID.ThermoCycler1:
+                            case ThermoID.TC1:
                                 // Hotel N maps to slot N of the booked thermocycler, for example
                                 // Hotel2 on ThermoCycler2 gives ThermoCycler22. Any other location
                                 // would throw SwitchExpressionException, but this branch only
                                 // handles hotels.
                                 return chipDal.CurrentLocation switch
                                 {
-                                    RoboticLocation.Hotel1 => RoboticLocation.ThermoCycler11,
-                                    RoboticLocation.Hotel2 => RoboticLocation.ThermoCycler12,
-                                    RoboticLocation.Hotel3 => RoboticLocation.ThermoCycler13,
+                                    RoboticLocation.WorkingTray_1 => RoboticLocation.TC1_1,
+                                    RoboticLocation.WorkingTray_2 => RoboticLocation.TC1_2,
+                                    RoboticLocation.WorkingTray_3 => RoboticLocation.TC1_3,
                                 };
                             // if booked TC2
-                            case ThermoID.ThermoCycler2:
+                            case ThermoID.TC2:
                                 return chipDal.CurrentLocation switch
                                 {
-                                    RoboticLocation.Hotel1 => RoboticLocation.ThermoCycler21,
-                                    RoboticLocation.Hotel2 => RoboticLocation.ThermoCycler22,
-                                    RoboticLocation.Hotel3 => RoboticLocation.ThermoCycler23,
+                                    RoboticLocation.WorkingTray_1 => RoboticLocation.TC2_1,
+                                    RoboticLocation.WorkingTray_2 => RoboticLocation.TC2_2,
+                                    RoboticLocation.WorkingTray_3 => RoboticLocation.TC2_3,
                                 };
                         }
                     }
                     throw new ManagedException($"None thermocycler booked for Chip:{chipDal.BarCode} nct:{chipDal.NctId}");
                 }
             }
-            if (chipDal.CurrentLocation == RoboticLocation.ThermoCycler11
-                || chipDal.CurrentLocation == RoboticLocation.ThermoCycler12
-                || chipDal.CurrentLocation == RoboticLocation.ThermoCycler13
-                || chipDal.CurrentLocation == RoboticLocation.ThermoCycler21
-                || chipDal.CurrentLocation == RoboticLocation.ThermoCycler22
-                || chipDal.CurrentLocation == RoboticLocation.ThermoCycler23)
+            if (chipDal.CurrentLocation == RoboticLocation.TC1_1
+                || chipDal.CurrentLocation == RoboticLocation.TC1_2
+                || chipDal.CurrentLocation == RoboticLocation.TC1_3
+                || chipDal.CurrentLocation == RoboticLocation.TC2_1
+                || chipDal.CurrentLocation == RoboticLocation.TC2_2
+                || chipDal.CurrentLocation == RoboticLocation.TC2_3)
             {
                 // Chip is in the thermocycler : next location is the working tray location of its original location in the nct
                 return ConvertNctOriginalChipLocationToWorkingTrayLocation(chipDal.OriginalLocation!.Value);
@@ -666,7 +665,7 @@ namespace Supervision.Management.Managers
             {
                 // Working and the user, eject and manual pseudo-locations are never handed out as
                 // slots.
-                if (location != LoaderLocation.ManualEjected && location != LoaderLocation.Working && location != LoaderLocation.InsertedByUser && location != LoaderLocation.EjectedToUser && !_loaderBooking.ContainsKey(location))
+                if (location != LoaderLocation.ReturnToUserPosition && location != LoaderLocation.WorkingArea && location != LoaderLocation.InsertPosition && location != LoaderLocation.OutOfTheMachine && !_loaderBooking.ContainsKey(location))
                 {
                     return location;
                 }
@@ -679,7 +678,7 @@ namespace Supervision.Management.Managers
             if (slot is null) return;
             // Only Level1..Level8 can be released. Working and the other pseudo-locations are
             // kept.
-            if ((int)slot.Value < (int)LoaderLocation.Level1 || (int)slot.Value > (int)LoaderLocation.Level8) return;
+            if ((int)slot.Value < (int)LoaderLocation.Slot1 || (int)slot.Value > (int)LoaderLocation.Slot8) return;
             lock (_loaderBooking) if (_loaderBooking.ContainsKey(slot.Value)) _loaderBooking.Remove(slot.Value);
         }
 
@@ -703,7 +702,7 @@ namespace Supervision.Management.Managers
                     if (throwArgumentException) throw new ArgumentOutOfRangeException("No free slot");
                     // ManualEjected means no slot was found. GetNextNctLocation returns it to the
                     // caller as the location.
-                    foundSlot = LoaderLocation.ManualEjected;
+                    foundSlot = LoaderLocation.ReturnToUserPosition;
                 }
             }
             return foundSlot;
@@ -715,7 +714,7 @@ namespace Supervision.Management.Managers
         {
             // Find returns only the first nct in either area. An nct found there that is this one
             // is not counted as "another".
-            INctDal? nct = _supervisionFacade.GetNctLoaded().Find(n => n.LoaderLocationId == LoaderLocation.InsertedByUser || n.LoaderLocationId == LoaderLocation.EjectedToUser);
+            INctDal? nct = _supervisionFacade.GetNctLoaded().Find(n => n.LoaderLocationId == LoaderLocation.InsertPosition || n.LoaderLocationId == LoaderLocation.ReturnToUserPosition);
             if (nct == null)
             {
                 //no nct in insert or return areas
@@ -732,20 +731,19 @@ namespace Supervision.Management.Managers
         public long? GetNctInInsertionLocation()
         {
             //take last as supervision doesn't verify if only one nct in insert location
-            return _supervisionFacade.GetNctLoaded().LastOrDefault(n => n.LoaderLocationId == LoaderLocation.InsertedByUser)?.Id;
+            return _supervisionFacade.GetNctLoaded().LastOrDefault(n => n.LoaderLocationId == LoaderLocation.InsertPosition)?.Id;
         }
 
         public long? GetNctInReturnLocation()
         {
             //take last as supervision doesn't verify if only one nct in return location
-            return _supervisionFacade.GetNctLoaded().LastOrDefault(n => n.LoaderLocationId == LoaderLocation.EjectedToUser)?.Id;
+            return _supervisionFacade.GetNctLoaded().LastOrDefault(n => n.LoaderLocationId == LoaderLocation.ReturnToUserPosition)?.Id;
         }
 
         public LoaderLocation GetNctStageLoader(long nctId)
         {
-            // On a miss, FirstOrDefault gives a default pair whose Key is the enum's zero value.
-            // That value is non-null, so it is returned and the throw never fires.
-            if (_loaderBooking.Where(n => n.Value == nctId).FirstOrDefault().Key is not
+            // The key is read as nullable, so a miss gives null and throws.
+            if (_loaderBooking.Where(n => n.Value == nctId).Select(n => (LoaderLocation?)n.Key).FirstOrDefault() is not
                     LoaderLocation LoaderLocationId) throw new ManagedException($"No slot booked for ChipPlateId={nctId}");
             return LoaderLocationId;
         }
@@ -764,9 +762,8 @@ namespace Supervision.Management.Managers
         {
             // Only ncts actually in the instrument are listed, meaning those on the working tray
             // or in a lift level.
-            return _supervisionFacade.GetNctLoaded().Where(n => n.LoaderLocationId != LoaderLocation.InsertedByUser
-                                                                && n.LoaderLocationId != LoaderLocation.ManualEjected
-                                                                && n.LoaderLocationId != LoaderLocation.EjectedToUser).ToList();
+            return _supervisionFacade.GetNctLoaded().Where(n => n.LoaderLocationId != LoaderLocation.InsertPosition
+                                                                && n.LoaderLocationId != LoaderLocation.ReturnToUserPosition).ToList();
         }
 
         public List<INctDal> GetNctLoadedByJob(string jobId)
@@ -850,9 +847,9 @@ namespace Supervision.Management.Managers
         {
             switch (originalLocation)
             {
-                case RoboticLocation.OriginalPosition1: return RoboticLocation.Hotel1;
-                case RoboticLocation.OriginalPosition2: return RoboticLocation.Hotel2;
-                case RoboticLocation.OriginalPosition3: return RoboticLocation.Hotel3;
+                case RoboticLocation.NCT_1: return RoboticLocation.WorkingTray_1;
+                case RoboticLocation.NCT_2: return RoboticLocation.WorkingTray_2;
+                case RoboticLocation.NCT_3: return RoboticLocation.WorkingTray_3;
             }
             throw new ManagedException("Original location not correct !");
         }
@@ -886,9 +883,9 @@ namespace Supervision.Management.Managers
                     // Index 0 maps to OriginalPosition1, 1 to 2, and 2 to 3.
                     RoboticLocation chipCurrentLocation = i switch
                     {
-                        1 => RoboticLocation.OriginalPosition2,
-                        0 => RoboticLocation.OriginalPosition1,
-                        _ => RoboticLocation.OriginalPosition3
+                        1 => RoboticLocation.NCT_2,
+                        0 => RoboticLocation.NCT_1,
+                        _ => RoboticLocation.NCT_3
                     };
 
                     // A new chip starts as Loaded and UntrackedInside, which means inside the
@@ -902,15 +899,15 @@ namespace Supervision.Management.Managers
                         null,
                         null,
                         null,
-                        ChipState.Loaded,
-                        RoboticLocation.UntrackedInside,
+                        ChipState.NoJobDefined,
+                        RoboticLocation.Loader,
                         chipCurrentLocation,
                         null,
                         null,
                         null,
-                        ChipFlags.No,
-                        ChipFlags.No,
-                        ChipFlags.No,
+                        ChipFlags.NotDone,
+                        ChipFlags.NotDone,
+                        ChipFlags.NotDone,
                         null,
                         false);
 
@@ -924,11 +921,11 @@ namespace Supervision.Management.Managers
             // NullReferenceException.
             IChipDal chip = GetChip(barCode);
             // Removed is final, and later updates are ignored.
-            if (chip.State == ChipState.Removed) return;
+            if (chip.State == ChipState.Failed) return;
             // A state may only move forward in enum order. A move backward throws.
             if (chip.State > status) throw new ManagedException($"{nameof(UpdateChipStatus)} Barcode={chip.BarCode} change to status {status} but chip already in state {chip.State}");
             // Loaded or ScanningEnded chips are kept as they are instead of being marked Removed.
-            if (status == ChipState.Removed && (chip.State == ChipState.Loaded || chip.State == ChipState.ScanningEnded)) return;
+            if (status == ChipState.Failed && (chip.State == ChipState.NoJobDefined || chip.State == ChipState.Completed)) return;
             if (status != chip.State) _supervisionFacade.UpdateChipStatus(chip.BarCode, status, cancelled);
         }
 
@@ -952,26 +949,26 @@ namespace Supervision.Management.Managers
             {
                 throw new ManagedException($"Chip={barCode} update to the same location. CurrentLocation={chip.CurrentLocation} RoboticLocation={roboticLocation}");
             }
-            if (chip.CurrentLocation == RoboticLocation.ThermoCycler11
-                || chip.CurrentLocation == RoboticLocation.ThermoCycler12
-                || chip.CurrentLocation == RoboticLocation.ThermoCycler13
-                || chip.CurrentLocation == RoboticLocation.ThermoCycler21
-                || chip.CurrentLocation == RoboticLocation.ThermoCycler22
-                || chip.CurrentLocation == RoboticLocation.ThermoCycler23)
+            if (chip.CurrentLocation == RoboticLocation.TC1_1
+                || chip.CurrentLocation == RoboticLocation.TC1_2
+                || chip.CurrentLocation == RoboticLocation.TC1_3
+                || chip.CurrentLocation == RoboticLocation.TC2_1
+                || chip.CurrentLocation == RoboticLocation.TC2_2
+                || chip.CurrentLocation == RoboticLocation.TC2_3)
             {
-                if (roboticLocation == RoboticLocation.UntrackedInside)
+                if (roboticLocation == RoboticLocation.Loader)
                 {
                     throw new ManagedException($"Chip={barCode} update impossible from TC to Loader. CurrentLocation={chip.CurrentLocation} RoboticLocation={roboticLocation}");
                 }
             }
-            if (roboticLocation == RoboticLocation.ThermoCycler11
-                || roboticLocation == RoboticLocation.ThermoCycler12
-                || roboticLocation == RoboticLocation.ThermoCycler13
-                || roboticLocation == RoboticLocation.ThermoCycler21
-                || roboticLocation == RoboticLocation.ThermoCycler22
-                || roboticLocation == RoboticLocation.ThermoCycler23)
+            if (roboticLocation == RoboticLocation.TC1_1
+                || roboticLocation == RoboticLocation.TC1_2
+                || roboticLocation == RoboticLocation.TC1_3
+                || roboticLocation == RoboticLocation.TC2_1
+                || roboticLocation == RoboticLocation.TC2_2
+                || roboticLocation == RoboticLocation.TC2_3)
             {
-                if (chip.CurrentLocation == RoboticLocation.UntrackedInside)
+                if (chip.CurrentLocation == RoboticLocation.Loader)
                 {
                     throw new ManagedException($"Chip={barCode} update impossible from loader to TC. CurrentLocation={chip.CurrentLocation} RoboticLocation={roboticLocation}");
                 }
@@ -992,12 +989,12 @@ namespace Supervision.Management.Managers
             {
                 switch (newLocation)
                 {
-                    case LoaderLocation.Working:
+                    case LoaderLocation.WorkingArea:
                         continue;
-                    case >= LoaderLocation.Level1 and <= LoaderLocation.Level8:
+                    case >= LoaderLocation.Slot1 and <= LoaderLocation.Slot8:
                         continue;
-                    case LoaderLocation.InsertedByUser or LoaderLocation.EjectedToUser:
-                        if (chip.CurrentLocation!.Value == RoboticLocation.UntrackedInside)
+                    case LoaderLocation.InsertPosition or LoaderLocation.ReturnToUserPosition:
+                        if (chip.CurrentLocation!.Value == RoboticLocation.Loader)
                             continue;
                         throw new ManagedException($"Impossible to eject Chip plate={nctId} with {chip.BarCode} on robotic location =" + chip.CurrentLocation!.Value);
                     default:
@@ -1008,7 +1005,7 @@ namespace Supervision.Management.Managers
 
         public void RemoveNctFromMachine(long nctId)
         {
-            UpdateMoveNct(nctId, LoaderLocation.ManualEjected);
+            UpdateMoveNct(nctId, LoaderLocation.ReturnToUserPosition);
         }
 
         public void UpdateMoveNct(long nctId, LoaderLocation newLocation)
@@ -1020,41 +1017,40 @@ namespace Supervision.Management.Managers
             {
                 switch (newLocation)
                 {
-                    case LoaderLocation.Working:
+                    case LoaderLocation.WorkingArea:
                         // Moving to the working tray puts chips that were in the loader onto their
                         // hotel. Chips already elsewhere keep their location.
-                        if (chip.CurrentLocation!.Value == RoboticLocation.UntrackedInside)
+                        if (chip.CurrentLocation!.Value == RoboticLocation.Loader)
                         {
                             // was untracked
                             locationsUpdated.Add((chip.BarCode, ConvertNctOriginalChipLocationToWorkingTrayLocation((RoboticLocation)chip.OriginalLocation!)));
                         }
                         break;
-                    case >= LoaderLocation.Level1 and <= LoaderLocation.Level8:
+                    case >= LoaderLocation.Slot1 and <= LoaderLocation.Slot8:
                         // Returning to a lift level sends chips in a hotel or the loader back to
                         // UntrackedInside. Chips in a thermocycler are not moved.
-                        if (chip.CurrentLocation!.Value == RoboticLocation.Hotel1
-                            || chip.CurrentLocation!.Value == RoboticLocation.Hotel2
-                            || chip.CurrentLocation!.Value == RoboticLocation.Hotel3
-                            || chip.CurrentLocation!.Value == RoboticLocation.UntrackedInside)
+                        if (chip.CurrentLocation!.Value == RoboticLocation.WorkingTray_1
+                            || chip.CurrentLocation!.Value == RoboticLocation.WorkingTray_2
+                            || chip.CurrentLocation!.Value == RoboticLocation.WorkingTray_3
+                            || chip.CurrentLocation!.Value == RoboticLocation.Loader)
                         {
-                            locationsUpdated.Add((chip.BarCode, RoboticLocation.UntrackedInside));
+                            locationsUpdated.Add((chip.BarCode, RoboticLocation.Loader));
                         }
                         break;
-                    case LoaderLocation.InsertedByUser:
-                        if (chip.CurrentLocation!.Value != RoboticLocation.UntrackedInside)
+                    case LoaderLocation.InsertPosition:
+                        if (chip.CurrentLocation!.Value != RoboticLocation.Loader)
                         {
                             throw new ManagedException($"Impossible to eject Chip plate={nctId} with {chip.BarCode} on robotic location =" + chip.CurrentLocation!.Value);
                         }
                         break;
-                    case LoaderLocation.ManualEjected:
-                    case LoaderLocation.EjectedToUser:
-                        if (chip.CurrentLocation!.Value != RoboticLocation.UntrackedInside)
+                    case LoaderLocation.ReturnToUserPosition:
+                        if (chip.CurrentLocation!.Value != RoboticLocation.Loader)
                         {
                             throw new ManagedException($"Impossible to eject Chip plate={nctId} with {chip.BarCode} on robotic location =" + chip.CurrentLocation!.Value);
                         }
                         // An ejected chip becomes UntrackedOutside, and this is allowed only when
                         // it was in the loader.
-                        locationsUpdated.Add((chip.BarCode, RoboticLocation.UntrackedOutside));
+                        locationsUpdated.Add((chip.BarCode, RoboticLocation.OutOfTheMachine));
                         break;
                     default:
                         throw new ManagedException($"Unknown loader location {newLocation}");
@@ -1072,7 +1068,7 @@ namespace Supervision.Management.Managers
 
         public bool IsInstrumentAvailable()
         {
-            return _featuresManager.FeatureIsAvailable(Features.Operational)
+            return _featuresManager.FeatureIsAvailable(Features.Instrument)
                     && _globalInstrument.InstrumentState == InstrumentState.Ready;
         }
 
@@ -1081,9 +1077,9 @@ namespace Supervision.Management.Managers
             foreach (IChipDal chip in _supervisionFacade.GetChipsByNct(nctId))
             {
                 // As cancelled state was added, failed state must be included in this condition
-                if (chip.State != ChipState.Loaded
-                    && chip.State != ChipState.ScanningEnded
-                    && chip.State != ChipState.Removed)
+                if (chip.State != ChipState.NoJobDefined
+                    && chip.State != ChipState.Completed
+                    && chip.State != ChipState.Failed)
                 {
                     return false;
                 }
@@ -1097,7 +1093,7 @@ namespace Supervision.Management.Managers
             {
                 // This relies on Hotel1..Hotel3 being consecutive in the enum. With no chips, the
                 // method returns true.
-                if (chip.CurrentLocation! < RoboticLocation.Hotel1 || chip.CurrentLocation! > RoboticLocation.Hotel3)
+                if (chip.CurrentLocation! < RoboticLocation.WorkingTray_1 || chip.CurrentLocation! > RoboticLocation.WorkingTray_3)
                 {
                     return false;
                 }
@@ -1112,8 +1108,8 @@ namespace Supervision.Management.Managers
 
         public InProcessNctRequestAction GetNextNctAction(long nctId, string jobId, out InProcessNctRequestAction actualActionInProcess)
         {
-            var actionResult = InProcessNctRequestAction.NoAction;
-            actualActionInProcess = InProcessNctRequestAction.NoAction;
+            var actionResult = InProcessNctRequestAction.NoProcess;
+            actualActionInProcess = InProcessNctRequestAction.NoProcess;
             var nct = _supervisionFacade.GetNct(nctId);
             actualActionInProcess = nct.InProcess;
             // The next action follows the nct's current in-process step: MoveToHotelOrLift, then
@@ -1122,16 +1118,16 @@ namespace Supervision.Management.Managers
             switch (nct.InProcess)
             {
                 // Overall analysis
-                case InProcessNctRequestAction.NoAction:
+                case InProcessNctRequestAction.NoProcess:
                     foreach (var chip in _supervisionFacade.GetChipsByNct(nctId))
                     {
                         // An empty jobId means all chips of the nct are considered.
                         if (jobId == "" || chip.JobId == jobId)
                         {
                             var chipAction = GetNextChipAction(chip);
-                            if (chipAction != InProcessNctRequestAction.NoAction)
+                            if (chipAction != InProcessNctRequestAction.NoProcess)
                             {
-                                if (actionResult == InProcessNctRequestAction.NoAction || chipAction < actionResult)
+                                if (actionResult == InProcessNctRequestAction.NoProcess || chipAction < actionResult)
                                 {
                                     actionResult = chipAction;
                                 }
@@ -1139,13 +1135,13 @@ namespace Supervision.Management.Managers
                         }
                     }
                     break;
-                case InProcessNctRequestAction.MoveToHotelOrLift:
-                    actionResult = InProcessNctRequestAction.MoveFromHotelToTc;
+                case InProcessNctRequestAction.PrepareLoadThermo:
+                    actionResult = InProcessNctRequestAction.Thermocycling;
                     break;
-                case InProcessNctRequestAction.MoveFromHotelToTc:
-                    actionResult = InProcessNctRequestAction.InProcess;
+                case InProcessNctRequestAction.Thermocycling:
+                    actionResult = InProcessNctRequestAction.UnloadThermo;
                     break;
-                case InProcessNctRequestAction.InProcess:
+                case InProcessNctRequestAction.UnloadThermo:
                 case InProcessNctRequestAction.Scan:
                     // Scan is reported done, giving NoAction, while any chip still needs a scan.
                     // Otherwise Scan comes back.
@@ -1156,7 +1152,7 @@ namespace Supervision.Management.Managers
                         {
                             if (GetNextChipAction(chip) == InProcessNctRequestAction.Scan)
                             {
-                                actionResult = InProcessNctRequestAction.NoAction;
+                                actionResult = InProcessNctRequestAction.NoProcess;
                             }
                         }
                     }
@@ -1169,7 +1165,7 @@ namespace Supervision.Management.Managers
         {
             if (chipDal.JobSteps == null)
             {
-                return InProcessNctRequestAction.NoAction;
+                return InProcessNctRequestAction.NoProcess;
             }
 
             if (((JobStep)chipDal.JobSteps).HasFlag(JobStep.Partition)
@@ -1179,9 +1175,9 @@ namespace Supervision.Management.Managers
                 // This and the next check rely on the ChipState enum order. Chips before
                 // LifterBack must first go to the hotel or lift, and chips up to ArrivedHome must
                 // then go to a thermocycler.
-                if ((int)chipDal.State < (int)ChipState.LifterBack)
+                if ((int)chipDal.State < (int)ChipState.WaitForThermocycling)
                 {
-                    return InProcessNctRequestAction.MoveToHotelOrLift;
+                    return InProcessNctRequestAction.PrepareLoadThermo;
                 }
             }
 
@@ -1190,9 +1186,9 @@ namespace Supervision.Management.Managers
                 || ((JobStep)chipDal.JobSteps).HasFlag(JobStep.Amplification)
                 || ((JobStep)chipDal.JobSteps).HasFlag(JobStep.Release))
             {
-                if ((int)chipDal.State <= (int)ChipState.ArrivedHome)
+                if ((int)chipDal.State <= (int)ChipState.Releasing)
                 {
-                    return InProcessNctRequestAction.MoveFromHotelToTc;
+                    return InProcessNctRequestAction.Thermocycling;
                 }
             }
 
@@ -1200,17 +1196,17 @@ namespace Supervision.Management.Managers
             if (IsChipInThermocycler(chipDal)
                 && (int)chipDal.State >= (int)ChipState.Thermocycled)
             {
-                return InProcessNctRequestAction.InProcess;
+                return InProcessNctRequestAction.UnloadThermo;
             }
 
             // The optical scan start after amplification
-            if (((JobStep)chipDal.JobSteps).HasFlag(JobStep.Scanning)
-                && (int)chipDal.State <= (int)ChipState.ScanningStarted)
+            if (((JobStep)chipDal.JobSteps).HasFlag(JobStep.Scan)
+                && (int)chipDal.State <= (int)ChipState.WaitForScanning)
             {
                 return InProcessNctRequestAction.Scan;
             }
 
-            return InProcessNctRequestAction.NoAction;
+            return InProcessNctRequestAction.NoProcess;
         }
 
         public IChipDal? GetNextNctChipToScan(long nctId)
@@ -1222,7 +1218,7 @@ namespace Supervision.Management.Managers
                 {
                     // WARNING !!! The chip must be updated in supervision to ongoing_scan status to ensure it is not taken at the optical move (which is calculated in advance)
                     // If the basket must be aborted in progress, the ongoing_scan chips will also be aborted (the operator may sometimes have moved basket of TC without waiting Supervision state)
-                    UpdateChipStatus(chip.BarCode, ChipState.ScanningStarted);
+                    UpdateChipStatus(chip.BarCode, ChipState.WaitForScanning);
 
                     if (next == null)
                     {
@@ -1303,17 +1299,17 @@ namespace Supervision.Management.Managers
 
         public bool IsChipInThermocycler(IChipDal chip)
         {
-            if (chip is not null && chip.CurrentLocation >= RoboticLocation.ThermoCycler11 && chip.CurrentLocation <= RoboticLocation.ThermoCycler23) return true;
+            if (chip is not null && chip.CurrentLocation >= RoboticLocation.TC1_1 && chip.CurrentLocation <= RoboticLocation.TC2_3) return true;
             return false;
         }
 
         public void SetAllChipsToCancelled()
         {
             // Every on-board chip except finished scans is marked Removed with the cancelled flag.
-            var filteredList = _supervisionFacade.GetChipsOnBoard().Where(e => e.State != ChipState.ScanningEnded);
+            var filteredList = _supervisionFacade.GetChipsOnBoard().Where(e => e.State != ChipState.Completed);
             foreach (var l in filteredList)
             {
-                _supervisionFacade.UpdateChipStatus(l.BarCode, ChipState.Removed, true);
+                _supervisionFacade.UpdateChipStatus(l.BarCode, ChipState.Failed, true);
             }
         }
 
@@ -1326,28 +1322,28 @@ namespace Supervision.Management.Managers
             // thermocycler.
             CleanUpBooking();
             List<IChipDal> lstChips;
-            lstChips = _supervisionFacade.GetChipsByThermocycler(ThermoID.ThermoCycler1);
+            lstChips = _supervisionFacade.GetChipsByThermocycler(ThermoID.TC1);
             if (lstChips.Count > 0)
             {
-                _thermocyclerBooking.Add(ThermoID.ThermoCycler1, lstChips.First().NctId!.Value);
+                _thermocyclerBooking.Add(ThermoID.TC1, lstChips.First().NctId!.Value);
             }
-            lstChips = _supervisionFacade.GetChipsByThermocycler(ThermoID.ThermoCycler2);
+            lstChips = _supervisionFacade.GetChipsByThermocycler(ThermoID.TC2);
             if (lstChips.Count > 0)
             {
-                _thermocyclerBooking.Add(ThermoID.ThermoCycler2, lstChips.First().NctId!.Value);
+                _thermocyclerBooking.Add(ThermoID.TC2, lstChips.First().NctId!.Value);
             }
             // Only ncts whose original slot is a level, and which are now on the working tray or
             // in a level, keep their original slot booked. This relies on Working coming before
             // the levels in the enum.
-            foreach (INctDal nct in _supervisionFacade.GetNctLoaded().Where(nct => nct.OriginalLiftSlotId >= LoaderLocation.Level1
-                && nct.OriginalLiftSlotId <= LoaderLocation.Level8
-                && nct.LoaderLocationId >= LoaderLocation.Working
-                && nct.LoaderLocationId <= LoaderLocation.Level8))
+            foreach (INctDal nct in _supervisionFacade.GetNctLoaded().Where(nct => nct.OriginalLiftSlotId >= LoaderLocation.Slot1
+                && nct.OriginalLiftSlotId <= LoaderLocation.Slot8
+                && nct.LoaderLocationId >= LoaderLocation.WorkingArea
+                && nct.LoaderLocationId <= LoaderLocation.Slot8))
             {
                 _loaderBooking.Add(nct.OriginalLiftSlotId!.Value, nct.Id);
             }
             // The working tray booking is restored from whichever nct is stored at Working.
-            var lastNctWorkingTray = _supervisionFacade.GetNct(LoaderLocation.Working);
+            var lastNctWorkingTray = _supervisionFacade.GetNct(LoaderLocation.WorkingArea);
             if (lastNctWorkingTray != null)
             {
                 _nctOnWorkingTray = lastNctWorkingTray.Id;
@@ -1356,6 +1352,19 @@ namespace Supervision.Management.Managers
             {
                 _nctOnWorkingTray = null;
             }
+        }
+
+        /// <summary>
+        /// True when a thermocycler, the optical module, the working tray or the loading basket is
+        /// still booked. Loader slots are not counted: the ncts back in the lift keep theirs.
+        /// Like CleanUpBooking it takes no lock: it is meant for the end of initialization.
+        /// </summary>
+        public bool IsSomethingBookedDuringInitialization()
+        {
+            return _thermocyclerBooking.Count > 0
+                || _bookOpticalModuleChipBarCode != null
+                || _nctOnWorkingTray != null
+                || _nctNeedingLoadingMoveBasket != null;
         }
 
         #endregion Over methods

@@ -12,28 +12,28 @@ namespace Supervision.Management.Managers
 		/// </summary>
 		public void ToInProgress(IManufacturingOrder manufacturingOrder)
 		{
-			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.ToPlan });
+			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.CREATED });
 			// "In progress" is stored as ToFollow.
-			manufacturingOrder.Status = ManufacturingOrderStatus.ToFollow;
+			manufacturingOrder.Status = ManufacturingOrderStatus.IN_PROGRESS;
 		}
 
 		public void ToWaitChild(IManufacturingOrder manufacturingOrder)
 		{
-			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.ToPlan, ManufacturingOrderStatus.ToFollow });
+			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.CREATED, ManufacturingOrderStatus.IN_PROGRESS });
 			// Waiting for children is stored as ToFinish.
-			manufacturingOrder.Status = ManufacturingOrderStatus.ToFinish;
+			manufacturingOrder.Status = ManufacturingOrderStatus.WAIT_CHILD;
 		}
 
 		public void ToDone(IManufacturingOrder manufacturingOrder)
 		{
-			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.ToFollow, ManufacturingOrderStatus.ToFinish });
-			manufacturingOrder.Status = ManufacturingOrderStatus.Done;
+			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.IN_PROGRESS, ManufacturingOrderStatus.WAIT_CHILD });
+			manufacturingOrder.Status = ManufacturingOrderStatus.DONE;
 		}
 
 		public void ToFailed(IManufacturingOrder manufacturingOrder)
 		{
-			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.ToPlan, ManufacturingOrderStatus.ToFollow, ManufacturingOrderStatus.ToFinish });
-			manufacturingOrder.Status = ManufacturingOrderStatus.Failed;
+			CheckStatus(manufacturingOrder, new[] { ManufacturingOrderStatus.CREATED, ManufacturingOrderStatus.IN_PROGRESS, ManufacturingOrderStatus.WAIT_CHILD });
+			manufacturingOrder.Status = ManufacturingOrderStatus.FAILED;
 		}
 
 		private static void CheckStatus(IManufacturingOrder manufacturingOrder, ManufacturingOrderStatus[] status)

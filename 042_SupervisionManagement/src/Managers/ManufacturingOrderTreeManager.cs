@@ -33,7 +33,7 @@ namespace Supervision.Management.Managers
 		/// </summary>
 		public void UpdateStatus(IManufacturingOrder manufacturingOrder, ManufacturingOrderEndingState? state)
 		{
-			if (manufacturingOrder.Status == ManufacturingOrderStatus.Failed)
+			if (manufacturingOrder.Status == ManufacturingOrderStatus.FAILED)
 			{
 				_workActionController.UnbookedRoboticIfInheritance(manufacturingOrder);
 			}
@@ -48,7 +48,7 @@ namespace Supervision.Management.Managers
 				// Inherited bookings are released when an order that was waiting reaches Done and
 				// holds at least one inherited booking, or whenever the order was still ToPlan or
 				// ToFollow before this update.
-				if (oldStatus == ManufacturingOrderStatus.ToFinish && manufacturingOrder.Status == ManufacturingOrderStatus.Done && !manufacturingOrder.RoboticModuleNameBookings.All(r => !r.Inheritance) || oldStatus == ManufacturingOrderStatus.ToPlan || oldStatus == ManufacturingOrderStatus.ToFollow)
+				if (oldStatus == ManufacturingOrderStatus.WAIT_CHILD && manufacturingOrder.Status == ManufacturingOrderStatus.DONE && !manufacturingOrder.RoboticModuleNameBookings.All(r => !r.Inheritance) || oldStatus == ManufacturingOrderStatus.CREATED || oldStatus == ManufacturingOrderStatus.IN_PROGRESS)
 				{
 					_workActionController.UnbookedRoboticIfInheritance(manufacturingOrder);
 				}
@@ -65,7 +65,7 @@ namespace Supervision.Management.Managers
 			// already Done is left as it is and stops the walk up the tree.
 			if (state != ManufacturingOrderEndingState.Success)
 			{
-				if (manufacturingOrder.Status == ManufacturingOrderStatus.Done)
+				if (manufacturingOrder.Status == ManufacturingOrderStatus.DONE)
 				{
 					return false;
 				}
@@ -81,13 +81,13 @@ namespace Supervision.Management.Managers
 			// Failed; an order with no children completes at once.
 			if (HasAllChildrenInStatusDoneOrFailedOrNoChildrenAtAll(manufacturingOrder))
 			{
-				if (manufacturingOrder.Status == ManufacturingOrderStatus.ToFollow || manufacturingOrder.Status == ManufacturingOrderStatus.ToFinish)
+				if (manufacturingOrder.Status == ManufacturingOrderStatus.IN_PROGRESS || manufacturingOrder.Status == ManufacturingOrderStatus.WAIT_CHILD)
 				{
 					UpdateStatusToDone(manufacturingOrder);
 				}
 				return true;
 			}
-			if (manufacturingOrder.Status == ManufacturingOrderStatus.ToFollow)
+			if (manufacturingOrder.Status == ManufacturingOrderStatus.IN_PROGRESS)
 			{
 				UpdateStatusToWaitChild(manufacturingOrder);
 				return true;
@@ -117,7 +117,7 @@ namespace Supervision.Management.Managers
 
 		private static bool IsNotDoneNorFailed(IManufacturingOrder manufacturingOrder)
 		{
-			return manufacturingOrder.Status != ManufacturingOrderStatus.Done && manufacturingOrder.Status != ManufacturingOrderStatus.Failed;
+			return manufacturingOrder.Status != ManufacturingOrderStatus.DONE && manufacturingOrder.Status != ManufacturingOrderStatus.FAILED;
 		}
 
 		private void UpdateStatusToInProgress(IManufacturingOrder manufacturingOrder)

@@ -19,13 +19,13 @@ namespace Supervision.Management.Managers
 			GlobalInstrument = globalInstrument;
 			// FipointError maps to a placeholder module that is always ready to receive requests,
 			// so bookings under that name never wait on real hardware.
-			_modulesReference.Add(RoboticModuleName.FipointError, CreateFakeReadyModule());
-			_modulesReference.Add(RoboticModuleName.ManipulatorOpenTrons, GlobalInstrument.Robot);
-			_modulesReference.Add(RoboticModuleName.PressureOpenTrons, GlobalInstrument.Pressure);
-			_modulesReference.Add(RoboticModuleName.SensorArduino, GlobalInstrument.Optical);
-			_modulesReference.Add(RoboticModuleName.ThermocyclerRestApi1, GlobalInstrument.Thermo1);
-			_modulesReference.Add(RoboticModuleName.ThermocyclerRestApi2, GlobalInstrument.Thermo2);
-			_modulesReference.Add(RoboticModuleName.LoadingControlBoard, GlobalInstrument.Loading);
+			_modulesReference.Add(RoboticModuleName.WorkingTray, CreateFakeReadyModule());
+			_modulesReference.Add(RoboticModuleName.TransferRobot, GlobalInstrument.Robot);
+			_modulesReference.Add(RoboticModuleName.Pressure, GlobalInstrument.Pressure);
+			_modulesReference.Add(RoboticModuleName.Optical, GlobalInstrument.Optical);
+			_modulesReference.Add(RoboticModuleName.Thermocycler1, GlobalInstrument.Thermo1);
+			_modulesReference.Add(RoboticModuleName.Thermocycler2, GlobalInstrument.Thermo2);
+			_modulesReference.Add(RoboticModuleName.Loading, GlobalInstrument.Loading);
 			GlobalInstrument.InstrumentStateChanged += OnInstrumentStateChanged;
 			GlobalInstrument.StopAllRequested += OnInstrumentStopAllRequested;
 		}
@@ -59,7 +59,7 @@ namespace Supervision.Management.Managers
 		private static IModuleBase CreateFakeReadyModule()
 		{
 			ModuleBase module = new ModuleBase(null, null);
-			module.ChangeStatus(false, ModuleStatus.ReadyToReceiveRequest);
+			module.ChangeStatus(false, ModuleStatus.Initialized);
 			return module;
 		}
 

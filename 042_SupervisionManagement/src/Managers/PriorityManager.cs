@@ -98,10 +98,10 @@ namespace Supervision.Management.Managers
 
             // Features that failed while loading are made available again, so the initialization
             // can use them.
-            _featuresManager.GetFeatures().Where(f => f.Status == FeatureStatus.LoadingError).ToList().ForEach(f => f.SetAvailable());
+            _featuresManager.GetFeatures().Where(f => f.Status == FeatureStatus.InFault).ToList().ForEach(f => f.SetAvailable());
 
             var thermocyclerDisabled = _dalRoboticFacade.GetDisabledThermocycler();
-            _estimTimeManager.UpdateThermocycleAvailability(thermocyclerDisabled == ThermoID.One, thermocyclerDisabled == ThermoID.Two);
+            _estimTimeManager.UpdateThermocycleAvailability(thermocyclerDisabled == ThermoID.TC1, thermocyclerDisabled == ThermoID.TC2);
             Trace.TraceInformation($"{_logSource}.GlobalInstrument_BeforeRoboticInitializationInUserMode End");
         }
 
@@ -113,8 +113,8 @@ namespace Supervision.Management.Managers
         {
             Trace.TraceInformation($"{_logSource}.GlobalInstrument_AfterRoboticInitializationInUserMode Begin");
             _locationManager.InitializeBooking();
-            var thermo1NcTs = _locationManager.GetChipsByThermocycler(ThermoID.One);
-            var thermo2NcTs = _locationManager.GetChipsByThermocycler(ThermoID.Two);
+            var thermo1NcTs = _locationManager.GetChipsByThermocycler(ThermoID.TC1);
+            var thermo2NcTs = _locationManager.GetChipsByThermocycler(ThermoID.TC2);
             var jobIdList = thermo1NcTs.Select(e => e.JobId).Union(thermo2NcTs.Select(e => e.JobId)).Distinct().ToList();
 
             _jobsToProcess.Clear();
@@ -126,7 +126,7 @@ namespace Supervision.Management.Managers
             // A carrier left in the insert position is ejected, and listeners are told.
             if (_locationManager.IsNctInInsertPosition())
             {
-                new StartEjectNct(_manufacturingOrderGenerator).Request();
+                new StartEjectNct(_manufacturingOrderGenerator).Request(_locationManager.GetNctInInsertionLocation());
                 InsertedNctInit?.Invoke();
             }
 
@@ -222,20 +222,20 @@ namespace Supervision.Management.Managers
             // HIGH runs started before jobRef stay ahead of it. If two runs have the same
             // UserStartDate, jobRef goes first.
             while (idx < _jobsToProcess.Count &&
-                  _jobsToProcess[idx].Priority == JobPriority.HIGH &&
+                  _jobsToProcess[idx].Priority == JobPriority.High &&
                   _jobsToProcess[idx].UserStartDate < jobRef.UserStartDate)
             {
                 orderedList.Add(_jobsToProcess[idx++]);
             }
 
-            if (jobRef.Priority == JobPriority.HIGH)
+            if (jobRef.Priority == JobPriority.High)
             {
                 orderedList.Add(jobRef);
             }
 
             // The remaining HIGH runs follow jobRef, so all HIGH runs come before any NORMAL run.
             while (idx < _jobsToProcess.Count &&
-                   _jobsToProcess[idx].Priority == JobPriority.HIGH)
+                   _jobsToProcess[idx].Priority == JobPriority.High)
             {
                 orderedList.Add(_jobsToProcess[idx++]);
             }
@@ -252,7 +252,7 @@ namespace Supervision.Management.Managers
                 orderedList.Add(_jobsToProcess[idx++]);
             }
 
-            if (jobRef.Priority == JobPriority.NORMAL)
+            if (jobRef.Priority == JobPriority.Normal)
             {
                 orderedList.Add(jobRef);
             }
@@ -278,7 +278,7 @@ namespace Supervision.Management.Managers
 
                 if (jobToProcess == null)
                 {
-                    throw new ManagedException(ErrorCodes.JOB_NOT_FOUND_IN_DATABASE, "Run not found", $"Job {jobId} not found in the database");
+                    throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", $"Job {jobId} not found in the database");
                 }
 
                 if (!Enum.IsDefined(typeof(JobPriority), jobPriority))
@@ -288,7 +288,7 @@ namespace Supervision.Management.Managers
 
                 if (jobPriority != jobToProcess.Priority && !jobToProcess.Pending)
                 {
-                    throw new ManagedException(ErrorCodes.CANNOT_MODIFY_PRIORITY_BECAUSE_NOT_PENDING, "The priority of the run cannot be changed because it is already in progress and no longer pending", $"The priority of the job {jobId} cannot be changed because it is already in progress and no longer pending");
+                    throw new ManagedException(ErrorCodes.JobPriorityChangeImpossible, "The priority of the run cannot be changed because it is already in progress and no longer pending", $"The priority of the job {jobId} cannot be changed because it is already in progress and no longer pending");
                 }
 
                 // The run is re-ranked only on a real change, and the estimated times are
@@ -405,7 +405,7 @@ namespace Supervision.Management.Managers
                     {
                         // A chip at a real location other than LeavingLid or Std keeps its run
                         // alive.
-                        if (chip.CurrentLocation != null && chip.CurrentLocation != RoboticLocation.LeavingLid && chip.CurrentLocation != RoboticLocation.Std)
+                        if (chip.CurrentLocation != null && chip.CurrentLocation != RoboticLocation.OutOfTheMachine)
                         {
                             //  Chip in a location => execute
                             jobWithChipToProcess = true;
@@ -413,7 +413,7 @@ namespace Supervision.Management.Managers
                         }
                         // A chip that is not yet NotAffected, Completed or Fail also keeps its run
                         // alive.
-                        if (chip.State != ChipState.NotAffected && chip.State != ChipState.Completed && chip.State != ChipState.Fail)
+                        if (chip.State != ChipState.NoJobDefined && chip.State != ChipState.Completed && chip.State != ChipState.Failed)
                         {
                             //  chip not removed => execute
                             jobWithChipToProcess = true;
@@ -445,7 +445,7 @@ namespace Supervision.Management.Managers
             {
                 string logCtx       = $"{_logSource}.DetermineNextRequestAction";
                 string logLine      = "";
-                var inProcessAction = InProcessNctRequestAction.NoAction;
+                var inProcessAction = InProcessNctRequestAction.NoProcess;
                 INctDal? priorityNct = null;
 
                 // Finished runs are pruned first so their NCTs are not picked.
@@ -466,14 +466,14 @@ namespace Supervision.Management.Managers
 
                 // We need to determine if there is an NCT for which we can perform an action
                 var nctIdBookingWorkingTray     = _locationManager.GetBookedWorkingTray();
-                var nctInWorkingTray            = _locationManager.GetNct(LoaderLocation.Prepare);
+                var nctInWorkingTray            = _locationManager.GetNct(LoaderLocation.WorkingArea);
                 var isOpticalAvailable          = _locationManager.IsOpticalAvailable();
                 var isThermoAvailable           = _locationManager.IsAtLeastOneThermocyclersAvailable();
                 var isLidAvailable              = _locationManager.IsAtLeastOneLidFeatureAvailable();
                 var nctIdBookingMoveBasket      = _locationManager.GetBookedLoadingMoveBasket();
                 var areBothLidClosed            = _locationManager.AreBothLidClosed();
                 var isLoadingModuleInFault      = _featuresManager.IsLoadingModuleInFault();
-                var isWorkingAreaInFault        = _featuresManager.GetFeature(Features.WorkingArea).Status == FeatureStatus.LoadingError;
+                var isWorkingAreaInFault        = _featuresManager.GetFeature(Features.WorkingArea).Status == FeatureStatus.InFault;
 
                 logLine += "nctIdBookingWorkingTray" + "=" + nctIdBookingWorkingTray + ", ";
                 logLine += "nctInWorkingTray" + "=" + (nctInWorkingTray == null ? "" : nctInWorkingTray.Id.ToString()) + ", ";
@@ -678,7 +678,7 @@ namespace Supervision.Management.Managers
                 var nctIdBookingWorkingTray = _locationManager.GetBookedWorkingTray();
                 if (nctIdBookingWorkingTray != null)
                 {
-                    var nctInWorkingTray        = _locationManager.GetNct(LoaderLocation.Prepare);
+                    var nctInWorkingTray        = _locationManager.GetNct(LoaderLocation.WorkingArea);
                     var nctIdBookingMoveBasket  = _locationManager.GetBookedLoadingMoveBasket();
                     
                     if (nctInWorkingTray != null && _locationManager.GetBookedWorkingTray() == nctIdBookingWorkingTray && nctInWorkingTray.Id == nctIdBookingWorkingTray &&
@@ -709,7 +709,7 @@ namespace Supervision.Management.Managers
         {
             var isReagentTempExcessive = _featuresManager.IsInternalTemperatureExcessive();
             var priorityNcts = GetNctsAndJobOrderByPriority();
-            foreach (var (nct, jobId) in priorityNcts.Where(n => n.nct.InProcess == InProcessNctRequestAction.NoAction))
+            foreach (var (nct, jobId) in priorityNcts.Where(n => n.nct.InProcess == InProcessNctRequestAction.NoProcess))
             {
                 if (isReagentTempExcessive && IsJobPending(jobId))
                 {

@@ -27,12 +27,12 @@ namespace Supervision.Management.Managers
 
         public void CancelAllJobs()
         {
-            IChipDal[] chips = _dalSupervisionFacade.GetChipsOnBoard();
+            List<IChipDal> chips = _dalSupervisionFacade.GetChipsOnBoard();
             foreach(IChipDal chip in chips)
             {
                 // Every chip gets the same state regardless of its current one; an empty board
                 // leaves this a no-op.
-                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.DefinitelyLost, false);
+                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
             }
         }
     }

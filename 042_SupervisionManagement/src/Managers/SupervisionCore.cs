@@ -104,16 +104,16 @@ namespace Supervision.Management.Managers
                 foreach (IManufacturingOrder manufacturingOrder in _manufacturingOrders)
                 {
                     System.Diagnostics.Trace.TraceInformation($" {nameof(StopAllManufacturingOrders)} - {manufacturingOrder}");
-                    _manufacturingOrderTreeManager.UpdateStatus(manufacturingOrder, ManufacturingOrderEndingState.Canceled);
+                    _manufacturingOrderTreeManager.UpdateStatus(manufacturingOrder, ManufacturingOrderEndingState.Failed);
                 }
                 // Only orders whose status became Canceled are dropped; any other stays queued.
-                _manufacturingOrders.RemoveAll(m => m.Status == ManufacturingOrderStatus.Canceled);
+                _manufacturingOrders.RemoveAll(m => m.Status == ManufacturingOrderStatus.FAILED);
             }
         }
 
         private void ModuleReference_InstrumentStateChanged(InstrumentState instrumentState)
         {
-            if (instrumentState == InstrumentState.Idle)
+            if (instrumentState == InstrumentState.Ready)
             {
                 // Idle ends a stop cycle, so both flags are cleared before scheduling resumes.
                 _stopAllRequired = false;

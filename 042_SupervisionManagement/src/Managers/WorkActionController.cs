@@ -55,15 +55,15 @@ namespace Supervision.Management.Managers
                 return true;
             }
 
-            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.Todo)
+            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.CREATED)
             {
                 return false;
             }
-            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.Canceled)
+            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.FAILED)
             {
                 return false;
             }
-            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.InProgress)
+            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.IN_PROGRESS)
             {
                 // While the parent is InProgress, only children at or below the parent's step may
                 // run.
@@ -73,7 +73,7 @@ namespace Supervision.Management.Managers
                 }
                 return true;
             }
-            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.WaitingForChildren)
+            if (manufacturingOrder.Parent.Status == ManufacturingOrderStatus.WAIT_CHILD)
             {
                 IManufacturingOrder? manufacturingOrderPrevious = null;
                 foreach (IManufacturingOrder child in manufacturingOrder.Parent.Children
@@ -91,10 +91,10 @@ namespace Supervision.Management.Managers
                     } 
                     else if (manufacturingOrder.Step > manufacturingOrderPrevious.Step)
                     {
-                        if (manufacturingOrderPrevious.Status == ManufacturingOrderStatus.Todo
-                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.InProgress
-                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.WaitingForChildren
-                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.Canceled)
+                        if (manufacturingOrderPrevious.Status == ManufacturingOrderStatus.CREATED
+                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.IN_PROGRESS
+                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.WAIT_CHILD
+                            || manufacturingOrderPrevious.Status == ManufacturingOrderStatus.FAILED)
                         {
                             return false;
                         }
@@ -169,7 +169,7 @@ namespace Supervision.Management.Managers
                 }
                 // Modules inherited from ancestors are Waiting and not checked; only the order's
                 // own modules must be free and ready.
-                if (!RetrieveAllModulesNeeded(manufacturingOrder).All(m => m.Value != BookingMode.Exclusive || CanExecute(m.Key)))
+                if (!RetrieveAllModulesNeeded(manufacturingOrder).All(m => m.Value != BookingMode.ByItSelf || CanExecute(m.Key)))
                 {
                     return false;
                 }
@@ -185,7 +185,7 @@ namespace Supervision.Management.Managers
             // Waiting.
             return AddModulesWithInheritanceFromParent(
                 manufacturingOrder.Parent,
-                manufacturingOrder.RoboticModuleNameBookings.ToDictionary(k => k.RoboticModuleName, v => BookingMode.Exclusive));
+                manufacturingOrder.RoboticModuleNameBookings.ToDictionary(k => k.RoboticModuleName, v => BookingMode.ByItSelf));
         }
 
         private static Dictionary<RoboticModuleName, BookingMode> AddModulesWithInheritanceFromParent(
@@ -200,11 +200,11 @@ namespace Supervision.Management.Managers
             {
                 if (dictionary.ContainsKey(roboticModuleName.RoboticModuleName))
                 {
-                    dictionary[roboticModuleName.RoboticModuleName] = BookingMode.Waiting;
+                    dictionary[roboticModuleName.RoboticModuleName] = BookingMode.ByParent;
                 }
                 else
                 {
-                    dictionary.Add(roboticModuleName.RoboticModuleName, BookingMode.Waiting);
+                    dictionary.Add(roboticModuleName.RoboticModuleName, BookingMode.ByParent);
                 }
             }
             return AddModulesWithInheritanceFromParent(manufacturingOrder.Parent, dictionary);
@@ -271,7 +271,7 @@ namespace Supervision.Management.Managers
         /// </summary>
         private static bool IsDoneOrFailed(IManufacturingOrder manufacturingOrder)
         {
-            return manufacturingOrder.Status == ManufacturingOrderStatus.Done || manufacturingOrder.Status == ManufacturingOrderStatus.Canceled;
+            return manufacturingOrder.Status == ManufacturingOrderStatus.DONE || manufacturingOrder.Status == ManufacturingOrderStatus.FAILED;
         }
     }
 }

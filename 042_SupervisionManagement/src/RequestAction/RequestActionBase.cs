@@ -98,7 +98,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.NCTId,
+				Name = OrderDataName.NctId,
 				Value = nctId == null ? string.Empty : nctId.ToString()
 			});
 			NotifyManufacturingOrderGenerator(workingRequest);
@@ -124,7 +124,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.NCTId,
+				Name = OrderDataName.NctId,
 				Value = nctId.ToString()
 			});
 			NotifyManufacturingOrderGenerator(workingRequest);
@@ -145,7 +145,7 @@ namespace Supervision.Management.RequestAction
 				workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 				{
 					WorkingRequestId = workingRequest.Id,
-					Name = OrderDataName.ChipId,
+					Name = OrderDataName.ChipBarCode,
 					Value = chipId
 				});
 			}
@@ -165,7 +165,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.NCTId,
+				Name = OrderDataName.NctId,
 				Value = nctId.ToString()
 			});
 			// Unlike CreateWorkingRequestWithChipIds, all chips go into a single ChipId entry
@@ -174,7 +174,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.ChipId,
+				Name = OrderDataName.ChipBarCode,
 				Value = string.Join("\n", chipIds)
 			});
 
@@ -192,7 +192,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.ChipId,
+				Name = OrderDataName.ChipBarCode,
 				Value = chipId
 			});
 
@@ -234,7 +234,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.NCTId,
+				Name = OrderDataName.NctId,
 				Value = nctId.ToString()
 			});
 			NotifyManufacturingOrderGenerator(workingRequest);
@@ -267,7 +267,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.NCTId,
+				Name = OrderDataName.NctId,
 				Value = nctId.ToString()
 			});
 			NotifyManufacturingOrderGenerator(workingRequest);
@@ -291,7 +291,7 @@ namespace Supervision.Management.RequestAction
 			workingRequest.WorkingRequestDatas.Add(new WorkingRequestData
 			{
 				WorkingRequestId = workingRequest.Id,
-				Name = OrderDataName.ChipId,
+				Name = OrderDataName.ChipBarCode,
 				Value = chipId
 			});
 			NotifyManufacturingOrderGenerator(workingRequest);

@@ -15,7 +15,7 @@ namespace Supervision.Management.RequestAction
 		/// <summary>
 		/// This name ties the action to its registration in ActionsResolver.
 		/// </summary>
-		public override RequestActionName Name { get => RequestActionName.StartUnLoadThermocycler; }
+		public override RequestActionName Name { get => RequestActionName.StartUnloadThermocycler; }
 
 		#endregion
 

@@ -78,7 +78,7 @@ namespace Supervision.Management.WorkActions
             {
                 // Chips waiting to be loaded or prepared are marked InThermocycler; the third
                 // argument is passed as false.
-                if (_locationManager.GetNextChipAction(chipDal) == InProcessNctRequestAction.LoadChipToThermocycler || _locationManager.GetNextChipAction(chipDal) == InProcessNctRequestAction.PrepareChipsToThermocycler)
+                if (_locationManager.GetNextChipAction(chipDal) == InProcessNctRequestAction.PrepareLoadThermo)
                 {
                     // An empty job id on the first chip leaves jobId empty, so the next chip sets
                     // it instead.
@@ -93,16 +93,16 @@ namespace Supervision.Management.WorkActions
                         Trace.TraceError($"{Name}.{methodName} Chips to process belong to differents jobs : JobId {jobId} and JobId {chipDal.JobId}");
                         // Returning here leaves the chips already updated in this loop in their
                         // new state.
-                        return ManufacturingOrderEndingState.OnErrorResolution;
+                        return ManufacturingOrderEndingState.Error;
                     }
 
-                    _locationManager.UpdateChipStatus(chipDal.BarCode, ChipState.InThermocycler, false);
+                    _locationManager.UpdateChipStatus(chipDal.BarCode, ChipState.WaitForThermocycling, false);
                     chipsLoaded = true;
                 }
 
                 // This is checked after the update above, so it sees the chip's next action as it
                 // stands after that update.
-                if (_locationManager.GetNextChipAction(chipDal) == InProcessNctRequestAction.UnloadChipFromThermocycler)
+                if (_locationManager.GetNextChipAction(chipDal) == InProcessNctRequestAction.UnloadThermo)
                 {
                     if (string.IsNullOrEmpty(jobId))
                     {
@@ -113,10 +113,10 @@ namespace Supervision.Management.WorkActions
                     {
                         const string methodName = nameof(ExecuteManufacturingOrder);
                         Trace.TraceError($"{Name}.{methodName} : JobId {jobId} and JobId {chipDal.JobId}");
-                        return ManufacturingOrderEndingState.OnErrorResolution;
+                        return ManufacturingOrderEndingState.Error;
                     }
 
-                    _locationManager.UpdateChipStatus(chipDal.BarCode, ChipState.ThermocyclingComplete, false);
+                    _locationManager.UpdateChipStatus(chipDal.BarCode, ChipState.Thermocycled, false);
                 }
             }
 

@@ -84,7 +84,7 @@ namespace Supervision.Management.WorkActions
 
             // The thermocycler id is read with .Value before its HasValue check below, so a
             // missing id throws here.
-            if (!(_featuresManager.FeatureIsAvailable(thermoId.Value == ThermoID.ThermoID1 ? Features.GripperNctThermo1 : Features.GripperNctThermo2)))
+            if (!(_featuresManager.FeatureIsAvailable(thermoId.Value == ThermoID.TC1 ? Features.Thermo1 : Features.Thermo2)))
             {
                 return false;
             }

@@ -79,11 +79,11 @@ namespace Supervision.Management.WorkActions
             {
                 // The lid is closed only if it is reported open; if the lid feature is already
                 // faulted, closing is refused with a fault code for that thermocycler.
-                if (_robot.GetLidState(thermocyclerId) == LidStatus.Open)
+                if (_robot.GetLidState(thermocyclerId) == LidStatus.NotClosed)
                 {
-                    if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2))
+                    if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
                     {
-                        throw new ManagedException(thermocyclerId == ThermoID.ThermoID1 ? ErrorCodes.Thermo1LidFeatureInFault : ErrorCodes.Thermo2LidFeatureInFault, $"Before closing the lid of {thermocyclerId}, its state is not closed while the lid feature is already in fault");
+                        throw new ManagedException(thermocyclerId == ThermoID.TC1 ? ErrorCodes.TC1ClosingWithUnknownLidState : ErrorCodes.TC2ClosingWithUnknownLidState, $"Before closing the lid of {thermocyclerId}, its state is not closed while the lid feature is already in fault");
                     }
 
                     // Blocking mode makes the lock step below run only after the lid has finished
@@ -97,25 +97,25 @@ namespace Supervision.Management.WorkActions
 
                 // Reaching this point means the lid is closed, so a lid feature in fault is marked
                 // available again.
-                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2))
+                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
                 {
-                    _featuresManager.GetFeature(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2).SetAvailable();
+                    _featuresManager.GetFeature(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2).SetAvailable();
                 }
 
                 // A Stop All request raised during the move aborts before the pressure lock is
                 // applied.
                 if (_robot.IsStopped)
                 {
-                    throw new ManagedException(ErrorCodes.StopAllIsOnRequest, "The Stop All is requested");
+                    throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
                 }
-            }, new ErrorContext(ContextReference.Supervision, manufacturingOrder));
+            }, new ErrorContext(ContextReference.CloseThermocycler, manufacturingOrder));
 
             // The lock runs in its own handled block with a pressure context, so its errors are
             // reported apart from lid errors.
             _errorManager.Handle(() =>
             {
-                _pressure.ThermocyclerLidLock(thermocyclerId, true);
-            }, new ErrorContext(ContextReference.Pressure, manufacturingOrder));
+                _pressure.ThermocyclerLidLock(thermocyclerId, true, CallingMode.Blocking);
+            }, new ErrorContext(ContextReference.LockThermocycler, manufacturingOrder));
 
             // This runs only after both handled blocks return, moving the NCT on to preparing
             // chips for the thermocycler and rescheduling.
@@ -134,7 +134,7 @@ namespace Supervision.Management.WorkActions
         {
             long? nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
             // The cast throws if the order carries no NCT id.
-            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.PrepareChipsToThermocycler);
+            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.Thermocycling);
             _priorityManager.DetermineNextRequestAction();
         }
 
@@ -153,7 +153,7 @@ namespace Supervision.Management.WorkActions
 
             // Chips marked InThermocycler that are not physically inside the thermocycler block
             // the close, so chips are never shut out.
-            if (_locationManager.GetChipsByNct((long)nctId).Any(c => (c.State == ChipState.InThermocycler) && !_locationManager.IsChipInThermocycler(c)))
+            if (_locationManager.GetChipsByNct((long)nctId).Any(c => (c.State == ChipState.WaitForThermocycling) && !_locationManager.IsChipInThermocycler(c)))
             {
                 return false;
             }
@@ -164,7 +164,7 @@ namespace Supervision.Management.WorkActions
                 return false;
             }
 
-            if (!(_featuresManager.FeatureIsAvailable(thermoId == ThermoID.ThermoID1 ? Features.GripperNctThermo1 : Features.GripperNctThermo2)))
+            if (!(_featuresManager.FeatureIsAvailable(thermoId == ThermoID.TC1 ? Features.Thermo1 : Features.Thermo2)))
             {
                 return false;
             }

@@ -43,7 +43,7 @@ namespace Supervision.Management.WorkActions
         /// Gets the name.
         /// </summary>
         /// <value>The name.</value>
-        public override WorkActionName Name { get; } = WorkActionName.CloseThermocycler;
+        public override WorkActionName Name { get; } = WorkActionName.CloseThermocyclerAction;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CloseThermocyclerAction" /> class.
@@ -68,8 +68,8 @@ namespace Supervision.Management.WorkActions
             _thermoFactory = thermoFactory;
             // Both thermocycler handles are fetched once here and reused for every run of this
             // singleton action.
-            _thermo1 = _thermoFactory.Thermo(ThermoID.ThermoID1);
-            _thermo2 = _thermoFactory.Thermo(ThermoID.ThermoID2);
+            _thermo1 = _thermoFactory.Thermo(ThermoID.TC1);
+            _thermo2 = _thermoFactory.Thermo(ThermoID.TC2);
         }
 
         /// <summary>
@@ -86,17 +86,17 @@ namespace Supervision.Management.WorkActions
 
             _errorManager.Handle(() =>
             {
-                if (_robot.GetLidState(thermocyclerId) == LidStatus.Open)
+                if (_robot.GetLidState(thermocyclerId) == LidStatus.NotClosed)
                 {
                     // Cycles are stopped and activation states reset before the lid moves, and
                     // only when the lid is reported open.
-                    IThermo thermo = thermocyclerId == ThermoID.ThermoID1 ? _thermo1 : _thermo2;
+                    IThermo thermo = thermocyclerId == ThermoID.TC1 ? _thermo1 : _thermo2;
                     thermo.StopAllCycles();
                     thermo.SetActivationStates(true, true, false, false, false, false, false, false);
 
-                    if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2))
+                    if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
                     {
-                        throw new ManagedException(thermocyclerId == ThermoID.ThermoID1 ? ErrorCodes.Thermo1LidFeatureInFault : ErrorCodes.Thermo2LidFeatureInFault, $"Before closing the lid of {thermocyclerId}, its state is not closed while the lid feature is already in fault");
+                        throw new ManagedException(thermocyclerId == ThermoID.TC1 ? ErrorCodes.TC1ClosingWithUnknownLidState : ErrorCodes.TC2ClosingWithUnknownLidState, $"Before closing the lid of {thermocyclerId}, its state is not closed while the lid feature is already in fault");
                     }
 
                     _robot.MoveLid(thermocyclerId, LidRequest.Close, CallingMode.Blocking);
@@ -108,17 +108,17 @@ namespace Supervision.Management.WorkActions
 
                 // Reaching this point means the lid is closed, so a lid feature in fault is marked
                 // available again.
-                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2))
+                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
                 {
-                    _featuresManager.GetFeature(thermocyclerId == ThermoID.ThermoID1 ? Features.LidThermo1 : Features.LidThermo2).SetAvailable();
+                    _featuresManager.GetFeature(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2).SetAvailable();
                 }
 
                 // A Stop All request raised during the move aborts before the NCT state is reset.
                 if (_robot.IsStopped)
                 {
-                    throw new ManagedException(ErrorCodes.StopAllIsOnRequest, "The Stop All is requested");
+                    throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
                 }
-            }, new ErrorContext(ContextReference.Supervision, manufacturingOrder));
+            }, new ErrorContext(ContextReference.CloseThermocycler, manufacturingOrder));
 
             EndExecuteManufacturingOrder(manufacturingOrder);
 
@@ -136,7 +136,7 @@ namespace Supervision.Management.WorkActions
             long? nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
             // Unlike CloseAndLockThermocycler, this clears the NCT's in-process action instead of
             // moving on to chip preparation.
-            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.None);
+            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.NoProcess);
             _priorityManager.DetermineNextRequestAction();
         }
     }

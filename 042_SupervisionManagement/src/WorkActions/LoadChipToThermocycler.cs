@@ -91,22 +91,21 @@ namespace Supervision.Management.WorkActions
             // Only one chip is moved per order.
             foreach (var chip in chips)          //looking for the chip to move: the first chip that is at position 1 to 3 of nct and isn't completed
             {
-                if (chip.CurrentLocation >= RoboticLocation.CassetteThermo1 && chip.CurrentLocation <= RoboticLocation.CassetteThermo3 &&
-                    chip.State != ChipState.Invalide && chip.State != ChipState.InError && chip.State != ChipState.ToBeDeleted &&
-                    (_locationManager.GetNextChipAction(chip) == InProcessNctRequestAction.LoadChipToThermocyclerCassette ||
-                    _locationManager.GetNextChipAction(chip) == InProcessNctRequestAction.LoadChipToThermocyclerHorizontalTrap))
+                if (chip.CurrentLocation >= RoboticLocation.WorkingTray_1 && chip.CurrentLocation <= RoboticLocation.WorkingTray_3 &&
+                    chip.State != ChipState.Failed &&
+                    _locationManager.GetNextChipAction(chip) == InProcessNctRequestAction.Thermocycling)
                 {
                     _chipToMove = (ChipDal)chip;
                     // The chip barcode is written into the order data, updating an existing ChipId
                     // entry rather than adding a duplicate, so traces and later steps see which
                     // chip this order moved.
-                    var nextOp = _manufacturingOrderDatasManager.GetManufacturingOrderDatas(manufacturingOrder).FirstOrDefault(d => d.Name == OrderDataName.ChipId);
+                    var nextOp = _manufacturingOrderDatasManager.GetManufacturingOrderDatas(manufacturingOrder).FirstOrDefault(d => d.Name == OrderDataName.ChipBarCode);
                     if (nextOp is null)
                     {
                         _manufacturingOrderDatasManager.AddManufacturingOrderDatas(manufacturingOrder, new ManufacturingOrderData()
                         {
                             ManufacturingOrderId = manufacturingOrder.Id,
-                            Name = OrderDataName.ChipId,
+                            Name = OrderDataName.ChipBarCode,
                             Value = _chipToMove.BarCode
                         });
                     }
@@ -128,10 +127,10 @@ namespace Supervision.Management.WorkActions
                 _errorManager.Handle(() =>
                 {
                     Trace.TraceInformation($"Move Chip {_chipToMove.BarCode} from CurrentLocation {_chipToMove.CurrentLocation} to {destination}");
-                    _robot.MoveChip((RoboticLocation)_chipToMove.CurrentLocation!, destination);
+                    _robot.MoveChip((RoboticLocation)_chipToMove.CurrentLocation!, destination, MovementSet.NonPartitionedChip, CallingMode.Blocking, true);
                 }
                    ,
-                    new ErrorContext(ContextReference.ManufacturingOrder, manufacturingOrder));
+                    new ErrorContext(ContextReference.MoveChip, manufacturingOrder));
 
                 // The stored location is updated only after the move call returns, so the database
                 // follows the physical position of the chip.
@@ -139,15 +138,15 @@ namespace Supervision.Management.WorkActions
             }
 
             // Verify is stopped
-            _errorManager.Handle(() => { if (_robot.IsStopped) { throw new ManagedException(ErrorCodes.OperationCanceled, "The Stop All is requested"); } },
-                        new ErrorContext(ContextReference.ManufacturingOrder, manufacturingOrder));
+            _errorManager.Handle(() => { if (_robot.IsStopped) { throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested"); } },
+                        new ErrorContext(ContextReference.MoveChip, manufacturingOrder));
 
             // Called here rather than by the caller: it queues the next order, which depends on
             // whether a chip was found.
             EndExecuteManufacturingOrder(manufacturingOrder);
             dn.TraceWorkActionEnd($"{Name}", tBegin, $"ThermocyclerId={thermocyclerId}", "ChipBarCode=" +( _chipToMove is null ? "" : _chipToMove.BarCode));
-            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Completed}");
-            return ManufacturingOrderEndingState.Completed;
+            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
+            return ManufacturingOrderEndingState.Success;
         }
 
         /// <summary>
@@ -168,13 +167,13 @@ namespace Supervision.Management.WorkActions
                     Trace.TraceInformation($"{"LoadChipToThermocycler"} NctId: {nctId} Thermo: {thermocyclerId} OF:{manufacturingOrder.Id} " +
                                            $"Booked:{_locationManager.GetBookedThermocyclerByNct((long)nctId!)}");
 
-                    _ = new StartThermocycling(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
+                    new StartThermocycling(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
                 }
                 else
                 {
-                    _locationManager.SetNctInProcess((long)nctId!, InProcessNctRequestAction.None);
+                    _locationManager.SetNctInProcess((long)nctId!, InProcessNctRequestAction.NoProcess);
                     _locationManager.UnbookThermocycler(thermocyclerId);
-                    _ = new StartCloseThermocycler(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
+                    new StartCloseThermocycler(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
                 }
                 dn.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.ThermocyclingLoad);
             }
@@ -182,7 +181,7 @@ namespace Supervision.Management.WorkActions
             {
                 // A chip was moved, so another load order is queued for the same NCT and
                 // thermocycler; the chain repeats until a search finds no chip.
-                _ = new StartLoadChipToThermocycler(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
+                new StartLoadChipToThermocycler(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
             }
             _priorityManager.DetermineNextRequestAction();
         }
@@ -201,7 +200,7 @@ namespace Supervision.Management.WorkActions
                 return false;
 
             // Check the NCT in the loader is this one
-            var loaderNct = _locationManager.GetNct(LoaderLocation.Loader);
+            var loaderNct = _locationManager.GetNct(LoaderLocation.WorkingArea);
             if (loaderNct is null || nctId != loaderNct.Id)
                 return false;
 
@@ -217,7 +216,7 @@ namespace Supervision.Management.WorkActions
         {
             if (_robot.IsStopped)
             {
-                throw new ManagedException(ErrorCodes.OperationCanceled, "The Stop All is requested");
+                throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
             }
         }
     }

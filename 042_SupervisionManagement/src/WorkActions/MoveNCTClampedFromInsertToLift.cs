@@ -1,6 +1,7 @@
 using CommonData.Interfaces;
 using CommonDataEnumTypes;
 using CommonException;
+using CommonException.Data;
 using DalFacade.Library.Interfaces;
 using DalFacade.Library.Interfaces.SupervisionPoco;
 using ErrorManager.Core.Data;
@@ -9,6 +10,7 @@ using FeaturesManagement;
 using FeaturesManagement.InstrumentFeatures;
 using Robotic.Loading;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 using System;
 using System.Diagnostics;
 
@@ -45,7 +47,7 @@ namespace Supervision.Management.WorkActions
             _locationManager = locationManager;
             // The null-forgiving cast hides a failed cast; if the feature is missing or of another
             // type, the field is null and the first SetAvailable call throws.
-            _featureLoadingTwoNctInserted = (featureManager.GetFeature(Features.LoadingTwoNctInserted) as IFeatureLoadingTwoNctInserted)!;
+            _featureLoadingTwoNctInserted = (featureManager.GetFeature(Features.LoadingTwoChipPlatesInserted) as IFeatureLoadingTwoNctInserted)!;
             _loading = loading;
         }
 
@@ -74,9 +76,9 @@ namespace Supervision.Management.WorkActions
             }
             // The NCT must sit in the insert position; anywhere else the order fails instead of
             // moving the carrier.
-            if (nct.LoaderLocationId != LoaderLocation.NctInInsert)
+            if (nct.LoaderLocationId != LoaderLocation.InsertPosition)
             {
-                throw new ManagedException($"{nctId} at {nct.LoaderLocationId} instead of {LoaderLocation.NctInInsert}");
+                throw new ManagedException($"{nctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertPosition}");
             }
 
             // The target is the lift slot the NCT came from; the null-forgiving cast throws if the
@@ -85,16 +87,16 @@ namespace Supervision.Management.WorkActions
 
             _errorManager.Handle(() =>
             {
-                _loading.MoveNctClampedFromInsertToLoader(SlotDest);
+                _loading.MoveNctClampedFromInsertToLoader(SlotDest, CallingMode.Blocking, true);
                 // Inside the handled block, so the location is updated only if the physical move
                 // did not throw.
                 _locationManager.UpdateMoveNct(nct.Id, SlotDest);
             },
-            new ErrorContext(ContextReference.ManufacturingOrder, manufacturingOrder));
+            new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
             dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
-            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Completed}");
-            return ManufacturingOrderEndingState.Completed;
+            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
+            return ManufacturingOrderEndingState.Success;
         }
     }
 }

@@ -1,6 +1,7 @@
 using CommonData.Interfaces;
 using CommonDataEnumTypes;
 using CommonException;
+using CommonException.Data;
 using DalFacade.Library.Interfaces;
 using DalFacade.Library.Interfaces.SupervisionPoco;
 using ErrorManager.Core.Data;
@@ -8,6 +9,7 @@ using ErrorManager.Core.Handler;
 using FeaturesManagement;
 using Robotic.Loading;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 using System.Diagnostics;
 
 namespace Supervision.Management.WorkActions
@@ -64,22 +66,22 @@ namespace Supervision.Management.WorkActions
             }
             // The check requires the insert position even though the class name speaks of the
             // lift; a carrier anywhere else makes the order fail.
-            if (nctDal.LoaderLocationId != LoaderLocation.NctInInsert)
+            if (nctDal.LoaderLocationId != LoaderLocation.InsertPosition)
             {
-                throw new ManagedException($"{nctId} at {nctDal.LoaderLocationId} instead of {LoaderLocation.NctInInsert}");
+                throw new ManagedException($"{nctId} at {nctDal.LoaderLocationId} instead of {LoaderLocation.InsertPosition}");
             }
 
             _errorManager.Handle(() =>
             {
                 // Only the hardware eject runs here; no stored NCT location is updated in this
                 // action.
-                _loading.MoveNCTFromLoaderToEjectNctBehind();
+                _loading.MoveNCTFromLoaderToEjectNctBehind(CallingMode.Blocking, true);
             },
-            new ErrorContext(ContextReference.ManufacturingOrder, manufacturingOrder));
+            new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
             dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
-            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Completed}");
-            return ManufacturingOrderEndingState.Completed;
+            Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
+            return ManufacturingOrderEndingState.Success;
          }
     }
 }

@@ -28,7 +28,7 @@ namespace Supervision.Management.WorkActions
         /// <summary>
         /// Name of work action
         /// </summary>
-        public override WorkActionName Name { get; } = WorkActionName.MoveNctFromInsertToLoader;
+        public override WorkActionName Name { get; } = WorkActionName.MoveNCTFromInsertToLoader;
 
         /// <summary>
         /// Constructor
@@ -69,9 +69,9 @@ namespace Supervision.Management.WorkActions
                 {
                     throw new ManagedException($"{nctId} doesn't exists !");
                 }
-                if (nct.LoaderLocationId != LoaderLocation.NctInInsert)
+                if (nct.LoaderLocationId != LoaderLocation.InsertPosition)
                 {
-                    throw new ManagedException($"{nctId} at {nct.LoaderLocationId} instead of {LoaderLocation.NctInInsert}");
+                    throw new ManagedException($"{nctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertPosition}");
                 }
 
                 LoaderLocation SlotDest;
@@ -81,7 +81,7 @@ namespace Supervision.Management.WorkActions
                     // Unset is turned into an exception so that only ArgumentOutOfRangeException,
                     // meaning no free slot, cancels the order; every other failure propagates.
                     SlotDest = _locationManager.GetNextNctLocation(nct);
-                    if (SlotDest is LoaderLocation.Unset)
+                    if (SlotDest is LoaderLocation.OutOfTheMachine)
                     {
                         throw new NotImplementedException();
                     }
@@ -91,7 +91,7 @@ namespace Supervision.Management.WorkActions
                     Trace.TraceInformation(e.Message);
                     // A full loader cancels the order instead of failing it, so it can be tried
                     // again later.
-                    return ManufacturingOrderEndingState.Cancelled;
+                    return ManufacturingOrderEndingState.Failed;
                 }
 
                 // Checked before the carrier moves, so an invalid target is rejected while the NCT
@@ -100,8 +100,8 @@ namespace Supervision.Management.WorkActions
 
                 _errorManager.Handle(() =>
                 {
-                    _loading.MoveNctFromInsertToLoader(SlotDest, checkScanner: true,
-                        scanAction: (barcodes) =>
+                    _loading.MoveNctFromInsertToLoader(SlotDest, CallingMode.Blocking, checkNctInserted: true, throwException: true,
+                        supervisionBarcodesCheck: (barcodes) =>
                         {
                             // A mismatch counts only when both the scanned code and the expected
                             // id are non-empty; an unread code or missing id is skipped. There
@@ -109,18 +109,18 @@ namespace Supervision.Management.WorkActions
                             // throws.
                             for (int i = 0; i < barcodes.Count; i++)
                                 if (!string.IsNullOrEmpty(barcodes[i]) && !string.IsNullOrEmpty(chipsId[i]) && barcodes[i] != chipsId[i])
-                                    throw new ManagedException(ErrorCodes.ChipReplaced, "Chip plate replaced before loading");
+                                    throw new ManagedException(ErrorCodes.NctInsertedAndReplaced, "Chip plate replaced before loading");
                         });
                     _locationManager.UpdateMoveNct(nct.Id, SlotDest);
                 },
-                new ErrorContext(ContextReference.ManufacturingOrder, manufacturingOrder));
+                new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
                 // Chip records are created only after the move and scan check succeed, so a
                 // replaced plate gets no chip rows.
                 _locationManager.CreateChips(chipsId, (long)nctId!);
 
                 dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}");
-                Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Completed}");
-                return ManufacturingOrderEndingState.Completed;
+                Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
+                return ManufacturingOrderEndingState.Success;
 
              }
     }

@@ -12,6 +12,7 @@ using Robotic;
 using Robotic.Loading;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 using InsertAreaCase = CommonData.EnumTypes.InsertAreaCase;
 
 namespace Supervision.Management.WorkActions;
@@ -27,7 +28,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
     private readonly ILoading _loading;
     private readonly IGlobalInstrument _globalInstrument;
 
-    public override WorkActionName Name { get; } = WorkActionName.MoveNctFromLoaderToOutside;
+    public override WorkActionName Name { get; } = WorkActionName.MoveNCTFromLoaderOrInsertToOutside;
 
     public MoveNctFromLoaderOrInsertToOutside(IErrorManager errorManager,
         IDalSupervisionFacade dalSupervisionFacade,
@@ -51,7 +52,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = EstimTimeManager.TimeRef();
+        var startTime = dn.TimeRef();
 
         // retrieves the Nct from the unload ManufacturingOrder
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
@@ -69,11 +70,11 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             if (nctIdInsertFrame == null && _locationManager.IsNctInInsertPosition())
             {
-                nctLocation = LoaderLocation.InsertionLocation;
+                nctLocation = LoaderLocation.InsertPosition;
             }
             else if (nctIdInsertFrame != null && _locationManager.IsNctInInsertPosition())
             {
-                nctLocation = LoaderLocation.InsertionLocation;
+                nctLocation = LoaderLocation.InsertPosition;
                 nct = _locationManager.GetNct((long)nctIdInsertFrame);
             }
             else
@@ -107,11 +108,11 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                 return ManufacturingOrderEndingState.Success;
             }
 
-            if (nctLocation != LoaderLocation.InsertionLocation)
+            if (nctLocation != LoaderLocation.InsertPosition)
             {
                 // Only the insertion location and Tray1..Tray8 are accepted as start points; any
                 // other location such as the working area is refused before any motion.
-                if ((nctLocation >= LoaderLocation.Tray1 && nctLocation <= LoaderLocation.Tray8) == false)
+                if ((nctLocation >= LoaderLocation.Slot1 && nctLocation <= LoaderLocation.Slot8) == false)
                 {
                     throw new ManagedException(
                         $"{nctId} in {nctLocation} instead of in the loading module");
@@ -120,12 +121,12 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             // Validates the move to Ejected before the hardware moves; the insertion path with no
             // known carrier skips this check because there is no id to validate.
-            _locationManager.CheckMoveNct((long)nct.Id, LoaderLocation.Ejected);
+            _locationManager.CheckMoveNct((long)nct.Id, LoaderLocation.ReturnToUserPosition);
         }
 
         _errorManager.Handle(() =>
             {
-                if (nctLocation == LoaderLocation.InsertionLocation)
+                if (nctLocation == LoaderLocation.InsertPosition)
                 {
                     var bookedSlot = _locationManager.GetBookedWorkingTray();
                     var freeWorkingTrayId = false;
@@ -148,7 +149,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                             neededInWaForFreeWtNct = _locationManager.GetNct((LoaderLocation) newStoringPlace);
                             _locationManager.BookWorkingTray(neededInWaForFreeWtNct.Id);
 
-                            _loading.MoveNctFromSlotToWa(neededInWaForFreeWtNct.LoaderLocationId);
+                            _loading.MoveNctFromSlotToWa(neededInWaForFreeWtNct.LoaderLocationId, CallingMode.Blocking, true);
                             _locationManager.UpdateMoveNct(neededInWaForFreeWtNct.Id, LoaderLocation.WorkingArea);
                         }
                     }
@@ -161,17 +162,17 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
                     if (nct == null)
                     {
-                        _loading.MoveNctFromInsertToOutside((LoaderLocation) newStoringPlace);
+                        _loading.MoveNctFromInsertToOutside((LoaderLocation) newStoringPlace, CallingMode.Blocking, true);
                     }
                     else
                     {
-                        _loading.MoveNctFromInsertToOutside((LoaderLocation) newStoringPlace, CallingMode.WaitEnd, true,
+                        _loading.MoveNctFromInsertToOutside((LoaderLocation) newStoringPlace, CallingMode.Blocking, true,
                             () =>
                             {
                                 // The location is updated inside the callback so the database
                                 // reflects the ejection as soon as the hardware reports it, before
                                 // the call returns.
-                                _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.Ejected);
+                                _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.ReturnToUserPosition);
                             });
                     }
 
@@ -179,7 +180,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                     // releases the working tray booked for it, leaving the loader as it was.
                     if (freeWorkingTrayId == true)
                     {
-                        _loading.MoveNctFromWaToSlot((LoaderLocation) newStoringPlace);
+                        _loading.MoveNctFromWaToSlot((LoaderLocation) newStoringPlace, CallingMode.Blocking, true);
                         _locationManager.UpdateMoveNct((long) neededInWaForFreeWtNct.Id,
                             (LoaderLocation) newStoringPlace);
                         _locationManager.UnbookWorkingTray((long) neededInWaForFreeWtNct.Id);
@@ -191,7 +192,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                     // Three entries, one per barcode reader position; index 0 is the insertion
                     // area, 1 the spot area, 2 the PCR print area.
                     var barcodeReadChips = new List<IChipDal?> {null, null, null};
-                    _loading.MoveNctFromLoaderToOutside(nctLocation, CallingMode.WaitEnd, true, barcodes =>
+                    _loading.MoveNctFromLoaderToOutside(nctLocation, CallingMode.Blocking, true, barcodes =>
                     {
                         var nctChips = _dalSupervisionFacade.GetChipsByNct((long) nct.Id);
 
@@ -212,13 +213,13 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                             // aborts the ejection.
                             switch (nctChip.OriginalLocation)
                             {
-                                case RoboticLocation.PcrPrintArea:
+                                case RoboticLocation.NCT_3:
                                     _dalSupervisionFacade.SetChipUnloadedBarcodes(nctChip.BarCode, barcodes[2]);
                                     break;
-                                case RoboticLocation.SpotArea:
+                                case RoboticLocation.NCT_2:
                                     _dalSupervisionFacade.SetChipUnloadedBarcodes(nctChip.BarCode, barcodes[1]);
                                     break;
-                                case RoboticLocation.InsertionArea:
+                                case RoboticLocation.NCT_1:
                                     _dalSupervisionFacade.SetChipUnloadedBarcodes(nctChip.BarCode, barcodes[0]);
                                     break;
                                 default:
@@ -226,7 +227,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                             }
                         }
 
-                        _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.Ejected);
+                        _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.ReturnToUserPosition);
 
                         _locationManager.RemoveNctFromListToEject((long) nct.Id);
 
@@ -246,13 +247,13 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                             // example index 1 expects InsertionArea minus 1.
                             if (barcodeReadChips[barcodeId]?.NctId == nct.Id
                                 && barcodeReadChips[barcodeId].OriginalLocation ==
-                                RoboticLocation.InsertionArea - barcodeId)
+                                RoboticLocation.NCT_1 - barcodeId)
                             {
                                 continue;
                             }
                             else
                             {
-                                throw new ManagedException(ErrorCodes.SoftwareFailure,
+                                throw new ManagedException(ErrorCodes.ChipBarcodeMismatch,
                                     $"Software failure, invalidate all the results of the current unloaded chip and all the chips inside the instrument");
                             }
                         }
@@ -267,14 +268,14 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                         {
                             if ((nct.ChipBarcodesReadMask >> barcodeId & 1) != 0)
                             {
-                                throw new ManagedException(ErrorCodes.InvalidArgument,
+                                throw new ManagedException(ErrorCodes.ChipBarcodeNotReadDuringUnloading,
                                     $"Check the presence of the chip on position {barcodeId + 1} of the unloaded NCT");
                             }
                         }
                     }
                 }
             },
-            new ErrorContext(ContextReference.MoveNctFromX,
+            new ErrorContext(ContextReference.MoveNct,
                 manufacturingOrder));
 
             if (nct != null)
@@ -287,7 +288,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             _priorityManager.DetermineNextRequestAction();
 
-            EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+            dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
             Trace.TraceInformation(
                 $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;
@@ -320,12 +321,12 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
             return true;
         }
 
-        if (nct.LoaderLocationId == LoaderLocation.InsertionLocation)
+        if (nct.LoaderLocationId == LoaderLocation.InsertPosition)
         {
             return true;
         }
 
-        if (nct.LoaderLocationId >= LoaderLocation.Tray1 && nct.LoaderLocationId <= LoaderLocation.Tray8)
+        if (nct.LoaderLocationId >= LoaderLocation.Slot1 && nct.LoaderLocationId <= LoaderLocation.Slot8)
         {
             // too far from the front door to be removed now
             if (!_locationManager.IsNctNextToEject((long)nctId))
@@ -335,10 +336,10 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             // Claims the insertion area by switching it from Idle to MiddleTopSideWorking; the
             // result decides whether the ejection may run now.
-            if (_loading.CurrentInsertAreaStatus == InsertAreaCase.Idle
+            if (_loading.CurrentInsertAreaStatus == InsertAreaCase.case5_InsertionAreaEmpty
                 && _loading.InsertionArea.IsInsertionAreaEmpty())
             {
-                return _loading.ChangeInsertAreaStatusSafety(InsertAreaCase.Idle, InsertAreaCase.MiddleTopSideWorking);
+                return _loading.ChangeInsertAreaStatusSafety(InsertAreaCase.case5_InsertionAreaEmpty, InsertAreaCase.case5B_Ejection);
             }
         }
 

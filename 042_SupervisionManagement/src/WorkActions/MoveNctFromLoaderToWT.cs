@@ -9,6 +9,7 @@ using ErrorManager.Core.Handler;
 using Robotic.Loading;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 
 namespace Supervision.Management.WorkActions;
 
@@ -21,7 +22,7 @@ public sealed class MoveNctFromLoaderToWT : WorkActionBase
     private readonly ILoading _loading;
     private readonly IPriorityManager _priorityManager;
 
-    public override WorkActionName Name { get; } = WorkActionName.MoveNctFromLoaderToWT;
+    public override WorkActionName Name { get; } = WorkActionName.MoveNCTFromLoaderToWT;
 
     public MoveNctFromLoaderToWT(IErrorManager errorManager,
         IDalSupervisionFacade dalSupervisionFacade,
@@ -39,7 +40,7 @@ public sealed class MoveNctFromLoaderToWT : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}" , "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = EstimTimeManager.TimeRef();
+        var startTime = dn.TimeRef();
         // The order is expected to carry a carrier id; a null id is cast to long and fails.
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
 
@@ -59,18 +60,18 @@ public sealed class MoveNctFromLoaderToWT : WorkActionBase
 
             _errorManager.Handle(() =>
                 {
-                    _loading.MoveNctFromSlotToWa(nct.LoaderLocationId);
+                    _loading.MoveNctFromSlotToWa(nct.LoaderLocationId, CallingMode.Blocking, true);
 
                     _locationManager.UpdateMoveNct((long)nctId, LoaderLocation.WorkingArea);
                 },
-                new ErrorContext(ContextReference.MoveNctFromX,
+                new ErrorContext(ContextReference.MoveNct,
                     manufacturingOrder));
         }
 
         // release the w tray as it's been moved to where it's getting processed (WorkingArea)
         _locationManager.UnbookLoadingMoveBasket();
         _priorityManager.DetermineNextRequestAction();
-        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

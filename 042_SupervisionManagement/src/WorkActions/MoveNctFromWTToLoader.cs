@@ -8,6 +8,7 @@ using ErrorManager.Core.Handler;
 using Robotic.Loading;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 
 namespace Supervision.Management.WorkActions;
 
@@ -22,7 +23,7 @@ public class MoveNctFromWTToLoader : WorkActionBase
     private readonly IModuleReference _moduleReference;
     private readonly IManufacturingOrderGenerator _manufacturingOrderGenerator;
 
-    public override WorkActionName Name { get; } = WorkActionName.MoveNctFromWTToLoader;
+    public override WorkActionName Name { get; } = WorkActionName.MoveNCTFromWTToLoader;
 
     public MoveNctFromWTToLoader(IErrorManager errorManager,
         IDalSupervisionFacade dalSupervisionFacade,
@@ -45,13 +46,13 @@ public class MoveNctFromWTToLoader : WorkActionBase
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}" , "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
 
-        var startTime = EstimTimeManager.TimeRef();
+        var startTime = dn.TimeRef();
 
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
         // Without a carrier id nothing is moved and the order ends as PartiallyDone rather than
         // Success.
         if (nctId == null)
-            return ManufacturingOrderEndingState.PartiallyDone;
+            return ManufacturingOrderEndingState.Failed;
 
         // get the original location of the nct
         var location = _locationManager.GetNctStageLoader((long)nctId);
@@ -61,10 +62,10 @@ public class MoveNctFromWTToLoader : WorkActionBase
 
         _errorManager.Handle(() =>
             {
-                _loading.MoveNctFromWaToSlot(location);
+                _loading.MoveNctFromWaToSlot(location, CallingMode.Blocking, true);
                 _locationManager.UpdateMoveNct((long)nctId, location);
             },
-            new ErrorContext(ContextReference.MoveNctFromX,
+            new ErrorContext(ContextReference.MoveNct,
                 manufacturingOrder));
 
         // Unbooking runs only after the move and location update succeed, so a failed move keeps
@@ -72,7 +73,7 @@ public class MoveNctFromWTToLoader : WorkActionBase
         _locationManager.UnbookWorkingTray((long)nctId);
         _locationManager.UnbookLoadingMoveBasket();
         _priorityManager.DetermineNextRequestAction();
-        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

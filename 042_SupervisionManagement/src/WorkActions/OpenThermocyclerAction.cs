@@ -10,6 +10,7 @@ using FeaturesManagement;
 using Robotic.Robot;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 
 namespace Supervision.Management.WorkActions;
 
@@ -23,7 +24,7 @@ public class OpenThermocyclerAction : WorkActionBase
     private readonly IPriorityManager _priorityManager;
     private readonly IFeaturesManager _featuresManager;
 
-    public override WorkActionName Name { get; } = WorkActionName.OpenThermocycler;
+    public override WorkActionName Name { get; } = WorkActionName.OpenThermocyclerAction;
 
     public OpenThermocyclerAction(IErrorManager errorManager,
         IDalSupervisionFacade dalSupervisionFacade,
@@ -45,7 +46,7 @@ public class OpenThermocyclerAction : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = EstimTimeManager.TimeRef();
+        var startTime = dn.TimeRef();
         // The order must carry a thermocycler id; a missing value throws here before any lid
         // command.
         var thermocyclerId = _manufacturingOrderDatasManager.GetThermocyclerId(manufacturingOrder)!.Value;
@@ -57,32 +58,32 @@ public class OpenThermocyclerAction : WorkActionBase
                 if (_robot.GetLidState(thermocyclerId) == LidStatus.Closed)
                 {
                     throw new ManagedException(
-                        thermocyclerId == ThermoID.ThermoSlow
-                            ? ErrorCodes.FunctionalityNotSupportedOrInvalid
-                            : ErrorCodes.UnauthorizedManufacturingOrder,
+                        thermocyclerId == ThermoID.TC1
+                            ? ErrorCodes.TC1OpeningWithUnknownLidState
+                            : ErrorCodes.TC2OpeningWithUnknownLidState,
                         $"Before opening the lid of {thermocyclerId}, its state is not closed");
                 }
-                _robot.MoveLid(thermocyclerId, LidRequest.Pinch,CallingMode.WaitEnd);
+                _robot.MoveLid(thermocyclerId, LidRequest.Open,CallingMode.Blocking);
 
                 // A stop request during the lid move is turned into an error so the lid-opened
                 // feature is not marked available.
                 if (_robot.IsStopped)
                 {
-                    throw new ManagedException(ErrorCodes.ModuleIsInStopMode, "The Stop All is requested");
+                    throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
                 }
                 
                 // Marks the lid-opened feature of the matching thermocycler available only once,
                 // after the move completes.
-                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoSlow ? Features.ThermoSlowLidOpened : Features.ThermoFastLidOpened))
+                if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
                 {
-                    _featuresManager.GetFeature(thermocyclerId == ThermoID.ThermoSlow
-                        ? Features.ThermoSlowLidOpened
-                        : Features.ThermoFastLidOpened).SetAvailable();
+                    _featuresManager.GetFeature(thermocyclerId == ThermoID.TC1
+                        ? Features.LidTC1
+                        : Features.LidTC2).SetAvailable();
                 }
             },
             new ErrorContext(ContextReference.OpenThermocycler, manufacturingOrder));
         
-        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"ThermocyclerId={thermocyclerId}");
+        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"ThermocyclerId={thermocyclerId}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

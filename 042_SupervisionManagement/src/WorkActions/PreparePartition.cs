@@ -89,7 +89,7 @@ namespace Supervision.Management.WorkActions
             // activation below.
             var chips = _dalSupervisionFacade.GetChipsByNct(nctId.Value);
             // Check multi job
-            if (chips.Where(c => c.State == ChipState.ChipInProcess).Select(c => c.JobId).Distinct().Count() > 1) { return ManufacturingOrderEndingState.Failed; }
+            if (chips.Where(c => c.State == ChipState.WaitForThermocycling).Select(c => c.JobId).Distinct().Count() > 1) { return ManufacturingOrderEndingState.Failed; }
 
             // Partition cycle
             string partitionProgram = currentNct.PartitionProgram == null ? string.Empty : currentNct.PartitionProgram;
@@ -114,24 +114,24 @@ namespace Supervision.Management.WorkActions
                     th.SetTemperature('0', programme.Temperature.Value);
                     // A slot counts as occupied only if a chip whose original location is that
                     // slot is still in process; finished or removed chips leave it off.
-                    bool c0A4 = chips.Any(c => c.OriginalLocation == RoboticLocation.ThermoNctA4 && c.State == ChipState.ChipInProcess);
-                    bool c0B4 = chips.Any(c => c.OriginalLocation == RoboticLocation.ThermoNctB4 && c.State == ChipState.ChipInProcess);
-                    bool c1A4 = chips.Any(c => c.OriginalLocation == RoboticLocation.ThermoNctA3 && c.State == ChipState.ChipInProcess);
+                    bool c0A4 = chips.Any(c => c.OriginalLocation == RoboticLocation.NCT_1 && c.State == ChipState.WaitForThermocycling);
+                    bool c0B4 = chips.Any(c => c.OriginalLocation == RoboticLocation.NCT_2 && c.State == ChipState.WaitForThermocycling);
+                    bool c1A4 = chips.Any(c => c.OriginalLocation == RoboticLocation.NCT_3 && c.State == ChipState.WaitForThermocycling);
                     // The first two activation flags are always on; each slot flag is passed
                     // twice, one per piston of that slot.
                     th.SetActivationStates(true, true, c0A4, c0A4, c0B4, c0B4, c1A4, c1A4);
 
-                }, new ErrorContext(CommonException.Data.ContextReference.RoboticException));
+                }, new ErrorContext(CommonException.Data.ContextReference.PreparePartition));
             }
 
             // Trace
             _estimTimeManager.TraceWorkActionEnd($"{Name}", startTime, $"ThermocyclerId={thermocyclerId}", $"NctId={nctId ?? 0}");
 
             // Check.
-            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Completed}");
+            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
             // Completed is returned even when the guarded block reported an error through the
             // error manager.
-            return ManufacturingOrderEndingState.Completed;
+            return ManufacturingOrderEndingState.Success;
         }
 
         #endregion Public methods

@@ -73,9 +73,9 @@ namespace Supervision.Management.WorkActions
             _estimTimeManager.TraceWorkActionEnd($"{Name}", startTime, $"JobId={jobId}");
 
             // Check.
-            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Completed}");
+            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
             // Completed is always returned; this step has no failure path of its own.
-            return ManufacturingOrderEndingState.Completed;
+            return ManufacturingOrderEndingState.Success;
         }
 
         #endregion Public methods

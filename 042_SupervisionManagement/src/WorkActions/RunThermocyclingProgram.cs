@@ -14,8 +14,10 @@ using Robotic.InputOutputSensors;
 using Robotic.Pressure;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 using Supervision.Management.WorkActions.Helpers;
 using System.Diagnostics;
+using Step = CommonData.Managers.XMLParser.Step;
 
 namespace Supervision.Management.WorkActions
 {
@@ -69,8 +71,8 @@ namespace Supervision.Management.WorkActions
             // Locked chips on one thermocycler must all belong to the same job; chips from two or
             // more jobs would run under programs meant for only one, so the order is refused
             // before anything starts.
-            if (_locationManager.GetChipsByThermocycler(thermocyclerId).Where(c => c.State == ChipState.Locked).Select(c => c.JobId).Distinct().Count() > 1)
-                return ManufacturingOrderEndingState.UndefinedOrWrongThermocycleFlagsGiven;
+            if (_locationManager.GetChipsByThermocycler(thermocyclerId).Where(c => c.State == ChipState.WaitForThermocycling).Select(c => c.JobId).Distinct().Count() > 1)
+                return ManufacturingOrderEndingState.Failed;
 
             List<IChipDal> orderedChipList = GetOrderedChipList(thermocyclerId);
 
@@ -221,10 +223,10 @@ namespace Supervision.Management.WorkActions
                                     // Success needs both a still-managed plate and a chip not in
                                     // Error; a plate dropped during the cycle gives Failure even
                                     // if the chip state looks fine.
-                                    if (_globalInstrument.GetManagedHeatingPlates(thermocyclerId)[(int)heatingPlate] && chipsUpdated[(int)heatingPlate].State != ChipState.Error)
-                                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Partition, ChipFlags.Success);
+                                    if (_globalInstrument.GetManagedHeatingPlates(thermocyclerId)[(int)heatingPlate] && chipsUpdated[(int)heatingPlate].State != ChipState.Failed)
+                                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Partition, ChipFlags.OK);
                                     else
-                                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Partition, ChipFlags.Failure);
+                                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Partition, ChipFlags.KO);
                                 }
 
                             thermoLogFile.EndPartitionStep();
@@ -256,10 +258,10 @@ namespace Supervision.Management.WorkActions
                             // flag.
                             foreach (HeatingPlateID heatingPlate in Enum.GetValues(typeof(HeatingPlateID)))
                                 if (_globalInstrument.GetManagedHeatingPlates(thermocyclerId)[(int)heatingPlate] && orderedChipList[(int)heatingPlate] != null)
-                                    _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Amplification, ChipFlags.Success);
+                                    _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Amplification, ChipFlags.OK);
                         }
 
-                    }, new ErrorContext(ContextReference.Thermocycler, manufacturingOrder));
+                    }, new ErrorContext(ContextReference.Thermocycling, manufacturingOrder));
 
                     // Reached only when the handled block returns normally; a thrown error skips
                     // the Amplifying end time and goes straight to release.
@@ -284,7 +286,7 @@ namespace Supervision.Management.WorkActions
                 if (_globalInstrument.ThermoFactory.Thermo(thermocyclerId).IsStopped)
                     _globalInstrument.StopThermocyclerRegulation(thermocyclerId);
 
-                _globalInstrument.SetThermocyclingStatus(thermocyclerId, JobStep.Stop);
+                _globalInstrument.SetThermocyclingStatus(thermocyclerId, JobStep.NotDefined);
             }
 
             // Reached only when no exception escaped the steps above; chip Done/Failed marking and
@@ -292,8 +294,8 @@ namespace Supervision.Management.WorkActions
             EndExecuteManufacturingOrder(manufacturingOrder);
 
             dn.TraceWorkActionEnd($"{Name}", startTimeMs, $"ThermocyclerId={thermocyclerId}", $"Chips=" + chipList);
-            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Normal}");
-            return ManufacturingOrderEndingState.Normal;
+            Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+            return ManufacturingOrderEndingState.Success;
         }
 
 
@@ -322,10 +324,10 @@ namespace Supervision.Management.WorkActions
 
                 foreach (HeatingPlateID heatingPlate in Enum.GetValues(typeof(HeatingPlateID)))
                     if (orderedChipList[(int)heatingPlate] != null)
-                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Release, ChipFlags.Success);
+                        _locationManager.UpdateChipFlagStatus(orderedChipList[(int)heatingPlate].BarCode, JobStep.Release, ChipFlags.OK);
 
                 thermoLogFile.EndReleaseStep();
-            }, new ErrorContext(ContextReference.Thermocycler, manufacturingOrder));
+            }, new ErrorContext(ContextReference.Thermocycling, manufacturingOrder));
         }
 
         /// <summary>
@@ -337,17 +339,17 @@ namespace Supervision.Management.WorkActions
         {
             List<IChipDal> chipList = _locationManager.GetChipsByThermocycler(thermocyclerId);
             List<IChipDal> orderedChipList = new List<IChipDal> { null, null, null };
-            if (thermocyclerId == ThermoID.Thermocycler1)
+            if (thermocyclerId == ThermoID.TC1)
             {
-                orderedChipList[0] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th1ContainerL);
-                orderedChipList[1] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th1ContainerC);
-                orderedChipList[2] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th1ContainerR);
+                orderedChipList[0] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_1);
+                orderedChipList[1] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_2);
+                orderedChipList[2] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_3);
             }
             else
             {
-                orderedChipList[0] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th2ContainerL);
-                orderedChipList[1] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th2ContainerC);
-                orderedChipList[2] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Th2ContainerR);
+                orderedChipList[0] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_1);
+                orderedChipList[1] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_2);
+                orderedChipList[2] = chipList.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_3);
             }
 
             return orderedChipList;
@@ -360,7 +362,7 @@ namespace Supervision.Management.WorkActions
             List<IChipDal> orderedChipList = GetOrderedChipList(thermocyclerId);
 
             foreach (HeatingPlateID heatingPlate in Enum.GetValues(typeof(HeatingPlateID)))
-                if (_globalInstrument.GetManagedHeatingPlates(thermocyclerId)[(int)heatingPlate] && orderedChipList[(int)heatingPlate] != null && orderedChipList[(int)heatingPlate].State == ChipState.Error)
+                if (_globalInstrument.GetManagedHeatingPlates(thermocyclerId)[(int)heatingPlate] && orderedChipList[(int)heatingPlate] != null && orderedChipList[(int)heatingPlate].State == ChipState.Failed)
                 {
                     // send pump stop and bypass, release heating plate
                     _globalInstrument.StopHeatingPlateRegulation(heatingPlate, thermocyclerId);
@@ -391,7 +393,7 @@ namespace Supervision.Management.WorkActions
                 if (!_globalInstrument.GetManagedHeatingPlates(thermoID).Any(t => t))
                     break;
 
-                _errorManager.Handle(() => _globalInstrument.CheckHeatingPlates(jobStep, thermoID), new ErrorContext(ContextReference.Thermocycler, manufacturingOrder));
+                _errorManager.Handle(() => _globalInstrument.CheckHeatingPlates(jobStep, thermoID), new ErrorContext(ContextReference.Thermocycling, manufacturingOrder));
                 ManageFailedChipStatus(thermoID);
 
                 if (thermocycler.IsStopped)
@@ -400,11 +402,11 @@ namespace Supervision.Management.WorkActions
                     // during release it instead marks every chip present as Error and keeps
                     // polling, so release still completes its handling.
                     if (jobStep != JobStep.Release)
-                        throw new ManagedException(ErrorCodes.StopAllRequested, $"The Stop All is requested");
+                        throw new ManagedException(ErrorCodes.StopAllRequestedByUser, $"The Stop All is requested");
 
                     foreach (HeatingPlateID heatingPlate in Enum.GetValues(typeof(HeatingPlateID)))
                         if (orderedChipList[(int)heatingPlate] != null)
-                            _locationManager.UpdateChipStatus(orderedChipList[(int)heatingPlate].BarCode, ChipState.Error, false);
+                            _locationManager.UpdateChipStatus(orderedChipList[(int)heatingPlate].BarCode, ChipState.Failed, false);
                 }
                 Thread.Sleep(500);
             }
@@ -422,7 +424,7 @@ namespace Supervision.Management.WorkActions
             {
                 // The loop ends only when the status check returns false; it relies on the error
                 // manager running the check, since otherwise isOngoingCycle keeps its last value.
-                _errorManager.Handle(() => isOngoingCycle = _globalInstrument.CheckThermocycleStatus(jobStep, thermoID), new ErrorContext(ContextReference.Thermocycler, manufacturingOrder));
+                _errorManager.Handle(() => isOngoingCycle = _globalInstrument.CheckThermocycleStatus(jobStep, thermoID), new ErrorContext(ContextReference.Thermocycling, manufacturingOrder));
                 ManageFailedChipStatus(thermoID);
 
                 if (thermocycler.IsStopped)
@@ -430,11 +432,11 @@ namespace Supervision.Management.WorkActions
                     // Same stop rule as during preheating: throw outside release, mark chips Error
                     // during release.
                     if (jobStep != JobStep.Release)
-                        throw new ManagedException(ErrorCodes.StopAllRequested, $"The Stop All is requested");
+                        throw new ManagedException(ErrorCodes.StopAllRequestedByUser, $"The Stop All is requested");
 
                     foreach (HeatingPlateID heatingPlate in Enum.GetValues(typeof(HeatingPlateID)))
                         if (orderedChipList[(int)heatingPlate] != null)
-                            _locationManager.UpdateChipStatus(orderedChipList[(int)heatingPlate].BarCode, ChipState.Error, false);
+                            _locationManager.UpdateChipStatus(orderedChipList[(int)heatingPlate].BarCode, ChipState.Failed, false);
                 }
                 Thread.Sleep(500);
             }
@@ -448,8 +450,8 @@ namespace Supervision.Management.WorkActions
             {
                 // A chip is Done only if its job steps include the Stop flag; every other chip on
                 // the thermocycler, including ones never processed, becomes Failed.
-                if (chip.JobSteps.Value.HasFlag(JobStep.Stop))
-                    _locationManager.UpdateChipStatus(chip.BarCode, ChipState.Done, false);
+                if (chip.JobSteps.Value.HasFlag(JobStep.NotDefined))
+                    _locationManager.UpdateChipStatus(chip.BarCode, ChipState.Thermocycled, false);
                 else
                     _locationManager.UpdateChipStatus(chip.BarCode, ChipState.Failed, false);
             }
@@ -457,7 +459,7 @@ namespace Supervision.Management.WorkActions
             var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
             // The NCT is taken out of processing before the next request is chosen, so the
             // priority manager does not see it as still running.
-            _locationManager.SetNctInProcess(nctId.Value, InProcessNctRequestAction.Cancel);
+            _locationManager.SetNctInProcess(nctId.Value, InProcessNctRequestAction.NoProcess);
             _priorityManager.DetermineNextRequestAction();
         }
         public override bool Prerequisite(IManufacturingOrder manufacturingOrder)
@@ -471,9 +473,9 @@ namespace Supervision.Management.WorkActions
             // Sensors are read first so the lid status properties below reflect the current state
             // of that thermocycler.
             _inputOutputSensors.ReadThermoSensors(thermoID.Value);
-            LidLockStatus lidLockStatus = thermoID == ThermoID.Thermocycler1 ?
+            LidLockStatus lidLockStatus = thermoID == ThermoID.TC1 ?
                 _inputOutputSensors.LockedLid1Sensor : _inputOutputSensors.LockedLid2Sensor;
-            LidUnlockStatus lidUnlockStatus = thermoID == ThermoID.Thermocycler1 ?
+            LidUnlockStatus lidUnlockStatus = thermoID == ThermoID.TC1 ?
                 _inputOutputSensors.UnlockedLid1Sensor : _inputOutputSensors.UnlockedLid2Sensor;
 
             return (lidLockStatus == LidLockStatus.Locked && lidUnlockStatus == LidUnlockStatus.Unlocked);

@@ -17,6 +17,7 @@ using ErrorManager.Core.Handler;
 using Robotic.ImageHelpers;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 using Supervision.Management.WorkActions.Helpers;
 using static Supervision.Management.WorkActions.Helpers.ScanPath;
 
@@ -73,7 +74,7 @@ namespace Supervision.Management.WorkActions
       _ledBlock = ledBlock;
       _locationManager = locationManager;
       _priorityManager = priorityManager;
-      DnManager = estimTimeManager;
+      dn = estimTimeManager;
     }
     #endregion
 
@@ -86,7 +87,7 @@ namespace Supervision.Management.WorkActions
     public override CommonDataEnumTypes.ManufacturingOrderEndingState ExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
     {
       Trace.TraceInformation($"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-      double time = DnManager.TimeRef();
+      double time = dn.TimeRef();
 
       int imageCount = 0;
       int ledCount = 0;
@@ -96,15 +97,15 @@ namespace Supervision.Management.WorkActions
 
       // Only chips waiting for a scan or already mid-scan are processed; any other state skips all
       // hardware work but still runs the order-end steps and returns Success.
-      if (chip.State == CommonDataEnumTypes.ChipState.ToBeScanned || chip.State == CommonDataEnumTypes.ChipState.InScanning)
+      if (chip.State == CommonDataEnumTypes.ChipState.WaitForScanning || chip.State == CommonDataEnumTypes.ChipState.Scanning)
       {
-        DnManager.UpdateChipStepRealTimeStart(chipBarcode, TaskStep.Scanning);
+        dn.UpdateChipStepRealTimeStart(chipBarcode, TaskStep.Scanning);
 
         CommonDataEnumTypes.RoboticLocation workingTrayLocation = chip.CurrentLocation.Value;
 
         // Every chamber of the chip kind starts as NotScanned and is pushed to the location
         // manager before any tile is imaged.
-        Dictionary<string, CommonDataEnumTypes.ChipFlags> scanningStatusChambers = CreateScanningStatusChambers(chip.BarCode, chip.Kind, CommonDataEnumTypes.ChipFlags.NotScanned);
+        Dictionary<string, CommonDataEnumTypes.ChipFlags> scanningStatusChambers = CreateScanningStatusChambers(chip.BarCode, chip.Kind, CommonDataEnumTypes.ChipFlags.NotDone);
 
         // Tiles per chamber is the member count of the tile enum for the chip kind; a chamber
         // counts as complete once that many tiles have been visited in sequence, so the path order
@@ -122,7 +123,7 @@ namespace Supervision.Management.WorkActions
                   ScanningForm scanningForm = parser.ScanningProgram;
                   ledCount = scanningForm.Channels.Count;
 
-                  _locationManager.UpdateChipStatus(chipBarcode, CommonDataEnumTypes.ChipState.InScanning);
+                  _locationManager.UpdateChipStatus(chipBarcode, CommonDataEnumTypes.ChipState.Scanning);
 
                   // ----------------------- Compute Image Path --------------------------------------------------------------
                   List<TilePathInfos> chipScanningTilePathInfos;
@@ -145,7 +146,7 @@ namespace Supervision.Management.WorkActions
                     // difference only. With a previous 0.2 and a new 0.5, Z rises by 0.3 mm.
                     float previousOffset = 0;
 
-                    _opticalModule.PrepareCameraForCapture(CommonData.EnumTypes.ImageCapturedType.IcMeasurement);
+                    _opticalModule.PrepareCameraForCapture(CommonData.EnumTypes.ImageCapturedType.Scan);
                     _opticalModule.CameraInUse = true;
 
                     ChipChamberImages chamber = null;
@@ -163,7 +164,7 @@ namespace Supervision.Management.WorkActions
                       }
 
                       List<string> ledsAndExpositionTime = new();
-                      tile.Leds.ForEach(l => ledsAndExpositionTime.Add($"LedId:{l.LedId}-ExposureTime:{l.ExposureTime}"));
+                      tile.Leds.ForEach(l => ledsAndExpositionTime.Add($"LedId:{l.ledId}-ExposureTime:{l.exp}"));
 
                       Trace.TraceInformation("ScanPath-Tile", $"chipId:{chipBarcode}", $"{tile.ChamberName ?? ""}", $"Tile:{tile.TileIndex}", $"{string.Join("|", ledsAndExpositionTime) ?? ""}");
 
@@ -180,7 +181,7 @@ namespace Supervision.Management.WorkActions
                       {
                         try
                         {
-                          _robot.GrabAndMoveChipToTile(workingTrayLocation, tile.Location, 0f, previousOffset);
+                          _robot.GrabAndMoveChipToTile(workingTrayLocation, tile.Location, 0f, previousOffset, CommonDataEnumTypes.CallingMode.Blocking, true);
                           _locationManager.UpdateChipCurrentLocation(chipBarcode, tile.Location);
                         }
                         catch (ManagedException ex)
@@ -192,11 +193,11 @@ namespace Supervision.Management.WorkActions
                      {
                        try
                        {
-                         CommonDataEnumTypes.FlashLedsID firstLedId = tile.Leds.First().LedId;
+                         CommonDataEnumTypes.FlashLedsID firstLedId = tile.Leds.First().ledId;
                          // Backlash compensation is added to the stored position of the tile's
                          // first LED before moving.
                          float targetPosition = _ledBlock.GetLedPositionParameter(firstLedId) + _ledBlock.BacklashCompensation;
-                         _opticalModule.LedsBlock.MoveLedOnPosition(firstLedId, targetPosition);
+                         _opticalModule.LedsBlock.MoveLedOnPosition(firstLedId, targetPosition, CommonDataEnumTypes.CallingMode.Blocking, true);
                        }
                        catch (ManagedException ex)
                        {
@@ -227,7 +228,7 @@ namespace Supervision.Management.WorkActions
                         (float, float, float) positions = _robot.GetCurrentPositionMm();
                         // Relative Z correction from the current position, so the offset is
                         // applied once and not added on top of the previous channel's offset.
-                        _robot.AxisDrivers.Z.AbsoluteMoveMm(positions.Item3 + deltaZOffset);
+                        _robot.AxisDrivers.Z.AbsoluteMoveMm(positions.Item3 + deltaZOffset, CommonDataEnumTypes.CallingMode.Blocking, true);
                         previousOffset = zOffset;
 
                         Trace.TraceInformation("ScanPath-Channel", $"chipId:{chipBarcode}", $"{tile.ChamberName ?? ""}", $"{tile.TileIndex}", $"ledId={ledId}", $"currentLedmA={currentLedmA}", $"ExposureTime={led.exposureTime}", $"gain={gain}", $"ZOffset={zOffset}");
@@ -265,7 +266,7 @@ namespace Supervision.Management.WorkActions
                                 // optical failure.
                                 if (_opticalModule.LedsBlock.IsLedTemperatureOutOfRange)
                                 {
-                                  throw new ManagedException(ErrorCodes.OpticalBoardNotWorking, "Optical module failure");
+                                  throw new ManagedException(ErrorCodes.AbnormalLedTemperature, "Optical module failure");
                                 }
 
                                 rawTileImage = _opticalModule.TakePhoto(chamber, (double)led.exposureTime, gain, currentLedmA, ledId);
@@ -285,7 +286,7 @@ namespace Supervision.Management.WorkActions
                                 // waits for these before flagging the chamber.
                                 taskTileList.Add(LaunchImageCorrection(rawTileImage, chamber, illuminationCorrectionMatrix, imageMetaDatas));
                               },
-                            new ErrorContext(ContextReference.OpticalModule, manufacturingOrder));
+                            new ErrorContext(ContextReference.ScanChip, manufacturingOrder));
                         }
                         catch (Exception ex)
                         {
@@ -309,13 +310,13 @@ namespace Supervision.Management.WorkActions
                         // toward its chamber.
                         if (_opticalModule.IsStopped)
                         {
-                          throw new ManagedException(ErrorCodes.StopAllRequested, "The Stop All is requested");
+                          throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
                         }
                         else if (_globalInstrument.StopControllerAsked)
                         {
                           return;
                         }
-                        else if (_locationManager.GetChip(chipBarcode).State == CommonDataEnumTypes.ChipState.StopScan)
+                        else if (_locationManager.GetChip(chipBarcode).State == CommonDataEnumTypes.ChipState.Failed)
                         {
                           break;
                         }
@@ -335,13 +336,13 @@ namespace Supervision.Management.WorkActions
                       // ends the whole scan.
                       if (_opticalModule.IsStopped)
                       {
-                        throw new ManagedException(ErrorCodes.StopAllRequested, "The Stop All is requested");
+                        throw new ManagedException(ErrorCodes.StopAllRequestedByUser, "The Stop All is requested");
                       }
                       else if (_globalInstrument.StopControllerAsked)
                       {
                         return;
                       }
-                      else if (_locationManager.GetChip(chipBarcode).State == CommonDataEnumTypes.ChipState.StopScan)
+                      else if (_locationManager.GetChip(chipBarcode).State == CommonDataEnumTypes.ChipState.Failed)
                       {
                         return;
                       }
@@ -354,14 +355,14 @@ namespace Supervision.Management.WorkActions
                   }
                   // -------------------- End Manage Acquisition Process
                 },
-                new ErrorContext(ContextReference.OpticalModule, manufacturingOrder));
+                new ErrorContext(ContextReference.ScanChip, manufacturingOrder));
 
         // On a controller stop the chip is neither dropped nor given a final state, and the
         // order-end steps are skipped.
         if (_globalInstrument.StopControllerAsked)
         {
           _opticalModule.CameraInUse = false;
-          return CommonDataEnumTypes.ManufacturingOrderEndingState.Cancelled;
+          return CommonDataEnumTypes.ManufacturingOrderEndingState.Failed;
         }
 
         // Putting the chip back on its tray runs alongside the wait for every chamber's completion
@@ -372,9 +373,9 @@ namespace Supervision.Management.WorkActions
               {
                 _errorManager.Handle(() =>
                                       {
-                                        _robot.MoveDropHeldChip(workingTrayLocation, CommonDataEnumTypes.MovementSet.ZNominalXYNominal);
+                                        _robot.MoveDropHeldChip(workingTrayLocation, CommonDataEnumTypes.MovementSet.ScanChip, 0f, CommonDataEnumTypes.CallingMode.Blocking, true);
                                       },
-                                      new ErrorContext(ContextReference.Robot, manufacturingOrder));
+                                      new ErrorContext(ContextReference.MoveChip, manufacturingOrder));
 
                 _locationManager.UpdateChipCurrentLocation(chipBarcode, workingTrayLocation);
               },
@@ -383,7 +384,7 @@ namespace Supervision.Management.WorkActions
                 Task.WaitAll(taskChambersList.ToArray());
                 // The final chip state depends only on the optical Stop flag, not on a StopScan
                 // chip state set during the scan.
-                CommonDataEnumTypes.ChipState chipState = _opticalModule.IsStopped ? CommonDataEnumTypes.ChipState.StopScan : CommonDataEnumTypes.ChipState.Scanned;
+                CommonDataEnumTypes.ChipState chipState = _opticalModule.IsStopped ? CommonDataEnumTypes.ChipState.Failed : CommonDataEnumTypes.ChipState.Completed;
                 _locationManager.UpdateChipStatus(chipBarcode, chipState);
               }
             }.ToArray());
@@ -393,8 +394,8 @@ namespace Supervision.Management.WorkActions
 
       EndExecuteManufacturingOrder(manufacturingOrder);
 
-      DnManager.UpdateChipStepRealTimeEnd(chipBarcode, TaskStep.Scanning);
-      DnManager.TraceWorkActionEnd($"{Name}", time, $"ChipBarCode={chipBarcode}", $"MaskToScan=0x{chip.ChambersMaskToScan.Value:X4}", $"ledCount={ledCount}", $"ImageCount={imageCount}");
+      dn.UpdateChipStepRealTimeEnd(chipBarcode, TaskStep.Scanning);
+      dn.TraceWorkActionEnd($"{Name}", time, $"ChipBarCode={chipBarcode}", $"MaskToScan=0x{chip.ChambersMaskToScan.Value:X4}", $"ledCount={ledCount}", $"ImageCount={imageCount}");
 
       Trace.TraceInformation($"Execute {Name}", $"return={CommonDataEnumTypes.ManufacturingOrderEndingState.Success}");
       return CommonDataEnumTypes.ManufacturingOrderEndingState.Success;
@@ -412,7 +413,7 @@ namespace Supervision.Management.WorkActions
 
       // Order end: the plate is flagged for lift, the optical booking is released and the next
       // action is chosen, on both the scan and no-scan paths.
-      _locationManager.SetNctInProcess(chip.NctId.Value, CommonDataEnumTypes.InProcessNctRequestAction.ChipToLift);
+      _locationManager.SetNctInProcess(chip.NctId.Value, CommonDataEnumTypes.InProcessNctRequestAction.NoProcess);
       _locationManager.UnbookOptical();
       _priorityManager.DetermineNextRequestAction();
     }
@@ -435,7 +436,7 @@ namespace Supervision.Management.WorkActions
 
       // The chip must sit on one of the working trays, which depends on WorkingTray1 to
       // WorkingTray3 being contiguous enum values.
-      if (chip.CurrentLocation < CommonDataEnumTypes.RoboticLocation.WorkingTray1 || chip.CurrentLocation > CommonDataEnumTypes.RoboticLocation.WorkingTray3)
+      if (chip.CurrentLocation < CommonDataEnumTypes.RoboticLocation.WorkingTray_1 || chip.CurrentLocation > CommonDataEnumTypes.RoboticLocation.WorkingTray_3)
       {
         return false;
       }
@@ -458,9 +459,9 @@ namespace Supervision.Management.WorkActions
         // This blocks a pool thread until every correction of the chamber is done, then marks the
         // chamber as fully imaged.
         Task.WaitAll(taskChamber.ToArray());
-        UpdateChipChamberScanningStatus(barcodeLocal, nameChamberLocal, CommonDataEnumTypes.ChipFlags.AllChamberImagesGenerated, statusLocal);
+        UpdateChipChamberScanningStatus(barcodeLocal, nameChamberLocal, CommonDataEnumTypes.ChipFlags.OK, statusLocal);
 
-        List<string> channels = tile.Leds.Select(a => ((int)a.LedId).ToString()).ToList();
+        List<string> channels = tile.Leds.Select(a => ((int)a.ledId).ToString()).ToList();
 
 
         _opticalModule.NotifyAllChamberImagesGenerated(chip.JobId, chip.BarCode, tile.ChamberName, channels, numberOfTiles);

@@ -17,6 +17,7 @@ using Robotic;
 
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
+using static Supervision.Management.ETA.ETAManager;
 
 namespace Supervision.Management.WorkActions
 {
@@ -69,24 +70,24 @@ namespace Supervision.Management.WorkActions
         // reason.
         if (_features.GetFeatures().Exists(f => f.Status == CommonDataEnumTypes.FeatureStatus.InFault))
         {
-          throw new ManagedException(ErrorCodes.RoboticPrerequisitesInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Features in fault"));
+          throw new ManagedException(ErrorCodes.PrerequisitesAtTheEndOfInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Features in fault"));
         }
         if (_dalSupervisionFacade.GetNctLoaded().Exists(n => n.LoaderLocationId == CommonDataEnumTypes.LoaderLocation.WorkingArea))
         {
-          throw new ManagedException(ErrorCodes.RoboticPrerequisitesInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Chip plate is on Working area"));
+          throw new ManagedException(ErrorCodes.PrerequisitesAtTheEndOfInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Chip plate is on Working area"));
         }
         // Every chip on board must be back in the loader area.
-        if (_dalSupervisionFacade.GetChipsOnBoard().Exists(c => c.CurrentLocation != CommonDataEnumTypes.RoboticLocation.LoaderArea))
+        if (_dalSupervisionFacade.GetChipsOnBoard().Exists(c => c.CurrentLocation != CommonDataEnumTypes.RoboticLocation.Loader))
         {
-          throw new ManagedException(ErrorCodes.RoboticPrerequisitesInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Chips are not all in the lift"));
+          throw new ManagedException(ErrorCodes.PrerequisitesAtTheEndOfInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Chips are not all in the lift"));
         }
         if(_locationManager.IsSomethingBookedDuringInitialization())
         {
-          throw new ManagedException(ErrorCodes.RoboticPrerequisitesInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Something is still booked"));
+          throw new ManagedException(ErrorCodes.PrerequisitesAtTheEndOfInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "Something is still booked"));
         }
         if (!_globalInstrument.AreAllModulesReady())
         {
-          throw new ManagedException(ErrorCodes.RoboticPrerequisitesInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "At least one module robotic is not ready"));
+          throw new ManagedException(ErrorCodes.PrerequisitesAtTheEndOfInitialization, string.Format("Prerequisites at the end of initialization are not met - {0}", "At least one module robotic is not ready"));
         }
       }
       catch (ManagedException ex)
@@ -95,7 +96,7 @@ namespace Supervision.Management.WorkActions
         // earlier fault keeps its cause.
         if(!_features.GetFeatures().Exists(f => f.Status == CommonDataEnumTypes.FeatureStatus.InFault))
         {
-          _features.SetFeatureInFault(ex, CommonDataEnumTypes.Features.RoboticPrerequisitesInitialization);
+          _features.SetFeatureInFault(ex, CommonDataEnumTypes.Features.Instrument);
         }
         // Rethrown so the error handler stops the order before the instrument is marked ready.
         throw ex;
@@ -110,7 +111,7 @@ namespace Supervision.Management.WorkActions
     public override CommonDataEnumTypes.ManufacturingOrderEndingState ExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
     {
       Trace.TraceInformation($"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-      double time = DnManager.TimeRef();
+      double time = dn.TimeRef();
 
       _errorManager.Handle(() =>
                 {
@@ -118,9 +119,9 @@ namespace Supervision.Management.WorkActions
                   // Runs only after every check has passed; a failed check throws first.
                   _globalInstrument.Ready();
                 },
-                new ErrorContext(ContextReference.MotionControler, manufacturingOrder));
+                new ErrorContext(ContextReference.InitMachine, manufacturingOrder));
 
-      DnManager.TraceWorkActionEnd($"{Name}", time);
+      dn.TraceWorkActionEnd($"{Name}", time);
 
       Trace.TraceInformation($"Execute {Name}", $"return={CommonDataEnumTypes.ManufacturingOrderEndingState.Success}");
       return CommonDataEnumTypes.ManufacturingOrderEndingState.Success;

@@ -54,10 +54,10 @@ namespace Supervision.Management.WorkActions
 
          // Only a cartridge recorded at InsertIn can be unclamped here; any other recorded
          // location aborts before the loader moves.
-         if (nct.LoaderLocationId != (LoaderLocation.InsertIn))
+         if (nct.LoaderLocationId != (LoaderLocation.InsertPosition))
          {
             {
-               throw new ManagedException($"{NctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertIn}");
+               throw new ManagedException($"{NctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertPosition}");
             }
          }
 
@@ -67,20 +67,20 @@ namespace Supervision.Management.WorkActions
 
          _errorManager.Handle(() =>
          {
-            _loading.UnclampNctAndMoveForkBack(CallingMode.Manual, SlotDest, true);
+            _loading.UnclampNctAndMoveForkBack(CallingMode.Blocking, SlotDest, true);
             // The callback updates the database only once the move to the outside completes, so a
             // failed move leaves the cartridge recorded at InsertIn and the slot still booked.
-            _loading.MoveNctFromInsertToOutside(SlotDest, CallingMode.Manual, true, () =>
+            _loading.MoveNctFromInsertToOutside(SlotDest, CallingMode.Blocking, true, () =>
             {
-               _locationManager.UpdateMoveNct(nct.Id, LoaderLocation.StageOut);
+               _locationManager.UpdateMoveNct(nct.Id, LoaderLocation.ReturnToUserPosition);
                _locationManager.ReleaseBookedSlot(SlotDest);
             });
-         }, new ErrorContext(ContextReference.Loader, manufacturingOrder));
+         }, new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
          _estimTimeManager.TraceWorkActionEnd($"{Name}", init, $"NctId={NctId}");
 
-         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Succeeded}");
-         return ManufacturingOrderEndingState.Succeeded;
+         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+         return ManufacturingOrderEndingState.Success;
       }
    }
 }

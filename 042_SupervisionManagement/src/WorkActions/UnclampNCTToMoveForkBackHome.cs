@@ -50,10 +50,10 @@ namespace Supervision.Management.WorkActions
          }
 
          // Same precondition as the eject action: the cartridge must be recorded at InsertIn.
-         if (nct.LoaderLocationId != (LoaderLocation.InsertIn))
+         if (nct.LoaderLocationId != (LoaderLocation.InsertPosition))
          {
             {
-               throw new ManagedException($"{NctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertIn}");
+               throw new ManagedException($"{NctId} at {nct.LoaderLocationId} instead of {LoaderLocation.InsertPosition}");
             }
          }
 
@@ -65,13 +65,13 @@ namespace Supervision.Management.WorkActions
             // unclamp fails the records already show the cartridge gone and the slot free.
             _loading.InsertedNctRemoved();
             _locationManager.ReleaseBookedSlot(SlotDest);
-            _loading.UnclampNctAndMoveForkBack(CallingMode.Manual, SlotDest, true);
-         }, new ErrorContext(ContextReference.Loader, manufacturingOrder));
+            _loading.UnclampNctAndMoveForkBack(CallingMode.Blocking, SlotDest, true);
+         }, new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
          _estimTimeManager.TraceWorkActionEnd($"{Name}", init, $"NctId={NctId}");
 
-         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Succeeded}");
-         return ManufacturingOrderEndingState.Succeeded;
+         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+         return ManufacturingOrderEndingState.Success;
       }
    }
 }

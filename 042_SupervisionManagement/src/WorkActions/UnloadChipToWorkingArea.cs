@@ -66,26 +66,26 @@ namespace Supervision.Management.WorkActions
             // step without any movement.
             _locationManager.CheckBeforeUpdateChipCurrentLocation(chipId, destination);
             Trace.TraceInformation($" Move Chip {chipId} from CurrentLocation {chip.CurrentLocation} to {destination}");
-            _robot.MoveChip(chip.CurrentLocation.Value, destination, MovementSet.Slow);
+            _robot.MoveChip(chip.CurrentLocation.Value, destination, MovementSet.PartitionedChip, CallingMode.Blocking, true);
             HeatingPlateID plateID;
             // Only the three heating plate locations are accepted; any other original location
             // throws after the chip has already been moved.
             switch (chip.OriginalLocation)
             {
-               case RoboticLocation.HeatingPlateB:
-                  plateID = HeatingPlateID.HeatingPlateB;
+               case RoboticLocation.NCT_1:
+                  plateID = HeatingPlateID.HP1;
                   break;
-               case RoboticLocation.HeatingPlateADjacentToB:
-                  plateID = HeatingPlateID.HeatingPlateADjacentToB;
+               case RoboticLocation.NCT_2:
+                  plateID = HeatingPlateID.HP2;
                   break;
-               case RoboticLocation.HeatingPlateAOppositeToB:
-                  plateID = HeatingPlateID.HeatingPlateAOppositeToB;
+               case RoboticLocation.NCT_3:
+                  plateID = HeatingPlateID.HP3;
                   break;
                default:
                   throw new ManagedException("Original location not correct !");
             }
             _globalInstrument.StopHeatingPlateRegulation(plateID, thermocyclerId);
-         }, new ErrorContext(ContextReference.Robot, manufacturingOrder));
+         }, new ErrorContext(ContextReference.MoveChip, manufacturingOrder));
 
          // The chip's location is updated only after the handled block returns, outside the
          // hardware error context.
@@ -99,13 +99,13 @@ namespace Supervision.Management.WorkActions
             {
                throw new ManagedException((ErrorCodes)StopControlError.StopAllIsRequested, "The Stop All is requested");
             }
-         }, new ErrorContext(ContextReference.Robot, manufacturingOrder));
+         }, new ErrorContext(ContextReference.MoveChip, manufacturingOrder));
 
          EndExecuteManufacturingOrder(manufacturingOrder);
          _estimTimeManager.TraceWorkActionEnd($"{Name}", init, $"ThermocyclerId={thermocyclerId}", $"ChipBarCode={chipId}");
 
-         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Succeeded}");
-         return ManufacturingOrderEndingState.Succeeded;
+         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+         return ManufacturingOrderEndingState.Success;
       }
 
       /// <summary>
@@ -160,7 +160,7 @@ namespace Supervision.Management.WorkActions
             return false;
          }
 
-         return (nct.LoaderLocationId == LoaderLocation.Out);
+         return (nct.LoaderLocationId == LoaderLocation.WorkingArea);
       }
    }
 }

@@ -53,7 +53,7 @@ namespace Supervision.Management.WorkActions
          // requesting anything.
          if (chipsBarCode.Count() == 0)
          {
-            return ManufacturingOrderEndingState.StepFailed;
+            return ManufacturingOrderEndingState.Failed;
          }
 
          // Un chip puisque plusieurs (maxi 4) Chips dans le thermocycleur : on prend le premier
@@ -73,8 +73,8 @@ namespace Supervision.Management.WorkActions
          }
          _estimTimeManager.TraceWorkActionEnd($"{Name}", init, $"ThermocyclerId={thermocyclerID}", $"Chips=" + chipsBarCodeString);
 
-         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Succeeded}");
-         return ManufacturingOrderEndingState.Succeeded;
+         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+         return ManufacturingOrderEndingState.Success;
       }
    }
 }

@@ -58,20 +58,20 @@ namespace Supervision.Management.WorkActions
             // is unlocked last, once heating is off.
             _pressure.LaunchCycle(thermocyclerId, 0, 0, 0, 0, 0, false);
             _pressure.StopRegulationThermocycler(thermocyclerId);
-            _pressure.ThermocyclerLidLock(thermocyclerId, false, CallingMode.Manual);
-         }, new ErrorContext(ContextReference.Pressure, manufacturingOrder));
+            _pressure.ThermocyclerLidLock(thermocyclerId, false, CallingMode.Blocking);
+         }, new ErrorContext(ContextReference.UnlockThermocyler, manufacturingOrder));
 
          _errorManager.Handle(() =>
          {
             // An already open lid means the recorded state does not match the hardware, so the
             // step fails with the error code of the matching side, L or R.
-            if (_robot.GetLidState(thermocyclerId) == LidStatus.Open)
+            if (_robot.GetLidState(thermocyclerId) == LidStatus.NotClosed)
             {
                // Coherence check : just before opening the lid, state must be coherent
-               throw new ManagedException(thermocyclerId == ThermoID.ThermoL ? ErrorCodes.LidOpeningPreconditionNotMatchL :
-                                                                                ErrorCodes.LidOpeningPreconditionNotMatchR, $"Before opening the lid of {thermocyclerId}, its state is not closed");
+               throw new ManagedException(thermocyclerId == ThermoID.TC1 ? ErrorCodes.TC1OpeningWithUnknownLidState :
+                                                                                ErrorCodes.TC2OpeningWithUnknownLidState, $"Before opening the lid of {thermocyclerId}, its state is not closed");
             }
-            _robot.MoveLid(thermocyclerId, LidRequest.Open, CallingMode.Manual);
+            _robot.MoveLid(thermocyclerId, LidRequest.Open, CallingMode.Blocking);
 
             // Stop All is checked after the lid move so no follow-up action is chosen while a stop
             // is in progress.
@@ -81,17 +81,17 @@ namespace Supervision.Management.WorkActions
             }
 
             // Si ce n'est pas fait on track que le driver est répondant et que les services fonctionnent.
-            if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoL ? Features.SetLayL : Features.SetLayR))
+            if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
             {
-               _featuresManager.GetFeature(thermocyclerId == ThermoID.ThermoL ? Features.SetLayL : Features.SetLayR).SetAvailable();
+               _featuresManager.GetFeature(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2).SetAvailable();
             }
-         }, new ErrorContext(ContextReference.Thermocycler, manufacturingOrder));
+         }, new ErrorContext(ContextReference.OpenThermocycler, manufacturingOrder));
 
          EndExecuteManufacturingOrder(manufacturingOrder);
          _estimTimeManager.TraceWorkActionEnd($"{Name}", init, $"ThermocyclerId={thermocyclerId}");
 
-         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Succeeded}");
-         return ManufacturingOrderEndingState.Succeeded;
+         Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
+         return ManufacturingOrderEndingState.Success;
       }
 
       public override void EndExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
@@ -121,7 +121,7 @@ namespace Supervision.Management.WorkActions
             return false;
          }
 
-         if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.ThermoL ? Features.MoveLidL : Features.MoveLidR))
+         if (!_featuresManager.FeatureIsAvailable(thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2))
          {
             return false;
          }

@@ -26,6 +26,7 @@ namespace Supervision.Management.WorkActions
          _dalSupervisionFacade = dalSupervisionFacade;
          _manufacturingOrderDatasManager = manufacturingOrderDatasManager;
          _estimTimeManager = estimTimeManager;
+         ETAManager.dn = estimTimeManager;
       }
 
       /// <summary>
@@ -34,7 +35,7 @@ namespace Supervision.Management.WorkActions
       /// </summary>
       public virtual ManufacturingOrderEndingState ExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
       {
-         return ManufacturingOrderEndingState.StepFailed;
+         return ManufacturingOrderEndingState.Failed;
       }
 
       /// <summary>

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using CommonData;
 using DalFacade.Library.Interfaces;
 using ILibraries.BaseClass;
-using ILibraries.Interfaces;
 using ILibraries.Parameters;
 using GalvoTro.Injection.BootStrappers;
 using GalvoTro.Injection.Containers;

@@ -21,7 +21,7 @@ namespace Supervision.Management.FeaturesActions.Features
             IManufacturingOrderGenerator manufacturingOrderGenerator)
         {
             // If the feature is not of this type the cast gives null and BindToFeature throws.
-            _featureLoadingTwoNctInserted = featureManager.GetFeature(CommonDataEnumTypes.Features.LoadingTwoNctInserting) as FeaturesManagement.InstrumentFeatures.IFeatureLoadingTwoNctInserted;
+            _featureLoadingTwoNctInserted = featureManager.GetFeature(CommonDataEnumTypes.Features.LoadingTwoChipPlatesInserted) as FeaturesManagement.InstrumentFeatures.IFeatureLoadingTwoNctInserted;
             _dalSupervisision = dalSupervisionFacade;
             _manufacturingOrderGenerator = manufacturingOrderGenerator;
             BindToFeature();
@@ -48,7 +48,7 @@ namespace Supervision.Management.FeaturesActions.Features
                 // The step is set before the request so the feature leaves the waiting state
                 // first.
                 _featureLoadingTwoNctInserted.SetStepComeBackToLiftInProgress();
-                INctDal nctDal = _dalSupervisision.GetNct(LoaderLocation.InsertionArea);
+                INctDal nctDal = _dalSupervisision.GetNct(LoaderLocation.InsertPosition);
                 new StartLoadNctClampedToLift(_manufacturingOrderGenerator).Request(nctDal.Id);
             }
         }

@@ -19,7 +19,7 @@ namespace Supervision.Management.WorkActions.Helpers
         /// <summary>
         /// Ends amplifying for one heating plate of a thermocycler, with its two stop flags.
         /// </summary>
-        void EndAmplifyingStep((CommonDataEnumTypes.ThermoID thermoId, CommonDataEnumTypes.HeatingPlateID heatingPlateId, bool stop1, bool stop2) values);
+        void EndAmplifyingStep((CommonDataEnumTypes.ThermoID thermoId, CommonDataEnumTypes.HeatingPlateID heatingPlateId, bool wasAmplifyingChip, bool wasTerminated) values);
         void StartReleaseStep();
         void EndReleaseStep();    
     }

@@ -89,7 +89,7 @@ namespace Supervision.Management.WorkActions.Helpers
             bool ret = false;
             switch (type)
             {
-                case ChipType.RubyChip:
+                case ChipType.Ruby:
                     // Enum.Parse throws if the name is not a RubyChamber member. The enum value is
                     // used as the bit number in mask, so values of 32 or more wrap around because
                     // C# masks the shift count for int.
@@ -99,7 +99,7 @@ namespace Supervision.Management.WorkActions.Helpers
                         ret = true;
                     }
                     break;
-                case ChipType.S4NiOChip:
+                case ChipType.S4NiO:
                     int chamberIdx2 = (int)Enum.Parse(typeof(S4NiOChamber), ChamberName);
                     if ((1 << chamberIdx2 & mask) != 0)
                     {
@@ -130,7 +130,7 @@ namespace Supervision.Management.WorkActions.Helpers
             int nbMinorAxisChamberLine = 2;
             int NbTilePerChamber = Enum.GetValues(typeof(RubyTileImage)).Length;
 
-            if (chipType == ChipType.S4NiOChip)
+            if (chipType == ChipType.S4NiO)
             {
                 tileImageEnum = "S4NiO";
                 nbMajorAxisChamberColumn = 8;
@@ -149,7 +149,7 @@ namespace Supervision.Management.WorkActions.Helpers
             int majortLocation = 0;
             int majorMove = 1;
             int LedMove = 1;
-            OpticalLedsHwIndexPositions numHWLedId = OpticalLedsHwIndexPositions.BackLedsX1Pos;
+            OpticalLedsHwIndexPositions numHWLedId = OpticalLedsHwIndexPositions.HwLed1;
             // Evaluate image path for maximal cadency
             //ex chamber (28) : B2[8](254) B1[1](1687) A2[3](1439) A1[6](1534)
             for (int i = 0; i < nbMajorAxisChamberColumn; i++)
@@ -161,11 +161,11 @@ namespace Supervision.Management.WorkActions.Helpers
                 {//Sense A1 then A2, then B2 then B1
 
                     string chamberName = "";
-                    if (chipType == ChipType.RubyChip)
+                    if (chipType == ChipType.Ruby)
                         // B2
                         chamberName = chamberLetter.ToString() + minorLocation.ToString();
 
-                    if (chipType == ChipType.S4NiOChip)
+                    if (chipType == ChipType.S4NiO)
                     {
                         //B
                         chamberName = chamberLetter.ToString();
@@ -194,8 +194,8 @@ namespace Supervision.Management.WorkActions.Helpers
                             // Walks every back LED position in increasing order for each tile, so
                             // Leds is listed in hardware position order. LedMove is never changed,
                             // so the walk is always ascending.
-                            while (numHWLedId >= OpticalLedsHwIndexPositions.BackLedsX1Pos &&
-                                 numHWLedId <= OpticalLedsHwIndexPositions.BackLedsX7Pos)
+                            while (numHWLedId >= OpticalLedsHwIndexPositions.HwLed1 &&
+                                 numHWLedId <= OpticalLedsHwIndexPositions.HwLed7)
                             {
                                 //take channel to read at numHWLedId pos
                                 Channel? c =
@@ -212,7 +212,7 @@ namespace Supervision.Management.WorkActions.Helpers
 
                             }
                             // return to first led position
-                            numHWLedId = OpticalLedsHwIndexPositions.BackLedsX1Pos;
+                            numHWLedId = OpticalLedsHwIndexPositions.HwLed1;
 
                             // Tiles with no selected channel are dropped, so TileIndex values in
                             // the result can have gaps.
