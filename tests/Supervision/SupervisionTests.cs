@@ -1,0 +1,133 @@
+using CommonDataEnumTypes;
+using CommonException;
+using DalFacade.Library.Interfaces.SupervisionPoco;
+using Supervision.Management;
+using Supervision.Management.ETA;
+using Supervision.Management.Managers;
+using Supervision.Management.RequestAction;
+using Tests.InstrumentFeatures;
+using Xunit;
+
+namespace Tests.SupervisionManagement;
+
+public sealed class SupervisionTests : IDisposable
+{
+    // 60 s at temperature, two 20 s ramps (1000 mbar at 50 mbar/s) and two 30 s plateaus: 160 s.
+    private const string Pressure =
+        "<PressureCycle><StepsList>" +
+        "<PStep Id=\"1\"><Duration>30</Duration><Pressure>1000</Pressure><Slope>50</Slope></PStep>" +
+        "<PStep Id=\"2\"><Duration>30</Duration><Pressure>0</Pressure><Slope>50</Slope></PStep>" +
+        "</StepsList><Temperature><Duration>60</Duration><Value>25</Value></Temperature></PressureCycle>";
+
+    // From 25 °C: steps 1,2,3,2,3 = (35+10+3) + (17.5+5+3) + 3 × (6+5+3) = 115.5, rounded to 116 s.
+    private const string Thermo =
+        "<ThermoCycle><StepsList>" +
+        "<Step Id=\"1\"><Duration>10</Duration><TempHP>95</TempHP><SlopeHP>2</SlopeHP></Step>" +
+        "<Step Id=\"2\"><Duration>5</Duration><TempHP>60</TempHP><SlopeHP>2</SlopeHP></Step>" +
+        "<Step Id=\"3\"><Duration>5</Duration><TempHP>72</TempHP><SlopeHP>2</SlopeHP></Step>" +
+        "</StepsList><LoopsList>" +
+        "<Loop Id=\"1\"><NbIter>2</NbIter><IdStartLoop>2</IdStartLoop><IdEndLoop>3</IdEndLoop></Loop>" +
+        "</LoopsList></ThermoCycle>";
+
+    private readonly SupervisionRig _rig = new();
+
+    public void Dispose() => _rig.Dispose();
+
+    /// <summary>Inserts a chip plate and has the supervision load it into the lift.</summary>
+    private INctDal Load(params string[] chips)
+    {
+        var nct = _rig.Dal.CreateNct(chips.ToList());
+        _rig.Ready(_rig.Loading);
+        new StartLoadNctToLift(_rig.Get<IManufacturingOrderGenerator>()).Request(nct.Id, chips.ToList());
+        SupervisionRig.WaitFor(() => _rig.Dal.ManufacturingOrdersNotFinished == 0 && _rig.Dal.GetChipsByNct(nct.Id).Count == chips.Count(c => c != ""));
+        return _rig.Dal.GetNct(nct.Id);
+    }
+
+    /// <summary>Associates every chip of the plate with a thermocycling job, as the business layer does.</summary>
+    private void Associate(INctDal nct, string job)
+    {
+        var withPrograms = new NctDal(nct.Id, nct.LoaderLocationId, nct.OriginalLiftSlotId, nct.InProcess, null, null, Pressure, Pressure, 7);
+        foreach (var chip in _rig.Dal.GetChipsByNct(nct.Id))
+            _rig.Dal.AssociateChipJobNct(new ChipDal(chip.BarCode, null, ChipType.Ruby, nct.Id, "PAR", job, Thermo, null,
+                ChipState.NotStarted, chip.CurrentLocation, chip.OriginalLocation, null, null, null,
+                ChipFlags.NotDone, ChipFlags.NotDone, ChipFlags.NotDone, new Dictionary<string, ChipFlags>(), false), new JobDal(job), withPrograms);
+    }
+
+    [Fact]
+    public void LoadRequest_RunsMoveIntoLiftToTheEndStateInDatabase()
+    {
+        var nct = Load("C1", "C2", "C3");
+
+        // The highest free level of the lift is booked, and the move runs on the loading stand-in.
+        Assert.Equal(LoaderLocation.Slot8, nct.LoaderLocationId);
+        Assert.Contains(Fake.Of(_rig.Loading).Calls, c => c.Name == "MoveNctFromInsertToLoader" && (LoaderLocation)c.Args[0] == LoaderLocation.Slot8);
+        var chips = _rig.Dal.GetChipsByNct(nct.Id).OrderBy(c => c.BarCode).ToList();
+        Assert.All(chips, c => Assert.Equal((ChipState.NoJobDefined, RoboticLocation.Loader), (c.State, c.CurrentLocation!.Value)));
+        Assert.Equal(new[] { RoboticLocation.NCT_1, RoboticLocation.NCT_2, RoboticLocation.NCT_3 }, chips.Select(c => c.OriginalLocation!.Value));
+    }
+
+    [Fact]
+    public void PriorityManager_PreparesTheHighPriorityJobFirst()
+    {
+        var normal = Load("N1", "", "");
+        var high = Load("H1", "", "");
+        Associate(normal, "normal");
+        Associate(high, "high");
+        var priority = _rig.Get<IPriorityManager>();
+
+        // Lids open: the jobs are ranked but nothing can start yet.
+        Fake.Of(_rig.Sensors).Values["ClosedLid1Sensor"] = LidStatus.NotClosed;
+        priority.AddJobAndStartProcess(new JobToProcess("normal", JobPriority.Normal));
+        priority.AddJobAndStartProcess(new JobToProcess("high", JobPriority.High));
+        Assert.Equal(new[] { "high", "normal" }, priority.GetJobsToProcess().Select(j => j.JobId));
+
+        Fake.Of(_rig.Sensors).Values["ClosedLid1Sensor"] = LidStatus.Closed;
+        Assert.True(priority.DetermineNextRequestAction());
+
+        var location = _rig.Get<ILocationManager>();
+        Assert.Equal(InProcessNctRequestAction.PrepareLoadThermo, _rig.Dal.GetNct(high.Id).InProcess);
+        Assert.Equal(InProcessNctRequestAction.NoProcess, _rig.Dal.GetNct(normal.Id).InProcess);
+        Assert.Equal(ThermoID.TC1, location.GetBookedThermocyclerByNct(high.Id));
+        Assert.Null(location.GetBookedThermocyclerByNct(normal.Id));
+        // Once started, a job is no longer pending: its priority is frozen.
+        Assert.Throws<ManagedException>(() => priority.ChangeJobPriority("high", JobPriority.Normal));
+    }
+
+    [Fact]
+    public void JobCancelledMidway_EndsCancelled()
+    {
+        var nct = Load("X1", "X2", "");
+        Associate(nct, "run");
+        var location = _rig.Get<ILocationManager>();
+        foreach (var state in new[] { ChipState.WaitForThermocycling, ChipState.Partitioning, ChipState.Amplifying })
+            location.UpdateChipStatus("X1", state);
+        // A state never goes back.
+        Assert.Throws<ManagedException>(() => location.UpdateChipStatus("X1", ChipState.Partitioning));
+
+        // Cancelling the job fails its chips with the cancelled mark; the end of the run changes nothing.
+        foreach (var chip in _rig.Dal.GetChipsByJob("run"))
+            location.UpdateChipStatus(chip.BarCode, ChipState.Failed, true);
+        location.UpdateChipStatus("X1", ChipState.Thermocycled);
+
+        Assert.All(_rig.Dal.GetChipsByJob("run"), c => Assert.Equal((ChipState.Failed, true), (c.State, c.Cancelled)));
+        Assert.True(location.IsNctChipsCompletedOrFailOrNoJob(nct.Id));
+        Assert.Equal(InProcessNctRequestAction.NoProcess, location.GetNextNctAction(nct.Id, "run"));
+    }
+
+    [Fact]
+    public void PlannedJob_EtaIsComputedFromItsProgramSteps()
+    {
+        var nct = Load("E1", "", "");
+        Associate(nct, "eta");
+        var planner = _rig.Get<IEstimTimeManager>();
+        var before = DateTime.Now;
+
+        planner.UpdatePriorityList(new List<(INctDal, string)> { (_rig.Dal.GetNct(nct.Id), "eta") });
+
+        // Load 25 s + partition 160 s + amplification 116 s + release 160 s + unload 35 s.
+        var eta = planner.GetChipETA("E1");
+        Assert.NotNull(eta);
+        Assert.InRange((eta!.Value - before).TotalSeconds, 496 - 2, 496 + 2);
+        Assert.Null(planner.GetChipETA("unknown"));
+    }
+}
