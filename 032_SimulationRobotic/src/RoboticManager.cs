@@ -142,24 +142,23 @@ public static class RoboticManager
             ErrorCodes errorCode = managedEx.Code;
             // These codes report a call made in the wrong state, so they are passed on without
             // faulting the module.
-            if (errorCode == ErrorCodes.Robotic_InvalidStateChange
-                || errorCode == ErrorCodes.Robotic_InvalidTransition
-                || errorCode == ErrorCodes.Robotic_InvalidMethodToCall
-                || errorCode == ErrorCodes.Robotic_InvalidPropertyToGet)
+            if (errorCode == ErrorCodes.ForbiddenStatus
+                || errorCode == ErrorCodes.MissingRequiredStatus
+                || errorCode == ErrorCodes.NotAuthorizedStatus)
             {
                 throw managedEx;
             }
 
             // Any other managed error puts the module and its features into fault, which blocks
             // later calls through CheckStatus.
-            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.Fault);
+            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.InFault);
             moduleBase?.SetFeaturesInFault(managedEx);
 
             throw managedEx;
         }
         catch (AggregateException aggregateException)
         {
-            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.Fault);
+            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.InFault);
             // Non-managed exceptions are wrapped in a ManagedException carrying only the message,
             // for the feature fault state.
             moduleBase?.SetFeaturesInFault(new ManagedException(aggregateException.Message));
@@ -168,7 +167,7 @@ public static class RoboticManager
         }
         catch (Exception iex)
         {
-            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.Fault);
+            moduleBase?.ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.InFault);
             moduleBase?.SetFeaturesInFault(new ManagedException(iex.Message));
 
             throw;

@@ -586,6 +586,12 @@ namespace CommonException.Data
         ///     Asking the camera whether a new image is available failed (abnormal situation FPO003)
         ///</summary>
         FunctionOperationFailed_Cam_IsNewImageAvailable_MCAM = 0xA0090407,
+        ///<summary>
+        ///     Camera command warnings: sensor temperature, illumination environment, capture duration
+        ///</summary>
+        TempWarning = 0xA0090408,
+        IllumEnvWarning = 0xA0090409,
+        CaptureWarning = 0xA009040A,
         #endregion Camera Driver
 
         #region Thermoycler driver
@@ -795,6 +801,144 @@ namespace CommonException.Data
         ///</summary>
         FunctionOperationFailed_Mbd_B_ReadLedRegul_MBD = 0xA0110404,
         #endregion Led driver errors
+
+        #region Error manager strategy families
+        // FIN: Instrument errors handled by the error manager strategies
+        ///<summary>
+        ///     Loading module air pressure is KO
+        ///</summary>
+        FIN_LOADING_AIR_PRESSURE_KO = 0xA0200101,
+        ///<summary>
+        ///     Loading module output door is open
+        ///</summary>
+        FIN_LOADING_MODULE_OUT_DR_OPEN = 0xA0200102,
+        ///<summary>
+        ///     Loading module de-assembling interlock is active
+        ///</summary>
+        FIN_LOADING_DEASSEMBLING_INTERLOCK = 0xA0200103,
+        ///<summary>
+        ///     Loading module output is KO
+        ///</summary>
+        FIN_LOADING_MODULE_OUTPUT_KO = 0xA0200104,
+        // FLD: Lid open detection
+        ///<summary>
+        ///     Lid 1 open detected
+        ///</summary>
+        FLD_LID_01_OPEN_DETECTED = 0xA0200201,
+        ///<summary>
+        ///     Lid 2 open detected
+        ///</summary>
+        FLD_LID_02_OPEN_DETECTED = 0xA0200202,
+        ///<summary>
+        ///     Lid 1 open detected while closing
+        ///</summary>
+        FLD_LID_01_OPEN_DETECTED_WHEN_CLOSING = 0xA0200203,
+        ///<summary>
+        ///     Lid 2 open detected while closing
+        ///</summary>
+        FLD_LID_02_OPEN_DETECTED_WHEN_CLOSING = 0xA0200204,
+        // FLM: Loading module gripper
+        ///<summary>
+        ///     Gripper alarm raised by the home switch
+        ///</summary>
+        FLM_GRIPPER_ALARM_FROM_HOME_SWITCH = 0xA0200301,
+        ///<summary>
+        ///     Gripper collision alarm
+        ///</summary>
+        FLM_GRIPPER_ALARM_COLLISION = 0xA0200302,
+        // FOP: Pre-loading suction, leak test and cylinders
+        ///<summary>
+        ///     Suction is not OK
+        ///</summary>
+        FOP_SUCTION_NOK = 0xA0200401,
+        ///<summary>
+        ///     Leak test failed
+        ///</summary>
+        FOP_LEAK_TEST_FAILED = 0xA0200402,
+        ///<summary>
+        ///     Solenoid valve is KO
+        ///</summary>
+        FOP_SOLENOID_VALVE_KO = 0xA0200403,
+        ///<summary>
+        ///     Suction not detected on output
+        ///</summary>
+        FOP_SUCTION_NOT_DETECTED_OUT = 0xA0200404,
+        ///<summary>
+        ///     Suction not OK on output
+        ///</summary>
+        FOP_SUCTION_NOK_OUT = 0xA0200405,
+        ///<summary>
+        ///     Input cylinder KO on first check
+        ///</summary>
+        FOP_INPUT_CYLINDER_KO_ON_FIRST_CHECK = 0xA0200406,
+        ///<summary>
+        ///     Output cylinder KO on first check
+        ///</summary>
+        FOP_OUTPUT_CYLINDER_KO_ON_FIRST_CHECK = 0xA0200407,
+        // FPR: Pressure during category selection
+        ///<summary>
+        ///     PHM pressure is KO
+        ///</summary>
+        FPR_P_PHMXXX_P_KO = 0xA0200501,
+        ///<summary>
+        ///     PKG pressure is KO
+        ///</summary>
+        FPR_PKG_P_KO = 0xA0200502,
+        ///<summary>
+        ///     PHM pressure target not reached
+        ///</summary>
+        FPR_P_PHMXXX_P_TARGET_NOT_REACHED = 0xA0200503,
+        ///<summary>
+        ///     PKG pressure target not reached
+        ///</summary>
+        FPR_PKG_P_TARGET_NOT_REACHED = 0xA0200504,
+        ///<summary>
+        ///     PHM pressure KO after the algorithm
+        ///</summary>
+        FPR_P_PHMXXX_P_KO_AFTER_ALGO = 0xA0200505,
+        ///<summary>
+        ///     PKG pressure KO after the algorithm
+        ///</summary>
+        FPR_PKG_P_KO_AFTER_ALGO = 0xA0200506,
+        // FRO: Thermocycling regulation
+        ///<summary>
+        ///     Thermocycling plate temperature overflow
+        ///</summary>
+        FRO_OVERFLOW_THERMOCYCLING_P = 0xA0200601,
+        ///<summary>
+        ///     Thermocycling hot lid temperature overflow
+        ///</summary>
+        FRO_OVERFLOW_THERMOCYCLING_HOTLID = 0xA0200602,
+        ///<summary>
+        ///     Thermocycling Z overflow
+        ///</summary>
+        FRO_OVERFLOW_THERMOCYCLING_Z = 0xA0200603,
+        ///<summary>
+        ///     Thermocycling plate temperature underflow
+        ///</summary>
+        FRO_UNDERFLOW_THERMOCYCLING_P = 0xA0200604,
+        ///<summary>
+        ///     Thermocycling hot lid temperature underflow
+        ///</summary>
+        FRO_UNDERFLOW_THERMOCYCLING_HOTLID = 0xA0200605,
+        ///<summary>
+        ///     Thermocycling Z underflow
+        ///</summary>
+        FRO_UNDERFLOW_THERMOCYCLING_Z = 0xA0200606,
+        ///<summary>
+        ///     Thermocycler did not acknowledge
+        ///</summary>
+        FRO_NO_ACK_THERMOCYCLER = 0xA0200607,
+        ///<summary>
+        ///     Thermocycler acknowledged KO
+        ///</summary>
+        FRO_KO_ACK_THERMOCYCLER = 0xA0200608,
+        // FSU: Supervision
+        ///<summary>
+        ///     Supervised operation timed out
+        ///</summary>
+        FSU_KO_TIMEOUT = 0xA0200701,
+        #endregion Error manager strategy families
         #endregion General error codes
     }
 

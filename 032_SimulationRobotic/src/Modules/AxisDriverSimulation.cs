@@ -95,7 +95,7 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
             ? CustomAbsoluteMoveMmSimulation(AbsPosMm, Mode, throwException)
             : this.SimulateMethod(() => _axisDriver.AbsoluteMoveMm(AbsPosMm, Mode, throwException),
                 (SimulationReference.OUTPUT, () => CustomAbsoluteMoveMmSimulation(AbsPosMm, Mode, throwException)),
-                (SimulationReference.EXCEPTION, () => throw new CommonException.ManagedException(_axisDriver.ErrorCodeBase | CommonException.Data.ErrorCodes.Robotic_AbsMoveStaticError, "Static error detected")));
+                (SimulationReference.ThrowException, () => throw new CommonException.ManagedException(_axisDriver.ErrorCodeBase | (CommonException.Data.ErrorCodes)CommonException.Data.ErrorCodesAxisIndex.StaticPositioning, "Static error detected")));
     }
 
     public IRoboticCmd RelativeMove(int Pos, byte Direction, CommonDataEnumTypes.CallingMode Mode, bool throwException = false)
@@ -108,10 +108,10 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
         // A simulated parent forces SYNCHRONOUS, so the caller's Mode is ignored and the call
         // blocks until the move ends.
         return IsParentModuleSimulated()
-            ? CustomRelativeMoveMmSimulation(PosMm, Direction, CommonDataEnumTypes.CallingMode.SYNCHRONOUS, throwException)
+            ? CustomRelativeMoveMmSimulation(PosMm, Direction, CommonDataEnumTypes.CallingMode.Blocking, throwException)
             : this.SimulateMethod(() => _axisDriver.RelativeMoveMm(PosMm, Direction, Mode, throwException),
                 (SimulationReference.OUTPUT, () => CustomRelativeMoveMmSimulation(PosMm, Direction, Mode, throwException)),
-                (SimulationReference.EXCEPTION, () => throw new CommonException.ManagedException(_axisDriver.ErrorCodeBase | CommonException.Data.ErrorCodes.Robotic_AbsMoveStaticError, "Static error detected")));
+                (SimulationReference.ThrowException, () => throw new CommonException.ManagedException(_axisDriver.ErrorCodeBase | (CommonException.Data.ErrorCodes)CommonException.Data.ErrorCodesAxisIndex.StaticPositioning, "Static error detected")));
     }
 
     public uint Convert_mmpsToInternHomeSearchSpdUnit(uint mmpsVal)
@@ -159,7 +159,7 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
         return _axisDriver.Convert_EncoderStepToMotorMicrostep(encoderStepVal);
     }
 
-    public (int encodeurPos, int motorPos) GetPositionMicroStep()
+    public (int posMicroStep, int posEncoderStep) GetPositionMicroStep()
     {
         return _axisDriver.GetPositionMicroStep();
     }
@@ -195,7 +195,7 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
     {
         return IsParentModuleSimulated()
             ? _currentPosMicroSteps <= 0 || !_positionOK
-            : this.SimulateMethod(() => _axisDriver.HomeSensorActive(), (SimulationReference.OUTPUT, () => true), (SimulationReference.EXCEPTION, () => false));
+            : this.SimulateMethod(() => _axisDriver.HomeSensorActive(), (SimulationReference.OUTPUT, () => true), (SimulationReference.ThrowException, () => false));
     }
 
     public void WaitEndCmd(int TimeOut)

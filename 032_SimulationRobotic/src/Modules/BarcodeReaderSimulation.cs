@@ -113,7 +113,7 @@ namespace Simulation.Robotic.Modules
                     return GetBCSimuFromUserInteraction();
                 }),
 
-                customSimulation: (SimulationReference.CUSTOM_SIMULATION, () =>
+                customSimulation: (SimulationReference.CustomSimulation, () =>
                 {
                     System.Diagnostics.Trace.TraceInformation("Custom simulation Simulated Method ReadBarcodes", "CB1 read by Reader, CB2 & CB3 simulated");
                     List<string> result = _barcodeReader.ReadBarcodes();

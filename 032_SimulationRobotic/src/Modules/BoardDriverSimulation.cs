@@ -184,7 +184,7 @@ namespace Simulation.Robotic.Modules
             // forced to 25.5 so it differs from the 35.5 used in debug simulation.
             if (roboticFault.ModuleName == "IBoardDriver" &&
                 BData.GetType().Name == roboticFault.MethodName &&
-                roboticFault.ErrorCode == ErrorCodes.EA_18_THERMOCYCLERS_INIT_ERROR)
+                roboticFault.ErrorCode == ErrorCodes.AbnormalLedTemperature)
             {
                 (BData as BData_B_ReadLedRegul)!.rLedsTemp = 25.5f;
                 // Fire-and-forget: the fault clears itself after 10 s, and commands sent in that
@@ -320,29 +320,29 @@ namespace Simulation.Robotic.Modules
         {
             switch (BoardID)
             {
-                case ElectronicBoardID.ROBOT:
+                case ElectronicBoardID.RobotBoard:
                     switch (sAxis)
                     {
                         case 0:
-                            return RoboticAxisID.SAMPLE_ROTOR;
+                            return RoboticAxisID.RobotAxisX;
                         case 1:
-                            return RoboticAxisID.Y1;
+                            return RoboticAxisID.RobotAxisY;
                         case 2:
-                            return RoboticAxisID.Z1;
+                            return RoboticAxisID.RobotAxisZ;
                         case 3:
-                            return RoboticAxisID.R1;
+                            return RoboticAxisID.OpticalAxisLeds;
                         default:
                             return null;
                     }
-                case ElectronicBoardID.LOADING_PRESSURE:
+                case ElectronicBoardID.LoadingPressureBoard:
                     switch (sAxis)
                     {
                         case 0:
-                            return RoboticAxisID.F1;
+                            return RoboticAxisID.LoadingAxisBasket;
                         case 1:
-                            return RoboticAxisID.P1;
+                            return RoboticAxisID.LoadingAxisLift;
                         case 2:
-                            return RoboticAxisID.M1;
+                            return RoboticAxisID.LoadingAxisFork;
                         default:
                             return null;
                     }
@@ -360,19 +360,19 @@ namespace Simulation.Robotic.Modules
             Debug.WriteLine($"{nameof(BoardDriverSimulation)}.{nameof(OnSimuRaiseOCDEvent)} {nameof(BoardID)}:{BoardID} {nameof(axis)}:{Enum.GetName(axis)}");
             switch (BoardID)
             {
-                case ElectronicBoardID.ROBOT:
-                    if (axis == RoboticAxisID.SAMPLE_ROTOR ||
-                        axis == RoboticAxisID.Y1 ||
-                        axis == RoboticAxisID.Z1 ||
-                        axis == RoboticAxisID.R1)
+                case ElectronicBoardID.RobotBoard:
+                    if (axis == RoboticAxisID.RobotAxisX ||
+                        axis == RoboticAxisID.RobotAxisY ||
+                        axis == RoboticAxisID.RobotAxisZ ||
+                        axis == RoboticAxisID.OpticalAxisLeds)
                     {
                         _axisToRaiseOCDEventOn = axis;
                     }
                     break;
-                case ElectronicBoardID.LOADING_PRESSURE:
-                    if (axis == RoboticAxisID.F1 ||
-                        axis == RoboticAxisID.P1 ||
-                        axis == RoboticAxisID.M1)
+                case ElectronicBoardID.LoadingPressureBoard:
+                    if (axis == RoboticAxisID.LoadingAxisBasket ||
+                        axis == RoboticAxisID.LoadingAxisLift ||
+                        axis == RoboticAxisID.LoadingAxisFork)
                         _axisToRaiseOCDEventOn = axis;
                     break;
             }

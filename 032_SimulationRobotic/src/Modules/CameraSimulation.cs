@@ -3,9 +3,8 @@ using System.Diagnostics;
 using System.Drawing;
 using CommonData.Data;
 using Simulation.Base;
-using Robotic.AutoForcus;
 using Robotic.Optical;
-using Robotic.Optical.Wrappers.CynoveType;
+using static Robotic.Optical.Wrappers.CynoveType;
 using Simulation.Base.Interfaces;
 
 namespace Simulation.Robotic.Modules

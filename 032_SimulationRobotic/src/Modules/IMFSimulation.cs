@@ -2,7 +2,6 @@ using System.Diagnostics;
 using CommonDataEnumTypes;
 using Robotic.BoardCommunication;
 using Robotic.IMF;
-using Robotic.Locator;
 using Simulation.Base;
 using Simulation.Base.Interfaces;
 

@@ -131,7 +131,7 @@ namespace Simulation.Robotic.Modules
             _isRegulationActive = regulationActive;
             _ledsBlock.SetLedsTemperatureRegulation(regulationActive);
         }
-        public (float temperatureC, bool isRegulationActive) GetLedsTemperatures()
+        public (float Temperature, bool Status) GetLedsTemperatures()
         {
             // When the whole module is simulated, the hardware call is skipped before
             // SimulateMethod is consulted.
@@ -142,7 +142,7 @@ namespace Simulation.Robotic.Modules
                     () => RoboticManager.Execute(() => _ledsBlock.GetLedsTemperatures()), (SimulationReference.Internal, () => GetLedsTemperatures_Simulation())
                 );
         }
-        public (float min, float max) GetLedsTemperaturesRange()
+        public (float Min, float Max) GetLedsTemperaturesRange()
         {
             return _ledsBlock.GetLedsTemperaturesRange();
         }
@@ -263,7 +263,7 @@ namespace Simulation.Robotic.Modules
         /// </summary>
         private (float temperatureC, bool isRegulationActive) GetLedsTemperatures_Simulation()
         {
-            return new(_ledsBlock.GetLedsTemperatures().temperatureC, _isRegulationActive);
+            return new(_ledsBlock.GetLedsTemperatures().Temperature, _isRegulationActive);
         }
 
         private (float temperatureC, bool isRegulationActive) GetLedsTemperatures_Internal()

@@ -14,7 +14,6 @@ using CommonData.Data;
 using CommonDataEnumTypes;
 using System;
 using CommonData.EnumTypes;
-using Simulation.Robotic.Robot;
 using Robotic.Robot;
 using CommunicationPocos;
 using CommonData.Managers.EnvironmentHelpers;
@@ -214,8 +213,8 @@ namespace Simulation.Robotic.Modules
                 {
                     // Clears Uninitialized before setting Ready, so the module does not report
                     // both at once.
-                    ChangeStatus(false, ModuleStatus.Uninitialized);
-                    ChangeStatus(true, ModuleStatus.Ready);
+                    ChangeStatus(false, ModuleStatus.Not_Initialized);
+                    ChangeStatus(true, ModuleStatus.READY);
                 })
                 );
         }
@@ -291,16 +290,16 @@ namespace Simulation.Robotic.Modules
             {
                 switch (imageType)
                 {
-                    case ImageCapturedType.SingleCapture:
+                    case ImageCapturedType.Standard:
                         _selectedSimulationImageFiles = _simulationImageFiles;
                         break;
-                    case ImageCapturedType.FlatFieldCapture:
+                    case ImageCapturedType.FlatField:
                         _selectedSimulationImageFiles = _simulationImageFiles.Where(f => f.Contains("\\FlatField_")).ToArray();
                         break;
-                    case ImageCapturedType.ScanCapture:
+                    case ImageCapturedType.Scan:
                         _selectedSimulationImageFiles = _simulationImageFiles.Where(f => f.Contains("\\Scan_")).ToArray();
                         break;
-                    case ImageCapturedType.TakeRatioCapture:
+                    case ImageCapturedType.Ratio:
                         _selectedSimulationImageFiles = _simulationImageFiles.Where(f => f.Contains("\\Ratio_")).ToArray();
                         break;
                     case ImageCapturedType.Focus:
@@ -346,7 +345,7 @@ namespace Simulation.Robotic.Modules
         {
             // Video streaming always uses the whole image pool and fixes one image before the
             // stream starts.
-            UpdateSimulationFiles(ImageCapturedType.SingleCapture);
+            UpdateSimulationFiles(ImageCapturedType.Standard);
             GenerateFileName(null);
 
             RoboticManager.Execute(() =>
@@ -407,7 +406,7 @@ namespace Simulation.Robotic.Modules
         public void MeasureRatioOnImage(RatioMeasurementParams ratioParams)
         {
             // Ratio measurement only draws from the "Ratio_" images.
-            UpdateSimulationFiles(ImageCapturedType.TakeRatioCapture);
+            UpdateSimulationFiles(ImageCapturedType.Ratio);
             GenerateFileName(null);
 
             _opticalModule.MeasureRatioOnImage(ratioParams);

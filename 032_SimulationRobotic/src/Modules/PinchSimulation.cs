@@ -11,7 +11,6 @@ using CommonException.Data;
 using System.Threading.Tasks;
 using Robotic.RoboticCommand;
 using Simulation.Base.Persistence;
-using CommonException.Data.Framework;
 using Robotic.BoardCommunication;
 using System.Linq.Expressions;
 
@@ -120,11 +119,11 @@ namespace Simulation.Robotic.Modules
                });
                 // A command that failed on start is returned at once, without waiting, in both
                 // calling modes.
-                if (cmd.StatusCmd == RoboticStatusCmd.Error)
+                if (cmd.StatusCmd == RoboticStatusCmd.CmdTerminatedWithError)
                     return cmd;
 
                 // Async callers get the running command and must wait on it themselves.
-                if (mode == CallingMode.Async)
+                if (mode == CallingMode.Nonblocking)
                     return cmd;
 
                 // A timeout of -1 waits with no limit for the simulated move to finish.
@@ -141,10 +140,10 @@ namespace Simulation.Robotic.Modules
                         SetPinchState(request);
                         Task.Delay(_pinchDelaySimulationMovement).Wait();
                     });
-                    if (cmd.StatusCmd == RoboticStatusCmd.Error)
+                    if (cmd.StatusCmd == RoboticStatusCmd.CmdTerminatedWithError)
                         return cmd;
 
-                    if (mode == CallingMode.Async)
+                    if (mode == CallingMode.Nonblocking)
                         return cmd;
 
                     return _cmdManager.WaitEndCmd(cmd, -1, throwException);
@@ -158,16 +157,16 @@ namespace Simulation.Robotic.Modules
                     {
                         // The error code follows the direction requested. Any request other than
                         // PinchOpen reports a close error.
-                        if (request == PinchRequest.PinchOpen)
-                            throw new ManagedException(ErrorCodes.OpenPinchError, "Opening pinch error");
+                        if (request == PinchRequest.Open)
+                            throw new ManagedException(ErrorCodes.PinchNotOpened, "Opening pinch error");
                         else
-                            throw new ManagedException(ErrorCodes.ClosePinchError, "Closing pinch error");
+                            throw new ManagedException(ErrorCodes.PinchNotClosed, "Closing pinch error");
 
                     });
-                    if (cmd.StatusCmd == RoboticStatusCmd.Error)
+                    if (cmd.StatusCmd == RoboticStatusCmd.CmdTerminatedWithError)
                         return cmd;
 
-                    if (mode == CallingMode.Async)
+                    if (mode == CallingMode.Nonblocking)
                         return cmd;
 
                     return _cmdManager.WaitEndCmd(cmd, -1, throwException);
@@ -181,7 +180,7 @@ namespace Simulation.Robotic.Modules
             if (IsParentModuleSimulated.Invoke())
             {
                 // Simulate
-                simuPersistenceValues.SetValue("Robot", "PinchStatus", state == PinchRequest.PinchClose ? PinchStatus.Closed : PinchStatus.Opened);
+                simuPersistenceValues.SetValue("Robot", "PinchStatus", state == PinchRequest.Close ? PinchStatus.NotOpen : PinchStatus.Open);
             }
             else
             {
@@ -189,14 +188,14 @@ namespace Simulation.Robotic.Modules
                     () => RoboticManager.Execute(() => _pinch.SetPinchState(state)),
                     SimulationReference.Reference1.Create(() =>
                     {
-                        simuPersistenceValues.SetValue("Robot", "PinchStatus", state == PinchRequest.PinchClose ? PinchStatus.Closed : PinchStatus.Opened);
+                        simuPersistenceValues.SetValue("Robot", "PinchStatus", state == PinchRequest.Close ? PinchStatus.NotOpen : PinchStatus.Open);
                     }),
                     SimulationReference.Reference2.Create(() =>
                     {
-                        if (state == PinchRequest.PinchOpen)
-                            throw new ManagedException(ErrorCodes.OpenPinchError, "Opening pinch error");
+                        if (state == PinchRequest.Open)
+                            throw new ManagedException(ErrorCodes.PinchNotOpened, "Opening pinch error");
                         else
-                            throw new ManagedException(ErrorCodes.ClosePinchError, "Closing pinch error");
+                            throw new ManagedException(ErrorCodes.PinchNotClosed, "Closing pinch error");
                     }));
             }
         }
@@ -215,7 +214,7 @@ namespace Simulation.Robotic.Modules
                 {
                     return GetPinchStateSimulated();
                 }),
-                SimulationReference.Reference2.Create(() =>
+                SimulationReference.Reference2.Create<PinchStatus>(() =>
                 {
                     throw new ManagedException("Simulation Error trigged GetPinchState");
                 }));
@@ -229,7 +228,7 @@ namespace Simulation.Robotic.Modules
         private PinchStatus GetPinchStateSimulated()
         {
             // Defaults to Opened when no state has been stored yet.
-            return simuPersistenceValues.GetValue<PinchStatus>("Robot", "PinchStatus", PinchStatus.Opened);
+            return simuPersistenceValues.GetValue<PinchStatus>("Robot", "PinchStatus", PinchStatus.Open);
         }
 
         private PinchStatus GetPinchStateRobotic()

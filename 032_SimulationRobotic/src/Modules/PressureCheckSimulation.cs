@@ -100,7 +100,7 @@ namespace Simulation.Robotic.Modules
                 return SimulateMethod(() => _pressureCheck.CheckAndWaitTankPressureToReach(minPressureToReach, timeOut_ms),
                 (SimulationReference.Reference0, () => true),
                 (SimulationReference.Reference1,
-                () => throw new ManagedException(ErrorCodes.OperatingPressureNotReachedException,
+                () => throw new ManagedException(ErrorCodes.PressureThresholdReached,
                                         "Pressure initialization. The minimum operating pressure is not reached")));
         }
 
@@ -112,7 +112,7 @@ namespace Simulation.Robotic.Modules
             }
             SimulateMethod(() => _pressureCheck.CheckThermocyclersCalibrationMatchesParameters(),
                (SimulationReference.Reference0, () => { }),
-               (SimulationReference.Reference1, () => throw new ManagedException(ErrorCodes.InitializationThermocyclersCalibrationException,
+               (SimulationReference.Reference1, () => throw new ManagedException(ErrorCodes.TC1PressureValvesNotCalibrated,
                                        "Pressure valves not calibrated")));
         }
 

@@ -15,6 +15,7 @@ using Simulation.Base.SimulationSharedObjects;
 using System.Threading;
 using Simulation.Base.Persistence;
 using System.Threading.Tasks;
+using static Simulation.Base.SimulationReference;
 
 namespace Simulation.Robotic.Modules
 {
@@ -127,7 +128,7 @@ namespace Simulation.Robotic.Modules
         public int TC1LidLockDuration => _pressure.TC1LidLockDuration;
         public int TC2LidLockDuration => _pressure.TC2LidLockDuration;
         public int LidLockTimeoutAfterSendCde => _pressure.LidLockTimeoutAfterSendCde;
-        public XMLParser.PressureCycle Pressurecycle { 
+        public CommonData.Managers.XMLParser.PressureCycle Pressurecycle { 
             get => _pressure.Pressurecycle; 
             set => _pressure.Pressurecycle = value;
         }
@@ -150,16 +151,16 @@ namespace Simulation.Robotic.Modules
             }),
             (ModuleInError, () =>
             {
-                ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.Busy);
-                ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.Error);
+                ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.Initialized);
+                ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.InFault);
             }),
             (NormalButInitPressureFailed, () =>
             {
                 // Delay mimics the time a real pressure build-up attempt takes before it fails.
                 Thread.Sleep(2000);
-                ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.Busy);
-                ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.Error);
-                throw new ManagedException(ErrorCodes.PRESS_ECHEC_INIT_PRESSION, "Pressure initialization. The minimum operating pressure is not reached");
+                ChangeStatus(false, CommonDataEnumTypes.ModuleStatus.Initialized);
+                ChangeStatus(true, CommonDataEnumTypes.ModuleStatus.InFault);
+                throw new ManagedException(ErrorCodes.PressureThresholdReached, "Pressure initialization. The minimum operating pressure is not reached");
             }));
         }
 
@@ -408,9 +409,9 @@ namespace Simulation.Robotic.Modules
             //Sets the sensors value instead of the real ones
             void UpdateLidLockSensors()
             {
-                CommonDataEnumTypes.LidLockStatus lockSensorStatus = lck ? CommonDataEnumTypes.LidLockStatus.closed : CommonDataEnumTypes.LidLockStatus.open;
-                CommonDataEnumTypes.LidUnlockStatus unlockSensorStatus = !lck ? CommonDataEnumTypes.LidUnlockStatus.unlocked : CommonDataEnumTypes.LidUnlockStatus.locked;
-                if (thermo == CommonDataEnumTypes.ThermoID.One)
+                CommonDataEnumTypes.LidLockStatus lockSensorStatus = lck ? CommonDataEnumTypes.LidLockStatus.Locked : CommonDataEnumTypes.LidLockStatus.NotLocked;
+                CommonDataEnumTypes.LidUnlockStatus unlockSensorStatus = !lck ? CommonDataEnumTypes.LidUnlockStatus.Unlocked : CommonDataEnumTypes.LidUnlockStatus.NotUnlocked;
+                if (thermo == CommonDataEnumTypes.ThermoID.TC1)
                 {
                     _simulationSensorsUserActions.SetLidLock1Sensors(lockSensorStatus, unlockSensorStatus);
                 }
@@ -433,7 +434,7 @@ namespace Simulation.Robotic.Modules
                     SetEletrovalveThermocycler(thermo, lck);
                     UpdateLidLockSensors();
                 });
-                if (mode == CommonDataEnumTypes.CallingMode.NonBlockingCall)
+                if (mode == CommonDataEnumTypes.CallingMode.Nonblocking)
                 {
                     return lidLockcmd;
                 }
@@ -462,7 +463,7 @@ namespace Simulation.Robotic.Modules
                     });
                     // Only Sequentially waits here; any other mode returns the running command,
                     // whose failure shows when it is waited on.
-                    if (mode == CommonDataEnumTypes.CallingMode.Sequentially)
+                    if (mode == CommonDataEnumTypes.CallingMode.Blocking)
                     {
                         lidLockcmd = _cmdManager.WaitEndCmd(lidLockcmd, -1, true);
                     }
@@ -482,7 +483,7 @@ namespace Simulation.Robotic.Modules
             }
             SimulateMethod(() => RoboticManager.Execute(() => _pressure.SetEletrovalveThermocycler(thermo, lck)), 
                 (Normal, () => SaveLidStatus()),
-                (CloseOpenLid_Should_Fail, () => throw new ManagedException(ErrorCodes.PRESS_ECHEC_CdeEV)));
+                (CloseOpenLid_Should_Fail, () => throw new ManagedException(thermo == CommonDataEnumTypes.ThermoID.TC1 ? ErrorCodes.TC1LidLockError : ErrorCodes.TC2LidLockError)));
         }
         public bool? GetElectrovalveThermocycler(CommonDataEnumTypes.ThermoID thermo)
         {
@@ -567,7 +568,7 @@ namespace Simulation.Robotic.Modules
                 }
                 
             }
-            return SimulateMethod(() => RoboticManager.Execute(() => _pressure.GetCycleStates(thermo)),
+            return SimulateMethod<(bool, bool, byte)>(() => RoboticManager.Execute(() => _pressure.GetCycleStates(thermo)),
             (Normal, () => {
                 if (DateTime.Now >= startCmd.AddSeconds(_pressurecycleDuration))
                 {
@@ -675,7 +676,7 @@ namespace Simulation.Robotic.Modules
         {
             _pressure.LoadParameters();
         }
-        public (float min, float max) GetPressureRange()
+        public (float MinPressure, float MaxPressure) GetPressureRange()
         {
             return _pressure.GetPressureRange();
         }

@@ -1,5 +1,4 @@
-using CommonDataEnumTypes = CommonData.Data.EnumTypes;
-using CommunicationPocos.Pocos;
+using CommonDataEnumTypes;
 using CommonException.Data;
 using CommonException;
 using Robotic.BoardCommunication;
@@ -8,7 +7,6 @@ using Robotic.Robot;
 using Robotic.RoboticCommand;
 using Robotic;
 using Simulation.Base.Helper;
-using Simulation.Base.Infrastructure;
 using Simulation.Base.Interfaces;
 using Simulation.Base.Persistence;
 using Simulation.Base.SimulationSharedObjects;
@@ -106,7 +104,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
         _inputOutPutSensors = inputOutPutSensors;
         // One entry per thermocycler, indexed by (int)ThermoID, and both start closed. This
         // replaces the two-element array created by the field initialiser.
-        _lidStatus = new CommonDataEnumTypes.LidStatus[] { CommonDataEnumTypes.LidStatus.Close, CommonDataEnumTypes.LidStatus.Close };
+        _lidStatus = new CommonDataEnumTypes.LidStatus[] { CommonDataEnumTypes.LidStatus.Closed, CommonDataEnumTypes.LidStatus.Closed };
         // With a null robot nothing is wired, and most pass-through members below would throw on
         // access.
         if (_robot != null)
@@ -253,7 +251,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
                     SetLidSensor(thermo, request);
 
                     // Run the device command and not the simulated one
-                    RoboticManager.Execute<IRoboticCmd>(() => _robot.MoveLid(thermo, request, CommonDataEnumTypes.CallingMode.External, throwException));
+                    RoboticManager.Execute<IRoboticCmd>(() => _robot.MoveLid(thermo, request, CommonDataEnumTypes.CallingMode.Nonblocking, throwException));
 
                     System.Console.WriteLine("*************************************************");
                     System.Console.WriteLine($"Press the \"Lid Next\" button to {request} the cover");
@@ -267,7 +265,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
                     // The empty command gives the caller an IRoboticCmd, as the device path does,
                     // once the operator has confirmed the lid move.
                     IRoboticCmd cmd = _cmdManager.RunCmd(() => { });
-                    return Mode == CommonDataEnumTypes.CallingMode.Synchronous ? cmd : _cmdManager.WaitEndCmd(cmd, Timeout.Infinite, throwException: throwException);
+                    return Mode == CommonDataEnumTypes.CallingMode.Blocking ? cmd : _cmdManager.WaitEndCmd(cmd, Timeout.Infinite, throwException: throwException);
                 }
             ),
             (
@@ -287,7 +285,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
         _robot.SaveCurrentPositionInParameters(locationToSave, saveZPosition);
     }
 
-    public void UpdateLocationParameterValue((float X, float Y, float Z) position, CommonDataEnumTypes.RoboticLocation locationToSave, (bool SaveX, bool SaveY, bool SaveZ)? savePosition = null)
+    public void UpdateLocationParameterValue((float X, float Y, float Z) position, CommonDataEnumTypes.RoboticLocation locationToSave, (bool saveX, bool saveY, bool saveZ)? savePosition = null)
     {
         _robot.UpdateLocationParameterValue(position, locationToSave, savePosition);
     }
@@ -404,7 +402,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
         return _robot.GetInstrumentStateChipInPinch(out locationToReturnIfError);
     }
 
-    public (bool sensor1State, bool sensor2State, bool sensor3State) GetSensorStates()
+    public (bool XHomeSensor, bool YHomeSensor, bool ZHomeSensor) GetSensorStates()
     {
         return RoboticManager.Execute<(bool sensor1State, bool sensor2State, bool sensor3State)>(() => _robot.GetSensorStates());
     }
@@ -421,12 +419,12 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
         RoboticManager.Execute(() => _robot.CheckAndCloseOpenedLid(thermo));
         if (!IsModuleInSimulationMode()) return;
         // Any thermo other than Thermo1 updates the lid 2 sensor.
-        if (thermo == CommonDataEnumTypes.ThermoID.Thermo1)
+        if (thermo == CommonDataEnumTypes.ThermoID.TC1)
         {
-            _simulationSensorsUserActions.SetLid1Sensor(CommonDataEnumTypes.LidStatus.Close);
+            _simulationSensorsUserActions.SetLid1Sensor(CommonDataEnumTypes.LidStatus.Closed);
             return;
         }
-        _simulationSensorsUserActions.SetLid2Sensor(CommonDataEnumTypes.LidStatus.Close);
+        _simulationSensorsUserActions.SetLid2Sensor(CommonDataEnumTypes.LidStatus.Closed);
     }
 
     private IRoboticCmd MoveLidSimuCmdThrowEx(CommonDataEnumTypes.ThermoID thermo, CommonDataEnumTypes.LidRequest request, CommonDataEnumTypes.CallingMode Mode, bool throwException = false)
@@ -435,10 +433,10 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
             () =>
             {
                 // Every run of this command fails, whatever thermo and request are passed.
-                throw new ManagedException(ErrorCodes.StaticError, $"Failure of the Thermocycler {thermo} lid");
+                throw new ManagedException((ErrorCodes)ErrorCodesAxisIndex.StaticPositioning, $"Failure of the Thermocycler {thermo} lid");
             }
         );
-        return Mode == CommonDataEnumTypes.CallingMode.Synchronous ? cmd : _cmdManager.WaitEndCmd(cmd, Timeout.Infinite, throwException: throwException);
+        return Mode == CommonDataEnumTypes.CallingMode.Blocking ? cmd : _cmdManager.WaitEndCmd(cmd, Timeout.Infinite, throwException: throwException);
     }
 
     /// <summary>
@@ -467,7 +465,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     private void SetLidSensor(CommonDataEnumTypes.ThermoID thermo, CommonDataEnumTypes.LidRequest request)
     {
         // Thermo1 drives the lid 1 sensor, and every other ThermoID drives the lid 2 sensor.
-        if (thermo == CommonDataEnumTypes.ThermoID.Thermo1)
+        if (thermo == CommonDataEnumTypes.ThermoID.TC1)
         {
             _simulationSensorsUserActions.SetLid1Sensor(request);
             return;

@@ -78,9 +78,9 @@ namespace Simulation.Robotic.Modules
         // only Thermo1 and Thermo2 are mapped.
         if (_inputOutPutSensors != null)
         {
-          if (ThermoID == ThermoID.Thermo1)
+          if (ThermoID == ThermoID.TC1)
             _inputOutPutSensors.IsTC1ModuleSimulated = IsModuleInSimulationMode;
-          else if (ThermoID == ThermoID.Thermo2)
+          else if (ThermoID == ThermoID.TC2)
             _inputOutPutSensors.IsTC2ModuleSimulated = IsModuleInSimulationMode;
         }
       }
@@ -122,8 +122,8 @@ namespace Simulation.Robotic.Modules
       {
         // The Success scenario clears Error before setting Ready, leaving the module ready with no
         // error flag.
-        ChangeStatus(false, ModuleStatus.Error);
-        ChangeStatus(true, ModuleStatus.Ready);
+        ChangeStatus(false, ModuleStatus.InFault);
+        ChangeStatus(true, ModuleStatus.READY);
       }));
     }
 
@@ -409,7 +409,7 @@ namespace Simulation.Robotic.Modules
       RoboticManager.Execute(() => _thermo.SetHPRegulation(HP, activation));
     }
 
-    public (bool ExecInProgress, ushort temp, bool execStatus, byte error) GetCycleStates(HeatingPlateID HP)
+    public (bool started, ushort numberLoops, bool complete, byte id) GetCycleStates(HeatingPlateID HP)
     {
       if (IsModuleInSimulationMode())
       {
@@ -528,7 +528,7 @@ namespace Simulation.Robotic.Modules
     public FanStatus GetFanState()
     {
       if (_simulatedTemps)
-        return _activationStates[1] ? FanStatus.FanON : FanStatus.FanOFF;
+        return _activationStates[1] ? FanStatus.On : FanStatus.Off;
       return _thermo.GetFanState();
     }
     public LidLockStatus GetLidLockState()
