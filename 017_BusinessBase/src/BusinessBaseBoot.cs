@@ -17,16 +17,16 @@ namespace Business.Base
 
         public override void Register(IInjectionContainerRegister container)
         {
-            container.Register<IBusinessServices, BusinessServices>(LifeTime.Transient);
+            container.Register<IBusinessServices, BusinessServices>(LifeTime.Singleton);
         }
 
         public override void Initialize(IInjectionContainer container)
         {
             try
             {
-                // Resolving here builds the service once at startup, so registration or
-                // constructor errors appear now; the instance is discarded, since a transient
-                // registration yields a new one per resolve.
+                // Resolving here builds the one service at startup, so registration or
+                // constructor errors appear now. It is a singleton: the REST API, the gRPC server
+                // and the loading events share its state (pending insertion, chip-plate status).
                 container.Resolve<IBusinessServices>();
             }
             catch (Exception ex)
