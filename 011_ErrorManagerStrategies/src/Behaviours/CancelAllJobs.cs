@@ -33,7 +33,7 @@ namespace ErrorManager.Strategies.Behaviours
                     continue;
                 foreach (var chip in _locationManager.GetChipsByJob(jobToProcess.JobId))
                 {
-                    _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+                    _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
                 }
             }
             // Runs once after all updates, even when no job or chip was found.

@@ -34,7 +34,7 @@ namespace ErrorManager.Strategies.Behaviours
             var chip = _locationManager.GetChip(chipBarCode);
             if (chip == null)
                 return;
-            _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+            _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
             // Only reached when a chip was actually canceled.
             _estimatedTimeManager.RecalculateETA();
         }

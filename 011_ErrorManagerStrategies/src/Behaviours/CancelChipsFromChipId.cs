@@ -38,7 +38,7 @@ namespace ErrorManager.Strategies.Behaviours
                 return;
             foreach (var c in _locationManager.GetChipsByNct(chip.NctId.Value))
             {
-                _locationManager.UpdateChipStatus(c.BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+                _locationManager.UpdateChipStatus(c.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
             }
             // Recalculated once, after the whole group has been canceled.
             _estimatedTimeManager.RecalculateETA();

@@ -34,7 +34,7 @@ namespace ErrorManager.Strategies.Behaviours
                 return;
             foreach (var chip in _locationManager.GetChipsByNct(nctId.Value))
             {
-                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
             }
             // Recalculated once after the loop, even when the NCT had no chips.
             _estimatedTimeManager.RecalculateETA();

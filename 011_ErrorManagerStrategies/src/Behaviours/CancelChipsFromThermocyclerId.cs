@@ -33,7 +33,7 @@ namespace ErrorManager.Strategies.Behaviours
                 return;
             foreach (var chip in _locationManager.GetChipsByThermocycler((ThermoID)thermoId))
             {
-                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+                _locationManager.UpdateChipStatus(chip.BarCode, CommonDataEnumTypes.ChipState.Failed, false);
             }
             // Runs once after all chips of that thermocycler have been canceled.
             _estimatedTimeManager.RecalculateETA();

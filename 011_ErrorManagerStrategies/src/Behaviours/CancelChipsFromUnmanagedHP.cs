@@ -43,9 +43,9 @@ namespace ErrorManager.Strategies.Behaviours
             // Thermocycler A uses benches A, B and C; any other thermocycler uses D, E and F. Slot
             // 0 is the first bench of the pair, so for thermocycler B, slot 0 holds the chip on
             // bench D.
-            chipsOnBenches[0] = thermoId == ThermoID.A ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchA) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchD);
-            chipsOnBenches[1] = thermoId == ThermoID.A ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchB) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchE);
-            chipsOnBenches[2] = thermoId == ThermoID.A ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchC) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.Thermocycler_BenchF);
+            chipsOnBenches[0] = thermoId == ThermoID.TC1 ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_1) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_1);
+            chipsOnBenches[1] = thermoId == ThermoID.TC1 ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_2) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_2);
+            chipsOnBenches[2] = thermoId == ThermoID.TC1 ? chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC1_3) : chips.FirstOrDefault(c => c.CurrentLocation == RoboticLocation.TC2_3);
 
             // Assumes HeatingPlateID values are 0, 1 and 2; a larger value would index past the
             // three slots.
@@ -56,14 +56,14 @@ namespace ErrorManager.Strategies.Behaviours
                 {
                     // Chips in any other state are left as they are, and their plate keeps
                     // regulating.
-                    if (chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Act_MoveFromBench ||
-                        chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Thermocycling_In_Error ||
-                        chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Thermocycling_In_Progress)
+                    if (chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Partitioning ||
+                        chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Releasing ||
+                        chipsOnBenches[(int)heatingplate].State == CommonDataEnumTypes.ChipState.Amplifying)
                     {
                         // Heating stops before the chip is marked canceled, and only for plates
                         // that had a chip in one of these states.
                         _globalInstrument.StopHeatingPlateRegulation((HeatingPlateID)heatingplate, (ThermoID)thermoId);
-                        _locationManager.UpdateChipStatus(chipsOnBenches[(int)heatingplate].BarCode, CommonDataEnumTypes.ChipState.Canceled, false);
+                        _locationManager.UpdateChipStatus(chipsOnBenches[(int)heatingplate].BarCode, CommonDataEnumTypes.ChipState.Failed, false);
                     }
                 }
 

@@ -23,7 +23,7 @@ namespace ErrorManager.Strategies.Behaviours
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
             // Does nothing while the instrument is in the SIP state.
-            if (_globalInstrument.InstrumentState == InstrumentState.SIP)
+            if (_globalInstrument.InstrumentState == InstrumentState.Stopping)
                 return;
 
             var mo = errorData.Context.ManufacturingOrder;

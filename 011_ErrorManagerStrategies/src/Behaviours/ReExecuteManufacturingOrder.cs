@@ -28,7 +28,7 @@ namespace ErrorManager.Strategies.Behaviours
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
             // No copy is queued while the instrument is in the SIP state.
-            if (_globalInstrument.InstrumentState == InstrumentState.SIP)
+            if (_globalInstrument.InstrumentState == InstrumentState.Stopping)
                 return;
             var mo = errorData.Context.ManufacturingOrder;
             if (mo == null)

@@ -26,7 +26,7 @@ namespace ErrorManager.Strategies.Behaviours
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
             // Does nothing while the instrument is in the SIP state.
-            if (_globalInstrument.InstrumentState == InstrumentState.SIP)
+            if (_globalInstrument.InstrumentState == InstrumentState.Stopping)
                 return;
 
             var mo = errorData.Context.ManufacturingOrder;
@@ -45,27 +45,27 @@ namespace ErrorManager.Strategies.Behaviours
                 // Failures while preparing, sealing or starting the plate restart from
                 // preparation.
                 case WorkActionName.PrepareThermocycler:
-                case WorkActionName.PrepareThermocyclerFromEnd:
-                case WorkActionName.SealNctHP:
-                case WorkActionName.StartHP:
-                case WorkActionName.EvaporationProtectionHp:
+                case WorkActionName.EndPrepareThermocycler:
+                case WorkActionName.PreparePartition:
+                case WorkActionName.BeginPrepareThermocycler:
+                case WorkActionName.LoadChipToThermocycler:
                     new StartPrepareThermocycler(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value);
                     break;
                 // Failures at the main stage restart thermocycling, passing the failed order
                 // along.
-                case WorkActionName.MainFromSealFinished:
-                case WorkActionName.MainFromSecondaryFinished:
+                case WorkActionName.RunThermocyclingProgram:
+                case WorkActionName.CloseAndLockThermocycler:
                     new StartThermocycling(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value, mo);
                     break;
                 // Failures at the secondary or unseal-after-complete stages go on to unloading.
-                case WorkActionName.SecondaryFromMainFinished:
-                case WorkActionName.SecondaryFromSealFinished:
-                case WorkActionName.UnSealAfterComplete:
+                case WorkActionName.EndThermocycling:
+                case WorkActionName.UnlockAndOpenThermocycler:
+                case WorkActionName.BeginUnloadThermocycler:
                     new StartUnLoadThermocycler(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value);
                     break;
                 // A failed unseal after a failed seal closes the thermocycler, also passing the
                 // order along.
-                case WorkActionName.UnSealFromSealFailed:
+                case WorkActionName.CloseThermocyclerAction:
                     new StartCloseThermocycler(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value, mo);
                     // Any work action not listed here leaves the nomenclature without a restart.
                     break;

@@ -24,8 +24,8 @@ namespace ErrorManager.Strategies.Behaviours
         {
 
             // Both features are faulted with the same exception, whichever lid raised it.
-            _featuresManager.SetFeatureInFault(exception, Features.ThermocyclerLidCommunication_TA);
-            _featuresManager.SetFeatureInFault(exception, Features.ThermocyclerLidCommunication_TB);
+            _featuresManager.SetFeatureInFault(exception, Features.LidTC1);
+            _featuresManager.SetFeatureInFault(exception, Features.LidTC2);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace ErrorManager.Strategies.Behaviours
             if (thermoId == null)
                 return;
             // Thermocycler A maps to the TA feature; every other id maps to TB.
-            var feature = (ThermoID)thermoId == ThermoID.A ? Features.Thermocycler_TA : Features.Thermocycler_TB;
+            var feature = (ThermoID)thermoId == ThermoID.TC1 ? Features.HeatingPlatesTC1 : Features.HeatingPlatesTC2;
 
             _featuresManager.SetFeatureInFault(exception, feature);
         }

@@ -20,7 +20,7 @@ namespace ErrorManager.Strategies.Behaviours
         }
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
-            _featuresManager.SetFeatureInFault(exception, Features.InstrumentSupervision);
+            _featuresManager.SetFeatureInFault(exception, Features.Instrument);
         }
     }
 }

@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
-using CommonData.Datas;
 using CommonException;
 using Supervision.Management.Managers;
 using CommonDataEnumTypes;
@@ -39,7 +36,7 @@ namespace ErrorManager.Strategies.Behaviours
             Features featureInFault;
             // Only SAMPLE selects the sample lid; any other thermocycler id falls through to the
             // reagent lid.
-            featureInFault = thermocyclerId == ThermoID.SAMPLE ? Features.SampleThermocyclerLid : Features.ReagentThermocyclerLid;
+            featureInFault = thermocyclerId == ThermoID.TC1 ? Features.LidTC1 : Features.LidTC2;
             _featuresManager.SetFeatureInFault(exception, featureInFault);
         }
     }

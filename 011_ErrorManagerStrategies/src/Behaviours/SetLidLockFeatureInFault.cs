@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
-using CommonData.Datas;
 using CommonException;
 using Supervision.Management.Managers;
 using CommonDataEnumTypes;
@@ -40,7 +37,7 @@ namespace ErrorManager.Strategies.Behaviours
             Features featureInFault;
             // Only SAMPLE selects the sample lid lock; every other thermocycler id maps to the
             // reagent lid lock.
-            featureInFault = thermocyclerId == ThermoID.SAMPLE ? Features.SampleThermocyclerLidLock : Features.ReagentThermocyclerLidLock;
+            featureInFault = thermocyclerId == ThermoID.TC1 ? Features.LidLockTC1 : Features.LidLockTC2;
             _featuresManager.SetFeatureInFault(exception, featureInFault);
         }
 

@@ -1,6 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using CommonData.Datas;
 using CommonException;
 using CommonDataEnumTypes;
 using DalFacade.Library.Interfaces.SupervisionPoco;
@@ -25,7 +23,7 @@ namespace ErrorManager.Strategies.Behaviours
         /// </summary>
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
-            _featuresManager.SetFeatureInFault(exception, Features.LoadingModuleOutputLidOpen);
+            _featuresManager.SetFeatureInFault(exception, Features.LoadingModuleOutput);
         }
     }
 }

@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using CommonData.Datas;
-using static CommonData.Tools.EnumTools;
 using Supervision.Management.Managers;
 using CommonException;
 using CommonDataEnumTypes;

@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
-using CommonData.Datas;
 using CommonException;
 using Supervision.Management.Managers;
 using CommonDataEnumTypes;
@@ -40,7 +37,7 @@ namespace ErrorManager.Strategies.Behaviours
             Features featureInFault;
             // Only SAMPLE selects the sample fuse; any other thermocycler id is treated as the
             // reagent thermocycler.
-            featureInFault = thermocyclerId == ThermoID.SAMPLE ? Features.SampleThermocyclerFuse : Features.ReagentThermocyclerFuse;
+            featureInFault = thermocyclerId == ThermoID.TC1 ? Features.ThermalFuseTC1 : Features.ThermalFuseTC2;
             _featuresManager.SetFeatureInFault(exception, featureInFault);
         }
     }

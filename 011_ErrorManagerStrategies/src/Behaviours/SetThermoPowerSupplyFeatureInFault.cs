@@ -1,8 +1,5 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
 using Supervision.Management.Managers;
-using CommonData.Datas;
 using CommonException;
 using CommonDataEnumTypes;
 using DalFacade.Library.Interfaces.SupervisionPoco;
@@ -40,7 +37,7 @@ namespace ErrorManager.Strategies.Behaviours
             Features featureInFault;
             // Only SAMPLE selects the sample power supply; every other thermocycler id maps to the
             // reagent power supply.
-            featureInFault = thermocyclerId == ThermoID.SAMPLE ? Features.SampleThermocyclerPowerSupply : Features.ReagentThermocyclerPowerSupply;
+            featureInFault = thermocyclerId == ThermoID.TC1 ? Features.ThermoPowerSupplyTC1 : Features.ThermoPowerSupplyTC2;
             _featuresManager.SetFeatureInFault(exception, featureInFault);
         }
     }

@@ -1,4 +1,3 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
 using CommonException;
 using Supervision.Management.Managers;

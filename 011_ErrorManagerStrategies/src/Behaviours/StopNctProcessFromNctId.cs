@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using CommonData.Datas;
-using static CommonData.Tools.EnumTools;
 using Supervision.Management.Managers;
 using CommonException;
 using DalFacade.Library.Interfaces.SupervisionPoco;
@@ -36,7 +33,7 @@ namespace ErrorManager.Strategies.Behaviours
 
             // Clears the NCT's in-process request action to None; the id is non-null here after
             // the check above.
-            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.None);
+            _locationManager.SetNctInProcess((long)nctId, InProcessNctRequestAction.NoProcess);
         }
     }
 }

@@ -1,6 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
 using Supervision.Management.Managers;
 using Supervision.Management.RequestAction;
 using CommonException;

@@ -1,8 +1,5 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
 using Supervision.Management.Managers;
-using CommonData.Datas;
 using CommonData.Interfaces;
 using Supervision.Management.RequestAction;
 using CommonException;

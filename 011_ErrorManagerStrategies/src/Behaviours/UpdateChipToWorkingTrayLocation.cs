@@ -1,7 +1,4 @@
-using ErrorManager.Core.Behaviours;
 using ErrorManager.Core.Data;
-using static CommonData.Tools.EnumTools;
-using CommonData.Datas;
 using Supervision.Management.Managers;
 using CommonException;
 using DalFacade.Library.Interfaces.SupervisionPoco;
@@ -44,14 +41,14 @@ namespace ErrorManager.Strategies.Behaviours
             // location unchanged.
             switch (chip.OriginalLocation)
             {
-                case RoboticLocation.ResinTower1:
-                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray1);
+                case RoboticLocation.NCT_1:
+                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray_1);
                     break;
-                case RoboticLocation.ResinTower2:
-                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray2);
+                case RoboticLocation.NCT_2:
+                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray_2);
                     break;
-                case RoboticLocation.ResinTower3:
-                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray3);
+                case RoboticLocation.NCT_3:
+                    _locationManager.UpdateChipCurrentLocation(chip.BarCode, RoboticLocation.WorkingTray_3);
                     break;
             }
         }

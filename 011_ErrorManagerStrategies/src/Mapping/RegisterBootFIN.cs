@@ -12,11 +12,11 @@ namespace ErrorManager.Strategies.Mapping
     {
         public static void Register(IErrorStrategyFactoryMapper c)
         {
-            RegisterForBoard(c, ErrorCodes.FIN_DX400_ESTOP);
-            RegisterForBoard(c, ErrorCodes.FIN_DD80_ESTOP);
-            RegisterForBoard(c, ErrorCodes.FIN_HL240_ESTOP);
-            RegisterForBoard(c, ErrorCodes.FIN_DY240_ESTOP);
-            RegisterForBoard(c, ErrorCodes.FIN_BB208_ESTOP);
+            RegisterForBoard(c, ErrorCodes.BaseErrorBoardTC1);
+            RegisterForBoard(c, ErrorCodes.BaseErrorBoardTC2);
+            RegisterForBoard(c, ErrorCodes.BaseErrorBoardRobot);
+            RegisterForBoard(c, ErrorCodes.BaseErrorBoardLoadingPressure);
+            RegisterForBoard(c, ErrorCodes.BaseErrorBoardIMF);
             c.Map<FIN010>(ErrorCodes.FIN_LOADING_AIR_PRESSURE_KO, ContextReference.ExitToLeftContext);
             c.MapWithContinuation<FIN011>(ErrorCodes.FIN_LOADING_MODULE_OUT_DR_OPEN, ContextReference.ExecuteNomenclatureContext);
             c.MapWithContinuation<FIN013>(ErrorCodes.FIN_LOADING_DEASSEMBLING_INTERLOCK, ContextReference.CancelNCTContext);

@@ -12,7 +12,7 @@ namespace ErrorManager.Strategies.Mapping
         public static void Register(IErrorStrategyFactoryMapper c)
         {
             // Only this mapping uses a continuation; the gripper alarms use a plain mapping.
-            c.MapWithContinuation<FLM007>(ErrorCodes.FLM_NCT_INSERTED_INTO_TWO_POSITIONS, ContextReference.CancelNCTContext);
+            c.MapWithContinuation<FLM007>(ErrorCodes.TwoNctInsertedAtSameTime, ContextReference.CancelNCTContext);
             c.Map<FLM009>(ErrorCodes.FLM_GRIPPER_ALARM_FROM_HOME_SWITCH, ContextReference.CancelNCTContext);
             c.Map<FLM011>(ErrorCodes.FLM_GRIPPER_ALARM_COLLISION, ContextReference.CancelNCTContext);
         }
