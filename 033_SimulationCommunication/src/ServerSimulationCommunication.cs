@@ -42,8 +42,8 @@ namespace Simulation.Communication
 
 		#region events
 
-		public event Action<CommonData.Data.CommonDataEnumTypes.LoaderLocation>? NotifyUserToMoveNctFromLoaderToWt;
-		public event Action<CommonData.Data.CommonDataEnumTypes.LoaderLocation>? NotifyUserToMoveNctFromWtToLoader;
+		public event Action<CommonDataEnumTypes.LoaderLocation>? NotifyUserToMoveNctFromLoaderToWt;
+		public event Action<CommonDataEnumTypes.LoaderLocation>? NotifyUserToMoveNctFromWtToLoader;
 		public event Action<string>? NotifyUserMoveLid;
 		public event Action? NotifyUserToRetrieveNct;
 		public event Action? NotifyUserBarcodeRequest;
@@ -389,7 +389,7 @@ namespace Simulation.Communication
 
 					// At the insert location, slots follow the chip's current drawer bay.
 					// Elsewhere they follow the loader position the chip came from.
-					if (nctLocation == CommonDataEnumTypes.LoaderLocation.Insert)
+					if (nctLocation == CommonDataEnumTypes.LoaderLocation.InsertPosition)
 					{
 						foreach (var chips in _locationManager.GetChipsByNct(nct.Id))
 						{
@@ -398,13 +398,13 @@ namespace Simulation.Communication
 							{
 								switch (currentLocation)
 								{
-									case CommonDataEnumTypes.RoboticLocation.InsertionDrawerInternalBayStoring:
+									case CommonDataEnumTypes.RoboticLocation.NCT_1:
 										chipsFound.ChipsList![0] = chips.BarCode;
 										break;
-									case CommonDataEnumTypes.RoboticLocation.InsertionDrawerInternalBayInner:
+									case CommonDataEnumTypes.RoboticLocation.NCT_2:
 										chipsFound.ChipsList![1] = chips.BarCode;
 										break;
-									case CommonDataEnumTypes.RoboticLocation.InsertionDrawerInternalBayOuter:
+									case CommonDataEnumTypes.RoboticLocation.NCT_3:
 										chipsFound.ChipsList![2] = chips.BarCode;
 										break;
 								}
@@ -424,13 +424,13 @@ namespace Simulation.Communication
 								{
 									switch (chips.OriginalLocation)
 									{
-										case CommonDataEnumTypes.RoboticLocation.LoaderNctPosition1:
+										case CommonDataEnumTypes.RoboticLocation.NCT_1:
 											chipsFound.ChipsList![0] = chips.BarCode;
 											break;
-										case CommonDataEnumTypes.RoboticLocation.LoaderNctPosition2:
+										case CommonDataEnumTypes.RoboticLocation.NCT_2:
 											chipsFound.ChipsList![1] = chips.BarCode;
 											break;
-										case CommonDataEnumTypes.RoboticLocation.LoaderNctPosition3:
+										case CommonDataEnumTypes.RoboticLocation.NCT_3:
 											chipsFound.ChipsList![2] = chips.BarCode;
 											break;
 									}
