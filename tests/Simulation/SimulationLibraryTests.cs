@@ -133,7 +133,7 @@ public sealed class SimulationLibraryTests : IDisposable
         Assert.Equal(ErrorCodes.BaseErrorAxisX | (ErrorCodes)ErrorCodesAxisIndex.StaticPositioning, error.Code);
 
         // A listed robotic fault reaches the injector the board decorators consult.
-        _server.InjectErrorCode((uint)ErrorCodes.FunctionOperationFailed_Mbd_B_ReadLedRegul_MBD);
+        _server.InjectErrorCode((uint)ErrorCodes.AbnormalLedTemperature);
         Assert.Equal("BData_B_ReadLedRegul", _container.Resolve<ISimulationErrorInjector>().GetRoboticFunctionInFault()!.MethodName);
     }
 }

@@ -30,10 +30,10 @@ public class SimulationErrorInjector : ISimulationErrorInjector
         // fault injected.
         RoboticFaultList = new()
         {
-            new RoboticFault{ErrorCode = ErrorCodes.FunctionOperationFailed_Mcam_SetExpoTime_MCAM, AbnormalSituationCode = "FOP007", MethodName = "SetExpoTime", ModuleName = "ICameraBoardDriver"},
-            new RoboticFault{ErrorCode = ErrorCodes.FunctionOperationFailed_Mcam_GetImage_MCAM, AbnormalSituationCode = "FOP006", MethodName = "GetImage", ModuleName = "ICameraBoardDriver"},
-            new RoboticFault { ErrorCode = ErrorCodes.FunctionOperationFailed_Cam_IsNewImageAvailable_MCAM,AbnormalSituationCode = "FPO003", MethodName = "IsNewImageAvailable", ModuleName = "ICameraBoardDriver" },
-            new RoboticFault { ErrorCode = ErrorCodes.FunctionOperationFailed_Mbd_B_ReadLedRegul_MBD, AbnormalSituationCode = "FPO004",MethodName = "BData_B_ReadLedRegul", ModuleName = "IBoardDriver" },
+            new RoboticFault{ErrorCode = ErrorCodes.TempWarning, AbnormalSituationCode = "FOP007", MethodName = "SetExpoTime", ModuleName = "ICameraBoardDriver"},
+            new RoboticFault{ErrorCode = ErrorCodes.CaptureWarning, AbnormalSituationCode = "FOP006", MethodName = "GetImage", ModuleName = "ICameraBoardDriver"},
+            new RoboticFault { ErrorCode = ErrorCodes.IllumEnvWarning,AbnormalSituationCode = "FPO003", MethodName = "IsNewImageAvailable", ModuleName = "ICameraBoardDriver" },
+            new RoboticFault { ErrorCode = ErrorCodes.AbnormalLedTemperature, AbnormalSituationCode = "FPO004",MethodName = "BData_B_ReadLedRegul", ModuleName = "IBoardDriver" },
         };
     }
 

@@ -573,25 +573,11 @@ namespace CommonException.Data
         CameraIncorrectRegisterValue = 0xA0090404,
 
         ///<summary>
-        ///     Setting the exposure time of the camera failed (abnormal situation FOP007)
-        ///</summary>
-        FunctionOperationFailed_Mcam_SetExpoTime_MCAM = 0xA0090405,
-
-        ///<summary>
-        ///     Getting the image from the camera failed (abnormal situation FOP006)
-        ///</summary>
-        FunctionOperationFailed_Mcam_GetImage_MCAM = 0xA0090406,
-
-        ///<summary>
-        ///     Asking the camera whether a new image is available failed (abnormal situation FPO003)
-        ///</summary>
-        FunctionOperationFailed_Cam_IsNewImageAvailable_MCAM = 0xA0090407,
-        ///<summary>
         ///     Camera command warnings: sensor temperature, illumination environment, capture duration
         ///</summary>
-        TempWarning = 0xA0090408,
-        IllumEnvWarning = 0xA0090409,
-        CaptureWarning = 0xA009040A,
+        TempWarning = 0xA0090405,
+        IllumEnvWarning = 0xA0090406,
+        CaptureWarning = 0xA0090407,
         #endregion Camera Driver
 
         #region Thermoycler driver
@@ -796,10 +782,6 @@ namespace CommonException.Data
         ///</summary>
         ErrorLedNotWork = 0xA0110403,
 
-        ///<summary>
-        ///     Reading the led regulation from the main board failed (abnormal situation FPO004)
-        ///</summary>
-        FunctionOperationFailed_Mbd_B_ReadLedRegul_MBD = 0xA0110404,
         #endregion Led driver errors
 
         #region Error manager strategy families
