@@ -18,7 +18,8 @@ namespace CommunicationRestApi
         Store_full,
         NCT_ReInserted,
         Double_insert,
-        Initialization
+        Initialization,
+        machineFailure
     }
 
     public class LoadingArea

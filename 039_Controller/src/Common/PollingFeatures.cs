@@ -64,7 +64,7 @@ namespace Controller.Common
                 {
                     if (_acknowledgeFeatures.Contains(feature.Feature))
                     {
-                        status = FeatureStatus.eNoFault;
+                        status = FeatureStatus.Available;
                     }
                 }
 

@@ -28,9 +28,9 @@ namespace Controller.Common
         /// <summary>
         /// Shared instances returned by reference; callers must not modify them.
         /// </summary>
-        LoadingArea _noNct = new LoadingArea(LoadingAreaStatus.notpresent, "", new string[3] { "", "", "" }, null);
+        LoadingArea _noNct = new LoadingArea(LoadingAreaStatus.Empty, "", new string[3] { "", "", "" }, null);
 
-        LoadingArea _unknown = new LoadingArea(LoadingAreaStatus.unknow, "", new string[3] { "", "", "" }, null);
+        LoadingArea _unknown = new LoadingArea(LoadingAreaStatus.Unknown, "", new string[3] { "", "", "" }, null);
 
         private LoadingArea _nctInLoadingArea;
 
@@ -49,7 +49,7 @@ namespace Controller.Common
         public void Connect()
         {
             // Seeds the state before subscribing, with three empty chip ids and an OK status.
-            _nctInLoadingArea = GetNctInLoadingArea(new List<string>() { "", "", "" }, NctInsertionStatus.Ok);
+            _nctInLoadingArea = GetNctInLoadingArea(new List<string>() { "", "", "" }, NctInsertionStatus.NewNCT);
 
             MainServiceLibraries.BusinessServices.NCTInserted += BusinessServices_NCTInserted;
             MainServiceLibraries.BusinessServices.NCTLoaded += BusinessServices_NCTLoaded;
@@ -86,24 +86,24 @@ namespace Controller.Common
         {
             switch (status)
             {
-                case NctInsertionStatus.castError:
+                case NctInsertionStatus.LoaderFull:
                     {
-                        return EjectReasonStatus.cast;
+                        return EjectReasonStatus.Store_full;
                     }
-                case NctInsertionStatus.posError:
+                case NctInsertionStatus.NCT_re_inserted:
                     {
-                        return EjectReasonStatus.position;
+                        return EjectReasonStatus.NCT_ReInserted;
                     }
-                case NctInsertionStatus.Ok:
-                case NctInsertionStatus.notRead:
+                case NctInsertionStatus.NewNCT:
+                case NctInsertionStatus.NoBarcode:
                     {
-                        return EjectReasonStatus.none;
+                        return EjectReasonStatus.Requested;
                     }
-                case NctInsertionStatus.badChip:
+                case NctInsertionStatus.Initialization:
                     {
-                        return EjectReasonStatus.badchip;
+                        return EjectReasonStatus.Initialization;
                     }
-                case NctInsertionStatus.Ejected:
+                case NctInsertionStatus.ImfKilled:
                     {
                         return EjectReasonStatus.machineFailure;
                     }
@@ -118,11 +118,11 @@ namespace Controller.Common
         /// </summary>
         public LoadingArea GetNctInLoadingArea(List<string> cbs, NctInsertionStatus status)
         {
-            if (status == NctInsertionStatus.Ejected)
+            if (status == NctInsertionStatus.ImfKilled)
             {
                 // Assumes cbs is non-null; ToArray throws otherwise.
                 return new LoadingArea(
-                    LoadingAreaStatus.loadingerror,
+                    LoadingAreaStatus.NctToRetrieve,
                     "",
                     cbs.ToArray(),
                     EjectReasonStatus.machineFailure);
@@ -134,7 +134,7 @@ namespace Controller.Common
             {
                 EjectReasonStatus? ejectReason = Convert(status);
 
-                return new LoadingArea(LoadingAreaStatus.loadingerror, nctRetrieved.NCT_ID, cbs.ToArray(), ejectReason);
+                return new LoadingArea(LoadingAreaStatus.NctToRetrieve, nctRetrieved.NCT_ID, cbs.ToArray(), ejectReason);
             }
 
             var nct = MainServiceLibraries.BusinessServices.GetNctOnLoadingLocation();
@@ -148,18 +148,18 @@ namespace Controller.Common
             // was OK.
             if (MainServiceLibraries.LocationManager.IsLoaderFull())
             {
-                return new LoadingArea(LoadingAreaStatus.loadingerror, nct.NCT_ID, cbs.ToArray(), EjectReasonStatus.cast);
+                return new LoadingArea(LoadingAreaStatus.NctToRetrieve, nct.NCT_ID, cbs.ToArray(), EjectReasonStatus.Store_full);
             }
 
-            return new LoadingArea(LoadingAreaStatus.loadingpending, nct.NCT_ID, cbs.ToArray(), null);
+            return new LoadingArea(LoadingAreaStatus.NctInserted, nct.NCT_ID, cbs.ToArray(), null);
         }
 
         public LoadingArea GetNctValue()
         {
             // In these two loader states the cached value cannot be trusted, so unknown is
             // returned.
-            if (MainServiceLibraries.Loading.CurrentInsertAreaStatus == InsertAreaCase.case15 ||
-               MainServiceLibraries.Loading.CurrentInsertAreaStatus == InsertAreaCase.WaitForNctRemoval)
+            if (MainServiceLibraries.Loading.CurrentInsertAreaStatus == InsertAreaCase.Case6_NctInInsertionAreaWithFlapOutside ||
+               MainServiceLibraries.Loading.CurrentInsertAreaStatus == InsertAreaCase.Case10_TwoNctInserted)
             {
                 return _unknown;
             }

@@ -99,14 +99,14 @@ namespace Controller.Controllers
                 // anything.
                 switch (nctInput.status)
                 {
-                    case SetLoadingAreaStatus.load:
+                    case SetLoadingAreaStatus.Empty:
                         {
                             // Chip ids are passed by slot order: index 0, 1 and 2.
                             MainServiceLibraries.BusinessServices.LoadNCTOnBoard(nctInput.chips[0], nctInput.chips[1], nctInput.chips[2]);
                             break;
                         }
 
-                    case SetLoadingAreaStatus.eject:
+                    case SetLoadingAreaStatus.NctEjected:
                         {
                             MainServiceLibraries.BusinessServices.ReturnInsertedNCT();
                             break;

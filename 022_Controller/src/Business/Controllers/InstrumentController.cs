@@ -111,7 +111,7 @@ namespace Business.Controllers
             try
             {
                 var ledsWarmup = new LedsWarmup();
-                ledsWarmup.warmup_status = MainServiceLibraries.BusinessServices.GetWarmupState() ? WarmupStatus.WARM : WarmupStatus.NOT_WARM;
+                ledsWarmup.warmup_status = MainServiceLibraries.BusinessServices.GetWarmupState() ? WarmupStatus.Done : WarmupStatus.InProgress;
                 return new OkObjectResult(ledsWarmup);
             }
             catch (Exception e)

@@ -58,12 +58,12 @@ namespace Controller.Common
 
                 foreach (var chip in respondata)
                 {
-                    var unloadingStatus = chip.IsNCTRetrievable ? CommunicationRestApi.UnloadingStatus.Allowed : CommunicationRestApi.UnloadingStatus.NotAllowed;
+                    var unloadingStatus = chip.IsNCTRetrievable ? CommunicationRestApi.UnloadingStatus.Possible : CommunicationRestApi.UnloadingStatus.NotPossible;
 
                     // Not retrivable when all chips of the NCT are waiting to eject.                    
                     if (NctsToEject != null && NctsToEject.Exists(n => n == chip.NctID))
                     {
-                        unloadingStatus = CommunicationRestApi.UnloadingStatus.WaitingToEject;
+                        unloadingStatus = CommunicationRestApi.UnloadingStatus.Requested;
                     }
 
                     // Set the mask for every chamber
