@@ -48,6 +48,7 @@ public sealed class SupervisionRig : IDisposable
         instrument.Values["License"] = new LicenseInfo { LevelsInLiftCount = 8 };
         instrument.Values["Loading"] = Loading;
         instrument.Values["Robot"] = Robot;
+        instrument.Values["ThermoFactory"] = new Thermos(Instrument);
         Fake.Of(Instrument.Thermo2).Values["ThermoID"] = ThermoID.TC2;
         Fake.Of(Sensors).Values["ClosedLid1Sensor"] = LidStatus.Closed;
         Fake.Of(Sensors).Values["ClosedLid2Sensor"] = LidStatus.Closed;
@@ -59,7 +60,7 @@ public sealed class SupervisionRig : IDisposable
         Container.RegisterInstance(dalRobotic);
         Container.RegisterInstance(Fake.Of<IPressure>());
         Container.RegisterInstance(Fake.Of<IDoor>());
-        Container.RegisterInstance(Fake.Of<IThermoFactory>());
+        Container.RegisterInstance(Instrument.ThermoFactory);
         Container.RegisterInstance(Fake.Of<IOpticalModule>());
         Container.RegisterInstance(Fake.Of<ILedsBlock>());
         Container.RegisterInstance(Fake.Of<IImageFileManager>());
@@ -71,6 +72,12 @@ public sealed class SupervisionRig : IDisposable
         var boot = new SupervisionManagementBoot();
         boot.Register(Container);
         boot.Initialize(Container);
+    }
+
+    /// <summary>The factory hands out the instrument's own thermocycler stand-ins.</summary>
+    private sealed class Thermos(IGlobalInstrument instrument) : IThermoFactory
+    {
+        public IThermo Thermo(ThermoID thermo) => thermo == ThermoID.TC1 ? instrument.Thermo1 : instrument.Thermo2;
     }
 
     public T Get<T>() => Container.Resolve<T>();

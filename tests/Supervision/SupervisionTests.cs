@@ -5,6 +5,7 @@ using Supervision.Management;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
 using Supervision.Management.RequestAction;
+using Robotic.Pressure;
 using Tests.InstrumentFeatures;
 using Xunit;
 
@@ -91,6 +92,28 @@ public sealed class SupervisionTests : IDisposable
         Assert.Null(location.GetBookedThermocyclerByNct(normal.Id));
         // Once started, a job is no longer pending: its priority is frozen.
         Assert.Throws<ManagedException>(() => priority.ChangeJobPriority("high", JobPriority.Normal));
+    }
+
+    [Fact]
+    public void ProcessedJob_TreesRunFromPreparationIntoThermocycling()
+    {
+        var nct = Load("T1", "", "");
+        Associate(nct, "pcr");
+        _rig.Ready(_rig.Robot);
+        _rig.Ready(_rig.Instrument.Thermo1);
+
+        new StartProcessJob(_rig.Get<IManufacturingOrderGenerator>()).Request("pcr", JobPriority.Normal);
+
+        // Prepare (partition set-up, lid opened, plate to the tray), load the chip, then close and
+        // lock: the run waits for the lock sensors, which the stand-ins never report locked.
+        SupervisionRig.WaitFor(() => _rig.Dal.GetNct(nct.Id).InProcess == InProcessNctRequestAction.Thermocycling && _rig.Dal.ManufacturingOrdersNotFinished == 2);
+        Assert.Contains(Fake.Of(_rig.Instrument.Thermo1).Calls, c => c.Name == "SetActivationStates" && (bool)c.Args[2]);
+        Assert.Contains(Fake.Of(_rig.Loading).Calls, c => c.Name == "MoveNctFromSlotToWa");
+        Assert.Equal(new[] { "MoveLid Open", "MoveChip TC1_1", "MoveLid Close" },
+            Fake.Of(_rig.Robot).Calls.Where(c => c.Name is "MoveLid" or "MoveChip").Select(c => $"{c.Name} {c.Args[1]}"));
+        Assert.Contains(Fake.Of(_rig.Get<IPressure>()).Calls, c => c.Name == "ThermocyclerLidLock" && (bool)c.Args[1]);
+        var chip = _rig.Dal.GetChipsByNct(nct.Id).Single();
+        Assert.Equal((ChipState.WaitForThermocycling, RoboticLocation.TC1_1), (chip.State, chip.CurrentLocation!.Value));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ namespace ErrorManager.Strategies.Behaviours
             {
                 // Failures while preparing, sealing or starting the plate restart from
                 // preparation.
-                case WorkActionName.PrepareThermocycler:
+                case WorkActionName.OpenThermocyclerAction:
                 case WorkActionName.EndPrepareThermocycler:
                 case WorkActionName.PreparePartition:
                 case WorkActionName.BeginPrepareThermocycler:
@@ -58,7 +58,7 @@ namespace ErrorManager.Strategies.Behaviours
                     new StartThermocycling(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value, mo);
                     break;
                 // Failures at the secondary or unseal-after-complete stages go on to unloading.
-                case WorkActionName.EndThermocycling:
+                case WorkActionName.UnloadChipsToWorkingArea:
                 case WorkActionName.UnlockAndOpenThermocycler:
                 case WorkActionName.BeginUnloadThermocycler:
                     new StartUnLoadThermocycler(_manufacturingOrderGenerator).Request((ThermoID)thermoId, nctId.Value);

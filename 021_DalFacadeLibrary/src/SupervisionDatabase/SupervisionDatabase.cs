@@ -781,7 +781,7 @@ namespace DalFacade.Library.SupervisionDatabase
                 }),
             InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> {   CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.LidTC1}),
             null);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.PrepareThermocycler, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), prepareThermocyclerId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.PreparePartition, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), prepareThermocyclerId);
             InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.OpenThermocyclerAction, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1 }), prepareThermocyclerId);
             InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 10, string.Empty,
                     InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>()
@@ -808,21 +808,21 @@ namespace DalFacade.Library.SupervisionDatabase
                 InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.HeatingPlatesTC1, CommonDataEnumTypes.Features.Robot }),
                 null);
 
-            // This holds the header Id for the release-wait child row inserted next with Step 2.
+            // This holds the header Id for the thermocycling-run child row inserted next with Step 2.
             int thermocyleChipsId = InsertNomenclature(
                 "ThermocyleChips",
                 CommonDataEnumTypes.RequestActionName.StartThermocycling,
-                CommonDataEnumTypes.WorkActionName.RunThermocyclingProgram,
+                CommonDataEnumTypes.WorkActionName.CloseAndLockThermocycler,
                 1,
                 10,
                 string.Empty,
                 InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.TransferRobot, CommonDataEnumTypes.BookingMode.ByItSelf) }),
                 InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.Robot }),
                 null);
-            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.EndThermocycling, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Robot }), thermocyleChipsId);
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.RunThermocyclingProgram, 2, 10, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.Thermo1 }), thermocyleChipsId);
 
             // Despite its name, this holds the Id of the UnloadThermocycler header plan row. The
-            // three child rows below use it as their ParentId.
+            // four child rows below use it as their ParentId.
             int bookingIdUnloadThermocycler = InsertNomenclature("UnloadThermocycler",
                 CommonDataEnumTypes.RequestActionName.StartUnloadThermocycler,
                 CommonDataEnumTypes.WorkActionName.BeginUnloadThermocycler,
@@ -843,6 +843,7 @@ namespace DalFacade.Library.SupervisionDatabase
                     }),
                 null);
 
+            InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.UnlockAndOpenThermocycler, 2, 20, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.LidLockTC1 }), bookingIdUnloadThermocycler);
             InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.UnloadChipsToWorkingArea, 2, 20, string.Empty, InsertBookings(null), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.LidTC1, CommonDataEnumTypes.Features.Robot }), bookingIdUnloadThermocycler);
             InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromLoaderToWT, 2, 20, string.Empty, InsertBookings(new List<Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>>() { new Tuple<CommonDataEnumTypes.RoboticModuleName, CommonDataEnumTypes.BookingMode>(CommonDataEnumTypes.RoboticModuleName.Loading, CommonDataEnumTypes.BookingMode.ByItSelf) }), InsertFeaturesNeeded(new List<CommonDataEnumTypes.Features> { CommonDataEnumTypes.Features.HeatingPlatesTC1 }), bookingIdUnloadThermocycler);
             InsertNomenclature(string.Empty, CommonDataEnumTypes.RequestActionName.None, CommonDataEnumTypes.WorkActionName.MoveNCTFromWTToLoader, 3, 20, string.Empty, InsertBookings(null),
