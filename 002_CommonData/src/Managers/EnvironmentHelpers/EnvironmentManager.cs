@@ -69,7 +69,7 @@ namespace CommonData.Managers.EnvironmentHelpers
         /// </summary>
         public static string GetThermocyclingLogFileNameWithoutExtension(string filename)
         {
-            return QX700InstrumentControllerThermocyclingLogsFolderCreateIfNotExist().FullName + @"\" + $"{Uri.EscapeDataString(filename)}";
+            return Path.Combine(QX700InstrumentControllerThermocyclingLogsFolderCreateIfNotExist().FullName, Uri.EscapeDataString(filename));
         }
         public static string GetThermocyclingLogFileName(string filename)
         {
