@@ -321,12 +321,12 @@ namespace Business.Base
                     if (chipOfCurrentPlate.JobId.Equals(jobID))
                     {
                         // Only partition and release are compared: amplification and scan programs
-                        // are stored per chip and may differ.
+                        // are stored per chip and may differ. The stored ones read "" when absent.
                         var (partition, amplification, release, scan) = _locationManager.GetChipPrograms(chipOfCurrentPlate.BarCode, true);
-                        if (partition != partitionCycleContent)
+                        if (partition != (partitionCycleContent ?? ""))
                             throw new ManagedException(ErrorCodes.XmlPartitionProgramDiffersOnNct, $"XML partition program is not the same on all the chips on Chip plate: " +
                                                                                                         $"Job {chipOfCurrentPlate.JobId}. Chip {chipID} does not have the same partition program as the chip {chipOfCurrentPlate.BarCode}");
-                        if (release != releaseCycleContent)
+                        if (release != (releaseCycleContent ?? ""))
                             throw new ManagedException(ErrorCodes.XmlReleaseProgramDiffersOnNct, $"XML release program is not the same on all the chips on Chip plate: " +
                                                                                                         $"Job {chipOfCurrentPlate.JobId}. Chip {chipID} does not have the same release program as the chip {chipOfCurrentPlate.BarCode}");
                     }
@@ -735,7 +735,7 @@ namespace Business.Base
                         chipChambers = new Dictionary<string, (ChipFlags, List<FlashLedsID>?)>();
 
                         ScanningForm scanningSettings = null;
-                        if (chip.ScanProgram != null)
+                        if (!string.IsNullOrEmpty(chip.ScanProgram))
                         {
                             var program = new ParserXML();
                             program.ParseXMLContentToScanningProgram(chip.ScanProgram);

@@ -23,6 +23,10 @@ namespace Tests.Controller;
 /// </summary>
 public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassFixture<ControllerHostTests.Host>
 {
+    // A plain program whose temperatures fit the unloaded thermocycler range [0 - 0].
+    private const string Thermo = "<ThermoCycle><StepsList><Step Id=\\\"1\\\"><Duration>10</Duration><TempHP>0</TempHP></Step></StepsList>" +
+        "<LoopsList><Loop Id=\\\"1\\\"><NbIter>1</NbIter><IdStartLoop>1</IdStartLoop><IdEndLoop>1</IdEndLoop></Loop></LoopsList></ThermoCycle>";
+
     [Fact]
     public async Task ServesTheInstrumentWithoutLicence()
     {
@@ -40,16 +44,27 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
     [Fact]
     public async Task RefusesWhatNeedsAStartedInstrument()
     {
-        // A plain program whose temperatures fit the unloaded thermocycler range [0 - 0].
-        const string thermo = "<ThermoCycle><StepsList><Step Id=\\\"1\\\"><Duration>10</Duration><TempHP>0</TempHP></Step></StepsList>" +
-            "<LoopsList><Loop Id=\\\"1\\\"><NbIter>1</NbIter><IdStartLoop>1</IdStartLoop><IdEndLoop>1</IdEndLoop></Loop></LoopsList></ThermoCycle>";
-        var program = $"{{\"Job_id\":\"J\",\"programs\":{{\"partition\":\"\",\"amplification\":\"{thermo}\",\"release\":\"\",\"scan\":\"\",\"chambers\":[]}}}}";
+        var program = $"{{\"Job_id\":\"J\",\"programs\":{{\"partition\":\"\",\"amplification\":\"{Thermo}\",\"release\":\"\",\"scan\":\"\",\"chambers\":[]}}}}";
         Assert.Equal((HttpStatusCode.NotFound, "0xA0000802"), await Error(HttpMethod.Put, "chips/NO_CHIP/program", program, "errorCode"));
         Assert.Equal((HttpStatusCode.BadRequest, "The instrument is not in ready to use"), await Error(HttpMethod.Put, $"jobs/{host.Job}"));
         Assert.Equal((HttpStatusCode.BadRequest, "License file is missing or corrupted"), await Error(HttpMethod.Post, "instrument/initialize"));
         // The loader capacity comes from the licence: without one the insertion request fails.
         Assert.Equal(HttpStatusCode.BadRequest, (await Send(HttpMethod.Put, "loading_area/NCT_loading_requested")).Status);
         Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Post, "instrument/stop_all_jobs")).Status);
+    }
+
+    [Fact]
+    public async Task AssociatesAChipWithOnlySomeProgramsAndListsIt()
+    {
+        // The other chips of the seeded plate join the plate's job; stages not requested are left
+        // out, or sent empty.
+        foreach (var (chip, others) in new[] { (host.Chip2, ""), (host.Chip3, ",\"partition\":\"\",\"release\":\"\",\"scan\":\"\"") })
+        {
+            var program = $"{{\"Job_id\":\"{host.Job}\",\"programs\":{{\"amplification\":\"{Thermo}\"{others}}}}}";
+            Assert.Equal((HttpStatusCode.OK, ""), await Send(HttpMethod.Put, $"chips/{chip}/program", program));
+            await Task.Delay(200); // the chip list is cached for 100 ms
+            Assert.Contains((await Get("chips")).EnumerateArray(), c => c.GetProperty("id").GetString() == chip && c.GetProperty("job_id").GetString() == host.Job);
+        }
     }
 
     private async Task<JsonElement> Get(string path)
@@ -74,6 +89,8 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
     public sealed class Host : IDisposable
     {
         public readonly string Chip = "CTL" + Guid.NewGuid().ToString("N")[..8];
+        public string Chip2 => Chip + "B";
+        public string Chip3 => Chip + "C";
         public string Job => Chip + "_JOB";
         public readonly HttpClient Http = new();
         private readonly InjectionContainer _container = new();
@@ -89,11 +106,13 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
             _container.Resolve<IDalSupervisionLoader>().Load(new DatabaseParameter(EnvironmentManager.QX700InstrumentControllerSupervisionFolderCreateIfNotExist()));
             using (var dal = _container.Resolve<IDalSupervisionFacade>())
             {
-                var nct = dal.CreateNct(new() { Chip, "", "" });
+                var nct = dal.CreateNct(new() { Chip, Chip2, Chip3 });
                 _nct = nct.Id;
-                dal.CreateChipDal(NewChip(ChipState.NoJobDefined, null));
-                dal.AssociateChipJobNct(NewChip(ChipState.NotStarted, Job), new JobDal(Job), nct);
-                dal.UpdateMoveNct(_nct, LoaderLocation.Slot1, new() { (Chip, RoboticLocation.Loader) });
+                dal.CreateChipDal(NewChip(Chip, ChipState.NoJobDefined, null));
+                dal.CreateChipDal(NewChip(Chip2, ChipState.NoJobDefined, null));
+                dal.CreateChipDal(NewChip(Chip3, ChipState.NoJobDefined, null));
+                dal.AssociateChipJobNct(NewChip(Chip, ChipState.NotStarted, Job), new JobDal(Job), nct);
+                dal.UpdateMoveNct(_nct, LoaderLocation.Slot1, new() { (Chip, RoboticLocation.Loader), (Chip2, RoboticLocation.Loader), (Chip3, RoboticLocation.Loader) });
             }
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -110,7 +129,7 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
             while (!Ready() && DateTime.UtcNow < deadline) Thread.Sleep(250);
         }
 
-        private ChipDal NewChip(ChipState state, string? job) => new(Chip, null, ChipType.Ruby, _nct, job == null ? null : "A", job, null, null, state,
+        private ChipDal NewChip(string chip, ChipState state, string? job) => new(chip, null, ChipType.Ruby, _nct, job == null ? null : "A", job, null, null, state,
             RoboticLocation.Loader, RoboticLocation.NCT_1, null, null, null, ChipFlags.NotDone, ChipFlags.NotDone, ChipFlags.NotDone, null, false);
 
         private bool Ready()
@@ -131,8 +150,8 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
             kill(_process.Id, 15);
             if (!_process.WaitForExit(30000)) _process.Kill(true);
             using var dal = _container.Resolve<IDalSupervisionFacade>();
-            dal.UpdateChipStatus(Chip, ChipState.Failed, true);
-            dal.UpdateMoveNct(_nct, LoaderLocation.OutOfTheMachine, new() { (Chip, RoboticLocation.OutOfTheMachine) });
+            foreach (var chip in new[] { Chip, Chip2, Chip3 }) dal.UpdateChipStatus(chip, ChipState.Failed, true);
+            dal.UpdateMoveNct(_nct, LoaderLocation.OutOfTheMachine, new() { (Chip, RoboticLocation.OutOfTheMachine), (Chip2, RoboticLocation.OutOfTheMachine), (Chip3, RoboticLocation.OutOfTheMachine) });
             _container.Resolve<IDalSupervisionLoader>().Dispose();
         }
     }

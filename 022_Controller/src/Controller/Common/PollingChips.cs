@@ -88,7 +88,7 @@ namespace Controller.Common
                     {
                         Dictionary<string, Tuple<ChipFlags, List<FlashLedsID>>> masksInformation = new Dictionary<string, Tuple<ChipFlags, List<FlashLedsID>>>();
                         ScanningForm scanningProgram = null;
-                        if (chip.ScanProgram != null)
+                        if (!string.IsNullOrEmpty(chip.ScanProgram))
                         {
                             ParserXML parser = new ParserXML();
                             parser.ParseXMLContentToScanningProgram(chip.ScanProgram);
