@@ -14,6 +14,7 @@ using Robotic.License;
 using Robotic.Loading;
 using Robotic.Optical;
 using Robotic.Robot;
+using Robotic.SettingsValidator;
 using Tests.Communication;
 using Tests.InstrumentFeatures;
 using Xunit;
@@ -76,6 +77,20 @@ namespace Tests.RoboticServers
             var licence = (LicensePoco)Call(grpc, "IGlobalInstrumentCommunication", "GetLicenseInfo");
             Assert.Null(licence.SerialNumber);
             Assert.Null(licence.Channels);
+        }
+
+        [Fact]
+        public void ManufacturingCheck_CarriesItsSettingsModeToTheValidator()
+        {
+            var validator = Fake.Of<IManufacturingSettingsValidator>();
+            using var grpc = Grpc();
+            _ = new ServerManufacturing(grpc.Server, validator);
+            grpc.Connect();
+
+            var thermos = new ThermoListPoco { thermoList = new() { ThermoID.TC2 } };
+            Call(grpc, "IManufacturingCommunication", "CheckThermocyclerPressurization", thermos, SettingsMode.Instrument);
+            var call = Assert.Single(Fake.Of(validator).Calls, c => c.Name == "CheckThermocyclerPressurization");
+            Assert.Equal((ThermoID.TC2, SettingsMode.Instrument), (Assert.Single(((ThermoListPoco)call.Args[0]).thermoList), call.Args[1]));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-namespace CommonData.Data
+namespace CommonDataEnumTypes
 {
     /// <summary>
     /// Where a thermocycler check result is kept: module in storage (factory bench) or mounted

@@ -1,4 +1,5 @@
 using CommonData.Data;
+using CommonDataEnumTypes;
 using CommunicationPocos;
 using DalFacade;
 using Utility;

@@ -190,6 +190,7 @@ namespace ServiceSoftware.Communication
                 _clientGlobalInstrument.InstrumentModeChanged += GlobalInstrumentOnModeChanged;
                 _clientGlobalInstrument.ExceptionOccured += GlobalInstrumentOnExceptionOccured;
                 _clientGlobalInstrument.ShutdownStateChanged += GlobalInstrumentOnShutdownStateChanged;
+                _clientGlobalInstrument.SerialNumberChanged += GlobalInstrumentOnSerialNumberChanged;
                 _clientGlobalInstrument.ThermocyclingStatusChanged += GlobalInstrumentOnThermocyclingStatusChanged;
                 _clientGlobalInstrument.FlatFieldCalibrationProgress += GlobalInstrumentFlatFieldCalibrationProgress;
                 _clientGlobalInstrument.FlatFieldNewCorrection += GlobalInstrumentFlatFieldNewCorrection;
@@ -224,6 +225,7 @@ namespace ServiceSoftware.Communication
                 _clientGlobalInstrument.InstrumentModeChanged -= GlobalInstrumentOnModeChanged;
                 _clientGlobalInstrument.ExceptionOccured -= GlobalInstrumentOnExceptionOccured;
                 _clientGlobalInstrument.ShutdownStateChanged -= GlobalInstrumentOnShutdownStateChanged;
+                _clientGlobalInstrument.SerialNumberChanged -= GlobalInstrumentOnSerialNumberChanged;
                 _clientGlobalInstrument.ThermocyclingStatusChanged -= GlobalInstrumentOnThermocyclingStatusChanged;
                 _clientGlobalInstrument.NewFocusPointCalculated -= GlobalInstrument_OnNewFocusPointCalculated;
                 _clientGlobalInstrument.FlatFieldCalibrationProgress -= GlobalInstrumentFlatFieldCalibrationProgress;
@@ -1902,6 +1904,11 @@ namespace ServiceSoftware.Communication
             ShutdownStateChanged?.Invoke(instrumentPoco);
         }
 
+        private void GlobalInstrumentOnSerialNumberChanged(InstrumentPoco instrumentPoco)
+        {
+            SerialNumberChanged?.Invoke(instrumentPoco);
+        }
+
         private void GlobalInstrumentOnThermocyclingStatusChanged(RoboticPoco roboticPoco)
         {
             RoboticChanged?.Invoke(roboticPoco);
@@ -1976,9 +1983,13 @@ namespace ServiceSoftware.Communication
             CameraInfoVersionLoaded?.Invoke();
         }
 
+        /// <summary>
+        /// A completed manufacturing action has updated the functions' statuses.
+        /// </summary>
         private void OnManufacturingActionCompleted()
         {
             ManufacturingActionCompleted?.Invoke();
+            ManufacturingStatusChanged?.Invoke();
         }
 
         #region MANUFACTURING 
@@ -2003,7 +2014,7 @@ namespace ServiceSoftware.Communication
             _clientManufacturing.ImportManufacturingThermocyclerParameters(new StringPoco { myString = filename }, new StringPoco { myString = tcID });
         }
 
-        public void ResetFunctionStatus(CommonData.Data.ManufacturingFunction function, CommonDataEnumTypes.RoboticModuleName module, CommonData.Data.SettingsMode settingsMode)
+        public void ResetFunctionStatus(CommonData.Data.ManufacturingFunction function, CommonDataEnumTypes.RoboticModuleName module, CommonDataEnumTypes.SettingsMode settingsMode)
         {
             _clientManufacturing.ResetFunctionStatus(new ManufacturingFunctionStatusPoco { Function = function, Module = module, SettingsMode = settingsMode });
         }
@@ -2028,12 +2039,12 @@ namespace ServiceSoftware.Communication
             _clientManufacturing.CancelCurrentAction();
         }
 
-        public void CheckThermocyclerPressurization(ThermoListPoco selectedThermos, CommonData.Data.SettingsMode settingsMode)
+        public void CheckThermocyclerPressurization(ThermoListPoco selectedThermos, CommonDataEnumTypes.SettingsMode settingsMode)
         {
             _clientManufacturing.CheckThermocyclerPressurization(selectedThermos, settingsMode);
         }
 
-        public void CheckThermocyclerPressureHolding(ThermoListPoco selectedThermos, CommonData.Data.SettingsMode settingsMode)
+        public void CheckThermocyclerPressureHolding(ThermoListPoco selectedThermos, CommonDataEnumTypes.SettingsMode settingsMode)
         {
             _clientManufacturing.CheckThermocyclerPressureHolding(selectedThermos, settingsMode);
         }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using CommonData.Data;
+using CommonDataEnumTypes;
 using CommonData.Managers;
 using GalvoTro.WPF.Core;
 using GalvoTro.WPF.Core.Commands;

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Windows.Media;
 using CommonData.Data;
+using CommonDataEnumTypes;
 using CommunicationPocos;
 using GalaSoft.MvvmLight.Messaging;
 using GalvoTro.WPF.Core;

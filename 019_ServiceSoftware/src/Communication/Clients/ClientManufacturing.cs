@@ -47,15 +47,15 @@ namespace ServiceSoftware.Communication.Clients
         }
 
         /// <summary>
-        /// settingsMode comes from CommonData.Data through the Data alias. A different SettingsMode
-        /// type would not match this signature.
+        /// settingsMode is a shared enum of CommonDataEnumTypes, the one namespace whose enums the
+        /// transport carries. A different SettingsMode type would not match this signature.
         /// </summary>
-        public void CheckThermocyclerPressurization(ThermoListPoco selectedThermos, Data.SettingsMode settingsMode)
+        public void CheckThermocyclerPressurization(ThermoListPoco selectedThermos, CommonDataEnumTypes.SettingsMode settingsMode)
         {
             ServerCall(selectedThermos, settingsMode);
         }
 
-        public void CheckThermocyclerPressureHolding(ThermoListPoco selectedThermos, Data.SettingsMode settingsMode)
+        public void CheckThermocyclerPressureHolding(ThermoListPoco selectedThermos, CommonDataEnumTypes.SettingsMode settingsMode)
         {
             ServerCall(selectedThermos, settingsMode);
         }
