@@ -132,9 +132,9 @@ namespace ParametersTool
                 // throws InvalidCastException.
                 paramList.Add((Parameter)p);
             }
-            // Unlike SaveParametersFile, this serializes the list directly with System.Text.Json,
-            // indented, instead of going through the manager's serializer.
-            byte[] jsonBytes = JsonSerializer.SerializeToUtf8Bytes(paramList, new JsonSerializerOptions {WriteIndented = true});
+            // Same shape and serializer settings as the manager's keyed file, { "Parameters": [...], "Key": ... },
+            // with the key left empty, so the file loads back flagged as corrupted.
+            byte[] jsonBytes = JsonSerializer.SerializeToUtf8Bytes(new JsonParametersStruct { Parameters = paramList }, new JsonSerializerOptions {WriteIndented = true});
             File.WriteAllBytes(fileName, jsonBytes);
         }
 
