@@ -91,6 +91,8 @@ public partial class App
             }
         }
 
+        // Disabled until the login succeeds: UserLoginPopUp enables the main window again.
+        mainWindow.IsEnabled = false;
         mainWindow.Show();
         _ = new UserLoginPopUp().ShowDialog();
     }

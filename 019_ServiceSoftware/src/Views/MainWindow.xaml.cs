@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using GalvoTro.WPF.Core.Controls.BorderlessWindow;
 using ServiceSoftware.UserControls;
+using ServiceSoftware.Views.Credentials;
 
 namespace ServiceSoftware.Views
 {
@@ -31,6 +33,17 @@ namespace ServiceSoftware.Views
 
             // CloseWindows runs while the window is closing, before it is gone.
             Closing += (sender, obj) => { mainWindowViewModel.CloseWindows(); };
+
+            // The login shows over the window once it is up, as in the parameters tool; the window
+            // stays disabled until the login succeeds (UserLoginPopUp enables it again).
+            IsEnabled = false;
+            EventHandler login = null;
+            login = (sender, obj) =>
+            {
+                ContentRendered -= login;
+                _ = new UserLoginPopUp { Owner = this }.ShowDialog();
+            };
+            ContentRendered += login;
         }
     }
 }
