@@ -1,4 +1,4 @@
-// Compile-only stand-in for LiveCharts.ChartPoint (LiveCharts, core assembly of the LiveCharts.Wpf package).
+// Stand-in for LiveCharts.ChartPoint (LiveCharts, core assembly of the LiveCharts.Wpf package).
 namespace LiveCharts {
     public class ChartPoint {
         public double X { get; set; }

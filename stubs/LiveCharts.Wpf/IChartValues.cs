@@ -1,4 +1,4 @@
-// Compile-only stand-in for LiveCharts.IChartValues (LiveCharts, core assembly of the LiveCharts.Wpf package).
+// Stand-in for LiveCharts.IChartValues (LiveCharts, core assembly of the LiveCharts.Wpf package).
 using System.Collections;
 
 namespace LiveCharts {

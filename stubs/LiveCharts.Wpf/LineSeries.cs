@@ -1,4 +1,4 @@
-// Compile-only stand-in for LiveCharts.Wpf.LineSeries (LiveCharts.Wpf package).
+// Stand-in for LiveCharts.Wpf.LineSeries (LiveCharts.Wpf package).
 namespace LiveCharts.Wpf {
     public class LineSeries : Series {
         public double PointGeometrySize { get; set; }

@@ -1,4 +1,4 @@
-// Compile-only stand-in for LiveCharts.Defaults.ObservablePoint (LiveCharts, core assembly of the LiveCharts.Wpf package).
+// Stand-in for LiveCharts.Defaults.ObservablePoint (LiveCharts, core assembly of the LiveCharts.Wpf package).
 namespace LiveCharts.Defaults {
     public class ObservablePoint {
         public ObservablePoint(double x, double y) {

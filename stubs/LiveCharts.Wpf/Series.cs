@@ -1,4 +1,5 @@
-// Compile-only stand-in for LiveCharts.Wpf.Series (LiveCharts.Wpf package), the base of its series.
+// Stand-in for LiveCharts.Wpf.Series (LiveCharts.Wpf package), the base of its series: a title and its values (an
+// observable ChartValues), kept as plain properties the view models may set from any thread.
 using System.Windows;
 using System.Windows.Media;
 

@@ -1,4 +1,4 @@
-// Compile-only stand-in for LiveCharts.SeriesCollection (LiveCharts, core assembly of the LiveCharts.Wpf package).
+// Stand-in for LiveCharts.SeriesCollection (LiveCharts, core assembly of the LiveCharts.Wpf package).
 using System.Collections.ObjectModel;
 
 namespace LiveCharts {

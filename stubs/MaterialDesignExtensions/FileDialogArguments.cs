@@ -1,4 +1,5 @@
-// Compile-only stand-in for MaterialDesignExtensions.Controls.FileDialogArguments (MaterialDesignExtensions package).
+// Stand-in for MaterialDesignExtensions.Controls.FileDialogArguments (MaterialDesignExtensions package): the file
+// dialogs honour CurrentDirectory and Filters; Width and CreateNewDirectoryEnabled mean nothing to WPF's own dialogs.
 namespace MaterialDesignExtensions.Controls {
     public abstract class FileDialogArguments {
         public double? Width { get; set; }

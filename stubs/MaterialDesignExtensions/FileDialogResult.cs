@@ -1,4 +1,4 @@
-// Compile-only stand-in for MaterialDesignExtensions.Controls.FileDialogResult (MaterialDesignExtensions package).
+// Stand-in for MaterialDesignExtensions.Controls.FileDialogResult (MaterialDesignExtensions package).
 using System.IO;
 
 namespace MaterialDesignExtensions.Controls {

@@ -1,4 +1,4 @@
-// Compile-only stand-in for MaterialDesignExtensions.Controls.OpenFileDialogArguments (MaterialDesignExtensions package).
+// Stand-in for MaterialDesignExtensions.Controls.OpenFileDialogArguments (MaterialDesignExtensions package).
 namespace MaterialDesignExtensions.Controls {
     public class OpenFileDialogArguments : FileDialogArguments {
     }

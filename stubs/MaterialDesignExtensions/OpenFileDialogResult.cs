@@ -1,4 +1,4 @@
-// Compile-only stand-in for MaterialDesignExtensions.Controls.OpenFileDialogResult (MaterialDesignExtensions package).
+// Stand-in for MaterialDesignExtensions.Controls.OpenFileDialogResult (MaterialDesignExtensions package).
 using System.IO;
 
 namespace MaterialDesignExtensions.Controls {

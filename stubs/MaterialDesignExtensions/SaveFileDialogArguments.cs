@@ -1,4 +1,4 @@
-// Compile-only stand-in for MaterialDesignExtensions.Controls.SaveFileDialogArguments (MaterialDesignExtensions package).
+// Stand-in for MaterialDesignExtensions.Controls.SaveFileDialogArguments (MaterialDesignExtensions package).
 namespace MaterialDesignExtensions.Controls {
     public class SaveFileDialogArguments : FileDialogArguments {
         public string Filename { get; set; }

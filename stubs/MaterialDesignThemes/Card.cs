@@ -1,4 +1,5 @@
-// Compile-only stand-in for MaterialDesignThemes.Wpf.Card (MaterialDesignThemes package).
+// Stand-in for MaterialDesignThemes.Wpf.Card (MaterialDesignThemes package), built on WPF's own controls: a
+// ContentControl showing its content.
 using System.Windows.Controls;
 
 namespace MaterialDesignThemes.Wpf {

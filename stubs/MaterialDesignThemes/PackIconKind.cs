@@ -1,4 +1,5 @@
-// Compile-only stand-in for MaterialDesignThemes.Wpf.PackIconKind (MaterialDesignThemes package): only the icons the tools name.
+// Stand-in for MaterialDesignThemes.Wpf.PackIconKind (MaterialDesignThemes package): only the icons the tools name,
+// each drawn by the PackIcon stand-in.
 namespace MaterialDesignThemes.Wpf {
     public enum PackIconKind {
         Circle,

@@ -1,6 +1,10 @@
-// Compile-only stand-in for MaterialDesignThemes.Wpf.PopupBox (MaterialDesignThemes package).
+// Stand-in for MaterialDesignThemes.Wpf.PopupBox (MaterialDesignThemes package), built on WPF's own controls: a
+// ToggleButton showing ToggleContent, bound to IsPopupOpen, and a Popup below it showing PopupContent while
+// IsPopupOpen; with StaysOpen false a click outside closes it.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 
 namespace MaterialDesignThemes.Wpf {
     public class PopupBox : ContentControl {
@@ -14,7 +18,12 @@ namespace MaterialDesignThemes.Wpf {
             DependencyProperty.Register(nameof(StaysOpen), typeof(bool), typeof(PopupBox), new PropertyMetadata(false));
 
         public static readonly DependencyProperty IsPopupOpenProperty =
-            DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupBox), new PropertyMetadata(false));
+            DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupBox),
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public PopupBox() {
+            Template = CreateTemplate();
+        }
 
         public object ToggleContent {
             get => GetValue(ToggleContentProperty);
@@ -35,5 +44,33 @@ namespace MaterialDesignThemes.Wpf {
             get => (bool)GetValue(IsPopupOpenProperty);
             set => SetValue(IsPopupOpenProperty, value);
         }
+
+        private static ControlTemplate CreateTemplate() {
+            var root = new FrameworkElementFactory(typeof(Grid));
+
+            var toggle = new FrameworkElementFactory(typeof(ToggleButton));
+            toggle.SetBinding(ContentControl.ContentProperty, TemplatedParent(nameof(ToggleContent)));
+            toggle.SetBinding(ToggleButton.IsCheckedProperty, TemplatedParent(nameof(IsPopupOpen)));
+            root.AppendChild(toggle);
+
+            var popup = new FrameworkElementFactory(typeof(Popup));
+            popup.SetBinding(Popup.IsOpenProperty, TemplatedParent(nameof(IsPopupOpen)));
+            popup.SetBinding(Popup.StaysOpenProperty, TemplatedParent(nameof(StaysOpen)));
+            popup.SetValue(Popup.PlacementProperty, PlacementMode.Bottom);
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, SystemColors.WindowBrush);
+            border.SetValue(Border.BorderBrushProperty, SystemColors.ActiveBorderBrush);
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetBinding(ContentPresenter.ContentProperty, TemplatedParent(nameof(PopupContent)));
+            border.AppendChild(content);
+            popup.AppendChild(border);
+            root.AppendChild(popup);
+
+            return new ControlTemplate(typeof(PopupBox)) { VisualTree = root };
+        }
+
+        private static Binding TemplatedParent(string path)
+            => new Binding(path) { RelativeSource = RelativeSource.TemplatedParent };
     }
 }

@@ -1,4 +1,4 @@
-// Compile-only stand-in for MaterialDesignThemes.Wpf (MaterialDesignThemes package): the XAML namespace its controls are used under.
+// Stand-in for MaterialDesignThemes.Wpf (MaterialDesignThemes package): the XAML namespace its controls are used under.
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
