@@ -652,6 +652,8 @@ namespace ServiceSoftware.Views.Loading
                     LiftSlotList.Add(new LoaderLocationDisplay { Location = _location, Title = $"{_location}", color = NotSelectedTransferLiftColor, IsNctOnSlot = NctIsNotOnLocation });
                 }
             }
+            // Handed on again as a new list once filled: the view does not see additions to a plain list.
+            LiftSlotList = LiftSlotList.ToList();
         }
 
         private void LiftSlotCleanUpLastClick()

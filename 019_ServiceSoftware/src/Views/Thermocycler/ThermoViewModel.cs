@@ -2462,7 +2462,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
         /// <summary>
         /// thermoPid has two characters: a thermocycler digit ('0' or '1') and a PID digit ('1' to
-        /// '6'). For example, "13" means TC1, HP2 S1.
+        /// '6'). For example, "03" means TC1, HP2 S1, and "13" TC2, HP2 S1.
         /// </summary>
         private void ExecuteStartPeltierRegulation(string thermoPid)
         {
@@ -2479,7 +2479,7 @@ namespace ServiceSoftware.Views.Thermocycler
 
                     var pid = Convert.ToInt32(thermoPid[1]) - Convert.ToInt32('0');
 
-                    // The setpoint text index is 6 * thermo + pid - 1. For example, "13" gives
+                    // The setpoint text index is 6 * thermo + pid - 1. For example, "03" gives
                     // index 2, and "14" gives 6 + 4 - 1, which is 9.
                     if (TemperatureSetPoint[6 * thermo + pid - 1] == null || !Conversions.TryParseStrToFloat(TemperatureSetPoint[6 * thermo + pid - 1], out var temperature))
                     {
