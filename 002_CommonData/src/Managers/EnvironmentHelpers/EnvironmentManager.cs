@@ -127,12 +127,12 @@ namespace CommonData.Managers.EnvironmentHelpers
         public static readonly DirectoryInfo UnitaryTestSimulationFolder = new(Path.Combine(UnitaryTestSetupFolder.FullName, "Simulation"));
 
         /// <summary>
-        /// This ensures and returns the main install folder, not its Dat subfolder.
+        /// This ensures and returns the Dat subfolder of the main install folder.
         /// </summary>
         public static DirectoryInfo QX700InstrumentControllerDatFolderCreateIfNotExist()
         {
-            QX700InstrumentControllerFolder.CreateIfNotExist();
-            return QX700InstrumentControllerFolder;
+            QX700InstrumentControllerDatFolder.CreateIfNotExist();
+            return QX700InstrumentControllerDatFolder;
         }
 
         public static DirectoryInfo QX700InstrumentControllerFolderCreateIfNotExist()
