@@ -444,9 +444,9 @@ namespace CommonData.Managers.XMLParser
                     int? stepIndex = null;
                     for (int indexIter = 0; indexIter < loop.NbIter; indexIter++)
                     {
-                        for (byte stepLoopId = loop.IdStartLoop; stepLoopId <= loop.IdEndLoop && stepLoopId <= ThermocyclingProgram.StepsList.Last().Id; stepLoopId++)
+                        for (int stepLoopId = loop.IdStartLoop; stepLoopId <= loop.IdEndLoop && stepLoopId <= ThermocyclingProgram.StepsList.Last().Id; stepLoopId++)
                         {
-                            int? stepLoopIndex = GetIndStepByStepId(stepLoopId);
+                            int? stepLoopIndex = GetIndStepByStepId((byte)stepLoopId);
                             if (stepLoopIndex != null)
                             {
                                 ret.Add(ThermocyclingProgram.StepsList[stepLoopIndex.Value]);
@@ -456,7 +456,7 @@ namespace CommonData.Managers.XMLParser
                     }
                     if (stepIndex == null)
                     {
-                        return ret;
+                        stepIndex = GetIndStepByStepId(loop.IdEndLoop) ?? i;
                     }
                     i = Math.Max(i + 1, stepIndex.Value + 1);
 
