@@ -61,7 +61,7 @@ internal class ErrorManager : IErrorManager
 		if (e.ContextReference != null)
 			ctx = new ErrorContext(e.ContextReference.Value, ctx.ManufacturingOrder);
 
-		Trace.TraceWarning($"[HANDLE ERROR FOR {ctx.ContextReference} - {e.Code}: {e.Message}]", ctx, e);
+		Trace.TraceWarning("{0}", $"[HANDLE ERROR FOR {ctx.ContextReference} - {e.Code}: {e.Message}]", ctx, e);
 
 		var continuationOption = _strategiesLauncher.ExecuteStrategy(ctx, e);
 
