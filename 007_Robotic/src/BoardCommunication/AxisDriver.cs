@@ -159,15 +159,15 @@ namespace Robotic.BoardCommunication
 
         private void _traceInfoCallClassMethod(string MethodName, string additionalData)
         {
-            System.Diagnostics.Trace.TraceInformation($"{nameof(AxisDriver)}, {MethodName}, {AxisName}", additionalData);
+            System.Diagnostics.Trace.TraceInformation("{0}, {1}, {2}, {3}", nameof(AxisDriver), MethodName, AxisName, additionalData);
         }
         private void _traceErrorCallClassMethod(string MethodName, string additionalData)
         {
-            System.Diagnostics.Trace.TraceError($"{nameof(AxisDriver)}, {MethodName}, {AxisName}", additionalData);
+            System.Diagnostics.Trace.TraceError("{0}, {1}, {2}, {3}", nameof(AxisDriver), MethodName, AxisName, additionalData);
         }
         private void _traceWarningCallClassMethod(string MethodName, string additionalData)
         {
-            System.Diagnostics.Trace.TraceWarning($"{nameof(AxisDriver)}, {MethodName}, {AxisName}", additionalData);
+            System.Diagnostics.Trace.TraceWarning("{0}, {1}, {2}, {3}", nameof(AxisDriver), MethodName, AxisName, additionalData);
         }
 
         #endregion
