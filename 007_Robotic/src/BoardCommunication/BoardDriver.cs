@@ -269,9 +269,8 @@ namespace Robotic.BoardCommunication
 
         #region ST Programmer Commands generation
         /// <summary>
-        /// Success is judged only by the absence of "Error" in stdout; the exit code is never read.
-        /// Output is read after WaitForExit, so a full stdout pipe can stall the tool until the
-        /// timeout expires.
+        /// Success requires a zero exit code and no "Error" in stdout. Output is read while the
+        /// tool runs, and a tool still running at the timeout is killed and reported as failed.
         /// </summary>
         private bool ExecuteBootLoaderCmd(string STM32ProgrammerArguments, int timeOut)
         {
@@ -284,12 +283,17 @@ namespace Robotic.BoardCommunication
 
             p.StartInfo = startInfo;
             p.Start();
-            p.WaitForExit(timeOut);
+            Task<string> outputTask = p.StandardOutput.ReadToEndAsync();
+            if (!p.WaitForExit(timeOut))
+            {
+                try { p.Kill(); } catch (Exception) { }
+                return false;
+            }
 
-            string output = p.StandardOutput.ReadToEnd();
+            string output = outputTask.Result;
             Console.WriteLine(output);
 
-            if (output.Contains("Error"))
+            if (output.Contains("Error") || p.ExitCode != 0)
             {
                 return false;
             }
