@@ -194,7 +194,7 @@ namespace Robotic.IMF
 
         public void SetFeaturesInFault(IManagedException reason)
         {
-            NotifyFeaturesInFault(reason);
+            NotifyFeaturesInFault?.Invoke(reason);
         }
 
         /// <summary>
