@@ -44,7 +44,7 @@ namespace Robotic.ImageHelpers
         {
             return $"Instrument serial number: {SerialNumber}\n" +
                    $"Software version: {SoftwareVersion}\n" +
-                   $"{String.Join("\n",BoardFirmwareVersion)}\n" +
+                   $"{String.Join("\n",BoardFirmwareVersion ?? Array.Empty<string>())}\n" +
                    $"Camera FPGA: {CameraFPGA}\n" +
                    $"Camera firmware: {CameraFirmware}\n" +
                    $"Camera API USB_Cam: {CameraAPI_UsbCam}\n" +
