@@ -215,7 +215,7 @@ namespace Robotic
 
                 // The board is read at most once per 200 ms unless force is set. Within that
                 // window the cached values are kept.
-                if (!force && TimeSpan.FromMilliseconds(tickCount - _insertAreaLastUpdateTime) <= TimeSpan.FromMilliseconds(200))
+                if (!force && TimeSpan.FromMilliseconds(unchecked((uint)(tickCount - _insertAreaLastUpdateTime))) <= TimeSpan.FromMilliseconds(200))
                 {
                     return;
                 }
@@ -251,7 +251,7 @@ namespace Robotic
 
                 // This read has no force option. Calls within 200 ms of the last read return the
                 // cached state.
-                if (TimeSpan.FromMilliseconds(tickCount - _lidSensorLastUpdateTime) <= TimeSpan.FromMilliseconds(200))
+                if (TimeSpan.FromMilliseconds(unchecked((uint)(tickCount - _lidSensorLastUpdateTime))) <= TimeSpan.FromMilliseconds(200))
                 {
                     return;
                 }
@@ -288,7 +288,7 @@ namespace Robotic
 
                     // Each thermocycler has its own 200 ms throttle, so reading one does not delay
                     // the other.
-                    if (TimeSpan.FromMilliseconds(tickCount - _thermo1SensorsLastUpdateTime) <= TimeSpan.FromMilliseconds(200))
+                    if (TimeSpan.FromMilliseconds(unchecked((uint)(tickCount - _thermo1SensorsLastUpdateTime))) <= TimeSpan.FromMilliseconds(200))
                     {
                         return;
                     }
@@ -305,7 +305,7 @@ namespace Robotic
                 {
                     var tickCount = Environment.TickCount;
 
-                    if (TimeSpan.FromMilliseconds(tickCount - _thermo2SensorsLastUpdateTime) <= TimeSpan.FromMilliseconds(200))
+                    if (TimeSpan.FromMilliseconds(unchecked((uint)(tickCount - _thermo2SensorsLastUpdateTime))) <= TimeSpan.FromMilliseconds(200))
                     {
                         return;
                     }
@@ -383,7 +383,7 @@ namespace Robotic
 
                 // The board is queried at most every 200 ms. In between, the last result stays in
                 // the shared data object.
-                if (TimeSpan.FromMilliseconds(tickCount - _inoutTemperaturesLastUpdateTime) <= TimeSpan.FromMilliseconds(200))
+                if (TimeSpan.FromMilliseconds(unchecked((uint)(tickCount - _inoutTemperaturesLastUpdateTime))) <= TimeSpan.FromMilliseconds(200))
                 {
                     return;
                 }
