@@ -237,9 +237,12 @@ namespace Robotic
 
         private void ClearAllStatus()
         {
-            foreach (var status in _moduleStatus.Where(m => m.Value).Select(m => m.Key))
+            lock (_moduleStatus)
             {
-                _moduleStatus[status] = false;
+                foreach (var status in _moduleStatus.Where(m => m.Value).Select(m => m.Key))
+                {
+                    _moduleStatus[status] = false;
+                }
             }
         }
 
@@ -333,7 +336,7 @@ namespace Robotic
 
         public void SetFeaturesInFault(IManagedException reason)
         {
-            NotifyFeaturesInFault(reason);
+            NotifyFeaturesInFault?.Invoke(reason);
         }
 
         public event Action<IManagedException> NotifyFeaturesInFault;
