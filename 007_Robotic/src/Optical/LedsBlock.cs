@@ -288,7 +288,7 @@ namespace Robotic.Optical
                 throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
             }
 
-            foreach (FlashLedsID Flash in Enum.GetValues(typeof(FlashLedsID)))
+            foreach (FlashLedsID Flash in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
             {
                 string paramPath = Flash.ToString();
                 // Drops everything up to and including the first underscore of the enum name, so
@@ -530,7 +530,8 @@ namespace Robotic.Optical
             // This loop runs on a pool thread and blocks between reads with Thread.Sleep, so
             // cancellation is noticed only after the current period ends. A period of 0 makes it
             // poll continuously.
-            while (!_monitoringLedsToken.IsCancellationRequested)
+            CancellationToken monitoringToken = _monitoringLedsToken.Token;
+            while (!monitoringToken.IsCancellationRequested)
             {
                 (float ledsTemperature, bool ledsRegulationStatus) = GetLedsTemperatures();
                 // During warm-up, reaching the band strictly inside both limits ends warm-up,
