@@ -190,10 +190,10 @@ namespace Robotic.Optical
                     return false;
                 }
 
-                // Every FlashLedsID value needs a matching "LEDn.tif" file. One missing file, a
-                // serial mismatch, a channel mismatch or a failed coefficient calculation rejects
-                // the whole set, and the dictionary stays partly filled.
-                var orderedChannelIndexArray = (FlashLedsID[])Enum.GetValues(typeof(FlashLedsID));
+                // Every FlashLedsID value except NA needs a matching "LEDn.tif" file. One missing
+                // file, a serial mismatch, a channel mismatch or a failed coefficient calculation
+                // rejects the whole set, and the dictionary stays partly filled.
+                var orderedChannelIndexArray = ((FlashLedsID[])Enum.GetValues(typeof(FlashLedsID))).Where(l => l != FlashLedsID.FlRSM).ToArray();
                 foreach (var flashLed in orderedChannelIndexArray)
                 {
                     var file = illuminationFiles.FirstOrDefault(file => file.EndsWith($"LED{(int)flashLed}.tif"));
@@ -764,14 +764,14 @@ namespace Robotic.Optical
                         InitializeBestLedPositions();
 
                         var stepCount = 0;
-                        // Enum.GetValues also returns NA, so NA is part of the step count and of
-                        // the sequence below.
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>())
+                        // Enum.GetValues also returns NA, so NA is filtered out of the step count
+                        // and of the sequence below.
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                         {
                              stepCount += CountStepsForAutoAdjustLedPosition(i, out var minPosition, out var maxPosition);
                         }
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>())
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                         {
                             AutoAdjustLedPositionInternal(i, true, ref currentStep, stepCount);
                             if(_cancelLedPositionTask.IsCancellationRequested)
@@ -1017,9 +1017,9 @@ namespace Robotic.Optical
                         // The total step budget assumes every LED uses the full MaxIteration.
                         // Per-LED early exits are made up by the skip at the end of
                         // AutoAdjustLedCurrentInternal.
-                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * Enum.GetValues<FlashLedsID>().Count();
+                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM);
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>())
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                         {
                             AutoAdjustLedCurrentInternal(i, true, ref currentStep, stepCount);
                             if (_cancelLedCurrentTask.IsCancellationRequested)
