@@ -72,14 +72,17 @@ namespace Robotic
                     // The value is kept to three decimals, so 12.34567 is stored as 12.346. Value
                     // and the saved parameter hold the same rounded number.
                     Value = (float)Math.Round(value, 3);  // mm parameter to save
-                    IParameter pmppElementPositionX = parametersManager.GetParameter(ParamName);
-                    pmppElementPositionX.Value = Value;
-                    // Marks the stored parameter as user-adjusted, not a default.
-                    pmppElementPositionX.IsAdjusted = true;
-                    parametersManager.SetParameter(pmppElementPositionX);
-                    // The manager is updated before the callback, so dependents are recomputed
-                    // only after the new value is committed.
-                    parametersManager.Update();
+                    if (parametersManager != null)
+                    {
+                        IParameter pmppElementPositionX = parametersManager.GetParameter(ParamName);
+                        pmppElementPositionX.Value = Value;
+                        // Marks the stored parameter as user-adjusted, not a default.
+                        pmppElementPositionX.IsAdjusted = true;
+                        parametersManager.SetParameter(pmppElementPositionX);
+                        // The manager is updated before the callback, so dependents are recomputed
+                        // only after the new value is committed.
+                        parametersManager.Update();
+                    }
                     UpdateAssociatedParameters?.Invoke();
                 }
                 else
