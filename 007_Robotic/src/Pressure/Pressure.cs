@@ -536,7 +536,7 @@ namespace Robotic.Pressure
             // cached values. Environment.TickCount wraps around, but subtracting the two int
             // values still gives the right elapsed time across the wrap. The last-update time
             // starts at 0, so the first call normally reads the board.
-            if ((TimeSpan.FromMilliseconds(now - _pressuresInformationLastUpdateTime)) > TimeSpan.FromMilliseconds(200))
+            if ((TimeSpan.FromMilliseconds(unchecked((uint)(now - _pressuresInformationLastUpdateTime)))) > TimeSpan.FromMilliseconds(200))
             {
                 _pressuresInformationLastUpdateTime = now;
                 PressureBoardDriver.ExecuteBoardCommand(_BDataCurrentPressures);
