@@ -639,9 +639,11 @@ namespace Robotic.Robot
                         IParameter parameterToModify = ParametersManager.GetParameter(parameterName);
                         (_, _, float zTile) = parameterToModify.GetValue().GetPositions();
 
-                        // The tiles A1_2, A2_2 and H2_2 keep their stored X and Y. They still
-                        // receive the IsAdjusted value set below.
-                        if (tileRef != "A1_2" && tileRef != "A2_2" && tileRef != "H2_2")
+                        // The tiles A1_2, A2_2 and H2_2, and the reference tiles A1_1, A2_1 and
+                        // H1_1, keep their stored X and Y. They still receive the IsAdjusted value
+                        // set below.
+                        if (tileRef != "A1_2" && tileRef != "A2_2" && tileRef != "H2_2"
+                            && tileRef != "A1_1" && tileRef != "A2_1" && tileRef != "H1_1")
                         {
                             int tileIndexX = LetterAsciiCode - 'A';
                             int tileIndexY = row - 1;
