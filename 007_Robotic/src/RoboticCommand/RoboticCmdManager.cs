@@ -156,13 +156,21 @@ namespace Robotic.RoboticCommand
                 }
             }
 
-            // WaitAny returns -1 when the timeout passes, before the index lookup. With an empty
-            // cmdRef, WaitAny throws an ArgumentException instead.
-            var id = System.Threading.Tasks.Task.WaitAny(cmdRef.ToArray(), timeout);
-            if (id == -1)
-                return -1;
+            // WaitAny returns -1 when the timeout passes, before the index lookup. When every
+            // command is already finished, cmdRef is empty and the first command is returned.
+            int indexEnded;
+            if (cmdRef.Count == 0 && cmds.Length > 0)
+            {
+                indexEnded = 0;
+            }
+            else
+            {
+                var id = System.Threading.Tasks.Task.WaitAny(cmdRef.ToArray(), timeout);
+                if (id == -1)
+                    return -1;
 
-            var indexEnded = indexs[id];
+                indexEnded = indexs[id];
+            }
 
             (cmds[indexEnded] as RoboticCmd).UpdateTaskStatus();
 
