@@ -57,7 +57,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		"Manufacturing.PressureHolding.",
 		"Manufacturing.Pressurization.",
 		"Manufacturing.SafetySwitch.",
-		"Manufacturing.SerialNumber."
+		"Manufacturing.SerialNumber.TC"
 	};
 
 	public ManufacturingSettingsValidator(IPressure pressure, IThermoFactory thermoFactory, IParametersManager parametersManager)
@@ -126,7 +126,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		bool functionStatus = GetBoolParameter(paramName);
 
 		// Update the function status list
-		UpdateFunctionStatus(manufFunction, RoboticModuleName.Pressure, SettingsMode.InStorage, functionStatus);
+		LoadFunctionStatus(manufFunction, RoboticModuleName.Pressure, SettingsMode.InStorage, functionStatus);
 	}
 
 	// Status param for TankPressurization is always by tank
@@ -139,7 +139,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 		bool functionStatus = GetBoolParameter(paramName);
 
 		// Update the function status list
-		UpdateFunctionStatus(manufFunction, RoboticModuleName.Pressure, SettingsMode.InStorage, functionStatus);
+		LoadFunctionStatus(manufFunction, RoboticModuleName.Pressure, SettingsMode.InStorage, functionStatus);
 	}
 
 	// Status param for thermocycler tests depends on the selected thermocycler and the settings mode
@@ -161,7 +161,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				bool functionStatus = GetBoolParameter(paramName);
 
 				// Update the function status list
-				UpdateFunctionStatus(manufFunction, module, settingsMode, functionStatus);
+				LoadFunctionStatus(manufFunction, module, settingsMode, functionStatus);
 			}
 		}
 	}
@@ -182,7 +182,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 			bool functionStatus = GetBoolParameter(paramName);
 
 			// Update the function status list
-			UpdateFunctionStatus(manufFunction, module, SettingsMode.InStorage, functionStatus);
+			LoadFunctionStatus(manufFunction, module, SettingsMode.InStorage, functionStatus);
 		}
 	}
 
@@ -207,6 +207,16 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 	private void UpdateFunctionStatus(ManufacturingFunction function, RoboticModuleName module, SettingsMode settingsMode, bool status, string errorMessage = null)
 	{
 		SetFunctionStatus(function, module, settingsMode, status, errorMessage);
+	}
+
+	// Keep the in-memory entry when the stored status has not changed
+	private void LoadFunctionStatus(ManufacturingFunction function, RoboticModuleName module, SettingsMode settingsMode, bool status)
+	{
+		var existingStatus = _functionStatusList
+			.FirstOrDefault(x => x.Function == function && x.Module == module && x.SettingsMode == settingsMode);
+		if (existingStatus != null && existingStatus.Status == status)
+			return;
+		UpdateFunctionStatus(function, module, settingsMode, status);
 	}
 
 	public void ResetFunctionStatus(ManufacturingFunction function, RoboticModuleName module, SettingsMode settingsMode)
@@ -810,6 +820,7 @@ public class ManufacturingSettingsValidator : IManufacturingSettingsValidator
 				// Stop the tank regulation at the end of steps
 				_pressure.SetRegulationTank(false, tankTargetPressure);
 				Trace.TraceInformation($"{nameof(ManufacturingSettingsValidator)} - {nameof(CheckThermocyclerPressurization)}: Sequence end");
+				ManufacturingActionCompleted?.Invoke();
 			}
 		});
 	}
