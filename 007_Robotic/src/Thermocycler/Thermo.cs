@@ -350,9 +350,9 @@ namespace Robotic.Thermocycler
             }
 
             int now = Environment.TickCount;
-            // Environment.TickCount wraps around, and the subtraction of two ints keeps the
-            // elapsed time right across the wrap as long as the gap stays under about 24 days.
-            if (force || (TimeSpan.FromMilliseconds(now - _lastStatesUpdate) > TimeSpan.FromMilliseconds(200)))
+            // Environment.TickCount wraps around, and the subtraction of two ints, read as
+            // unsigned, keeps the elapsed time right across the wrap.
+            if (force || (TimeSpan.FromMilliseconds(unchecked((uint)(now - _lastStatesUpdate))) > TimeSpan.FromMilliseconds(200)))
             {
                 // The time stamp is taken before the three reads, so a read that throws still
                 // holds back the next poll for 200 ms.
@@ -542,7 +542,7 @@ namespace Robotic.Thermocycler
             bool sup, fan, pid1, pid2, pid3, pid4, pid5, pid6;
             // The activation states are read back first and the whole set is rewritten, so only
             // the chosen PID changes; an unknown code sends nothing.
-            GetActivationStates(out sup, out fan, out pid1, out pid2, out pid3, out pid4, out pid5, out pid6, false);
+            GetActivationStates(out sup, out fan, out pid1, out pid2, out pid3, out pid4, out pid5, out pid6, true);
             switch (pid)
             {
                 case '1':
@@ -637,9 +637,8 @@ namespace Robotic.Thermocycler
         public void ActivateFan(bool activate)
         {
             bool sup, fan, pid1, pid2, pid3, pid4, pid5, pid6;
-            GetActivationStates(out sup, out fan, out pid1, out pid2, out pid3, out pid4, out pid5, out pid6, false);
-            // Skips the board write when the fan already reports the requested state, which may be
-            // up to 200 ms old.
+            GetActivationStates(out sup, out fan, out pid1, out pid2, out pid3, out pid4, out pid5, out pid6, true);
+            // Skips the board write when the fan already reports the requested state.
             if (activate == fan)
             {
                 // We don't need to send the change order, its already correct
