@@ -39,9 +39,8 @@ public class SimulationAccessor : ISimulationAccessor
 
                 foreach (var alternative in classSimu.Value.AlternativesByMethodName)
                 {
-                    // Add throws on a method name already loaded for this type, so loading the
-                    // same file twice fails part-way, leaving the earlier entries in place.
-                    value.Add(alternative.Key, alternative.Value);
+                    // A method name already loaded for this type takes the new value.
+                    value[alternative.Key] = alternative.Value;
                 }
             }
         }
@@ -57,14 +56,13 @@ public class SimulationAccessor : ISimulationAccessor
                 return false;
             }
 
-            // A method missing from a known type's map throws KeyNotFoundException here rather
-            // than returning false.
-            if (_dictionary[simulationDecoratorType.Name][methodName].IsEnabled == false)
+            // A method missing from a known type's map returns false.
+            if (_dictionary[simulationDecoratorType.Name].TryGetValue(methodName, out AlternativeMethodDescription? description) == false || description.IsEnabled == false)
             {
                 return false;
             }
 
-            simulationReference = _dictionary[simulationDecoratorType.Name][methodName].CurrentAlternative;
+            simulationReference = description.CurrentAlternative;
             // An enabled method with no current alternative still reports false, so the caller
             // runs the real action.
             return simulationReference != null;
