@@ -236,8 +236,8 @@ public abstract class SimulationDecoratorBase : SimulationDecoratorNamedBase, IS
     }
 
     /// <summary>
-    /// Unlike the other method forms this one keys by AsSetName and ignores both p and the
-    /// overload, so it shares its entry with a same-named property setter.
+    /// Unlike the other method forms this one also takes p, which it ignores; the key honours the
+    /// overload like the other method forms.
     /// </summary>
     protected T SimulateMethod<T>(object p, Func<T> functionToInvoke,
         string methodName,
@@ -245,7 +245,7 @@ public abstract class SimulationDecoratorBase : SimulationDecoratorNamedBase, IS
         params (SimulationReference availableAlternatives, Func<T> action)[] alternativesFunctions)
     {
         return _invoker.InvokeWithSimulation(
-            SimulationFileLoaderHelper.AsSetName(methodName),
+            SimulationFileLoaderHelper.ManageOverload(methodName, overload),
             _currentType,
             functionToInvoke,
             alternativesFunctions);
