@@ -26,11 +26,13 @@ public class SimulationNctInsertRetrieveUserActions : ISimulationNctInsertRetrie
     }
 
     /// <summary>
-    /// Only updates sensors; SimulationNctInserted is never raised here.
+    /// Updates sensors, then raises SimulationNctInserted with the tool-connected state.
     /// </summary>
     public void SimuNCTInserted()
     {
         _simulationSensorsUserActions.SetInsertAreaSensorsInCase4NctInserted();
+
+        SimulationNctInserted?.Invoke(_simulationToolConnected);
     }
 
     public void SimuNCTRetrievedByUser()
