@@ -11,8 +11,8 @@ using System.Security.Cryptography;
 namespace Parameters
 {
     /// <summary>
-    /// Access to _parameters is guarded by _lockParameters in Load, GetParameter, SetParameter and
-    /// Update; the query methods read without it.
+    /// Access to _parameters is guarded by _lockParameters in Load, GetParameter, SetParameter,
+    /// Update and the query methods.
     /// </summary>
     [UsedImplicitly(ImplicitUseKindFlags.InstantiatedNoFixedConstructorSignature)]
     public class ParametersManager : IParametersManager
@@ -61,17 +61,17 @@ namespace Parameters
                 // wipes the previously loaded parameters.
                 _parameters.Clear();
 
-                // A missing file leaves the set empty and leaves _file and the corruption flag
+                // A missing file leaves the set empty, clears _file and leaves the corruption flag
                 // from the previous load in place.
-                if (!File.Exists(fileName.FullName)) return;
+                if (!File.Exists(fileName.FullName)) { _file = null; return; }
                 _file = new FileInfo(fileName.FullName);
 
                 byte[] bytes = File.ReadAllBytes(fileName.FullName);
-                if (bytes.Length== 0) { return; }
+                if (bytes.Length== 0) { _loadedParametersCorrupted = true; return; }
                 (List<IParameter>? ParameterList, string Key) result = ParseJsonData(bytes);
                 // Null here means the JSON could not be parsed; the manager stays empty and the
-                // flag keeps its previous value.
-                if (result.ParameterList == null) { return; }
+                // set is flagged as corrupted.
+                if (result.ParameterList == null) { _loadedParametersCorrupted = true; return; }
 
                 foreach (var Parameter in result.ParameterList)
                 {
@@ -234,9 +234,12 @@ namespace Parameters
         /// <returns>List of Parameters</returns>
         public List<IParameter> GetParametersList(string keyword)
         {
-            // Reads the dictionary without taking the lock.
-            return _parameters.Where((KeyValuePair<string, IParameter> a) => a.Key.Contains(keyword)).
+            // Reads the dictionary under the lock.
+            lock (_lockParameters)
+            {
+                return _parameters.Where((KeyValuePair<string, IParameter> a) => a.Key.Contains(keyword)).
                     Select<KeyValuePair<string, IParameter>, Interface.IParameter>(delegate (KeyValuePair<string, IParameter> z) { return z.Value; }).ToList<Interface.IParameter>();
+            }
         }
 
         /// <summary>
@@ -248,7 +251,10 @@ namespace Parameters
         {
             // Kind is filtered before the name match; the match is case-sensitive and an empty
             // keyword matches every name.
-            return _parameters.Where((KeyValuePair<string, IParameter> s) => s.Value.Kind == ParameterKind.Adjustable).Where((KeyValuePair<string, IParameter> a) => a.Key.Contains(keyword)).  Select<KeyValuePair<string, IParameter>, Interface.IParameter>(delegate (KeyValuePair<string, IParameter> z) { return z.Value; }).ToList<Interface.IParameter>();
+            lock (_lockParameters)
+            {
+                return _parameters.Where((KeyValuePair<string, IParameter> s) => s.Value.Kind == ParameterKind.Adjustable).Where((KeyValuePair<string, IParameter> a) => a.Key.Contains(keyword)).  Select<KeyValuePair<string, IParameter>, Interface.IParameter>(delegate (KeyValuePair<string, IParameter> z) { return z.Value; }).ToList<Interface.IParameter>();
+            }
         }
 
         /// <summary>
@@ -279,11 +285,14 @@ namespace Parameters
         public bool IsAdjustableParametersAllAdjusted()
         {
             // Ignore Manufacturing Test/Adjust Parameter
-            bool bAllAdjusted = _parameters.Where(a => 
-            a.Value.Kind == ParameterKind.Adjustable &&
-            !a.Key.Contains("Manufacturing")).All(v => v.Value.IsAdjusted);
+            lock (_lockParameters)
+            {
+                bool bAllAdjusted = _parameters.Where(a => 
+                a.Value.Kind == ParameterKind.Adjustable &&
+                !a.Key.Contains("Manufacturing")).All(v => v.Value.IsAdjusted);
 
-            return bAllAdjusted;
+                return bAllAdjusted;
+            }
         }
         #endregion Method
     }
