@@ -24,10 +24,12 @@ namespace ErrorManager.Strategies.Behaviours
             var mo = errorData.Context.ManufacturingOrder;
             if (mo == null)
                 return;
-            // The null-forgiving operator asserts the NCT id is present; a missing id throws here
-            // instead of returning quietly.
-            var nctid = _manufacturingOrderDatasManager.GetNctId(mo)!.Value;
-            new StartEjectNctBehind(_manufacturingOrderGenerator).Request(nctid);
+            // A missing NCT id returns quietly
+            // instead of throwing.
+            var nctid = _manufacturingOrderDatasManager.GetNctId(mo);
+            if (nctid == null)
+                return;
+            new StartEjectNctBehind(_manufacturingOrderGenerator).Request(nctid.Value);
         }
     }
 }
