@@ -20,8 +20,7 @@ namespace ErrorManager.Strategies.Behaviours
         }
 
         /// <summary>
-        /// Only a missing manufacturing order stops the request here; the NCT id is not checked
-        /// before the cast.
+        /// A missing manufacturing order or a missing NCT id stops the request here.
         /// </summary>
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
@@ -30,6 +29,8 @@ namespace ErrorManager.Strategies.Behaviours
                 return;
 
             var nctId = _manufacturingOrderDatasManager.GetNctId(mo);
+            if (nctId == null)
+                return;
 
             // A new request action is built per call around the shared order generator.
             StartUnclampAndEjectNct unclamp = new StartUnclampAndEjectNct(_manufacturingOrderGenerator);
