@@ -21,8 +21,7 @@ namespace ErrorManager.Strategies.Behaviours
         }
 
         /// <summary>
-        /// Only a missing manufacturing order stops the request; the NCT id is passed on without
-        /// its own check.
+        /// A missing manufacturing order or a missing NCT id stops the request.
         /// </summary>
         public void ExecuteBehaviour(IManagedException exception, IErrorData errorData)
         {
@@ -31,6 +30,8 @@ namespace ErrorManager.Strategies.Behaviours
                 return;
 
             var nctId = _manufacturingOrderDatasManager.GetNctId(mo);
+            if (nctId == null)
+                return;
             new StartUnclampNct(_manufacturingOrderGenerator).Request((long)nctId!);
         }
     }
