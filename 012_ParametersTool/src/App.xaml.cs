@@ -57,9 +57,12 @@ public partial class App
                     {
                         mainWindow.LoadParametersFile(parametersFile);
                     }
-                    catch (Exception)
+                    catch (Exception exception)
                     {
-                        // ignored
+                        // ignored unless a merge follows, since the save would overwrite the file;
+                        // a corrupted-parameters error still leaves the file loaded
+                        if (File.Exists(e.Args[1]) && (exception as CommonException.ManagedException)?.Code != CommonException.Data.ErrorCodes.LoadedCorruptedParameters)
+                            throw;
                     }
                 }
 
