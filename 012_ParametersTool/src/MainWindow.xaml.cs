@@ -257,6 +257,7 @@ namespace ParametersTool
                 }
                 var element = _parameters.First(p => p.Name == parameterItem.Reference + "." + parameterItem.Name);
                 _parameters.Remove(element);
+                _displayedParameters.Remove(element);
                 // Remove in treeview
                 TreeViewItem parent = parameterItem.InTreeViewItem!;
                 parent.Items.Remove(parameterItem);
@@ -288,6 +289,7 @@ namespace ParametersTool
             // The prototype file is Proto_Beta1+\Parameters.json inside the folder of the chosen
             // file.
             var Proto_Beta1Path = System.IO.Path.Combine(di!.FullName, "Proto_Beta1+\\Parameters.json");
+            bool protoLoaded = false;
             Invoker.HandleToMessageBox(() => {
                 try {
                     // Only the corrupted-parameters error is tolerated. The list is already loaded
@@ -298,7 +300,11 @@ namespace ParametersTool
                         throw;
                     }
                 }
+                protoLoaded = true;
             });
+            if (!protoLoaded) {
+                return;
+            }
             // Add only, so nothing is deleted from or replaced in the prototype and its existing
             // values stay.
             Invoker.HandleToMessageBox(() => MergeParametersFile(openFileDialog.FileName, false, true, false));
@@ -388,6 +394,7 @@ namespace ParametersTool
                 };
                 if (parameterItem == null) {
                     _parameters.Add(parameterWindw.Parameter);
+                    _displayedParameters.Add(parameterWindw.Parameter);
                     TreeViewItem tvi = AddParameterTreeView(item);
                     item.InTreeViewItem = tvi!;
                     SortBranchTreeView(tvi.Items);
@@ -691,6 +698,7 @@ namespace ParametersTool
                             throw new Exception(((ParameterItem)tv).Reference + "." + ((ParameterItem)tv).Name + " not found in _parameters list");
                         }
                         _parameters.Remove(param);
+                        _displayedParameters.Remove(param);
                     } else {
                         RemoveInTreeView((tv as TreeViewItem)!.Items);
                     }
