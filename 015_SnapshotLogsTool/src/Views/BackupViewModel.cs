@@ -240,10 +240,11 @@ namespace SnapshotLogsTool.Views
 						// temp folder.
 						var filePath = Path.Combine(Path.GetTempPath(), $"{Environment.MachineName}_{DateTime.Now:yyyy_MM_dd}_{logName}.evtx");
 						var outputFile = new FileInfo(filePath);
-						// A failed export is swallowed; if no file then exists at this path, the
-						// next line throws and the catch below reports it.
+						// A failed export is swallowed; if no file then exists at this path, that
+						// log is left out of the archive.
 						ExportEventLogs(logName, outputFile.FullName, FromDate, ToDate);
-						ZipFileExtensions.CreateEntryFromFile(archive, outputFile.FullName, outputFile.Name, CompressionLevel.Optimal);
+						if (File.Exists(outputFile.FullName))
+							ZipFileExtensions.CreateEntryFromFile(archive, outputFile.FullName, outputFile.Name, CompressionLevel.Optimal);
 						files.Add(outputFile);
 					}
 				}
