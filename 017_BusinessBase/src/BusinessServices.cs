@@ -249,7 +249,7 @@ namespace Business.Base
             // are removed even if association is then refused.
             if (Directory.Exists(tiffDir))
             {
-                foreach (string tiffFile in Directory.GetFiles(tiffDir, chipID + "_*.tif"))
+                foreach (string tiffFile in Directory.GetFiles(tiffDir, "*_*.tif").Where(f => Path.GetFileName(f).StartsWith(chipID + "_", StringComparison.OrdinalIgnoreCase)))
                 {
                     File.Delete(tiffFile);
                 }
@@ -1364,7 +1364,7 @@ namespace Business.Base
                     {
                         // Scan images of ejected chips are removed so that a later chip with the
                         // same barcode does not inherit them.
-                        foreach (string tiffFile in Directory.GetFiles(tiffDir, chipDal.BarCode + "_*.tif"))
+                        foreach (string tiffFile in Directory.GetFiles(tiffDir, "*_*.tif").Where(f => Path.GetFileName(f).StartsWith(chipDal.BarCode + "_", StringComparison.OrdinalIgnoreCase)))
                         {
                             File.Delete(tiffFile);
                         }
