@@ -234,7 +234,7 @@ namespace ServiceSoftware.Helpers
                     while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                     {
                         Thread.Sleep(200);
-                        cmd = _communicationService.CheckOpticalCmdStatus(cmd);
+                        cmd = _communicationService.CheckRobotCmdStatus(cmd);
                     }
 
                     if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
