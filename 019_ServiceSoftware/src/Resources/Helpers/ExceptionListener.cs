@@ -76,7 +76,7 @@ namespace ServiceSoftware.Resources.Helpers
         {
             // This is empty when no method name is given, so the log line omits the function part.
             var functionName = methodName == null ? "" : $"Function: {methodName},";
-            Trace.TraceError($"{prefix} - {functionName} Exception message: {message}", stackTrace ?? "");
+            Trace.TraceError("{0} - {1} Exception message: {2}{3}{4}", prefix, functionName, message, Environment.NewLine, stackTrace ?? "");
         }
     }
 }
