@@ -100,7 +100,7 @@ namespace ServiceSoftware.Resources.Helpers
                 return;
             if (e.NewValue is not PackIconKind newValue)
                 return;
-            ToggleButtonAssist.SetOnContent(control.ToggleImg, newValue);
+            ToggleButtonAssist.SetOnContent(control.ToggleImg, new PackIcon { Kind = newValue });
         }
 
         /// <summary>
