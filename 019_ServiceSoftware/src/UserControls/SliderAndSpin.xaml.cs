@@ -510,14 +510,13 @@ new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnTickFrequencyCh
 
         /// <summary>
         /// Runs for every slider change, including keyboard steps and writes through the Value
-        /// binding. While any mouse button is held it only records old and new values, so a drag
+        /// binding. While any mouse button is held it only records the new value, so a drag
         /// reports nothing until slider_MouseLeftButtonUp. Assigning Value below can move the
         /// slider through the binding, which runs this handler again before the outer call raises
         /// ValueSSChanged.
         /// </summary>
         private void slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            _slideroldvalue = e.OldValue;
             _slidernewvalue = e.NewValue;
 
             // only not raise the event if the NO mouse was clicked
@@ -553,6 +552,7 @@ new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnTickFrequencyCh
             { this.Value = dval; }
 
             // THROW EVENT
+            _slideroldvalue = dval;
             OnValueSSChanged(dval, e.OldValue);
         }
 
@@ -617,7 +617,7 @@ new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnTickFrequencyCh
         /// </summary>
         public void slider_MouseLeftButtonUp(object sender, EventArgs e)
         {
-            _slideroldvalue = _slidernewvalue;
+            double oldvalue = _slideroldvalue;
             _slidernewvalue = slider.Value;
 
             // only not raise the event if the NO mouse was clicked
@@ -647,7 +647,8 @@ new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnTickFrequencyCh
             { this.Value = dval; }
 
             // THROW EVENT
-            OnValueSSChanged(dval, _slideroldvalue);
+            _slideroldvalue = dval;
+            OnValueSSChanged(dval, oldvalue);
         }
         #endregion
     }
