@@ -253,7 +253,8 @@ namespace ServiceSoftware.Views.Firmware
                                 BoardsFirmware[(int)board].DownloadingInProgress = false;
                                 // Re-reads the board so its flags reflect what the board now
                                 // reports after the failed launch.
-                                RefreshOneFirmwareProperties(board);
+                                try { RefreshOneFirmwareProperties(board); }
+                                catch (Exception refreshEx) { Trace.TraceError("ExecuteDownloadFirmware - RefreshOneFirmwareProperties: {0}", refreshEx.Message); }
                                 string errorMsg = $"Downloading error on board '{BoardsFirmware[(int)board].BoardName}'{Environment.NewLine}{e.Message}";
                                 Trace.TraceError("ExecuteDownloadFirmware - LaunchDownloadFirmware: {0}", errorMsg);
                                 UiThreadDispatcher.DispatchAsync(() =>
@@ -314,7 +315,8 @@ namespace ServiceSoftware.Views.Firmware
                             // Manage errors (robotic/communication issues !)
                             BoardsFirmware[(int)DownloadCmdList.ElementAt(index).Key].DownloadingInProgress = false;
                             var element = DownloadCmdList.ElementAt(index);
-                            RefreshOneFirmwareProperties(element.Key);
+                            try { RefreshOneFirmwareProperties(element.Key); }
+                            catch (Exception refreshEx) { Trace.TraceError("ExecuteDownloadFirmware - RefreshOneFirmwareProperties: {0}", refreshEx.Message); }
                             DownloadCmdList.Remove(element.Key);
                             string errorMsg = $"Downloading error on board '{BoardsFirmware[(int)element.Key].BoardName}'{Environment.NewLine}{e.Message}";
                             Trace.TraceError("ExecuteDownloadFirmware - Exception while testing end: {0}", errorMsg);
