@@ -994,6 +994,7 @@ namespace ServiceSoftware.Views.Loading
                 return;
             }
 
+            _absoluteMoveInProgress = true;
             Task.Run(() =>
                 ExecuteAxisCommand(_axis, () =>
                 {
@@ -1750,7 +1751,7 @@ namespace ServiceSoftware.Views.Loading
         /// This runs on the task started by ExecuteRunLoadingEndurance. Each transfer command
         /// blocks until the machine reports an end status.
         /// </summary>
-        private async void RunLoadingEnduranceSequence()
+        private async Task RunLoadingEnduranceSequence()
         {
             // ActionInProgress disables the manual move buttons and the endurance start button for
             // the whole run. The finally block clears both flags again, whether the run completes,
@@ -1828,7 +1829,7 @@ namespace ServiceSoftware.Views.Loading
             _enduranceLoadingToken = new CancellationTokenSource();
             // The task is created with the token, so cancelling before Start keeps the sequence
             // from running at all.
-            _enduranceLoadingTask = new Task(RunLoadingEnduranceSequence, _enduranceLoadingToken.Token);
+            _enduranceLoadingTask = new Task(() => RunLoadingEnduranceSequence().Wait(), _enduranceLoadingToken.Token);
 
             _enduranceLoadingTask.Start();
         }
@@ -1848,8 +1849,8 @@ namespace ServiceSoftware.Views.Loading
             {
                 // Waits at most 2 seconds for the run to wind down, then clears the task and the
                 // flags whether or not it has finished.
-                _enduranceLoadingTask?.Wait(2000);
-                _enduranceLoadingTask?.Dispose();
+                if (_enduranceLoadingTask?.Wait(2000) == true)
+                    _enduranceLoadingTask.Dispose();
                 _enduranceLoadingTask = null;
                 EnduranceInProgress = false;
                 ActionInProgress = false;
