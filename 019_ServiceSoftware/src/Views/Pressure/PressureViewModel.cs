@@ -1018,9 +1018,15 @@ namespace ServiceSoftware.Views.Pressure
                 return;
             }
 
-            // As for the thermocyclers, the limit is only checked when the tank is not already
+            // As for the thermocyclers, the limit is always checked, also when the tank is already
             // regulating. _pressurePoco is only set on a successful connection.
-            if (!_regulationStateTank && pressure > _pressurePoco.MaxPressureTank)
+            if (_pressurePoco == null)
+            {
+                _informationBar.Enqueue("Pressure properties are not available");
+                return;
+            }
+
+            if (pressure > _pressurePoco.MaxPressureTank)
             {
                 new CustomMessageBox("Warning", $"Target pressure {_targetPressureTank} mbar is too high!" +
                     $"{Environment.NewLine}Maximum is {_pressurePoco.MaxPressureTank} mbar.",
@@ -1121,9 +1127,14 @@ namespace ServiceSoftware.Views.Pressure
                 return;
             }
 
-            // The maximum is only enforced when starting regulation. A thermocycler that is
-            // already regulating accepts any parsed pressure.
-            if (!_regulationStateThermocycler[(int)thermo] && pressure > _pressurePoco.MaxPressureThermocycler)
+            // The maximum is always enforced, also when the thermocycler is already regulating.
+            if (_pressurePoco == null)
+            {
+                _informationBar.Enqueue("Pressure properties are not available");
+                return;
+            }
+
+            if (pressure > _pressurePoco.MaxPressureThermocycler)
             {
                 new CustomMessageBox("Warning", $"Target pressure {_targetPressureThermocycler[(int)thermo]} mbar is too high!" +
                     $"{Environment.NewLine}Maximum is {_pressurePoco.MaxPressureThermocycler} mbar.",
