@@ -1415,9 +1415,12 @@ namespace ServiceSoftware.Views.Robot
                         // Same extrapolated last label as in the adjust sweep: last position plus
                         // the first step. The chart step is half the point count and the max is
                         // twice the step, so 41 points give 20 and 40.
-                        ZFocus_Pts.Add((_zFocus_Pts[^1].Position + _zFocus_Pts[1].Position - _zFocus_Pts[0].Position).ToString("0.000"));
-                        ZFocusChartTestXScale = _zFocus_Pts.Count / 2;
-                        ZFocusChartTestXMax = ZFocusChartTestXScale * 2;
+                        if (_zFocus_Pts.Count > 1)
+                        {
+                            ZFocus_Pts.Add((_zFocus_Pts[^1].Position + _zFocus_Pts[1].Position - _zFocus_Pts[0].Position).ToString("0.000"));
+                            ZFocusChartTestXScale = _zFocus_Pts.Count / 2;
+                            ZFocusChartTestXMax = ZFocusChartTestXScale * 2;
+                        }
                     }, DispatcherPriority.Send);
 
                     SaveZFocusInCsv(ledCurrentValue, flashLed, _zFocus_Pts);
@@ -1858,7 +1861,7 @@ namespace ServiceSoftware.Views.Robot
 
                 if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
-                    Trace.TraceError($"Move Lid {lidReq} - {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
+                    Trace.TraceError("Move Lid {0} - {1} ({2})", lidReq, cmd.ErrorMessage, cmd.ErrorCode);
                     UiThreadDispatcher.Dispatch(() =>
                     {
                         new CustomMessageBox("Error", cmd.ErrorMessage ?? "", "MoveLidCmd").ShowDialog();
@@ -2059,7 +2062,7 @@ namespace ServiceSoftware.Views.Robot
 
                 if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
-                    Trace.TraceError($"PinchMove request:{request} - {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
+                    Trace.TraceError("PinchMove request:{0} - {1} ({2})", request, cmd.ErrorMessage, cmd.ErrorCode);
                     UiThreadDispatcher.Dispatch(() =>
                     {
                         new CustomMessageBox("Error", cmd.ErrorMessage ?? "", "PinchMove").ShowDialog();
@@ -2208,7 +2211,7 @@ namespace ServiceSoftware.Views.Robot
 
                 if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
-                    Trace.TraceError($"MoveChip From:{From} To:{To}- {cmd.ErrorMessage}", cmd.ErrorCode, cmd.ErrorMessage);
+                    Trace.TraceError("MoveChip From:{0} To:{1}- {2} ({3})", From, To, cmd.ErrorMessage, cmd.ErrorCode);
                     UiThreadDispatcher.Dispatch(() =>
                     {
                         new CustomMessageBox("Error", cmd.ErrorMessage ?? "", "MoveChip").ShowDialog();
