@@ -3234,121 +3234,128 @@ namespace ServiceSoftware.Views.Thermocycler
                 SaveThermocyclingColorTC2 = saveThermocycling ? Colors.Orange : Colors.Gray;
             }
 
-            if (saveFileDialog.ShowDialog() == true)
+            try
             {
-                lock (_lock)
+                if (saveFileDialog.ShowDialog() == true)
                 {
-                    if (_selectedIndex == 0)
+                    lock (_lock)
                     {
-                        var datesAndValues = new List<string>
+                        if (_selectedIndex == 0)
                         {
-                            "Time" +
-                            ";TC1 Pressure setpoint (mbar)" +
-                            ";TC1 pressure (mbar)" +
-                            ";TC1 HP1 setpoint (°C)" +
-                            ";TC1 HP1 T1 (°C)" +
-                            ";TC1 HP1 PWM1 (‰)" +
-                            ";TC1 HP1 T2 (°C)" +
-                            ";TC1 HP1 PWM2 (‰)" +
-                            ";TC1 HP2 setpoint (°C)" +
-                            ";TC1 HP2 T1 (°C)" +
-                            ";TC1 HP2 PWM1 (‰)" +
-                            ";TC1 HP2 T2 (°C)" +
-                            ";TC1 HP2 PWM2 (‰)" +
-                            ";TC1 HP3 setpoint (°C)" +
-                            ";TC1 HP3 T1 (°C)" +
-                            ";TC1 HP3 PWM1 (‰)" +
-                            ";TC1 HP3 T2 (°C)" +
-                            ";TC1 HP3 PWM2 (‰)" +
-                            ";Heatsink (°C)" +
-                            ";",
-                        };
-
-                        // Each row contains the time in tenths of a second, the pressure setpoint,
-                        // the pressure, then for each plate its setpoint, T1, PWM1, T2 and PWM2,
-                        // and finally the heatsink. This matches the header columns.
-                        for (var index = 0; index < _datePointsTC1.Count; index++)
-                        {
-                            var value = $"{_pressurePointsTC1[index].Item2:0.0};";
-                            value += $"{_pressurePointsTC1[index].Item1:0.0};";
-                            for (var id = 0; id < _thermocyclingPointsTC1.Count; id++)
+                            var datesAndValues = new List<string>
                             {
-                                // Only keys 0, 2 and 4 write a setpoint column, one per plate. Key
-                                // 6 (the heatsink) writes only its temperature and has no PWM
-                                // column.
-                                if (id == 0 || id == 2 || id == 4)
+                                "Time" +
+                                ";TC1 Pressure setpoint (mbar)" +
+                                ";TC1 pressure (mbar)" +
+                                ";TC1 HP1 setpoint (°C)" +
+                                ";TC1 HP1 T1 (°C)" +
+                                ";TC1 HP1 PWM1 (‰)" +
+                                ";TC1 HP1 T2 (°C)" +
+                                ";TC1 HP1 PWM2 (‰)" +
+                                ";TC1 HP2 setpoint (°C)" +
+                                ";TC1 HP2 T1 (°C)" +
+                                ";TC1 HP2 PWM1 (‰)" +
+                                ";TC1 HP2 T2 (°C)" +
+                                ";TC1 HP2 PWM2 (‰)" +
+                                ";TC1 HP3 setpoint (°C)" +
+                                ";TC1 HP3 T1 (°C)" +
+                                ";TC1 HP3 PWM1 (‰)" +
+                                ";TC1 HP3 T2 (°C)" +
+                                ";TC1 HP3 PWM2 (‰)" +
+                                ";Heatsink (°C)" +
+                                ";",
+                            };
+
+                            // Each row contains the time in tenths of a second, the pressure setpoint,
+                            // the pressure, then for each plate its setpoint, T1, PWM1, T2 and PWM2,
+                            // and finally the heatsink. This matches the header columns.
+                            for (var index = 0; index < _datePointsTC1.Count; index++)
+                            {
+                                var value = $"{_pressurePointsTC1[index].Item2:0.0};";
+                                value += $"{_pressurePointsTC1[index].Item1:0.0};";
+                                for (var id = 0; id < _thermocyclingPointsTC1.Count; id++)
                                 {
-                                    value += $"{_thermocyclingPointsTC1[id][index].Item2: 0.0};";
+                                    // Only keys 0, 2 and 4 write a setpoint column, one per plate. Key
+                                    // 6 (the heatsink) writes only its temperature and has no PWM
+                                    // column.
+                                    if (id == 0 || id == 2 || id == 4)
+                                    {
+                                        value += $"{_thermocyclingPointsTC1[id][index].Item2: 0.0};";
+                                    }
+
+                                    value += $"{_thermocyclingPointsTC1[id][index].Item1: 0.0};";
+
+                                    if (id < 6)
+                                    {
+                                        value += $"{_heatinPlatePwmTC1[id][index]};";
+                                    }
                                 }
 
-                                value += $"{_thermocyclingPointsTC1[id][index].Item1: 0.0};";
-
-                                if (id < 6)
-                                {
-                                    value += $"{_heatinPlatePwmTC1[id][index]};";
-                                }
+                                datesAndValues.Add($"{_datePointsTC1[index].Item2};{value}");
                             }
 
-                            datesAndValues.Add($"{_datePointsTC1[index].Item2};{value}");
+                            // Any existing file at the chosen path is overwritten.
+                            File.WriteAllLines(saveFileDialog.FileName, datesAndValues, System.Text.Encoding.UTF8);
                         }
-
-                        // Any existing file at the chosen path is overwritten.
-                        File.WriteAllLines(saveFileDialog.FileName, datesAndValues, System.Text.Encoding.UTF8);
-                    }
-                    else
-                    {
-                        var datesAndValues = new List<string>
+                        else
                         {
-                            "Time" +
-                            ";TC2 Pressure setpoint (mbar)" +
-                            ";TC2 pressure (mbar)" +
-                            ";TC2 HP1 setpoint (°C)" +
-                            ";TC2 HP1 T1 (°C)" +
-                            ";TC2 HP1 PWM1 (‰)" +
-                            ";TC2 HP1 T2 (°C)" +
-                            ";TC2 HP1 PWM2 (‰)" +
-                            ";TC2 HP2 setpoint (°C)" +
-                            ";TC2 HP2 T1 (°C)" +
-                            ";TC2 HP2 PWM1 (‰)" +
-                            ";TC2 HP2 T2 (°C)" +
-                            ";TC2 HP2 PWM2 (‰)" +
-                            ";TC2 HP3 setpoint (°C)" +
-                            ";TC2 HP3 T1 (°C)" +
-                            ";TC2 HP3 PWM1 (‰)" +
-                            ";TC2 HP3 T2 (°C)" +
-                            ";TC2 HP3 PWM2 (‰)" +
-                            ";Heatsink (°C)" +
-                            ";",
-                        };
-
-                        for (var index = 0; index < _datePointsTC2.Count; index++)
-                        {
-                            var value = $"{_pressurePointsTC2[index].Item2:0.0};";
-                            value += $"{_pressurePointsTC2[index].Item1:0.0};";
-                            for (var id = 0; id < _thermocyclingPointsTC2.Count; id++)
+                            var datesAndValues = new List<string>
                             {
-                                if (id == 0 || id == 2 || id == 4)
+                                "Time" +
+                                ";TC2 Pressure setpoint (mbar)" +
+                                ";TC2 pressure (mbar)" +
+                                ";TC2 HP1 setpoint (°C)" +
+                                ";TC2 HP1 T1 (°C)" +
+                                ";TC2 HP1 PWM1 (‰)" +
+                                ";TC2 HP1 T2 (°C)" +
+                                ";TC2 HP1 PWM2 (‰)" +
+                                ";TC2 HP2 setpoint (°C)" +
+                                ";TC2 HP2 T1 (°C)" +
+                                ";TC2 HP2 PWM1 (‰)" +
+                                ";TC2 HP2 T2 (°C)" +
+                                ";TC2 HP2 PWM2 (‰)" +
+                                ";TC2 HP3 setpoint (°C)" +
+                                ";TC2 HP3 T1 (°C)" +
+                                ";TC2 HP3 PWM1 (‰)" +
+                                ";TC2 HP3 T2 (°C)" +
+                                ";TC2 HP3 PWM2 (‰)" +
+                                ";Heatsink (°C)" +
+                                ";",
+                            };
+
+                            for (var index = 0; index < _datePointsTC2.Count; index++)
+                            {
+                                var value = $"{_pressurePointsTC2[index].Item2:0.0};";
+                                value += $"{_pressurePointsTC2[index].Item1:0.0};";
+                                for (var id = 0; id < _thermocyclingPointsTC2.Count; id++)
                                 {
-                                    value += $"{_thermocyclingPointsTC2[id][index].Item2: 0.0};";
+                                    if (id == 0 || id == 2 || id == 4)
+                                    {
+                                        value += $"{_thermocyclingPointsTC2[id][index].Item2: 0.0};";
+                                    }
+
+                                    value += $"{_thermocyclingPointsTC2[id][index].Item1: 0.0};";
+
+                                    if (id < 6)
+                                    {
+                                        value += $"{_heatinPlatePwmTC2[id][index]};";
+                                    }
                                 }
 
-                                value += $"{_thermocyclingPointsTC2[id][index].Item1: 0.0};";
-
-                                if (id < 6)
-                                {
-                                    value += $"{_heatinPlatePwmTC2[id][index]};";
-                                }
+                                datesAndValues.Add($"{_datePointsTC2[index].Item2};{value}");
                             }
 
-                            datesAndValues.Add($"{_datePointsTC2[index].Item2};{value}");
+                            File.WriteAllLines(saveFileDialog.FileName, datesAndValues, System.Text.Encoding.UTF8);
                         }
-
-                        File.WriteAllLines(saveFileDialog.FileName, datesAndValues, System.Text.Encoding.UTF8);
                     }
+
+                    // The message shows the suggested file name, not the path the user picked.
+                    _informationBar.Enqueue("Thermocycling recording is saved in\n" + fileName + ".");
                 }
-
-                // The message shows the suggested file name, not the path the user picked.
-                _informationBar.Enqueue("Thermocycling recording is saved in\n" + fileName + ".");
+            }
+            catch (Exception e)
+            {
+                ExceptionListener.ManageException(e, nameof(ExecuteSave));
             }
 
             if (_selectedIndex == 0)
