@@ -162,15 +162,20 @@ namespace DalFacade.Library
                 using (var cmd = new SQLiteCommand(_connection))
                 {
                     cmd.CommandText = @"SELECT 1 FROM Parameters";
-                    // Probes the Parameters table; any failure here, including a failed open, is
+                    // Probes the Parameters table; a failure here on an open connection is
                     // taken to mean the table is missing and it is created.
                     cmd.ExecuteScalar();
                 }
             }
             catch
             {
-                // If Open itself failed, _connection stays non-null but unusable, and later calls
-                // skip reopening it.
+                // If Open itself failed, the connection is dropped so a later call opens it again.
+                if (_connection?.State != System.Data.ConnectionState.Open)
+                {
+                    _connection?.Dispose();
+                    _connection = null;
+                    throw;
+                }
                 CreateTableParameters();
             }
         }
