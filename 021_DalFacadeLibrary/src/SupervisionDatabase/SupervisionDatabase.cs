@@ -673,7 +673,7 @@ namespace DalFacade.Library.SupervisionDatabase
             // flag columns are NULL.
             using (SQLiteCommand cmd = new SQLiteCommand(@"create view ChipsView as
                             select BarCode,ChipKinds.ChipKindName,NctId,ChipStateName,Jobs.Name as JobName,JobSteps,R1.RoboticLocation as CurrentLocation,R2.RoboticLocation as OriginalLocation,
-                            DateTimeAssociation,DateTimeModification,CF_P.ChipFlag as PartionedFlag,CF_A.ChipFlag as AmplifiedFlag,CF_R.ChipFlag as ReleaseFlag,
+                            DateTimeAssociation,Chips.DateTimeModification as DateTimeModification,CF_P.ChipFlag as PartionedFlag,CF_A.ChipFlag as AmplifiedFlag,CF_R.ChipFlag as ReleaseFlag,
                             ChipChambersScanningStatus,ETA,
                             NCT.""PartitionProgram"",AmplificationProgram, NCT.""ReleaseProgram"",ScanProgram,ChambersMaskToScan
                             from Chips,ChipKinds, ChipStates, RoboticLocations R1, RoboticLocations R2, ChipFlags CF_P, ChipFlags CF_A,ChipFlags CF_R
@@ -723,7 +723,7 @@ namespace DalFacade.Library.SupervisionDatabase
             // barcode the newest history row comes first.
             using (SQLiteCommand cmd = new SQLiteCommand(@"create view ChipsHistoryView as
                             select ChipsHistory.Id,BarCode,ChipKinds.ChipKindName,NctId,ChipStateName,Jobs.Name as JobName,JobSteps,R1.RoboticLocation as CurrentLocation,R2.RoboticLocation as OriginalLocation,
-                            DateTimeAssociation,DateTimeModification,CF_P.ChipFlag as PartionedFlag,CF_A.ChipFlag as AmplifiedFlag,CF_R.ChipFlag as ReleaseFlag,
+                            DateTimeAssociation,ChipsHistory.DateTimeModification as DateTimeModification,CF_P.ChipFlag as PartionedFlag,CF_A.ChipFlag as AmplifiedFlag,CF_R.ChipFlag as ReleaseFlag,
                             ChipChambersScanningStatus,ETA,
                             NCT.""PartitionProgram"",AmplificationProgram, NCT.""ReleaseProgram"",ScanProgram,ChambersMaskToScan
                             from ChipsHistory,ChipKinds, ChipStates, RoboticLocations R1, RoboticLocations R2, ChipFlags CF_P, ChipFlags CF_A,ChipFlags CF_R
