@@ -13,7 +13,7 @@ public class DateTimeIso8601Converter : JsonConverter<DateTime>
 
     public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options)
     {
-        var utcTime = DateTime.Parse(value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff"), null, System.Globalization.DateTimeStyles.RoundtripKind);
+        var utcTime = DateTime.Parse(value.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffK"), null, System.Globalization.DateTimeStyles.RoundtripKind);
         var toWrite = utcTime.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffzzz");
         writer.WriteStringValue(toWrite);
     }
