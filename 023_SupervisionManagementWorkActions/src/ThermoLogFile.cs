@@ -154,10 +154,10 @@ internal class ThermoLogFile : IThermoLogFile
         _taskWriteDataInFile = WriteDataInFilesAsync();
         var start = Environment.TickCount;
 
-        // These header writes are fire-and-forget inside ForEach, so the loop below can start
-        // while they are still pending; the CSV rows only go through the queue, which makes the
-        // header order in each file depend on the writer task not overtaking them.
-        _chips.ForEach(async c =>
+        // These header writes are awaited chip by chip, so the loop below starts only once every
+        // header is in its file; the CSV rows only go through the queue after that, so the writer
+        // task never writes to a file at the same time as a header.
+        foreach (var c in _chips)
         {
             c.File = CreateFile(c.BarCode);
             await WriteLineAsync(c.File, "Serial number:" + _metaDataInstrument.SerialNumber);
@@ -175,7 +175,7 @@ internal class ThermoLogFile : IThermoLogFile
             await WriteLineAsync(c.File, "Release:" + Environment.NewLine + _releaseProgram);
             await WriteLineAsync(c.File, TAG_LATER);
             await WriteHeaderCsv(c.File);
-        });
+        }
 
         try
         {
@@ -239,11 +239,11 @@ internal class ThermoLogFile : IThermoLogFile
         }
         catch (AggregateException ex)
         {
-            Trace.TraceError($"{nameof(ThermoLogFile)}.{nameof(MonitorThermoCycling)} AggregateException: {ex.Message} {ex.InnerException}", ex.StackTrace);
+            Trace.TraceError("{0}", $"{nameof(ThermoLogFile)}.{nameof(MonitorThermoCycling)} AggregateException: {ex.Message} {ex.InnerException}", ex.StackTrace);
         }
         catch (Exception ex)
         {
-            Trace.TraceError($"{nameof(ThermoLogFile)}.{nameof(MonitorThermoCycling)} Exception: {ex.Message}", ex.StackTrace);
+            Trace.TraceError("{0}", $"{nameof(ThermoLogFile)}.{nameof(MonitorThermoCycling)} Exception: {ex.Message}", ex.StackTrace);
         }
         finally
         {
