@@ -1124,6 +1124,7 @@ namespace Thorlabs.TLPM_64.Interop
                 else
                 {
                     PInvokePM100D.close(this._handlePM100D);
+                    this._handlePM100D = new HandleRef(null, IntPtr.Zero);
                 }
 
                 // The TLPM handle is cleared to a null wrapper and a zero pointer so it no longer
@@ -1133,7 +1134,7 @@ namespace Thorlabs.TLPM_64.Interop
                 // the object disposed and does not throw from this block.
                 try
                 {
-                    // A PM100D handle that was never assigned, or one already cleared below, has a
+                    // A PM100D handle that was never assigned, or one already cleared after a close, has a
                     // null Wrapper and is skipped. The close also runs only when the cached probe
                     // result is 1. If the driver was never probed or could not be loaded, its
                     // entry points are not called here.
