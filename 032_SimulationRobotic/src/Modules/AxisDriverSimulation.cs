@@ -256,12 +256,13 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
     }
 
     private void _traceInfoCallClassMethod(string MethodName, string additionalData)
-        => Trace.TraceInformation($"{nameof(AxisDriverSimulation)}, {MethodName}, {AxisName}", additionalData);
+        => Trace.TraceInformation("{0}, {1}, {2}, {3}", nameof(AxisDriverSimulation), MethodName, AxisName, additionalData);
 
     private IRoboticCmd CustomRelativeMoveMmSimulation(float PosMm, byte Direction, CommonDataEnumTypes.CallingMode Mode, bool throwException)
     {
         _traceInfoCallClassMethod(nameof(RelativeMoveMm), $"Amplitude={PosMm} mm, Direction= {Direction}, Mode={Mode}, throwException={throwException}");
         float currentPosition = Convert_MicrostepToMm(_currentPosMicroSteps);
+        int startPosMicroSteps = _currentPosMicroSteps;
         // Step count in seconds: 250 mm at 100 mm per step gives 2.5, so the loop runs three
         // times.
         float timeToWait = PosMm / _axisSpeedMM;
@@ -293,11 +294,11 @@ public class AxisDriverSimulation : SimulationDecoratorBase, IAxisDriver
                 }
             }
 
-            // The stored position has already been moved in the loop, and this adds the full
-            // distance again, so the net change can exceed PosMm.
+            // The final position is the starting position moved by the full distance, so the
+            // net change equals PosMm.
             _currentPosMicroSteps = Direction == 0
-                ? _currentPosMicroSteps - Convert_mmToMicrostep(PosMm)
-                : _currentPosMicroSteps + Convert_mmToMicrostep(PosMm);
+                ? startPosMicroSteps - Convert_mmToMicrostep(PosMm)
+                : startPosMicroSteps + Convert_mmToMicrostep(PosMm);
             // Fixed arguments pass the wrapped driver's static-error check during simulation.
             CheckEncoderStaticError(700, 100, 0);
             IsMotorDriverBusy();
