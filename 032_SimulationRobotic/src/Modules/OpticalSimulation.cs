@@ -69,6 +69,7 @@ namespace Simulation.Robotic.Modules
             // The search pattern only matches files ending in .tif. The later filters depend on
             // the full path this call returns.
             _simulationImageFiles = Directory.GetFiles(EnvironmentManager.QX700InstrumentControllerSimulationFolder.FullName, "*.tif").ToArray();
+            _selectedSimulationImageFiles = _simulationImageFiles;
         }
 
         public ModuleStatus Status => _opticalModule.Status;
