@@ -14,6 +14,7 @@ public class Broadcaster : IBroadcaster
     private BlockingCollection<string> _detectedAddresses;
     private int _port;
     private bool _scanning;
+    private int _generation;
     public void StartDetection(int port)
     {
         // The lock is re-entrant, so the nested StopDetection call still runs.
@@ -24,10 +25,11 @@ public class Broadcaster : IBroadcaster
             _port = port;
             _detectedAddresses = new BlockingCollection<string>();
             _scanning = true;
+            var generation = ++_generation;
 
             Task.Run(() =>
             {
-                while (_scanning)
+                while (_scanning && generation == Volatile.Read(ref _generation))
                     DetectionLoop();
             });
         }
