@@ -21,8 +21,8 @@ namespace GalvoTro.Communication.Grpc.Server
         {
             _cancellationToken = new CancellationTokenSource();
             _port = port;
-            // The token only keeps the task from starting; once the loop runs, it checks
-            // cancellation between receives only.
+            // The token keeps the task from starting; once the loop runs, cancellation
+            // closes the socket to end a pending receive.
             Task.Run(BroadcastLoop, _cancellationToken.Token);
         }
 
@@ -43,14 +43,22 @@ namespace GalvoTro.Communication.Grpc.Server
             byte[] sendBuffer = Encoding.ASCII.GetBytes(sendString);
 
             using (UdpClient listener = new UdpClient(_port))
+            using (_cancellationToken.Token.Register(listener.Close))
             {
                 while (!_cancellationToken.IsCancellationRequested)
                 {
                     //Read request
                     IPEndPoint senderEndPoint = new IPEndPoint(IPAddress.Any, 0);
-                    // Blocks until a datagram arrives, so a cancelled loop exits only after the
-                    // next request comes in.
-                    byte[] receiveBuffer = listener.Receive(ref senderEndPoint);
+                    // Blocks until a datagram arrives or the socket is closed on cancellation.
+                    byte[] receiveBuffer;
+                    try
+                    {
+                        receiveBuffer = listener.Receive(ref senderEndPoint);
+                    }
+                    catch (Exception) when (_cancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
                     string receivedString = Encoding.ASCII.GetString(receiveBuffer);
 
                     //Answer request
