@@ -24,7 +24,7 @@ namespace GalvoTro.Communication.Grpc.Tools
 
             foreach (var handler in eventDelegate.GetInvocationList())
             {
-                handler.Method.Invoke(handler.Target, parameter == null ? Array.Empty<object>() : new[] { parameter });
+                handler.Method.Invoke(handler.Target, handler.Method.GetParameters().Length == 0 ? Array.Empty<object>() : new[] { parameter });
             }
         }
     }
