@@ -261,9 +261,8 @@ DependencyProperty.Register("IndeterminateAnimationSpeed", typeof(double), typeo
 
         private void ManageUndeterminateAnimation()
         {
-            // The animation runs only when both flags are true; indeterminate without pending
-            // falls through to the stop branch, and determinate mode with pending changes nothing
-            // here.
+            // The animation runs only when both flags are true; every other combination
+            // stops it.
             if (this.IsIndeterminate == true && IsProcessPending == true)
             {
                 this.Visibility = Visibility.Visible;
@@ -302,8 +301,9 @@ DependencyProperty.Register("IndeterminateAnimationSpeed", typeof(double), typeo
                     this.Visibility = Visibility.Visible;
                 }
 
-                this._indeterStoryBoard.Stop();
             }
+
+            this._indeterStoryBoard.Stop();
         }
 
         /// <summary>
@@ -336,7 +336,10 @@ DependencyProperty.Register("IndeterminateAnimationSpeed", typeof(double), typeo
         /// </summary>
         private void ProgressBarControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.Eval();
+            if (this._templateReady)
+            {
+                this.Eval();
+            }
         }
     }
 }
