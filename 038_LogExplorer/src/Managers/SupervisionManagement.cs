@@ -314,9 +314,9 @@ namespace LogExplorer.Managers
                     chip.ReleasedFlag = (ChipFlags)row[8];
                     chip.ChambersScanningStatus = FromDbString(row[9]);
                     chip.Location = FromDbLocation(row[10], row[11], row[12]);
-                    // Column 12 is cast straight to LoaderLocation, so a null there throws even
-                    // though FromDbLocation accepts it.
-                    chip.NctLocation = (LoaderLocation)row[12];
+                    // A null in column 12 (a chip on no NCT) is taken as out of the machine, as
+                    // FromDbLocation also accepts it.
+                    chip.NctLocation = row[12] is DBNull ? LoaderLocation.OutOfTheMachine : (LoaderLocation)row[12];
                     chip.ETA = FromDbTime(row[13]);
                     chip.Cancelled = FromDbBool(row[14]);
                 }
@@ -327,7 +327,7 @@ namespace LogExplorer.Managers
                     {
                         Barcode = barcode,
                         ChipType = (ChipType)row[1],
-                        NctId = (int)row[2],
+                        NctId = FromDbInt(row[2]) ?? 0,
                         JobName = FromDbString(row[3]),
                         JobSteps = FromDbString(row[4]),
                         State = (ChipState)row[5],
@@ -337,7 +337,7 @@ namespace LogExplorer.Managers
                         ChambersScanningStatus = FromDbString(row[9]),
                         OriginalLocation = (RoboticLocation)row[10],
                         Location = FromDbLocation(row[10], row[11], row[12]),
-                        NctLocation = (LoaderLocation)row[12],
+                        NctLocation = row[12] is DBNull ? LoaderLocation.OutOfTheMachine : (LoaderLocation)row[12],
                         ETA = FromDbTime(row[13]),
                         Cancelled = FromDbBool(row[14])
                     });
