@@ -37,7 +37,7 @@ internal static class Startup
 
     private static void AppDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
-        new CustomMessageBox("Error", $"AppDomainOnUnhandledException error in {sender}: Exception - {e}", string.Empty, MessageButtons.Ok, MessageType.Error)
+        new CustomMessageBox("Error", $"AppDomainOnUnhandledException error in {sender}: Exception - {e.ExceptionObject}", string.Empty, MessageButtons.Ok, MessageType.Error)
             .ShowDialog();
     }
 
