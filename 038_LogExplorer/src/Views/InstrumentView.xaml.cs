@@ -80,7 +80,7 @@ internal partial class InstrumentView : INavigableView
         if (!_instrumentViewModel.IsEnabled) return;
         // RemovedItems is empty on the first selection; only a change of day, not of time,
         // triggers the backward search.
-        if (e.RemovedItems.Count == 0) return;
+        if (e.RemovedItems.Count == 0 || e.AddedItems.Count == 0) return;
 
         var previousDate = (DateTime)e.RemovedItems[0];
         var newDate = (DateTime)e.AddedItems[0];
