@@ -271,6 +271,8 @@ internal class ManufacturingOrderViewModel : NotifierBase
         IsAutomaticRefresh = false;
 
         _manufacturingOrderAdapters.Clear();
+        _allManufacturingOrderAdapters.Clear();
+        _currentSearchIndex = 0;
         ManufacturingOrderDataAdapters.Clear();
 
         _databaseManagement.Close();
