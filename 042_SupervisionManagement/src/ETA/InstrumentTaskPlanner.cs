@@ -57,8 +57,8 @@ namespace Supervision.Management.ETA
         public void UpdateThermocycleAvailability(bool tc1Disabled, bool tc2Disabled)
         {
             // A null here marks the thermocycler as disabled for SelectAvailableThermocycler.
-            _tc1 = tc1Disabled ? null : _tc1;
-            _tc2 = tc2Disabled ? null : _tc2;
+            _tc1 = tc1Disabled ? null : _tcSelected[0];
+            _tc2 = tc2Disabled ? null : _tcSelected[1];
         }
 
         public void UpdatePriorityList(List<(INctDal nctDal, string jobId)> priorityList)
