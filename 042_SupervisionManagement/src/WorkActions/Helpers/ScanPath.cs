@@ -141,7 +141,9 @@ namespace Supervision.Management.WorkActions.Helpers
                 throw new NotImplementedException("Type S4NiO not yet implemented");
             }
 
-            Dictionary<int, FlashLedsID> HwLedToScanProg = MatchingHwLedToScanProgId(mappingLeds);
+            Dictionary<int, FlashLedsID> HwLedToScanProg = mappingLeds
+                .GroupBy(v => (int)v.Value.HwIdxPos)
+                .ToDictionary(g => g.Key, g => g.First().Key);
 
             List<TilePathInfos> TilePathInfos = new List<TilePathInfos>();
             int minorMove = 1;
@@ -199,9 +201,10 @@ namespace Supervision.Management.WorkActions.Helpers
                             {
                                 //take channel to read at numHWLedId pos
                                 Channel? c =
+                                HwLedToScanProg.TryGetValue((int)numHWLedId, out FlashLedsID ledAtPos) ?
                                 scanProg.Channels
-                                .Where(c => c.IlluminationID == HwLedToScanProg[(int)numHWLedId])
-                                .FirstOrDefault();
+                                .Where(c => c.IlluminationID == ledAtPos)
+                                .FirstOrDefault() : null;
 
                                 if (c != null)
                                 {
