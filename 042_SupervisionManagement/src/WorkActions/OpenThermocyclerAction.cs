@@ -53,9 +53,9 @@ public class OpenThermocyclerAction : WorkActionBase
 
         _errorManager.Handle(() =>
             {
-                // A lid already reported as closed before the opening move refuses the order; the
+                // A lid not reported as closed before the opening move refuses the order; the
                 // error code differs between the slow and the fast thermocycler.
-                if (_robot.GetLidState(thermocyclerId) == LidStatus.Closed)
+                if (_robot.GetLidState(thermocyclerId) != LidStatus.Closed)
                 {
                     throw new ManagedException(
                         thermocyclerId == ThermoID.TC1
