@@ -83,8 +83,7 @@ namespace Supervision.Management.WorkActions
             if (orderedChipList != null && orderedChipList.Count() > 0)
                 nctId = orderedChipList
                     .Where(c => c is not null)
-                    .First()
-                    .NctId;
+                    .FirstOrDefault()?.NctId;
 
             //Get chips cusotm programs, and create thermocycleprogram
             var partitionProgram = string.Empty;
