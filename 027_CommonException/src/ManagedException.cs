@@ -19,9 +19,9 @@ namespace CommonException
         /// <param name="logMessage">The message to be log in the diagnostics</param>
         public ManagedException(ErrorCodes code, string userMessage, string logMessage) : base((uint)code, userMessage)
         {
-            // The interpolated text is passed as the format string and userMessage as its
-            // argument. The code prints in hex, e.g. 0xA0000601.
-            Trace.TraceError($"Error: 0x{code:X} - {logMessage}", userMessage);
+            // The interpolated text is passed as an argument, so braces in logMessage are printed
+            // as they are. The code prints in hex, e.g. 0xA0000601.
+            Trace.TraceError("{0}", $"Error: 0x{code:X} - {logMessage}", userMessage);
         }
         
         /// <summary>
