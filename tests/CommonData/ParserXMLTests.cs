@@ -38,6 +38,16 @@ public class ParserXMLTests
     }
 
     [Fact]
+    public void Thermocycling_LoopWithZeroIterations_KeepsTheStepsAfterIt()
+    {
+        var parser = new ParserXML();
+        parser.ParseXMLContentToThermocyclingProgram(Thermo.Replace("<NbIter>2</NbIter><IdStartLoop>2</IdStartLoop><IdEndLoop>3</IdEndLoop>",
+                                                                    "<NbIter>0</NbIter><IdStartLoop>2</IdStartLoop><IdEndLoop>2</IdEndLoop>"), 4, 99);
+
+        Assert.Equal(new byte[] { 1, 3 }, parser.ConvertThermocyclingProgramToListOfStep().Select(s => s.Id));
+    }
+
+    [Fact]
     public void PressureCycle_IsRead_AndPressureRangeIsChecked()
     {
         var parser = new ParserXML();
