@@ -66,6 +66,14 @@ public class ErrorManagerTests
     }
 
     [Fact]
+    public void MessageWithBracesIsHandledLikeAnyOther()
+    {
+        var error = new ManagedException(ErrorCodes.FIN_LOADING_MODULE_OUTPUT_KO, "Output {flap} KO");
+        _manager.Handle(() => throw error, new ErrorContext(ContextReference.CancelNCTContext));
+        Assert.Equal("SetFeatureInFault", Assert.Single(_calls).Name);
+    }
+
+    [Fact]
     public void UnregisteredCodeRunsNoBehaviour()
     {
         var error = new ManagedException(ErrorCodes.FIN_LOADING_MODULE_OUTPUT_KO);
