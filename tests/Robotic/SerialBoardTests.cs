@@ -6,6 +6,7 @@ using Parameters;
 using Robotic;
 using Robotic.BoardCommunication;
 using Robotic.Com232;
+using Robotic.IMF;
 using Xunit;
 
 namespace Tests.Robotic;
@@ -85,6 +86,24 @@ public class SerialBoardTests
         Assert.Equal(FakeBoardPort.Frame((byte)'K', new byte[] { 0, 0, 0x03, 0xE8, 1, 1 }), move); // steps, direction, firmware axis Y
         Assert.Equal(1000, axis.GetPositionMicroStep().posMicroStep);
         Assert.Equal((byte)'x', port.Sent[0][1]); // the board is cleared when its port first opens
+    }
+
+    [Fact]
+    public void ImfColourRefusedByTheBoardIsNotThrownWhenNoFaultHandlerListens()
+    {
+        var container = new InjectionContainer();
+        container.Register<IParametersManager, ParametersManager>();
+        new RoboticBoot().Register(container);
+
+        var port = new FakeBoardPort((_, _) => Array.Empty<byte>()) { CorruptCrc = true };
+        var board = container.Resolve<IBoardDriverFactory>().BoardDriver(ElectronicBoardID.IMFBoard);
+        ((SerialBoard)((BoardDriver)board).SerialBoard).SerialPortCom = port;
+        var imf = container.Resolve<IIMF>();
+        imf.IMFBoardDriver = board;
+
+        imf.SetColor(ImfArea.Status, 0, 255, 0);
+
+        Assert.Equal(3, port.Sent.Count(f => f[1] == 0x41)); // the colour frame, tried three times
     }
 
     private static byte[] Move(ref int motor, byte[] data)
