@@ -1,7 +1,12 @@
+using CommonDataEnumTypes;
+using CommonException;
+using CommonException.Data;
 using GalvoTro.Injection.Containers.Implementation;
+using Robotic;
 using Simulation.Base;
 using Simulation.Base.Helper;
 using Simulation.Base.Interfaces;
+using Simulation.Robotic;
 using Xunit;
 
 namespace Tests.Simulation;
@@ -26,5 +31,22 @@ public class SimulationBaseTests
 
         Assert.True(probe.Probe_Simulation());
         Assert.Throws<KeyNotFoundException>(() => probe.Open());
+    }
+
+    public class ProbeModule : ModuleBase
+    {
+        public ProbeModule() : base(null, null) { }
+        public void Open() => throw new ManagedException(ErrorCodes.PinchNotOpened, "pinch");
+    }
+
+    [Fact]
+    public void ModuleErrorKeepsItsCodeAndPutsTheModuleInFaultWhenNoFaultHandlerListens()
+    {
+        var module = new ProbeModule();
+
+        var error = Assert.Throws<ManagedException>(() => RoboticManager.Execute(() => module.Open()));
+
+        Assert.Equal(ErrorCodes.PinchNotOpened, error.Code);
+        Assert.Equal(ModuleStatus.InFault, module.Status);
     }
 }
