@@ -640,12 +640,12 @@ namespace ServiceSoftware.Views.Optical
             AutoAdjustLedCurrentsProgressInformation = new CalibrationProgressInformation();
             _ledPositionsChartsList = new ObservableCollection<LedMeasuresChart>();
             _ledCurrentsChartsList = new ObservableCollection<LedMeasuresChart>();
-            // One positions chart and one currents chart are added per FlashLedsID value, in enum
-            // order. Later code indexes both lists with (int)ledId - 1, which assumes the LED ids
-            // run 1, 2, 3 and so on without gaps. FirstOrDefault throws a NullReferenceException
-            // here if LedsList has no element for an id.
+            // One positions chart and one currents chart are added per LED (every FlashLedsID
+            // value but NA), in enum order. Later code indexes both lists with (int)ledId - 1,
+            // which assumes the LED ids run 1, 2, 3 and so on without gaps. FirstOrDefault throws
+            // a NullReferenceException here if LedsList has no element for an id.
             int i2 = 0;
-            foreach (FlashLedsID led in Enum.GetValues<FlashLedsID>())
+            foreach (FlashLedsID led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
             {
                 _ledPositionsChartsList.Add(new LedMeasuresChart());
                 _ledPositionsChartsList[i2].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
@@ -1488,14 +1488,14 @@ namespace ServiceSoftware.Views.Optical
         }
 
         /// <summary>
-        /// With no id, each LED's chart is cleared by recursion over all enum values. Clearing
+        /// With no id, each LED's chart is cleared by recursion over all LEDs. Clearing
         /// empties every series and resets the result, power text and status colour.
         /// </summary>
         private void ClearLedMeasuresChartSeries(ObservableCollection<LedMeasuresChart> ledMeasuresChartList, FlashLedsID? ledID = null)
         {
             if (ledID == null)
             {
-                foreach (var led in Enum.GetValues<FlashLedsID>())
+                foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                 {
                     ClearLedMeasuresChartSeries(ledMeasuresChartList, led);
                 }
@@ -1552,9 +1552,9 @@ namespace ServiceSoftware.Views.Optical
                     ClearLedPositionsChart();
                 }
 
-                // The channel total is 1 in one-LED mode and the number of FlashLedsID values
-                // otherwise.
-                AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Length, string.Empty);
+                // The channel total is 1 in one-LED mode and the number of LEDs (every
+                // FlashLedsID value but NA) otherwise.
+                AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
                 AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(0);
                 var cmd = _communicationService.StartAutoAdjustLedPositions(selectedLed);
                 Task.Run(() =>
@@ -1569,7 +1569,7 @@ namespace ServiceSoftware.Views.Optical
 
                         if (_stopAskByUser)
                         {
-                            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Length, string.Empty);
+                            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
                             AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(0);
                             return;
                         }
@@ -1601,7 +1601,7 @@ namespace ServiceSoftware.Views.Optical
                     .Add(new ObservablePoint(obj.PositionMm, obj.PowerMw));
             }
 
-            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(), string.Empty);
+            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
             AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(_autoAdjustLedPositionsOneLed ? (int)FlashLedsID.Led1_Blue : (int)obj.LedId);
 
             PowerMeterViewModel.PowerMeterValue = obj.PowerMw;
@@ -1660,7 +1660,7 @@ namespace ServiceSoftware.Views.Optical
                     ClearLedCurrentsChart();
                 }
 
-                AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Length, string.Empty);
+                AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
                 AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation(0);
                 var cmd = _communicationService.StartAutoAdjustLedCurrents(selectedLed);
                 Task.Run(() =>
@@ -1675,7 +1675,7 @@ namespace ServiceSoftware.Views.Optical
 
                         if (_stopAskByUser)
                         {
-                            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Length, string.Empty);
+                            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
                             AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation(0);
                             return;
                         }
@@ -1717,7 +1717,7 @@ namespace ServiceSoftware.Views.Optical
                     SetProcessInProgress(true);
                     if (selectedLed == (FlashLedsID)(-1))
                     {
-                        foreach (var led in Enum.GetValues<FlashLedsID>())
+                        foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                         {
                             LedCurrentsChartsList[(int)led - 1].PowerMeasure = "";
                         }
@@ -1729,7 +1729,7 @@ namespace ServiceSoftware.Views.Optical
 
                     if (selectedLed == (FlashLedsID)(-1))
                     {
-                        foreach (var led in Enum.GetValues<FlashLedsID>())
+                        foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
                         {
                             LedCurrentsChartsList[(int)led - 1].PowerMeasure = _communicationService.GetLedPowerMeasure(led).ToString("0.0");
                         }
@@ -1789,7 +1789,7 @@ namespace ServiceSoftware.Views.Optical
             }
 
 
-            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(), string.Empty);
+            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM), string.Empty);
             AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation((int)obj.LedId);
         }
 
