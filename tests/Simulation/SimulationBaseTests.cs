@@ -21,7 +21,7 @@ public class SimulationBaseTests
     }
 
     [Fact]
-    public void ListedDecoratorAnswersFromTheSimulationAndRefusesAMethodItDoesNotList()
+    public void ListedDecoratorAnswersFromTheSimulationAndRunsTheRealCallForAMethodItDoesNotList()
     {
         var container = new InjectionContainer();
         new SimulationBaseBoot().Register(container);
@@ -30,7 +30,7 @@ public class SimulationBaseTests
         var probe = container.Resolve<ProbeSimulation>();
 
         Assert.True(probe.Probe_Simulation());
-        Assert.Throws<KeyNotFoundException>(() => probe.Open());
+        Assert.False(probe.Open());
     }
 
     public class ProbeModule : ModuleBase
