@@ -65,6 +65,20 @@ public class ParametersTests : IDisposable
     }
 
     [Fact]
+    public void LoadOfAMissingFile_LeavesTheEarlierFileOutOfUpdate()
+    {
+        var file = WriteFile();
+        var manager = new ParametersManager();
+        manager.Load(file);
+        manager.Load(new FileInfo(Path.Combine(_dir.FullName, "Missing.json")));
+
+        Assert.Throws<FileNotFoundException>(manager.Update);
+        var reloaded = new ParametersManager();
+        reloaded.Load(file);
+        Assert.Equal(2, reloaded.ParametersCount);
+    }
+
+    [Fact]
     public void LibraryLoadRefusesWrongParameterType()
     {
         var container = new InjectionContainer();
