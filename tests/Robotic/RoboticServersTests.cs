@@ -2,18 +2,24 @@ using System.Collections.Concurrent;
 using CommonDataEnumTypes;
 using CommonException;
 using CommunicationPocos;
+using DalFacade.Library.Interfaces;
 using GalvoTro.Communication.Grpc.Shared;
 using GalvoTro.Communication.Grpc.Tools;
 using GalvoTro.Injection.Containers.Implementation;
+using Parameters;
+using Parameters.Interface;
+using Parameters.Manager;
 using Robotic;
 using Robotic.BoardCommunication;
 using Robotic.Communication;
 using Robotic.IMF;
+using Robotic.InputOutputSensors;
 using Robotic.Library;
 using Robotic.License;
 using Robotic.Loading;
 using Robotic.Optical;
 using Robotic.Robot;
+using Robotic.RoboticCommand;
 using Robotic.SettingsValidator;
 using Tests.Communication;
 using Tests.InstrumentFeatures;
@@ -110,6 +116,37 @@ namespace Tests.RoboticServers
 
             var error = Assert.ThrowsAny<Exception>(() => Call(grpc, "IAxisDriverCommunication", "GetPositionMm", (RoboticAxisID)99));
             Assert.Contains("Unknown axis ID", error.Message);
+        }
+
+        [Fact]
+        public void TileReferenceSetThroughTheRobotServer_KeepsItsValueAndPlacesTheOtherTiles()
+        {
+            var dir = Directory.CreateTempSubdirectory("tiles");
+            try
+            {
+                var parameters = new List<IParameter> { new Parameter { Name = "Robotic.TileLocationAdjustement.ZAdjusted", Value = true } };
+                parameters.AddRange(Enum.GetValues<Tile_XYPosition>().Select(p => new Parameter { Name = $"Robotic.TileLocationAdjustement.{p}Adjusted", Value = false }));
+                parameters.AddRange(from letter in "ABCDEFGH" from row in new[] { 1, 2 } from col in new[] { 1, 2, 3 }
+                                    select new Parameter { Name = $"Robotic.Locations.RubyTile_{letter}{row}_{col}", Value = "0.000;0.000;1.000" });
+                var manager = new ParametersManager();
+                var file = new FileInfo(Path.Combine(dir.FullName, "Parameters.json"));
+                File.WriteAllBytes(file.FullName, manager.GetSerializedParameters(parameters));
+                manager.Load(file);
+                var robot = new Robot(Fake.Of<IAxisDriverFactory>(), Fake.Of<IPinch>(), Fake.Of<IDalRoboticFacade>(), manager, Fake.Of<IRoboticCmdManager>(), Fake.Of<IInputOutputSensors>());
+                using var grpc = Grpc();
+                _ = new ServerRobot(robot, Fake.Of<IRoboticCmdManager>(), grpc.Server);
+                grpc.Connect();
+
+                Call(grpc, "IRobotCommunication", "ComputeAndSaveChipTilesXYPositions", Tile_XYPosition.X1, 10f);
+                Call(grpc, "IRobotCommunication", "ComputeAndSaveChipTilesXYPositions", Tile_XYPosition.Y1, 20f);
+
+                Assert.Equal("10.000;20.000;1.000", manager.GetParameter("Robotic.Locations.RubyTile_A1_1").GetValue().GetString());
+                Assert.Equal("15.458;20.000;1.000", manager.GetParameter("Robotic.Locations.RubyTile_A1_3").GetValue().GetString());
+            }
+            finally
+            {
+                dir.Delete(true);
+            }
         }
     }
 }
