@@ -65,4 +65,19 @@ public sealed class StrategyEffectsTests : IDisposable
         var stop = Assert.Single(Fake.Of(instrument).Calls, c => c.Name == "StopHeatingPlateRegulation");
         Assert.Equal(new object[] { HeatingPlateID.HP1, ThermoID.TC2 }, stop.Args);
     }
+
+    [Theory]
+    [InlineData(ErrorCodes.TwoNctInsertedAtSameTime, false)]
+    [InlineData(ErrorCodes.FLM_GRIPPER_ALARM_FROM_HOME_SWITCH, true)]
+    [InlineData(ErrorCodes.FLM_GRIPPER_ALARM_COLLISION, true)]
+    public void FLM_OnAnOrderWithoutNctId_RunsTheWholeStrategy(ErrorCodes code, bool stops)
+    {
+        // FLM007 ejects the NCT behind, FLM009 unclamps and FLM011 unclamps and ejects; an order
+        // that carries no NCT id has nothing to move.
+        var error = Record.Exception(() => _manager.Handle(() => throw new ManagedException(code, "nct"), new ErrorContext(ContextReference.CancelNCTContext, new ManufacturingOrder(null))));
+
+        Assert.Equal(stops ? typeof(HandledErrorException) : null, error?.GetType());
+        if (stops)
+            Assert.Equal(FeatureStatus.InFault, _features.GetFeature(Features.LoadingChipPlateRemoved).Status);
+    }
 }
