@@ -32,7 +32,7 @@ namespace ServiceSoftware
             {
                 if (e is CommonException.ManagedException ex)
                 {
-                    System.Diagnostics.Trace.TraceError($"Managed Exception - Exception message: {e.Message}", e.StackTrace);
+                    System.Diagnostics.Trace.TraceError("Managed Exception - Exception message: {0}{1}{2}", e.Message, Environment.NewLine, e.StackTrace);
 
                     // The error code is shown in uppercase hex, so 255 appears as "FF".
                     CustomMessageBox messageBox = new CustomMessageBox("Error", $"{ex.ErrorCode:X} - {e.Message}", e.StackTrace ?? "", MessageButtons.Ok, MessageType.Error);
