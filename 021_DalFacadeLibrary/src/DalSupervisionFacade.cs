@@ -106,6 +106,12 @@ namespace DalFacade.Library
             catch (Exception e)
             {
                 Trace.TraceError($"{nameof(DalSupervisionFacade)}.{nameof(Connect)} error:" + e.Message);
+                // If Open itself failed, the connection is dropped so a later call opens it again.
+                if (_connection?.State != System.Data.ConnectionState.Open && string.IsNullOrEmpty(_databaseVersion))
+                {
+                    _connection?.Dispose();
+                    _connection = null;
+                }
                 throw;
             }
         }
