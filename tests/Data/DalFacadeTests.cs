@@ -80,4 +80,34 @@ public sealed class DalFacadeTests : IDisposable
         facade.SetChipInPinchReturnLocation(null);
         Assert.Null(facade.GetChipInPinchReturnLocation());
     }
+
+    [Fact]
+    public void RoboticParametersOpenAgainAfterAFailedOpen()
+    {
+        // The folder is missing at the first read, so the open fails; once it exists, reads work.
+        var folder = new DirectoryInfo(Path.Combine(_dir.FullName, "later"));
+        var container = new InjectionContainer();
+        new DalRoboticBoot().Register(container);
+        container.Resolve<IDalRoboticLoader>().Load(new DatabaseParameter(folder));
+        using var facade = container.Resolve<IDalRoboticFacade>();
+        Assert.ThrowsAny<Exception>(() => facade.GetFlagFBF007());
+        folder.Create();
+        facade.SetFlagFBF007(true);
+        Assert.True(facade.GetFlagFBF007());
+    }
+
+    [Fact]
+    public void SupervisionConnectsAgainAfterAFailedOpen()
+    {
+        // The built database's folder is away at the first read, so the open fails; once it is back,
+        // the same facade reads it.
+        var folder = Directory.CreateDirectory(Path.Combine(_dir.FullName, "db")).FullName;
+        var loader = new DalSupervisionLoader();
+        loader.Load(new DatabaseParameter(new DirectoryInfo(folder)));
+        using var facade = new DalSupervisionFacade(loader);
+        Directory.Move(folder, folder + "_away");
+        Assert.ThrowsAny<Exception>(() => facade.ManufacturingOrdersNotFinished);
+        Directory.Move(folder + "_away", folder);
+        Assert.Equal(0, facade.ManufacturingOrdersNotFinished);
+    }
 }
