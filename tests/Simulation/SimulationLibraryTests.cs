@@ -98,6 +98,16 @@ public sealed class SimulationLibraryTests : IDisposable
     }
 
     [Fact]
+    public void RelativeMoveOfTheSimulatedAxisMovesByItsDistance()
+    {
+        var axis = AxisX();
+        var start = axis.GetPositionMm();
+
+        Assert.True(axis.RelativeMoveMm(10f, 1, CallingMode.Blocking).IsTerminatedSuccessfully);
+        Assert.Equal(start + 10f, axis.GetPositionMm(), 1);
+    }
+
+    [Fact]
     public void SimulatedDoorSensorChangeReachesTheDoorSubscriber()
     {
         var door = _container.Resolve<IDoor>();
