@@ -85,5 +85,20 @@ namespace Tests.Communication
             Assert.True(received.Task.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal("42", received.Task.Result);
         }
+
+        [Fact]
+        public void EventRaisedWithNullReachesSubscribedClient()
+        {
+            using var grpc = new LocalGrpc("Tests.Communication.Contracts");
+            var server = new EchoServer(grpc.Server);
+            var client = new EchoClient(grpc.Client);
+            grpc.Connect();
+
+            var received = new TaskCompletionSource<string>();
+            client.Ticked += value => received.TrySetResult(value);
+            server.Tick(null);
+            Assert.True(received.Task.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(received.Task.Result);
+        }
     }
 }
