@@ -19,6 +19,7 @@ using Robotic.Pressure;
 using Robotic.Robot;
 using Robotic.Thermocycler;
 using Supervision.Management;
+using System.Reflection;
 using Tests.InstrumentFeatures;
 using Xunit;
 
@@ -34,7 +35,7 @@ public sealed class SupervisionRig : IDisposable
     public readonly InjectionContainer Container = new();
     public readonly IGlobalInstrument Instrument = Fake.Of<IGlobalInstrument>();
     public readonly ILoading Loading = Fake.Of<ILoading>();
-    public readonly IRobot Robot = Fake.Of<IRobot>();
+    public readonly IRobot Robot = DispatchProxy.Create<IRobot, LidRobot>();
     public readonly IInputOutputSensors Sensors = Fake.Of<IInputOutputSensors>();
     public readonly IDalSupervisionFacade Dal;
 
@@ -72,6 +73,20 @@ public sealed class SupervisionRig : IDisposable
         var boot = new SupervisionManagementBoot();
         boot.Register(Container);
         boot.Initialize(Container);
+    }
+
+    /// <summary>The robot stand-in reports a lid closed until it moves it open, as the lid sensors would.</summary>
+    public class LidRobot : Fake
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            var result = base.Invoke(method, args);
+            lock (Calls)
+            {
+                if (method.Name == "MoveLid") Values[$"Lid{args[0]}"] = (LidRequest)args[1] == LidRequest.Open ? LidStatus.NotClosed : LidStatus.Closed;
+                return method.Name == "GetLidState" ? Values.GetValueOrDefault($"Lid{args[0]}", LidStatus.Closed) : result;
+            }
+        }
     }
 
     /// <summary>The factory hands out the instrument's own thermocycler stand-ins.</summary>
