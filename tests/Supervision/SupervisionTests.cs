@@ -153,4 +153,23 @@ public sealed class SupervisionTests : IDisposable
         Assert.InRange((eta!.Value - before).TotalSeconds, 496 - 2, 496 + 2);
         Assert.Null(planner.GetChipETA("unknown"));
     }
+
+    [Fact]
+    public void ReenabledThermocycler_IsPlannedAgain()
+    {
+        var first = Load("R1", "", "");
+        var second = Load("R2", "", "");
+        Associate(first, "one");
+        Associate(second, "two");
+        var planner = _rig.Get<IEstimTimeManager>();
+
+        // TC1 disabled at one start, enabled again at the next.
+        planner.UpdateThermocycleAvailability(true, false);
+        planner.UpdateThermocycleAvailability(false, false);
+        planner.UpdatePriorityList(new List<(INctDal, string)> { (_rig.Dal.GetNct(first.Id), "one"), (_rig.Dal.GetNct(second.Id), "two") });
+
+        // The two jobs run on both thermocyclers at once: the second waits 35 s for the robot to unload the first, not a whole cycle.
+        var gap = planner.GetChipETA("R2")!.Value - planner.GetChipETA("R1")!.Value;
+        Assert.InRange(gap.TotalSeconds, 35 - 2, 35 + 2);
+    }
 }
