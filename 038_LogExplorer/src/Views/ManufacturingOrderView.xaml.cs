@@ -79,7 +79,7 @@ internal partial class ManufacturingOrderView : INavigableView
     {
         if (!_manufacturingOrderViewModel.IsEnabled) return;
         // Only a change of day, not the first selection, reloads from the start of the day.
-        if (e.RemovedItems.Count == 0) return;
+        if (e.RemovedItems.Count == 0 || e.AddedItems.Count == 0) return;
 
         var previousDate = (DateTime)e.RemovedItems[0];
         var newDate = (DateTime)e.AddedItems[0];
