@@ -39,7 +39,7 @@ namespace SnapshotLogsTool
         
         private static void AppDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            new CustomMessageBox("Error", $"AppDomainOnUnhandledException error in {sender}: Exception - {e}", string.Empty,
+            new CustomMessageBox("Error", $"AppDomainOnUnhandledException error in {sender}: Exception - {e.ExceptionObject}", string.Empty,
                 MessageButtons.Ok, MessageType.Error).ShowDialog();
         }
 
