@@ -1210,7 +1210,7 @@ namespace CommonDataEnumTypes
         /// <summary>
         /// No consistent illumination id (the value an unset id takes)
         /// </summary>
-        FlRSM = 0,
+        NA = 0,
 
         /// <summary>
         /// For blue

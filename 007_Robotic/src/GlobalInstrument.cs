@@ -1434,7 +1434,7 @@ namespace Robotic
         {
             FlatFieldCalibrationParams parameters = ReadParameters<FlatFieldCalibrationParams>(_flatFieldParameters);
             parameters.ChannelParams = Enum.GetValues<FlashLedsID>()
-                .Where(led => led != FlashLedsID.FlRSM && (selectedLed == null || led == selectedLed)
+                .Where(led => led != FlashLedsID.NA && (selectedLed == null || led == selectedLed)
                               && FindParameter($"{_flatFieldParameters}{led}.Exposure") != null)
                 .ToDictionary(led => led, led => ReadParameters<FlatFieldCalibrationChannelParams>($"{_flatFieldParameters}{led}."));
             if (parameters.ChannelParams.Count == 0)

@@ -288,7 +288,7 @@ namespace Robotic.Optical
                 throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
             }
 
-            foreach (FlashLedsID Flash in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
+            foreach (FlashLedsID Flash in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
             {
                 string paramPath = Flash.ToString();
                 // Drops everything up to and including the first underscore of the enum name, so

@@ -193,7 +193,7 @@ namespace Robotic.Optical
                 // Every FlashLedsID value except NA needs a matching "LEDn.tif" file. One missing
                 // file, a serial mismatch, a channel mismatch or a failed coefficient calculation
                 // rejects the whole set, and the dictionary stays partly filled.
-                var orderedChannelIndexArray = ((FlashLedsID[])Enum.GetValues(typeof(FlashLedsID))).Where(l => l != FlashLedsID.FlRSM).ToArray();
+                var orderedChannelIndexArray = ((FlashLedsID[])Enum.GetValues(typeof(FlashLedsID))).Where(l => l != FlashLedsID.NA).ToArray();
                 foreach (var flashLed in orderedChannelIndexArray)
                 {
                     var file = illuminationFiles.FirstOrDefault(file => file.EndsWith($"LED{(int)flashLed}.tif"));
@@ -759,19 +759,19 @@ namespace Robotic.Optical
                 {
                     // NA means "all LEDs": every best position is reset, then each LED is adjusted
                     // in enum order, sharing one step counter for progress.
-                    if (LedId == FlashLedsID.FlRSM)
+                    if (LedId == FlashLedsID.NA)
                     {
                         InitializeBestLedPositions();
 
                         var stepCount = 0;
                         // Enum.GetValues also returns NA, so NA is filtered out of the step count
                         // and of the sequence below.
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
                         {
                              stepCount += CountStepsForAutoAdjustLedPosition(i, out var minPosition, out var maxPosition);
                         }
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
                         {
                             AutoAdjustLedPositionInternal(i, true, ref currentStep, stepCount);
                             if(_cancelLedPositionTask.IsCancellationRequested)
@@ -1012,14 +1012,14 @@ namespace Robotic.Optical
                 _cancelLedCurrentTask = new CancellationTokenSource();
                 _ledCurrentTask = Task.Run(() =>
                 {
-                    if (LedId == FlashLedsID.FlRSM)
+                    if (LedId == FlashLedsID.NA)
                     {
                         // The total step budget assumes every LED uses the full MaxIteration.
                         // Per-LED early exits are made up by the skip at the end of
                         // AutoAdjustLedCurrentInternal.
-                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.FlRSM);
+                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA);
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.FlRSM))
+                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
                         {
                             AutoAdjustLedCurrentInternal(i, true, ref currentStep, stepCount);
                             if (_cancelLedCurrentTask.IsCancellationRequested)

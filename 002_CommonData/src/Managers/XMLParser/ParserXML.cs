@@ -344,7 +344,7 @@ namespace CommonData.Managers.XMLParser
                 throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nChannels list is empty");
             }
 
-            if (ScanningProgram.Channels.Any(c => c.IlluminationID == CommonDataEnumTypes.FlashLedsID.FlRSM))
+            if (ScanningProgram.Channels.Any(c => c.IlluminationID == CommonDataEnumTypes.FlashLedsID.NA))
             {
                 throw new ManagedException(ErrorCodes.XMLFileContent_Invalid, "Invalid XML file content.\nA illumination Id is inconsistent");
             }
