@@ -9,8 +9,8 @@ namespace Thorlabs.TLPM_64.Interop
     {
         internal const string dllTLPM = @"TLPM_64.dll";
         internal const string dllPM100D = @"PM100D_64.dll";
-        private const int PM100DDriverSupported = (int)1;
-        private const int PM100DDriverNotSupported = (int)2;
+        private const int PM100DDriverSupported = 1;
+        private const int PM100DDriverNotSupported = 2;
         private HandleRef _handle;
         private HandleRef _handlePM100D;
         private uint tlPMDevsCount;
