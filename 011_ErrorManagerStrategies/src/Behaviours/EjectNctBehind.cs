@@ -24,8 +24,7 @@ namespace ErrorManager.Strategies.Behaviours
             var mo = errorData.Context.ManufacturingOrder;
             if (mo == null)
                 return;
-            // A missing NCT id returns quietly
-            // instead of throwing.
+            // A missing NCT id returns quietly instead of throwing.
             var nctid = _manufacturingOrderDatasManager.GetNctId(mo);
             if (nctid == null)
                 return;
