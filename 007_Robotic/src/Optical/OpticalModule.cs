@@ -36,6 +36,8 @@ namespace Robotic.Optical
         private readonly IPowerMeter _powerMeter;
         private bool _isIlluminationFilesLoaded;
         private readonly int _timeout = 15000;
+        // Every FlashLedsID value but NA: the LEDs themselves.
+        private static readonly FlashLedsID[] _leds = Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA).ToArray();
         private const int nbRetry = 5;
 
         private readonly Dictionary<FlashLedsID, RawImage<float>> _illuminationCorrections = new();
@@ -193,8 +195,7 @@ namespace Robotic.Optical
                 // Every FlashLedsID value except NA needs a matching "LEDn.tif" file. One missing
                 // file, a serial mismatch, a channel mismatch or a failed coefficient calculation
                 // rejects the whole set, and the dictionary stays partly filled.
-                var orderedChannelIndexArray = ((FlashLedsID[])Enum.GetValues(typeof(FlashLedsID))).Where(l => l != FlashLedsID.NA).ToArray();
-                foreach (var flashLed in orderedChannelIndexArray)
+                foreach (var flashLed in _leds)
                 {
                     var file = illuminationFiles.FirstOrDefault(file => file.EndsWith($"LED{(int)flashLed}.tif"));
                     if (file == null)
@@ -766,12 +767,12 @@ namespace Robotic.Optical
                         var stepCount = 0;
                         // Enum.GetValues also returns NA, so NA is filtered out of the step count
                         // and of the sequence below.
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                        foreach (FlashLedsID i in _leds)
                         {
                              stepCount += CountStepsForAutoAdjustLedPosition(i, out var minPosition, out var maxPosition);
                         }
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                        foreach (FlashLedsID i in _leds)
                         {
                             AutoAdjustLedPositionInternal(i, true, ref currentStep, stepCount);
                             if(_cancelLedPositionTask.IsCancellationRequested)
@@ -1017,9 +1018,9 @@ namespace Robotic.Optical
                         // The total step budget assumes every LED uses the full MaxIteration.
                         // Per-LED early exits are made up by the skip at the end of
                         // AutoAdjustLedCurrentInternal.
-                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA);
+                        var stepCount = _ledsBlock.AutoAdjustLedsCurrentsCommonParams.MaxIteration * _leds.Length;
                         var currentStep = 1;
-                        foreach (FlashLedsID i in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                        foreach (FlashLedsID i in _leds)
                         {
                             AutoAdjustLedCurrentInternal(i, true, ref currentStep, stepCount);
                             if (_cancelLedCurrentTask.IsCancellationRequested)

@@ -39,6 +39,8 @@ namespace ServiceSoftware.Views.Optical
         private RoboticLocation _selectedLocationWA;
         private string _warmupText;
         private string _selectedIncrementValue;
+        // Every FlashLedsID value but NA: the LEDs themselves.
+        private static readonly FlashLedsID[] _leds = Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA).ToArray();
         /// <summary>
         /// Public field rather than a property because it is passed as an out argument when the
         /// relative-move increment is parsed; it holds the last parsed increment in millimetres.
@@ -645,7 +647,7 @@ namespace ServiceSoftware.Views.Optical
             // which assumes the LED ids run 1, 2, 3 and so on without gaps. FirstOrDefault throws
             // a NullReferenceException here if LedsList has no element for an id.
             int i2 = 0;
-            foreach (FlashLedsID led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+            foreach (FlashLedsID led in _leds)
             {
                 _ledPositionsChartsList.Add(new LedMeasuresChart());
                 _ledPositionsChartsList[i2].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
@@ -1495,7 +1497,7 @@ namespace ServiceSoftware.Views.Optical
         {
             if (ledID == null)
             {
-                foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                foreach (var led in _leds)
                 {
                     ClearLedMeasuresChartSeries(ledMeasuresChartList, led);
                 }
@@ -1554,7 +1556,7 @@ namespace ServiceSoftware.Views.Optical
 
                 // The channel total is 1 in one-LED mode and the number of LEDs (every
                 // FlashLedsID value but NA) otherwise.
-                AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+                AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : _leds.Length, string.Empty);
                 AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(0);
                 var cmd = _communicationService.StartAutoAdjustLedPositions(selectedLed);
                 Task.Run(() =>
@@ -1569,7 +1571,7 @@ namespace ServiceSoftware.Views.Optical
 
                         if (_stopAskByUser)
                         {
-                            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+                            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedPositionsOneLed ? 1 : _leds.Length, string.Empty);
                             AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(0);
                             return;
                         }
@@ -1601,7 +1603,7 @@ namespace ServiceSoftware.Views.Optical
                     .Add(new ObservablePoint(obj.PositionMm, obj.PowerMw));
             }
 
-            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedPositionsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+            AutoAdjustLedPositionsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedPositionsOneLed ? 1 : _leds.Length, string.Empty);
             AutoAdjustLedPositionsProgressInformation.UpdateChannelsProgressInformation(_autoAdjustLedPositionsOneLed ? (int)FlashLedsID.Led1_Blue : (int)obj.LedId);
 
             PowerMeterViewModel.PowerMeterValue = obj.PowerMw;
@@ -1660,7 +1662,7 @@ namespace ServiceSoftware.Views.Optical
                     ClearLedCurrentsChart();
                 }
 
-                AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+                AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : _leds.Length, string.Empty);
                 AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation(0);
                 var cmd = _communicationService.StartAutoAdjustLedCurrents(selectedLed);
                 Task.Run(() =>
@@ -1675,7 +1677,7 @@ namespace ServiceSoftware.Views.Optical
 
                         if (_stopAskByUser)
                         {
-                            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+                            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(0, 0, _autoAdjustLedCurrentsOneLed ? 1 : _leds.Length, string.Empty);
                             AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation(0);
                             return;
                         }
@@ -1717,7 +1719,7 @@ namespace ServiceSoftware.Views.Optical
                     SetProcessInProgress(true);
                     if (selectedLed == (FlashLedsID)(-1))
                     {
-                        foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                        foreach (var led in _leds)
                         {
                             LedCurrentsChartsList[(int)led - 1].PowerMeasure = "";
                         }
@@ -1729,7 +1731,7 @@ namespace ServiceSoftware.Views.Optical
 
                     if (selectedLed == (FlashLedsID)(-1))
                     {
-                        foreach (var led in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
+                        foreach (var led in _leds)
                         {
                             LedCurrentsChartsList[(int)led - 1].PowerMeasure = _communicationService.GetLedPowerMeasure(led).ToString("0.0");
                         }
@@ -1789,7 +1791,7 @@ namespace ServiceSoftware.Views.Optical
             }
 
 
-            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedCurrentsOneLed ? 1 : Enum.GetValues<FlashLedsID>().Count(l => l != FlashLedsID.NA), string.Empty);
+            AutoAdjustLedCurrentsProgressInformation.UpdateProgressInformation(obj.CurrentStep, obj.StepCount, _autoAdjustLedCurrentsOneLed ? 1 : _leds.Length, string.Empty);
             AutoAdjustLedCurrentsProgressInformation.UpdateChannelsProgressInformation((int)obj.LedId);
         }
 
