@@ -139,7 +139,7 @@ public sealed class ControllerHostTests(ControllerHostTests.Host host) : IClassF
         }
 
         private static string ShippedSimulationFile([CallerFilePath] string path = "") =>
-            Path.Combine(Path.GetDirectoryName(path)!, "..", "..", "046_SimulationLibrary", "simulation.json");
+            Path.Combine(Path.GetDirectoryName(path)!, "..", "..", "Simulation.Library", "simulation.json");
 
         [DllImport("libc", SetLastError = true)]
         private static extern int kill(int pid, int signal);

@@ -67,7 +67,7 @@ public sealed class SimulationLibraryTests : IDisposable
     }
 
     private static string ShippedSimulationFile([CallerFilePath] string path = "") =>
-        Path.Combine(Path.GetDirectoryName(path)!, "..", "..", "046_SimulationLibrary", "simulation.json");
+        Path.Combine(Path.GetDirectoryName(path)!, "..", "..", "Simulation.Library", "simulation.json");
 
     public void Dispose()
     {
