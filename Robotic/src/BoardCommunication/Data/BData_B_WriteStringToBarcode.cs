@@ -26,7 +26,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override byte[] BuildData()
         {
-            List<byte> _dataByteList = new List<byte> { (byte)sBarcodeIdx };
+            List<byte> _dataByteList = new List<byte> { sBarcodeIdx };
             // Characters outside ASCII are encoded as '?', and an empty string sends only the
             // index byte.
             _dataByteList.AddRange(Encoding.ASCII.GetBytes(sStrToWrite));

@@ -25,7 +25,7 @@ namespace Robotic.BoardCommunication.Data
 
         public override byte[] BuildData()
         {
-            return new List<byte> { (byte)sDoorState, (byte)sDelay }.ToArray();
+            return new List<byte> { (byte)sDoorState, sDelay }.ToArray();
         }
 
         public override string BuiltDataToString()
