@@ -266,8 +266,7 @@ namespace Robotic.Com232
 
         public bool IsPortComAvailable()
         {
-            var status = SerialPort.GetPortNames().Contains(GetSerialPortName());
-            return status;
+            return SerialPort.GetPortNames().Contains(GetSerialPortName());
         }
 
         /// <summary>

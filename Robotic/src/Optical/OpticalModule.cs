@@ -806,8 +806,7 @@ namespace Robotic.Optical
                 _ledsBlock.TrigSignalForCamera(_ledsBlock.AutoAdjustLedsPositionsCommonParams.FlashTime, _ledsBlock.LedsFeatures[led].Current, led);
                 Delay(_ledsBlock.AutoAdjustLedsPositionsCommonParams.DelayBeforeReadTPM).Wait();
 
-                var value1 = _powerMeter.ReadPower();
-                return value1;
+                return _powerMeter.ReadPower();
             }
             
             var ledPower = measureOneLed(LedId);

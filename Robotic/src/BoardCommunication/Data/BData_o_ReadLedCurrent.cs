@@ -92,8 +92,7 @@ namespace Robotic.BoardCommunication.Data {
 		/// Only the count is logged, not the 100 readings.
 		/// </summary>
 		public override string ParsedDataToString() {
-			string ret = $"{nameof(rNbMes)}={rNbMes}";
-			return ret;
+			return $"{nameof(rNbMes)}={rNbMes}";
 		}
 
 		#endregion parse
