@@ -268,7 +268,7 @@ namespace Robotic.Optical
                     (Exception e)
                     {
                         Trace.TraceError($"Error during reading parameter '{ParameterPath}': {e.Message}");
-                        throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                        throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                     }
                 }
             }
@@ -285,7 +285,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading parameter '{ParameterPath}': {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
 
             foreach (FlashLedsID Flash in Enum.GetValues<FlashLedsID>().Where(l => l != FlashLedsID.NA))
@@ -324,7 +324,7 @@ namespace Robotic.Optical
                 catch (Exception e)
                 {
                     Trace.TraceError($"Error during reading parameters '{ParameterPathForCurrent}' / '{ParameterPathForMaxCurrent}' / '{ParameterPathForVoltage}' / '{ParameterPathForGain}' / '{ParameterPathForFlashTime}' /'{ParameterPathForZOffset}' : {e.Message}");
-                    throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
 
                 //Compute VoltageConvPts
@@ -363,7 +363,7 @@ namespace Robotic.Optical
                 catch (Exception e)
                 {
                     Trace.TraceError($"Error during reading LedsAdjustment parameters '{ParameterPath} / {SubPath} / {UnityPath2}' : {e.Message}");
-                    throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                    throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
             }
 
@@ -383,7 +383,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading auto adjust leds position parameters '{ParameterPath}' : {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
 
             try
@@ -400,7 +400,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading auto adjust leds position parameters '{ParameterPath}' : {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
             /// Load leds current control parameters
             try
@@ -412,7 +412,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading parameters used for controlling led current during capture : {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
 
             /// Load leds temperature control parameters
@@ -429,7 +429,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading led temperature parameters : {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
 
             try
@@ -439,7 +439,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading led warmup parameter: {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
 
             try
@@ -450,7 +450,7 @@ namespace Robotic.Optical
             catch (Exception e)
             {
                 Trace.TraceError($"Error during reading led white parameter: {e.Message}");
-                throw new ManagedException(unchecked((ErrorCodes)0xA0000613), "Impossible to load a parameter");
+                throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
             }
         }
 
@@ -461,7 +461,7 @@ namespace Robotic.Optical
             this._ledsAxisDriver.UnitConversionMMValue = 254; //Ticks/mm
             this._ledsAxisDriver.UnitConversionFullStepValue = 10000; //Ticks/full step
             this._ledsAxisDriver.MicrostepsValue = 128;
-            this._ledsAxisDriver.ErrorCodeBase = unchecked((ErrorCodes)0xA0080A00);
+            this._ledsAxisDriver.ErrorCodeBase = ErrorCodes.BaseErrorAxisLeds;
 
             this._ledsAxisDriver.LoadAxisParameters();
         }
@@ -554,7 +554,7 @@ namespace Robotic.Optical
                         {
                             Trace.TraceError($"{nameof(LedTemperatureMonitoring)} - Timeout on warm-up => Led temperature out of range: {ledsTemperature}°C - Range: [{_lowLedTemperatureLimit} - {_highLedTemperatureLimit}]");
                             IsLedTemperatureOutOfRange = true;
-                            LedTemperatureStatusChanged?.Invoke(unchecked((ErrorCodes)0xA0110402));
+                            LedTemperatureStatusChanged?.Invoke(ErrorCodes.AbnormalLedTemperature);
                             _warmupDone = true;
                         }
                     }
@@ -573,7 +573,7 @@ namespace Robotic.Optical
                         {
                             Trace.TraceError($"{nameof(LedTemperatureMonitoring)} - Led temperature out of range: {ledsTemperature}°C - Range: [{_lowLedTemperatureLimit} - {_highLedTemperatureLimit}]");
                             IsLedTemperatureOutOfRange = true;
-                            LedTemperatureStatusChanged?.Invoke(unchecked((ErrorCodes)0xA0110402));
+                            LedTemperatureStatusChanged?.Invoke(ErrorCodes.AbnormalLedTemperature);
                         }
                     }
                 }
@@ -936,7 +936,7 @@ namespace Robotic.Optical
             {
                 if (sw.ElapsedMilliseconds > timeOut)
                 {
-                    throw new ManagedException(unchecked((ErrorCodes)0xA0000402), "TimeOut Flash Termination");
+                    throw new ManagedException(ErrorCodes.TimeOutFlashTermination, "TimeOut Flash Termination");
                 }
                 // The board is polled every 100 ms, so a timeout is detected up to about 100 ms
                 // late.
