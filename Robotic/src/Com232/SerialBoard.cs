@@ -623,7 +623,7 @@ namespace Robotic.Com232
                                     }
                                 }
                         }
-                    } while ((retCode != ErrorCodesBoardDriverIndex.NoError) && ((nTryDoSend < 3) && (_continue)));
+                    } while ((retCode != ErrorCodesBoardDriverIndex.NoError) && ((nTryDoSend < BbMaxTriesWrongAnswer) && (_continue)));
                     if ((retCode == ErrorCodesBoardDriverIndex.NoError) && (nTryDoSend > 1))
                         Trace.TraceWarning($"{BuildBeginningMessage()}{nameof(DoSendReceive)} Function \"0x{functionCode:X}\". Answer OK but not on the first try! lastErrorCode={lastErrorCode} nbTry={nTryDoSend}");
                 }
