@@ -22,7 +22,7 @@ namespace Robotic.Com232
         /// before ManageRead treats the reply as timed out.
         /// </summary>
         protected const int TimeOutWaitAnswer = 1000;
-        protected const int BbMaxTriesWrongAnswer = 3;
+        protected const int NbMaxTriesWrongAnswer = 3;
         /// <summary>
         /// Limit on Open attempts (when reopening) and on Write attempts. After the last attempt
         /// the exception propagates to the outer catch.
@@ -623,7 +623,7 @@ namespace Robotic.Com232
                                     }
                                 }
                         }
-                    } while ((retCode != ErrorCodesBoardDriverIndex.NoError) && ((nTryDoSend < BbMaxTriesWrongAnswer) && (_continue)));
+                    } while ((retCode != ErrorCodesBoardDriverIndex.NoError) && ((nTryDoSend < NbMaxTriesWrongAnswer) && (_continue)));
                     if ((retCode == ErrorCodesBoardDriverIndex.NoError) && (nTryDoSend > 1))
                         Trace.TraceWarning($"{BuildBeginningMessage()}{nameof(DoSendReceive)} Function \"0x{functionCode:X}\". Answer OK but not on the first try! lastErrorCode={lastErrorCode} nbTry={nTryDoSend}");
                 }
