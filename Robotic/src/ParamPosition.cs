@@ -74,11 +74,11 @@ namespace Robotic
                     Value = (float)Math.Round(value, 3);  // mm parameter to save
                     if (parametersManager != null)
                     {
-                        IParameter pmppElementPositionX = parametersManager.GetParameter(ParamName);
-                        pmppElementPositionX.Value = Value;
+                        IParameter positionParameter = parametersManager.GetParameter(ParamName);
+                        positionParameter.Value = Value;
                         // Marks the stored parameter as user-adjusted, not a default.
-                        pmppElementPositionX.IsAdjusted = true;
-                        parametersManager.SetParameter(pmppElementPositionX);
+                        positionParameter.IsAdjusted = true;
+                        parametersManager.SetParameter(positionParameter);
                         // The manager is updated before the callback, so dependents are recomputed
                         // only after the new value is committed.
                         parametersManager.Update();

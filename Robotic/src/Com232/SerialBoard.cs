@@ -209,9 +209,9 @@ namespace Robotic.Com232
                                 bOpenTried = true;
                                 if (SerialBoardOpen)
                                 {
-                                    var commulLExceptionMessage = $"{BuildBeginningMessage()}{nameof(Start)}. COM Opening OK but should have already been opened! nbTry={nbTry}";
+                                    var warningMessage = $"{BuildBeginningMessage()}{nameof(Start)}. COM Opening OK but should have already been opened! nbTry={nbTry}";
                                     if (nbTry > 1) lastExceptionMessage = "Last exception message : " + lastExceptionMessage;
-                                    Trace.TraceWarning(commulLExceptionMessage, lastExceptionMessage);
+                                    Trace.TraceWarning(warningMessage, lastExceptionMessage);
                                 }
                             }
                             catch (Exception ex)

@@ -103,14 +103,14 @@ namespace Robotic.Loading
         {
             const int numberOfBarcodeReaders = 3;
 
-            BData_c_WriteBarcodeActivation cmd1 = new BData_c_WriteBarcodeActivation();
-            BData_C_ReadBarcodes cmd2 = new BData_C_ReadBarcodes();
+            BData_c_WriteBarcodeActivation activationCmd = new BData_c_WriteBarcodeActivation();
+            BData_C_ReadBarcodes readCmd = new BData_C_ReadBarcodes();
             List<string> barcodeList = new List<string> { null, null, null};
             // Activation must come before the read, and the configured delay gives the readers
             // time to capture before the result is fetched.
-            BarcodeReaderBoardDriver.ExecuteBoardCommand(cmd1);
+            BarcodeReaderBoardDriver.ExecuteBoardCommand(activationCmd);
             Thread.Sleep((int)_readingDelay);
-            BarcodeReaderBoardDriver.ExecuteBoardCommand(cmd2);
+            BarcodeReaderBoardDriver.ExecuteBoardCommand(readCmd);
 
             for (int readerIndex = 0; readerIndex < numberOfBarcodeReaders; readerIndex ++)
             {
@@ -118,8 +118,8 @@ namespace Robotic.Loading
                 {
                     // Only a code that passes the check is kept; any exception from the check is
                     // swallowed and turns that slot into null.
-                    this.CheckBarcode(cmd2.rBarCode[readerIndex]);                    
-                    barcodeList[readerIndex] = cmd2.rBarCode[readerIndex];
+                    this.CheckBarcode(readCmd.rBarCode[readerIndex]);                    
+                    barcodeList[readerIndex] = readCmd.rBarCode[readerIndex];
                 }
                 catch (Exception)
                 {

@@ -239,7 +239,7 @@ namespace Robotic.Optical
           string StartOtherBranch = "Optical.LedsAdjustment";
           string AutoAdjustLedsPositionsPath = StartOtherBranch + ".AutoAdjustLedsPositions";
           string AutoAdjustLedsCurrentsPath = StartOtherBranch + ".AutoAdjustLedsCurrents";
-          string UnityPath2 = string.Empty;
+          string SetpointPath = string.Empty;
           float zFineCorrectionOffset = 0;
             
 
@@ -354,15 +354,15 @@ namespace Robotic.Optical
                 {
                     ParameterPath = StartOtherBranch + ".WaveLengthsTPM." + paramPathPrefix;
                     SubPath = AutoAdjustLedsCurrentsPath + ".Tolerances." + paramPathPrefix;
-                    UnityPath2 = AutoAdjustLedsCurrentsPath + ".Setpoint." + paramPathPrefix;
+                    SetpointPath = AutoAdjustLedsCurrentsPath + ".Setpoint." + paramPathPrefix;
                     _ledsIdFeatures[Flash].LedAdjustmentParams.WavesLength = _parametersManager.GetParameter(ParameterPath).GetValue().GetDouble();
                     _ledsIdFeatures[Flash].LedAdjustmentParams.CurrentTolerance = _parametersManager.GetParameter(SubPath).GetValue().GetDouble();
-                    _ledsIdFeatures[Flash].LedAdjustmentParams.CurrentSetupPoint = _parametersManager.GetParameter(UnityPath2).GetValue().GetDouble();
+                    _ledsIdFeatures[Flash].LedAdjustmentParams.CurrentSetupPoint = _parametersManager.GetParameter(SetpointPath).GetValue().GetDouble();
 
                 }
                 catch (Exception e)
                 {
-                    Trace.TraceError($"Error during reading LedsAdjustment parameters '{ParameterPath} / {SubPath} / {UnityPath2}' : {e.Message}");
+                    Trace.TraceError($"Error during reading LedsAdjustment parameters '{ParameterPath} / {SubPath} / {SetpointPath}' : {e.Message}");
                     throw new ManagedException(ErrorCodes.ErrorLoadingParameter, "Impossible to load a parameter");
                 }
             }

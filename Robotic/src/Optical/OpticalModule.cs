@@ -1142,8 +1142,8 @@ namespace Robotic.Optical
             List<IParameter> parametersForExport = new List<IParameter>();
             foreach (var item in paramsListForImportExport)
             {
-                List<IParameter> leisAdjParamsList = ParametersManager.GetAdjustableParametersList(item);
-                parametersForExport.AddRange(leisAdjParamsList);
+                List<IParameter> adjustableParameters = ParametersManager.GetAdjustableParametersList(item);
+                parametersForExport.AddRange(adjustableParameters);
             }
             // The export fails rather than writing a file with no optical parameters.
             if (parametersForExport.Count <= 0)

@@ -246,15 +246,15 @@ namespace Robotic.Robot
                 // Each approach location keeps the lid's X, uses the conflict-area Y start and
                 // sits at flying Z. This assumes TCopenlid1 to 4 were loaded above; if one is
                 // missing, a KeyNotFoundException lands in the catch.
-                var ATmp = _locations[RoboticLocation.TC1_LidClosed];
-                _locations.Add(RoboticLocation.TC1_LidClosedApproach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
-                var BTmp = _locations[RoboticLocation.TC1_LidOpen];
-                _locations.Add(RoboticLocation.TC1_LidOpenApproach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                var lidClosed = _locations[RoboticLocation.TC1_LidClosed];
+                _locations.Add(RoboticLocation.TC1_LidClosedApproach, (lidClosed.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                var lidOpen = _locations[RoboticLocation.TC1_LidOpen];
+                _locations.Add(RoboticLocation.TC1_LidOpenApproach, (lidOpen.X, _YConflictAreaStart, _zAxisFlyingPosition));
 
-                ATmp = _locations[RoboticLocation.TC2_LidClosed];
-                _locations.Add(RoboticLocation.TC2_LidClosedApproach, (ATmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
-                BTmp = _locations[RoboticLocation.TC2_LidOpen];
-                _locations.Add(RoboticLocation.TC2_LidOpenApproach, (BTmp.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                lidClosed = _locations[RoboticLocation.TC2_LidClosed];
+                _locations.Add(RoboticLocation.TC2_LidClosedApproach, (lidClosed.X, _YConflictAreaStart, _zAxisFlyingPosition));
+                lidOpen = _locations[RoboticLocation.TC2_LidOpen];
+                _locations.Add(RoboticLocation.TC2_LidOpenApproach, (lidOpen.X, _YConflictAreaStart, _zAxisFlyingPosition));
             }
             catch (Exception e)
             {
