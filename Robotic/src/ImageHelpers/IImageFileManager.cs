@@ -26,7 +26,7 @@ namespace Robotic.ImageHelpers
         /// <summary>
         /// The last flag is the sync flag, but it has no default here.
         /// </summary>
-        void SaveChipCorrectedImage(RawImage<byte> correctedTileImage, bool errorRaised, ChipCaptureInfos captureInfo, IMetadataInfo imageMetaDatas, bool v);
+        void SaveChipCorrectedImage(RawImage<byte> correctedTileImage, bool errorRaised, ChipCaptureInfos captureInfo, IMetadataInfo imageMetaDatas, bool syncCall);
         void SaveAutoAdjustFocusImage(RawImage<byte> image, bool errorRaised, int channel, int indexOfImage, IMetadataInfo metaDatas, bool syncCall = false);
         void SaveFlatFieldImage(RawImage<byte> image, bool errorRaised, int channel, int indexOfImage, IMetadataInfo metaDatas, bool syncCall = false);
         /// <summary>
