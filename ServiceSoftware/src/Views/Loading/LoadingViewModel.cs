@@ -595,9 +595,9 @@ namespace ServiceSoftware.Views.Loading
 
             // Each axis starts with a 1.0 increment. It is kept as a string matching one of
             // IncrementsRelativeMove.
-            SelectedIncrementValue[0] = "1.0";
-            SelectedIncrementValue[1] = "1.0";
-            SelectedIncrementValue[2] = "1.0";
+            SelectedIncrementValue[LiftIndex] = "1.0";
+            SelectedIncrementValue[BasketIndex] = "1.0";
+            SelectedIncrementValue[ForkIndex] = "1.0";
 
 
             AxisIndex.Add("Lift", LiftIndex);
@@ -947,17 +947,17 @@ namespace ServiceSoftware.Views.Loading
 
         void GetCurrentRobotPosition()
         {
-            AxisCurrentPosition[0] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisLift);
-            AxisCurrentPosition[1] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisBasket);
-            AxisCurrentPosition[2] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisFork);
+            AxisCurrentPosition[LiftIndex] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisLift);
+            AxisCurrentPosition[BasketIndex] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisBasket);
+            AxisCurrentPosition[ForkIndex] = _communicationService.AxisGetPositionMm(RoboticAxisID.LoadingAxisFork);
 
-            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisLift);
-            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisBasket);
-            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisFork);
+            _axisInitState[LiftIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisLift);
+            _axisInitState[BasketIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisBasket);
+            _axisInitState[ForkIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.LoadingAxisFork);
 
-            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisLift);
-            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisBasket);
-            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisFork);
+            _axisFreeWheelState[LiftIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisLift);
+            _axisFreeWheelState[BasketIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisBasket);
+            _axisFreeWheelState[ForkIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.LoadingAxisFork);
         }
 
         void GetSensorStates()
