@@ -468,15 +468,15 @@ namespace ServiceSoftware.Views.Robot
         {
             get
             {
-                return _selectedIncrementValue[0];
+                return _selectedIncrementValue[XIndex];
             }
             set
             {
-                if (_selectedIncrementValue[0] == value)
+                if (_selectedIncrementValue[XIndex] == value)
                 {
                     return;
                 }
-                _selectedIncrementValue[0] = value;
+                _selectedIncrementValue[XIndex] = value;
                 Notify("SelectedIncrementValueX");
             }
         }
@@ -485,15 +485,15 @@ namespace ServiceSoftware.Views.Robot
         {
             get
             {
-                return _selectedIncrementValue[1];
+                return _selectedIncrementValue[YIndex];
             }
             set
             {
-                if (_selectedIncrementValue[1] == value)
+                if (_selectedIncrementValue[YIndex] == value)
                 {
                     return;
                 }
-                _selectedIncrementValue[1] = value;
+                _selectedIncrementValue[YIndex] = value;
                 Notify("SelectedIncrementValueY");
             }
         }
@@ -502,15 +502,15 @@ namespace ServiceSoftware.Views.Robot
         {
             get
             {
-                return _selectedIncrementValue[2];
+                return _selectedIncrementValue[ZIndex];
             }
             set
             {
-                if (_selectedIncrementValue[2] == value)
+                if (_selectedIncrementValue[ZIndex] == value)
                 {
                     return;
                 }
-                _selectedIncrementValue[2] = value;
+                _selectedIncrementValue[ZIndex] = value;
                 Notify("SelectedIncrementValueZ");
             }
         }
@@ -1020,9 +1020,9 @@ namespace ServiceSoftware.Views.Robot
             // Initial state comes from the current service status. Later changes arrive through
             // the events subscribed below.
             OnConnectionChanged(_communicationService.IsMainServiceActive());
-            AxisIndex.Add("X", 0);
-            AxisIndex.Add("Y", 1);
-            AxisIndex.Add("Z", 2);
+            AxisIndex.Add("X", XIndex);
+            AxisIndex.Add("Y", YIndex);
+            AxisIndex.Add("Z", ZIndex);
             AxisID.Add("X", RoboticAxisID.RobotAxisX);
             AxisID.Add("Y", RoboticAxisID.RobotAxisY);
             AxisID.Add("Z", RoboticAxisID.RobotAxisZ);
@@ -1616,7 +1616,7 @@ namespace ServiceSoftware.Views.Robot
                 throw new ManagedException("Unknown Tile XY Position: " + tilePos);
             }
 
-            float position = tilePos[0] == 'X' ? AxisCurrentPosition[0] : AxisCurrentPosition[1];
+            float position = tilePos[0] == 'X' ? AxisCurrentPosition[XIndex] : AxisCurrentPosition[YIndex];
 
             _communicationService.ComputeAndSaveChipTilesXYPositions(tileType, position);
         }
@@ -1679,13 +1679,13 @@ namespace ServiceSoftware.Views.Robot
             // MoveAxisPosition gets the full-precision text for editing.
             // SelectedLocationAxisPosition gets a 3-decimal display. The arrays are changed in
             // place, so Notify is raised explicitly.
-            MoveAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString();
-            MoveAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString();
-            MoveAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
+            MoveAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString();
+            MoveAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString();
+            MoveAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
 
-            SelectedLocationAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
-            SelectedLocationAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
-            SelectedLocationAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
+            SelectedLocationAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
+            SelectedLocationAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
+            SelectedLocationAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
             Notify("MoveAxisPosition");
             Notify("SelectedLocationAxisPosition");
         }
@@ -1716,7 +1716,7 @@ namespace ServiceSoftware.Views.Robot
                     return;
                 }
 
-                idTemp = end == 'C' ? 0 : 1;
+                idTemp = end == 'C' ? LidLocTC1Closed : LidLocTC1Open;
             }
             else
             {
@@ -1725,19 +1725,19 @@ namespace ServiceSoftware.Views.Robot
                     return;
                 }
 
-                idTemp = end == 'C' ? 2 : 3;
+                idTemp = end == 'C' ? LidLocTC2Closed : LidLocTC2Open;
             }
 
             _selectedLidLocationToAdjust = LidsLocations[idTemp];
             LidsLocations[idTemp].BackgroundColor = SelectedItemColor;
             LidsLocations[idTemp].TextColor = SelectedItemTextColor;
 
-            MoveAxisPosition[0] = _selectedLidLocationToAdjust.XPositionMm.ToString();
-            MoveAxisPosition[1] = _selectedLidLocationToAdjust.YPositionMm.ToString();
-            MoveAxisPosition[2] = _selectedLidLocationToAdjust.ZPositionMm.ToString();
-            SelectedLocationAxisPositionLid[0] = _selectedLidLocationToAdjust.XPositionMm.ToString("0.000");
-            SelectedLocationAxisPositionLid[1] = _selectedLidLocationToAdjust.YPositionMm.ToString("0.000");
-            SelectedLocationAxisPositionLid[2] = _selectedLidLocationToAdjust.ZPositionMm.ToString("0.000");
+            MoveAxisPosition[XIndex] = _selectedLidLocationToAdjust.XPositionMm.ToString();
+            MoveAxisPosition[YIndex] = _selectedLidLocationToAdjust.YPositionMm.ToString();
+            MoveAxisPosition[ZIndex] = _selectedLidLocationToAdjust.ZPositionMm.ToString();
+            SelectedLocationAxisPositionLid[XIndex] = _selectedLidLocationToAdjust.XPositionMm.ToString("0.000");
+            SelectedLocationAxisPositionLid[YIndex] = _selectedLidLocationToAdjust.YPositionMm.ToString("0.000");
+            SelectedLocationAxisPositionLid[ZIndex] = _selectedLidLocationToAdjust.ZPositionMm.ToString("0.000");
             Notify("MoveAxisPosition");
             Notify("SelectedLocationAxisPositionLid");
         }
@@ -2268,15 +2268,15 @@ namespace ServiceSoftware.Views.Robot
         private void GetCurrentRobotPosition()
         {
             LocationPositionPoco position = _communicationService.GetCurrentPosition();
-            (AxisCurrentPosition[0], AxisCurrentPosition[1], AxisCurrentPosition[2]) = position.CurrentRobotPosition;
+            (AxisCurrentPosition[XIndex], AxisCurrentPosition[YIndex], AxisCurrentPosition[ZIndex]) = position.CurrentRobotPosition;
             
-            _axisInitState[0] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisX);
-            _axisInitState[1] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisY);
-            _axisInitState[2] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisZ);
+            _axisInitState[XIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisX);
+            _axisInitState[YIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisY);
+            _axisInitState[ZIndex] = _communicationService.AxisIsPositionOK(RoboticAxisID.RobotAxisZ);
 
-            _axisFreeWheelState[0] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisX);
-            _axisFreeWheelState[1] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisY);
-            _axisFreeWheelState[2] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisZ);
+            _axisFreeWheelState[XIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisX);
+            _axisFreeWheelState[YIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisY);
+            _axisFreeWheelState[ZIndex] = _communicationService.AxisIsFreeWheel(RoboticAxisID.RobotAxisZ);
         }
 
         /// <summary>
@@ -2583,9 +2583,9 @@ namespace ServiceSoftware.Views.Robot
         /// </summary>
         private void ExecutePositiveRelativeMoveX()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[0], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[XIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[0] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[XIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2605,9 +2605,9 @@ namespace ServiceSoftware.Views.Robot
 
         private void ExecuteNegativeRelativeMoveX()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[0], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[XIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[0] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[XIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2627,9 +2627,9 @@ namespace ServiceSoftware.Views.Robot
 
         private void ExecutePositiveRelativeMoveY()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[1], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[YIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[1] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[YIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2649,9 +2649,9 @@ namespace ServiceSoftware.Views.Robot
 
         private void ExecuteNegativeRelativeMoveY()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[1], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[YIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[1] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[YIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2671,9 +2671,9 @@ namespace ServiceSoftware.Views.Robot
 
         private void ExecutePositiveRelativeMoveZ()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[2], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[ZIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[2] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[ZIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2693,9 +2693,9 @@ namespace ServiceSoftware.Views.Robot
 
         private void ExecuteNegativeRelativeMoveZ()
         {
-            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[2], out IncrementValueToSend))
+            if (!Utility.Conversions.TryParseStrToFloat(_selectedIncrementValue[ZIndex], out IncrementValueToSend))
             {
-                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[2] + "' value to float!");
+                _informationBar.Enqueue("Failed to convert '" + _selectedIncrementValue[ZIndex] + "' value to float!");
                 return;
             }
             _robotPropertyWrapper.RelativeMoveInProgress = true;
@@ -2826,9 +2826,9 @@ namespace ServiceSoftware.Views.Robot
                         //Save current position to Tc Lid position
                         _communicationService.SaveCurrentPositionInParameters(_selectedLidLocationToAdjust.Location, true);
                         GetRobotLocationPositions(_selectedLidLocationToAdjust);
-                        SelectedLocationAxisPositionLid[0] = _selectedLidLocationToAdjust.XPositionMm.ToString("0.000");
-                        SelectedLocationAxisPositionLid[1] = _selectedLidLocationToAdjust.YPositionMm.ToString("0.000");
-                        SelectedLocationAxisPositionLid[2] = _selectedLidLocationToAdjust.ZPositionMm.ToString("0.000");
+                        SelectedLocationAxisPositionLid[XIndex] = _selectedLidLocationToAdjust.XPositionMm.ToString("0.000");
+                        SelectedLocationAxisPositionLid[YIndex] = _selectedLidLocationToAdjust.YPositionMm.ToString("0.000");
+                        SelectedLocationAxisPositionLid[ZIndex] = _selectedLidLocationToAdjust.ZPositionMm.ToString("0.000");
                         Notify("SelectedLocationAxisPositionLid");
                         break;
                     case 'T':
@@ -2843,12 +2843,12 @@ namespace ServiceSoftware.Views.Robot
                         _communicationService.SaveCurrentPositionInParameters(_selectedChipLocationToAdjust.Location, true);
                         
                         GetRobotLocationPositions(_selectedChipLocationToAdjust);
-                        MoveAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString();
-                        MoveAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString();
-                        MoveAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
-                        SelectedLocationAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
-                        SelectedLocationAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
-                        SelectedLocationAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
+                        MoveAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString();
+                        MoveAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString();
+                        MoveAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
+                        SelectedLocationAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
+                        SelectedLocationAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
+                        SelectedLocationAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
 
                         Notify("MoveAxisPosition");
                         Notify("SelectedLocationAxisPosition");
@@ -2880,12 +2880,12 @@ namespace ServiceSoftware.Views.Robot
             {
                 _communicationService.OverridePositionParameterValue(_previousParameterSavedValue, _previousParameterSavedLocSs.Location);
                 GetRobotLocationPositions(_selectedChipLocationToAdjust);
-                MoveAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString();
-                MoveAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString();
-                MoveAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
-                SelectedLocationAxisPosition[0] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
-                SelectedLocationAxisPosition[1] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
-                SelectedLocationAxisPosition[2] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
+                MoveAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString();
+                MoveAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString();
+                MoveAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString();
+                SelectedLocationAxisPosition[XIndex] = _selectedChipLocationToAdjust.XPositionMm.ToString("0.000");
+                SelectedLocationAxisPosition[YIndex] = _selectedChipLocationToAdjust.YPositionMm.ToString("0.000");
+                SelectedLocationAxisPosition[ZIndex] = _selectedChipLocationToAdjust.ZPositionMm.ToString("0.000");
 
                 Notify("MoveAxisPosition");
                 Notify("SelectedLocationAxisPosition");
