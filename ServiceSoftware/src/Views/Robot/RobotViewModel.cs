@@ -1708,7 +1708,7 @@ namespace ServiceSoftware.Views.Robot
                 _selectedLidLocationToAdjust.TextColor = NotSelectedItemTextColor;
             }
 
-            int idTemp;
+            int lidIndex;
             if (index == '1')
             {
                 if (_disabledThermo == ThermoID.TC1)
@@ -1716,7 +1716,7 @@ namespace ServiceSoftware.Views.Robot
                     return;
                 }
 
-                idTemp = end == 'C' ? LidLocTC1Closed : LidLocTC1Open;
+                lidIndex = end == 'C' ? LidLocTC1Closed : LidLocTC1Open;
             }
             else
             {
@@ -1725,12 +1725,12 @@ namespace ServiceSoftware.Views.Robot
                     return;
                 }
 
-                idTemp = end == 'C' ? LidLocTC2Closed : LidLocTC2Open;
+                lidIndex = end == 'C' ? LidLocTC2Closed : LidLocTC2Open;
             }
 
-            _selectedLidLocationToAdjust = LidsLocations[idTemp];
-            LidsLocations[idTemp].BackgroundColor = SelectedItemColor;
-            LidsLocations[idTemp].TextColor = SelectedItemTextColor;
+            _selectedLidLocationToAdjust = LidsLocations[lidIndex];
+            LidsLocations[lidIndex].BackgroundColor = SelectedItemColor;
+            LidsLocations[lidIndex].TextColor = SelectedItemTextColor;
 
             MoveAxisPosition[XIndex] = _selectedLidLocationToAdjust.XPositionMm.ToString();
             MoveAxisPosition[YIndex] = _selectedLidLocationToAdjust.YPositionMm.ToString();
