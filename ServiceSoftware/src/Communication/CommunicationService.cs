@@ -16,6 +16,7 @@ using GalvoTro.Communication.Grpc.Client;
 using GalvoTro.Communication.Grpc.Shared;
 using GalvoTro.Tracer;
 using GalvoTro.Tracer.Listener.Traces;
+using ServiceSoftware.Configuration;
 using ServiceSoftware.Interfaces;
 using ServiceSoftware.Resources.Helpers;
 
@@ -244,7 +245,7 @@ namespace ServiceSoftware.Communication
             // Connect runs on a thread-pool task from Connect(); any exception here is only traced
             // and never reaches the caller, so the UI learns about success or failure only through
             // ConnectionChanged.
-            _clientProxy.Connect("ServiceSoftware", null);
+            _clientProxy.Connect(ServiceSoftwareConstants.CLIENT_NAME, null);
         }
 
         public void Disconnect()
