@@ -63,7 +63,7 @@ namespace ServiceSoftware.Communication
         /// <summary>
         /// Starts equal to the DISCONNECTED text, so a first Disconnect raises no notification.
         /// </summary>
-        private string _connectionContent = "Disconnected";
+        private string _connectionContent = DISCONNECTED;
 
         public string ConnectionContent
         {
