@@ -646,24 +646,24 @@ namespace ServiceSoftware.Views.Optical
             // value but NA), in enum order. Later code indexes both lists with (int)ledId - 1,
             // which assumes the LED ids run 1, 2, 3 and so on without gaps. FirstOrDefault throws
             // a NullReferenceException here if LedsList has no element for an id.
-            int i2 = 0;
+            int chartIndex = 0;
             foreach (FlashLedsID led in _leds)
             {
                 _ledPositionsChartsList.Add(new LedMeasuresChart());
-                _ledPositionsChartsList[i2].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
+                _ledPositionsChartsList[chartIndex].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
                 // The positions series holds (position, power) points, while the currents series
                 // holds bare floats plotted against sample index.
-                _ledPositionsChartsList[i2].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values = new ChartValues<ObservablePoint>();
-                _ledPositionsChartsList[i2].ExecuteMoveAbsLedAxis = SetTargetPosAndMove;
+                _ledPositionsChartsList[chartIndex].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values = new ChartValues<ObservablePoint>();
+                _ledPositionsChartsList[chartIndex].ExecuteMoveAbsLedAxis = SetTargetPosAndMove;
 
                 _ledCurrentsChartsList.Add(new LedMeasuresChart());
-                _ledCurrentsChartsList[i2].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
-                _ledCurrentsChartsList[i2].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values = new ChartValues<float>();
+                _ledCurrentsChartsList[chartIndex].Name = CurrentOpticalParameterSet.LedsList.FirstOrDefault(a => a.FlashLedID == led).LedName;
+                _ledCurrentsChartsList[chartIndex].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values = new ChartValues<float>();
                 // The currents chart gets a second series for the target power; TargetPowerID is
                 // expected to be the index of this added series.
-                _ledCurrentsChartsList[i2].AddSerie("Target");
-                _ledCurrentsChartsList[i2].LedMeasuresSeries[LedCurrentsChart.TargetPowerID].Values = new ChartValues<float>();
-                i2++;
+                _ledCurrentsChartsList[chartIndex].AddSerie("Target");
+                _ledCurrentsChartsList[chartIndex].LedMeasuresSeries[LedCurrentsChart.TargetPowerID].Values = new ChartValues<float>();
+                chartIndex++;
             }
 
             var ratio = _communicationService.GetRatioImageParameter();
