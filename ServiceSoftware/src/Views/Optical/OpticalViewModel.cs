@@ -1761,18 +1761,18 @@ namespace ServiceSoftware.Views.Optical
                 if (LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values.Count == 0)
                 {
                     LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values
-                    .Add((float)obj.PowerMw);
+                    .Add(obj.PowerMw);
                 }
                 LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedMeasuresChart.PowerSerieID].Values
-                    .Add((float)obj.PowerMw);
+                    .Add(obj.PowerMw);
 
                 if (LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedCurrentsChart.TargetPowerID].Values.Count == 0)
                 {
                     LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedCurrentsChart.TargetPowerID].Values
-                    .Add((float)obj.SetupPoint);
+                    .Add(obj.SetupPoint);
                 }
                 LedCurrentsChartsList[(int)obj.LedId - 1].LedMeasuresSeries[LedCurrentsChart.TargetPowerID].Values
-                    .Add((float)obj.SetupPoint);
+                    .Add(obj.SetupPoint);
 
                 LedCurrentsChartsList[(int)obj.LedId - 1].Result = ((int)obj.CurrentMa).ToString();
                 LedCurrentsChartsList[(int)obj.LedId - 1].PowerMeasure = obj.PowerMw.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
