@@ -157,11 +157,11 @@ namespace ServiceSoftware.UserControls
         /// Raised only from the CLR setters. Values written by the bindings go through SetValue and
         /// do not reach PropertyChanged.
         /// </summary>
-        public void OnPropertyChanged(string newd)
+        public void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(newd));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

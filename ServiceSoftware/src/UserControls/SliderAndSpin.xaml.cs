@@ -47,12 +47,12 @@ namespace ServiceSoftware.UserControls
         // Event CAMBIO PROPIEDADES HANDLER +
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public void OnPropertyChanged(string newd)
+        public void OnPropertyChanged(string propertyName)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
-                handler(this, new PropertyChangedEventArgs(newd));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
         // Event CAMBIO PROPIEDADES HANDLER -

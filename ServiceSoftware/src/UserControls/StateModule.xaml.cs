@@ -62,12 +62,12 @@ namespace ServiceSoftware.UserControls
         /// straight to the dependency property and raise nothing here. InitCommand and
         /// IsInitEnabled never raise it.
         /// </summary>
-        public void OnPropertyChanged(string newd)
+        public void OnPropertyChanged(string propertyName)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
-                handler(this, new PropertyChangedEventArgs(newd));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
         //COLOR LED CAMBIO
