@@ -238,7 +238,7 @@ namespace ServiceSoftware.UserControls
         /// MaxRange at once. Setting Text raises this event again, so the replacement is validated
         /// too.
         /// </summary>
-        private void currentTextBox_FocusableChanged(object sender, TextChangedEventArgs e)
+        private void currentTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox? tb = sender as TextBox;
 
