@@ -7,6 +7,6 @@ namespace Supervision.Management.ETA
     /// </summary>
     public static class ETAManager
     {
-        public static IEstimTimeManager dn { get; set; } = null!;
+        public static IEstimTimeManager EstimTimeManager { get; set; } = null!;
     }
 }

@@ -57,9 +57,9 @@ namespace Supervision.Management.WorkActions
             _robot = robot;
             _locationManager = locationManager;
             _priorityManager = priorityManager;
-            // dn is the estimated-time manager used for start times and end-of-action traces in
+            // EstimTimeManager is the estimated-time manager used for start times and end-of-action traces in
             // every work action.
-            dn = estimTimeManager;
+            EstimTimeManager = estimTimeManager;
             _chipToMove = default;
         }
 
@@ -73,7 +73,7 @@ namespace Supervision.Management.WorkActions
                                $"manufacturingOrder={manufacturingOrder}",
                                "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
 
-            double tBegin = dn.TimeRef();
+            double tBegin = EstimTimeManager.TimeRef();
 
             // The null-forgiving cast throws InvalidOperationException if the order carries no NCT
             // id; Prerequisite already refuses orders without one.
@@ -144,7 +144,7 @@ namespace Supervision.Management.WorkActions
             // Called here rather than by the caller: it queues the next order, which depends on
             // whether a chip was found.
             EndExecuteManufacturingOrder(manufacturingOrder);
-            dn.TraceWorkActionEnd($"{Name}", tBegin, $"ThermocyclerId={thermocyclerId}", "ChipBarCode=" +( _chipToMove is null ? "" : _chipToMove.BarCode));
+            EstimTimeManager.TraceWorkActionEnd($"{Name}", tBegin, $"ThermocyclerId={thermocyclerId}", "ChipBarCode=" +( _chipToMove is null ? "" : _chipToMove.BarCode));
             Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
             return ManufacturingOrderEndingState.Success;
         }
@@ -175,7 +175,7 @@ namespace Supervision.Management.WorkActions
                     _locationManager.UnbookThermocycler(thermocyclerId);
                     new StartCloseThermocycler(_manufacturingOrderGenerator).Request(thermocyclerId, (long)nctId!, manufacturingOrder);
                 }
-                dn.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.ThermocyclingLoad);
+                EstimTimeManager.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.ThermocyclingLoad);
             }
             else
             {

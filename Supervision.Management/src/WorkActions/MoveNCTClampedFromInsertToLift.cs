@@ -94,7 +94,7 @@ namespace Supervision.Management.WorkActions
             },
             new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
-            dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
+            EstimTimeManager.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
             Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
             return ManufacturingOrderEndingState.Success;
         }

@@ -56,7 +56,7 @@ namespace Supervision.Management.WorkActions
                                 $"manufacturingOrder={manufacturingOrder}",
                                 "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
 
-            double tBegin = dn.TimeRef();
+            double tBegin = EstimTimeManager.TimeRef();
 
             var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
             INctDal? nctDal = _locationManager.GetNct((long)nctId!);
@@ -79,7 +79,7 @@ namespace Supervision.Management.WorkActions
             },
             new ErrorContext(ContextReference.MoveNct, manufacturingOrder));
 
-            dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
+            EstimTimeManager.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}"); ;
             Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
             return ManufacturingOrderEndingState.Success;
          }

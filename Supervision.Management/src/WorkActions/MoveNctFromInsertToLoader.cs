@@ -57,7 +57,7 @@ namespace Supervision.Management.WorkActions
                                 $"manufacturingOrder={manufacturingOrder}",
                                 "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
 
-                double tBegin = dn.TimeRef();
+                double tBegin = EstimTimeManager.TimeRef();
 
                 var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
                 // Chip ids are read in the same order as the scanner barcodes, and scan position i
@@ -118,7 +118,7 @@ namespace Supervision.Management.WorkActions
                 // replaced plate gets no chip rows.
                 _locationManager.CreateChips(chipsId, (long)nctId!);
 
-                dn.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}");
+                EstimTimeManager.TraceWorkActionEnd($"{Name}", tBegin, $"NctId={nctId}");
                 Trace.TraceInformation("Execute " + Name, $"return={ManufacturingOrderEndingState.Success}");
                 return ManufacturingOrderEndingState.Success;
 

@@ -52,7 +52,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = dn.TimeRef();
+        var startTime = EstimTimeManager.TimeRef();
 
         // retrieves the Nct from the unload ManufacturingOrder
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
@@ -288,7 +288,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             _priorityManager.DetermineNextRequestAction();
 
-            dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+            EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
             Trace.TraceInformation(
                 $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

@@ -40,7 +40,7 @@ public sealed class MoveNctFromLoaderToWT : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}" , "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = dn.TimeRef();
+        var startTime = EstimTimeManager.TimeRef();
         // The order is expected to carry a carrier id; a null id is cast to long and fails.
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
 
@@ -71,7 +71,7 @@ public sealed class MoveNctFromLoaderToWT : WorkActionBase
         // release the w tray as it's been moved to where it's getting processed (WorkingArea)
         _locationManager.UnbookLoadingMoveBasket();
         _priorityManager.DetermineNextRequestAction();
-        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

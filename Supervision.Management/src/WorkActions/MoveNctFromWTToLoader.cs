@@ -46,7 +46,7 @@ public class MoveNctFromWTToLoader : WorkActionBase
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}" , "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
 
-        var startTime = dn.TimeRef();
+        var startTime = EstimTimeManager.TimeRef();
 
         var nctId = _manufacturingOrderDatasManager.GetNctId(manufacturingOrder);
         // Without a carrier id nothing is moved and the order ends as PartiallyDone rather than
@@ -73,7 +73,7 @@ public class MoveNctFromWTToLoader : WorkActionBase
         _locationManager.UnbookWorkingTray((long)nctId);
         _locationManager.UnbookLoadingMoveBasket();
         _priorityManager.DetermineNextRequestAction();
-        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
+        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"NctId={(nctId ?? 0)}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

@@ -46,7 +46,7 @@ public class OpenThermocyclerAction : WorkActionBase
     {
         Trace.TraceInformation(
             $"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-        var startTime = dn.TimeRef();
+        var startTime = EstimTimeManager.TimeRef();
         // The order must carry a thermocycler id; a missing value throws here before any lid
         // command.
         var thermocyclerId = _manufacturingOrderDatasManager.GetThermocyclerId(manufacturingOrder)!.Value;
@@ -83,7 +83,7 @@ public class OpenThermocyclerAction : WorkActionBase
             },
             new ErrorContext(ContextReference.OpenThermocycler, manufacturingOrder));
         
-        dn.TraceWorkActionEnd(Name.ToString(), startTime, $"ThermocyclerId={thermocyclerId}");
+        EstimTimeManager.TraceWorkActionEnd(Name.ToString(), startTime, $"ThermocyclerId={thermocyclerId}");
         Trace.TraceInformation(
             $"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
         return ManufacturingOrderEndingState.Success;

@@ -61,7 +61,7 @@ namespace Supervision.Management.WorkActions
         {
             Trace.TraceInformation($"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", $"Datas={_manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder)}");
 
-            var startTimeMs = dn.TimeRef();
+            var startTimeMs = EstimTimeManager.TimeRef();
 
             var thermocyclerId = _manufacturingOrderDatasManager.GetThermocyclerId(manufacturingOrder).Value;
 
@@ -190,7 +190,7 @@ namespace Supervision.Management.WorkActions
                                                );
 
                         //Partition (preheating+ chip partition)
-                        dn.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Partitioning);
+                        EstimTimeManager.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Partitioning);
                         if (!string.IsNullOrEmpty(partitionProgram))
                         {
                             thermoLogFile.StartPartitionStep();
@@ -230,13 +230,13 @@ namespace Supervision.Management.WorkActions
 
                             thermoLogFile.EndPartitionStep();
                         }
-                        dn.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Partitioning);
+                        EstimTimeManager.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Partitioning);
 
 
                         // Amplification (preheating+ amplification !!must be at the same time for several chips)
                         if (amplificationList.Any(a => !string.IsNullOrEmpty(a)))
                         {
-                            dn.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Amplifying);
+                            EstimTimeManager.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Amplifying);
                             thermoLogFile.StartAmplifyingStep(
                                 _globalInstrument.GetManagedHeatingPlates(thermocyclerId)[0],
                                 _globalInstrument.GetManagedHeatingPlates(thermocyclerId)[1],
@@ -264,16 +264,16 @@ namespace Supervision.Management.WorkActions
 
                     // Reached only when the handled block returns normally; a thrown error skips
                     // the Amplifying end time and goes straight to release.
-                    dn.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Amplifying);
+                    EstimTimeManager.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Amplifying);
                 }
                 finally
                 {
                     // Release (preheating+ release)
-                    dn.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Releasing);
+                    EstimTimeManager.UpdateNctChipsStepRealTimeStart(nctId, TaskStep.Releasing);
                     if (!string.IsNullOrEmpty(releaseProgram))
                         PerformRelease(manufacturingOrder, thermocyclerId, orderedChipList, releaseCycle, thermoLogFile);
 
-                    dn.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Releasing);
+                    EstimTimeManager.UpdateNctChipsStepRealTimeEnd(nctId, TaskStep.Releasing);
                 }
             }
             finally
@@ -292,7 +292,7 @@ namespace Supervision.Management.WorkActions
             // the NCT cancel depend on it.
             EndExecuteManufacturingOrder(manufacturingOrder);
 
-            dn.TraceWorkActionEnd($"{Name}", startTimeMs, $"ThermocyclerId={thermocyclerId}", $"Chips=" + chipList);
+            EstimTimeManager.TraceWorkActionEnd($"{Name}", startTimeMs, $"ThermocyclerId={thermocyclerId}", $"Chips=" + chipList);
             Trace.TraceInformation($"Execute {Name}", $"return={ManufacturingOrderEndingState.Success}");
             return ManufacturingOrderEndingState.Success;
         }

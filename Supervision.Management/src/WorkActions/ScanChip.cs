@@ -74,7 +74,7 @@ namespace Supervision.Management.WorkActions
       _ledBlock = ledBlock;
       _locationManager = locationManager;
       _priorityManager = priorityManager;
-      dn = estimTimeManager;
+      EstimTimeManager = estimTimeManager;
     }
     #endregion
 
@@ -87,7 +87,7 @@ namespace Supervision.Management.WorkActions
     public override CommonDataEnumTypes.ManufacturingOrderEndingState ExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
     {
       Trace.TraceInformation($"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-      double time = dn.TimeRef();
+      double time = EstimTimeManager.TimeRef();
 
       int imageCount = 0;
       int ledCount = 0;
@@ -99,7 +99,7 @@ namespace Supervision.Management.WorkActions
       // hardware work but still runs the order-end steps and returns Success.
       if (chip.State == CommonDataEnumTypes.ChipState.WaitForScanning || chip.State == CommonDataEnumTypes.ChipState.Scanning)
       {
-        dn.UpdateChipStepRealTimeStart(chipBarcode, TaskStep.Scanning);
+        EstimTimeManager.UpdateChipStepRealTimeStart(chipBarcode, TaskStep.Scanning);
 
         CommonDataEnumTypes.RoboticLocation workingTrayLocation = chip.CurrentLocation.Value;
 
@@ -394,8 +394,8 @@ namespace Supervision.Management.WorkActions
 
       EndExecuteManufacturingOrder(manufacturingOrder);
 
-      dn.UpdateChipStepRealTimeEnd(chipBarcode, TaskStep.Scanning);
-      dn.TraceWorkActionEnd($"{Name}", time, $"ChipBarCode={chipBarcode}", $"MaskToScan=0x{chip.ChambersMaskToScan.Value:X4}", $"ledCount={ledCount}", $"ImageCount={imageCount}");
+      EstimTimeManager.UpdateChipStepRealTimeEnd(chipBarcode, TaskStep.Scanning);
+      EstimTimeManager.TraceWorkActionEnd($"{Name}", time, $"ChipBarCode={chipBarcode}", $"MaskToScan=0x{chip.ChambersMaskToScan.Value:X4}", $"ledCount={ledCount}", $"ImageCount={imageCount}");
 
       Trace.TraceInformation($"Execute {Name}", $"return={CommonDataEnumTypes.ManufacturingOrderEndingState.Success}");
       return CommonDataEnumTypes.ManufacturingOrderEndingState.Success;

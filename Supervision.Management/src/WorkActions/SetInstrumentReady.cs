@@ -111,7 +111,7 @@ namespace Supervision.Management.WorkActions
     public override CommonDataEnumTypes.ManufacturingOrderEndingState ExecuteManufacturingOrder(IManufacturingOrder manufacturingOrder)
     {
       Trace.TraceInformation($"Execute {Name}", $"manufacturingOrder={manufacturingOrder}", "Datas=" + _manufacturingOrderDatasManager.GetDatasStringForTrace(manufacturingOrder));
-      double time = dn.TimeRef();
+      double time = EstimTimeManager.TimeRef();
 
       _errorManager.Handle(() =>
                 {
@@ -121,7 +121,7 @@ namespace Supervision.Management.WorkActions
                 },
                 new ErrorContext(ContextReference.InitMachine, manufacturingOrder));
 
-      dn.TraceWorkActionEnd($"{Name}", time);
+      EstimTimeManager.TraceWorkActionEnd($"{Name}", time);
 
       Trace.TraceInformation($"Execute {Name}", $"return={CommonDataEnumTypes.ManufacturingOrderEndingState.Success}");
       return CommonDataEnumTypes.ManufacturingOrderEndingState.Success;

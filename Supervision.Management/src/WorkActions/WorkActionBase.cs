@@ -26,7 +26,7 @@ namespace Supervision.Management.WorkActions
          _dalSupervisionFacade = dalSupervisionFacade;
          _manufacturingOrderDatasManager = manufacturingOrderDatasManager;
          _estimTimeManager = estimTimeManager;
-         ETAManager.dn = estimTimeManager;
+         ETAManager.EstimTimeManager = estimTimeManager;
       }
 
       /// <summary>
