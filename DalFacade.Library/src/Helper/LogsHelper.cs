@@ -49,26 +49,26 @@ namespace DalFacade.Library.Helper
             date = date.ToLocalTime();
             // Round-trip "O" format keeps the offset, for example
             // "2024-03-05T14:02:11.1234567+01:00".
-            var text0 = date.ToString("O");
-            var text1 = param[1].ToString()!;
-            var text2 = param[2].ToString()!;
-            var text3 = param[3].ToString()!;
-            var text4 = param[4].ToString()!;
-            var text5 = param[5].ToString()!;
+            var dateTimeLocal = date.ToString("O");
+            var message = param[1].ToString()!;
+            var eventType = param[2].ToString()!;
+            var threadId = param[3].ToString()!;
+            var source = param[4].ToString()!;
+            var additionalData = param[5].ToString()!;
 
             using SQLiteCommand command = new (
                 @"INSERT INTO LOGS (
                             DateTimeLocal, Message, EventType, ThreadId, Source, AdditionalData) VALUES (
                             @dateTimeLocal, @message, @eventType, @threadId, @source, @additionalData)", 
                 connection);
-            command.Parameters.AddWithValue("@dateTimeLocal", text0);
-            command.Parameters.AddWithValue("@message", text1);
-            command.Parameters.AddWithValue("@eventType", text2);
+            command.Parameters.AddWithValue("@dateTimeLocal", dateTimeLocal);
+            command.Parameters.AddWithValue("@message", message);
+            command.Parameters.AddWithValue("@eventType", eventType);
             // ThreadId is bound as text, and SQLite converts it through the INTEGER column
             // affinity.
-            command.Parameters.AddWithValue("@threadId", text3);
-            command.Parameters.AddWithValue("@source", text4);
-            command.Parameters.AddWithValue("@additionalData", text5);
+            command.Parameters.AddWithValue("@threadId", threadId);
+            command.Parameters.AddWithValue("@source", source);
+            command.Parameters.AddWithValue("@additionalData", additionalData);
             // The connection must already be open and hold the LOGS table created by Create.
             return command.ExecuteNonQuery() > 0;
         }        
