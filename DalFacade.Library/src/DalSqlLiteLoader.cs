@@ -122,7 +122,7 @@ namespace DalFacade.Library
             var config = new TraceConfigCommunication
             {
                 TraceBehavior = parameter.RemoveDefaultTracer ? TraceStaticBehavior.TraceRemoveDefaultListenerOnly : TraceStaticBehavior.Default,
-                PageSize = 10000,
+                PageSize = InitialConfiguration.PAGE_SIZE,
                 MaximumTimeForFlush = InitialConfiguration.MaximumTimeForFlush,
                 TraceLevel = parameter.LogLevelMinimum,
                 RescueLogDirectory = EnvironmentManager.QX700InstrumentControllerLogsFolder.FullName,
