@@ -123,7 +123,7 @@ namespace Supervision.Management.ETA
             releaseDuration = (int)Math.Round(durationRelease);
             // The total is taken from the already rounded stage values, so it matches the sum of
             // the three out parameters.
-            return (int)(partitionDuration + amplificationDuration + releaseDuration); //Duration in sec
+            return partitionDuration + amplificationDuration + releaseDuration; //Duration in sec
         }
 
         public static double ComputeScanningChipDuration(string xmlScanProgram, int chambersMaskToScan,

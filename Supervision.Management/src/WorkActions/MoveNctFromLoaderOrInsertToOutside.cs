@@ -121,7 +121,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
 
             // Validates the move to Ejected before the hardware moves; the insertion path with no
             // known carrier skips this check because there is no id to validate.
-            _locationManager.CheckMoveNct((long)nct.Id, LoaderLocation.ReturnToUserPosition);
+            _locationManager.CheckMoveNct(nct.Id, LoaderLocation.ReturnToUserPosition);
         }
 
         _errorManager.Handle(() =>
@@ -172,7 +172,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                                 // The location is updated inside the callback so the database
                                 // reflects the ejection as soon as the hardware reports it, before
                                 // the call returns.
-                                _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.ReturnToUserPosition);
+                                _locationManager.UpdateMoveNct(nct.Id, LoaderLocation.ReturnToUserPosition);
                             });
                     }
 
@@ -181,9 +181,9 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                     if (freeWorkingTrayId == true)
                     {
                         _loading.MoveNctFromWaToSlot((LoaderLocation) newStoringPlace, CallingMode.Blocking, true);
-                        _locationManager.UpdateMoveNct((long) neededInWaForFreeWtNct.Id,
+                        _locationManager.UpdateMoveNct(neededInWaForFreeWtNct.Id,
                             (LoaderLocation) newStoringPlace);
-                        _locationManager.UnbookWorkingTray((long) neededInWaForFreeWtNct.Id);
+                        _locationManager.UnbookWorkingTray(neededInWaForFreeWtNct.Id);
                     }
                 }
                 else
@@ -194,7 +194,7 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                     var barcodeReadChips = new List<IChipDal?> {null, null, null};
                     _loading.MoveNctFromLoaderToOutside(nctLocation, CallingMode.Blocking, true, barcodes =>
                     {
-                        var nctChips = _dalSupervisionFacade.GetChipsByNct((long) nct.Id);
+                        var nctChips = _dalSupervisionFacade.GetChipsByNct(nct.Id);
 
                         for (var barcodeId = 0; barcodeId < barcodes.Count; barcodeId++)
                         {
@@ -227,9 +227,9 @@ public class MoveNctFromLoaderOrInsertToOutside : WorkActionBase
                             }
                         }
 
-                        _locationManager.UpdateMoveNct((long) nct.Id, LoaderLocation.ReturnToUserPosition);
+                        _locationManager.UpdateMoveNct(nct.Id, LoaderLocation.ReturnToUserPosition);
 
-                        _locationManager.RemoveNctFromListToEject((long) nct.Id);
+                        _locationManager.RemoveNctFromListToEject(nct.Id);
 
                         // Captured so the checks after the move can run on the barcodes reported
                         // during ejection; if the callback never runs the list stays empty and

@@ -108,7 +108,7 @@ namespace Supervision.Management.WorkActions
                     parserXML.ParseXMLContentToPressureProgram(partitionProgram);
                     var programme = parserXML.PressureProgram;
                     // The thermocycler is chosen from the id carried by the order.
-                    IThermo th = _robotic.ThermoFactory.Thermo((ThermoID)thermocyclerId.Value);
+                    IThermo th = _robotic.ThermoFactory.Thermo(thermocyclerId.Value);
                     // Temperature must be set before the activation states so the unit is at
                     // program temperature when pistons switch on.
                     th.SetTemperature('0', programme.Temperature.Value);
