@@ -28,9 +28,7 @@ namespace DalFacade.Library
         {
             foreach (var item in _bootstrapperCores)
             {
-                // The cast assumes the container passed in also implements
-                // IInjectionContainerRegister; otherwise it throws InvalidCastException.
-                item.Register((IInjectionContainerRegister)container);
+                item.Register(container);
             }
         }
 

@@ -20,12 +20,12 @@ public class SupervisionLibrary : LibraryWithParameters<DatabaseParameter>
     public override void Register(IInjectionContainer container)
     {
         _container = container;
-        ((BootStrapperCore)_bootSupervision).Register(container);
+        _bootSupervision.Register(container);
     }
 
     protected override void LoadSpecific(DatabaseParameter databaseParameter)
     {
-        ((BootStrapperCore)_bootSupervision).Initialize(_container!);
+        _bootSupervision.Initialize(_container!);
         // Runs after Initialize on the same container, so the loader resolves with the
         // bootstrapper's setup in place. Register must have run first, or _container is still null
         // here.
