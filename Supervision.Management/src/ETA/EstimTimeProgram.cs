@@ -76,10 +76,10 @@ namespace Supervision.Management.ETA
             {
                 // Slopes above 0 and below 3 are used as given; zero, negative or faster slopes
                 // are capped at 3 degrees per second. A 35 to 95 change at slope 5 counts as 20 s.
-                if(step.SlopeHP > 0 && step.SlopeHP < 3.0f)
+                if(step.SlopeHP > 0 && step.SlopeHP < CommonData.Constants.MAX_HW_TEMPERATURE_SLOPE)
                     ret += Math.Abs(prevTemp - step.TempHP) / step.SlopeHP;
                 else
-                    ret += Math.Abs(prevTemp - step.TempHP) / 3.0f;
+                    ret += Math.Abs(prevTemp - step.TempHP) / CommonData.Constants.MAX_HW_TEMPERATURE_SLOPE;
                 ret += step.Duration + _delayStepDurationCompensation; // Duration in Second
                 prevTemp = step.TempHP;
             }
