@@ -220,11 +220,11 @@ namespace Supervision.Management.Managers
             lock (_thermocyclerBooking)
             {
                 // Search if already booked
-                var brtc = GetBookedThermocyclerByNct(nctId);
+                var bookedThermocycler = GetBookedThermocyclerByNct(nctId);
 
-                if (brtc != null)
+                if (bookedThermocycler != null)
                 {
-                    return brtc;
+                    return bookedThermocycler;
                 }
 
                 // Not yet booked
