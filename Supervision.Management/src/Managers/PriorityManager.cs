@@ -113,9 +113,9 @@ namespace Supervision.Management.Managers
         {
             Trace.TraceInformation($"{_logSource}.GlobalInstrument_AfterRoboticInitializationInUserMode Begin");
             _locationManager.InitializeBooking();
-            var thermo1NcTs = _locationManager.GetChipsByThermocycler(ThermoID.TC1);
-            var thermo2NcTs = _locationManager.GetChipsByThermocycler(ThermoID.TC2);
-            var jobIdList = thermo1NcTs.Select(e => e.JobId).Union(thermo2NcTs.Select(e => e.JobId)).Distinct().ToList();
+            var thermo1Chips = _locationManager.GetChipsByThermocycler(ThermoID.TC1);
+            var thermo2Chips = _locationManager.GetChipsByThermocycler(ThermoID.TC2);
+            var jobIdList = thermo1Chips.Select(e => e.JobId).Union(thermo2Chips.Select(e => e.JobId)).Distinct().ToList();
 
             _jobsToProcess.Clear();
             foreach (var jobId in jobIdList)

@@ -99,8 +99,8 @@ namespace Supervision.Management.WorkActions
                     // The chip barcode is written into the order data, updating an existing ChipId
                     // entry rather than adding a duplicate, so traces and later steps see which
                     // chip this order moved.
-                    var nextOp = _manufacturingOrderDatasManager.GetManufacturingOrderDatas(manufacturingOrder).FirstOrDefault(d => d.Name == OrderDataName.ChipBarCode);
-                    if (nextOp is null)
+                    var chipBarCodeData = _manufacturingOrderDatasManager.GetManufacturingOrderDatas(manufacturingOrder).FirstOrDefault(d => d.Name == OrderDataName.ChipBarCode);
+                    if (chipBarCodeData is null)
                     {
                         _manufacturingOrderDatasManager.AddManufacturingOrderDatas(manufacturingOrder, new ManufacturingOrderData()
                         {
@@ -111,7 +111,7 @@ namespace Supervision.Management.WorkActions
                     }
                     else
                     {
-                        nextOp.Value = _chipToMove.BarCode;
+                        chipBarCodeData.Value = _chipToMove.BarCode;
                     }
                     break;
                 }
