@@ -11,21 +11,21 @@ namespace CommonException.Layers
         /// <summary>
         ///     The lean manufacturing order JSON is null
         /// </summary>
-        public const ErrorCodes MoljwnrNull = (ErrorCodes)0xA0000919;
+        public const ErrorCodes ManufacturingOrderLeanJsonNull = (ErrorCodes)0xA0000919;
 
         /// <summary>
         ///     The lean manufacturing order JSON cannot be parsed
         /// </summary>
-        public const ErrorCodes MoljwnrParseError = (ErrorCodes)0xA000091A;
+        public const ErrorCodes ManufacturingOrderLeanJsonParseError = (ErrorCodes)0xA000091A;
 
         /// <summary>
         ///     The full manufacturing order JSON is null
         /// </summary>
-        public const ErrorCodes MoljwnrJsonNull = (ErrorCodes)0xA000091B;
+        public const ErrorCodes ManufacturingOrderJsonNull = (ErrorCodes)0xA000091B;
 
         /// <summary>
         ///     The full manufacturing order JSON cannot be parsed
         /// </summary>
-        public const ErrorCodes MoljwnrJsonParseError = (ErrorCodes)0xA000091C;
+        public const ErrorCodes ManufacturingOrderJsonParseError = (ErrorCodes)0xA000091C;
     }
 }

@@ -36,13 +36,13 @@ namespace ErrorManager.Strategies.Mapping
                 ContextReference.ManufacturingOrder);
             // These two pairs use Map rather than MapWithContinuation, and key on the lean JSON
             // and full JSON order contexts instead of the manufacturing order.
-            c.Map<FTH005>(ManagerLayerPoco.MoljwnrNull,
+            c.Map<FTH005>(ManagerLayerPoco.ManufacturingOrderLeanJsonNull,
                 ContextReference.ManufacturingOrderleanJson);
-            c.Map<FTH005>(ManagerLayerPoco.MoljwnrParseError,
+            c.Map<FTH005>(ManagerLayerPoco.ManufacturingOrderLeanJsonParseError,
                 ContextReference.ManufacturingOrderleanJson);
-            c.Map<FTH006>(ManagerLayerPoco.MoljwnrJsonNull,
+            c.Map<FTH006>(ManagerLayerPoco.ManufacturingOrderJsonNull,
                 ContextReference.ManufacturingOrderJson);
-            c.Map<FTH006>(ManagerLayerPoco.MoljwnrJsonParseError,
+            c.Map<FTH006>(ManagerLayerPoco.ManufacturingOrderJsonParseError,
                 ContextReference.ManufacturingOrderJson);
             c.MapWithContinuation<FTH007>(DataLayerPoco.ChipEjectUpdateFail,
                 ContextReference.ManufacturingOrder);
