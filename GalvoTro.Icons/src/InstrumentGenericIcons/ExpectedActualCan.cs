@@ -170,27 +170,27 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 		{
 			// The connection pair has no change callback, so no difference flag is derived for
 			// connections.
-			ActualConnectionProperty = DependencyProperty.Register("ActualConnection", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata((object)true));
+			ActualConnectionProperty = DependencyProperty.Register("ActualConnection", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata(true));
 			// Both level properties share OnLevelChanged, so a change on either side refreshes
 			// DiffLevel. For example, ExpectedLevel Normal with ActualLevel Normal gives false;
 			// any other ActualLevel gives true.
-			ActualLevelProperty = DependencyProperty.Register("ActualLevel", typeof(CanLiquidLevel), typeof(ExpectedActualCan), new PropertyMetadata((object)CanLiquidLevel.Normal, OnLevelChanged));
-			ActualTypeProperty = DependencyProperty.Register("ActualType", typeof(SystemCanType), typeof(ExpectedActualCan), new PropertyMetadata((object)SystemCanType.System, OnTypeChanged));
+			ActualLevelProperty = DependencyProperty.Register("ActualLevel", typeof(CanLiquidLevel), typeof(ExpectedActualCan), new PropertyMetadata(CanLiquidLevel.Normal, OnLevelChanged));
+			ActualTypeProperty = DependencyProperty.Register("ActualType", typeof(SystemCanType), typeof(ExpectedActualCan), new PropertyMetadata(SystemCanType.System, OnTypeChanged));
 			// False matches the defaults: both levels start at Normal and both types start at
 			// System. The callbacks only run on a change, so nothing recomputes the flags at
 			// construction.
-			DiffLevelProperty = DependencyProperty.Register("DiffLevel", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata((object)false));
-			DiffTypeProperty = DependencyProperty.Register("DiffType", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata((object)false));
+			DiffLevelProperty = DependencyProperty.Register("DiffLevel", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata(false));
+			DiffTypeProperty = DependencyProperty.Register("DiffType", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata(false));
 			// This brush object is the default for every instance that does not set its own
 			// ErrorBrush.
-			ErrorBrushProperty = DependencyProperty.Register("ErrorBrush", typeof(Brush), typeof(ExpectedActualCan), new PropertyMetadata((object)new SolidColorBrush(Colors.Red)));
-			ExcpectedConnectionProperty = DependencyProperty.Register("ExcpectedConnection", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata((object)true));
-			ExpectedLevelProperty = DependencyProperty.Register("ExpectedLevel", typeof(CanLiquidLevel), typeof(ExpectedActualCan), new PropertyMetadata((object)CanLiquidLevel.Normal, OnLevelChanged));
-			ExpectedTypeProperty = DependencyProperty.Register("ExpectedType", typeof(SystemCanType), typeof(ExpectedActualCan), new PropertyMetadata((object)SystemCanType.System, OnTypeChanged));
-			NormalBrushProperty = DependencyProperty.Register("NormalBrush", typeof(Brush), typeof(ExpectedActualCan), new PropertyMetadata((object)new SolidColorBrush(Colors.White)));
+			ErrorBrushProperty = DependencyProperty.Register("ErrorBrush", typeof(Brush), typeof(ExpectedActualCan), new PropertyMetadata(new SolidColorBrush(Colors.Red)));
+			ExcpectedConnectionProperty = DependencyProperty.Register("ExcpectedConnection", typeof(bool), typeof(ExpectedActualCan), new PropertyMetadata(true));
+			ExpectedLevelProperty = DependencyProperty.Register("ExpectedLevel", typeof(CanLiquidLevel), typeof(ExpectedActualCan), new PropertyMetadata(CanLiquidLevel.Normal, OnLevelChanged));
+			ExpectedTypeProperty = DependencyProperty.Register("ExpectedType", typeof(SystemCanType), typeof(ExpectedActualCan), new PropertyMetadata(SystemCanType.System, OnTypeChanged));
+			NormalBrushProperty = DependencyProperty.Register("NormalBrush", typeof(Brush), typeof(ExpectedActualCan), new PropertyMetadata(new SolidColorBrush(Colors.White)));
 			// Points the default style lookup at this type. Without it the theme style keyed on
 			// ExpectedActualCan would not be picked up.
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ExpectedActualCan), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(ExpectedActualCan)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ExpectedActualCan), new FrameworkPropertyMetadata(typeof(ExpectedActualCan)));
 		}
 
 		private static void OnLevelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -29,9 +29,9 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 
 		static ExternalLiquidWasteIcon()
 		{
-			StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(ExternalLiquidWasteIcon), new PropertyMetadata((object)Stretch.Uniform));
+			StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(ExternalLiquidWasteIcon), new PropertyMetadata(Stretch.Uniform));
 			// Needed so the theme style keyed on this type supplies the template.
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ExternalLiquidWasteIcon), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(ExternalLiquidWasteIcon)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ExternalLiquidWasteIcon), new FrameworkPropertyMetadata(typeof(ExternalLiquidWasteIcon)));
 		}
 	}
 }

@@ -30,8 +30,8 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 		static ForbiddenSignIcon()
 		{
 			// IndianRed is the fill until a screen sets SignBackground.
-			SignBackgroundProperty = DependencyProperty.Register("SignBackground", typeof(Brush), typeof(ForbiddenSignIcon), new PropertyMetadata((object)new SolidColorBrush(Colors.IndianRed)));
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ForbiddenSignIcon), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(ForbiddenSignIcon)));
+			SignBackgroundProperty = DependencyProperty.Register("SignBackground", typeof(Brush), typeof(ForbiddenSignIcon), new PropertyMetadata(new SolidColorBrush(Colors.IndianRed)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ForbiddenSignIcon), new FrameworkPropertyMetadata(typeof(ForbiddenSignIcon)));
 		}
 	}
 }

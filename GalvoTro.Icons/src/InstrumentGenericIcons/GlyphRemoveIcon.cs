@@ -29,9 +29,9 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 
 		static GlyphRemoveIcon()
 		{
-			StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(GlyphRemoveIcon), new PropertyMetadata((object)Stretch.Uniform));
+			StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(GlyphRemoveIcon), new PropertyMetadata(Stretch.Uniform));
 			// Without this key the icon gets no template of its own.
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(GlyphRemoveIcon), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(GlyphRemoveIcon)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(GlyphRemoveIcon), new FrameworkPropertyMetadata(typeof(GlyphRemoveIcon)));
 		}
 	}
 }

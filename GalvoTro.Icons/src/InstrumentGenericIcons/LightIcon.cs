@@ -28,8 +28,8 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 		static LightIcon()
 		{
 			// A newly placed light shows as off until IsOn is set.
-			IsOnProperty = DependencyProperty.Register("IsOn", typeof(bool), typeof(LightIcon), new PropertyMetadata((object)false));
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(LightIcon), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(LightIcon)));
+			IsOnProperty = DependencyProperty.Register("IsOn", typeof(bool), typeof(LightIcon), new PropertyMetadata(false));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(LightIcon), new FrameworkPropertyMetadata(typeof(LightIcon)));
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 	[Browsable(false)]
 	public class MainStrokeBrushControl : Control
 	{
-		public static readonly DependencyProperty MainStrokeProperty = DependencyProperty.Register("MainStroke", typeof(Brush), typeof(MainStrokeBrushControl), new PropertyMetadata((object)new SolidColorBrush(Colors.White)));
+		public static readonly DependencyProperty MainStrokeProperty = DependencyProperty.Register("MainStroke", typeof(Brush), typeof(MainStrokeBrushControl), new PropertyMetadata(new SolidColorBrush(Colors.White)));
 		[Category("Custom")]
 		[Browsable(true)]
 		public Brush MainStroke

@@ -115,16 +115,16 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 
 		static MaintenanceQcSign()
 		{
-			AlertBrushProperty = DependencyProperty.Register("AlertBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata((object)new SolidColorBrush(Colors.White)));
+			AlertBrushProperty = DependencyProperty.Register("AlertBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata(new SolidColorBrush(Colors.White)));
 			// ControlMode is the only property with a change callback, and it drives which
 			// template part is visible.
-			ControlModeProperty = DependencyProperty.Register("ControlMode", typeof(MaintenanceQcMode), typeof(MaintenanceQcSign), new PropertyMetadata((object)MaintenanceQcMode.Mainenance, ControleModechanged));
-			ErrorBrushProperty = DependencyProperty.Register("ErrorBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata((object)new SolidColorBrush(Colors.Red)));
+			ControlModeProperty = DependencyProperty.Register("ControlMode", typeof(MaintenanceQcMode), typeof(MaintenanceQcSign), new PropertyMetadata(MaintenanceQcMode.Mainenance, ControleModechanged));
+			ErrorBrushProperty = DependencyProperty.Register("ErrorBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata(new SolidColorBrush(Colors.Red)));
 			// Valid is the starting state, so the error, warning and alert brushes apply only once
 			// State is changed.
-			StateProperty = DependencyProperty.Register("State", typeof(MaintenanceQcState), typeof(MaintenanceQcSign), new PropertyMetadata((object)MaintenanceQcState.Valid));
-			WarningBrushProperty = DependencyProperty.Register("WarningBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata((object)new SolidColorBrush(Colors.Orange)));
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MaintenanceQcSign), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(MaintenanceQcSign)));
+			StateProperty = DependencyProperty.Register("State", typeof(MaintenanceQcState), typeof(MaintenanceQcSign), new PropertyMetadata(MaintenanceQcState.Valid));
+			WarningBrushProperty = DependencyProperty.Register("WarningBrush", typeof(Brush), typeof(MaintenanceQcSign), new PropertyMetadata(new SolidColorBrush(Colors.Orange)));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MaintenanceQcSign), new FrameworkPropertyMetadata(typeof(MaintenanceQcSign)));
 		}
 
 		private static void ControleModechanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

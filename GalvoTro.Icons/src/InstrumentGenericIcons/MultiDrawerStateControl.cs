@@ -63,14 +63,14 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 		static MultiDrawerStateControl()
 		{
 			// Starts hidden, like the arrow.
-			ExlamationVisibilityProperty = DependencyProperty.Register("ExlamationVisibility", typeof(Visibility), typeof(MultiDrawerStateControl), new PropertyMetadata((object)Visibility.Collapsed));
-			ArrowVisibilityProperty = DependencyProperty.Register("ArrowVisibility", typeof(Visibility), typeof(MultiDrawerStateControl), new PropertyMetadata((object)Visibility.Collapsed));
+			ExlamationVisibilityProperty = DependencyProperty.Register("ExlamationVisibility", typeof(Visibility), typeof(MultiDrawerStateControl), new PropertyMetadata(Visibility.Collapsed));
+			ArrowVisibilityProperty = DependencyProperty.Register("ArrowVisibility", typeof(Visibility), typeof(MultiDrawerStateControl), new PropertyMetadata(Visibility.Collapsed));
 			// None means no drawer is drawn as open by default.
-			DrawerPositionProperty = DependencyProperty.Register("DrawerPosition", typeof(OpenDrawerPosition), typeof(MultiDrawerStateControl), new PropertyMetadata((object)OpenDrawerPosition.None));
+			DrawerPositionProperty = DependencyProperty.Register("DrawerPosition", typeof(OpenDrawerPosition), typeof(MultiDrawerStateControl), new PropertyMetadata(OpenDrawerPosition.None));
 			// The default 0.4 is stored as given. There is no coercion, so values outside 0 to 1
 			// are kept unchanged.
-			ShadedDrawerOpacityProperty = DependencyProperty.Register("ShadedDrawerOpacity", typeof(double), typeof(MultiDrawerStateControl), new PropertyMetadata((object)0.4));
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MultiDrawerStateControl), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(MultiDrawerStateControl)));
+			ShadedDrawerOpacityProperty = DependencyProperty.Register("ShadedDrawerOpacity", typeof(double), typeof(MultiDrawerStateControl), new PropertyMetadata(0.4));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MultiDrawerStateControl), new FrameworkPropertyMetadata(typeof(MultiDrawerStateControl)));
 		}
 	}
 }

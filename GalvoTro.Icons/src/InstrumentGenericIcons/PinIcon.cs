@@ -28,8 +28,8 @@ namespace GalvoTro.Icons.InstrumentGenericIcons
 		static PinIcon()
 		{
 			// Defaults to true, so a new icon shows pinned until Pinned is set to false.
-			PinnedProperty = DependencyProperty.Register("Pinned", typeof(bool), typeof(PinIcon), new PropertyMetadata((object)true));
-			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(PinIcon), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(PinIcon)));
+			PinnedProperty = DependencyProperty.Register("Pinned", typeof(bool), typeof(PinIcon), new PropertyMetadata(true));
+			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(PinIcon), new FrameworkPropertyMetadata(typeof(PinIcon)));
 		}
 	}
 }
