@@ -22,10 +22,8 @@ public class ErrorManagerLibrary : ILibrary, IDisposable
 
 	public void Register(IInjectionContainer container)
 	{
-		// Each boot registers in list order, strategies before core; the cast throws
-		// InvalidCastException if the container does not also implement
-		// IInjectionContainerRegister.
-		foreach (var b in _bootSupervision) b.Register((IInjectionContainerRegister)container);
+		// Each boot registers in list order, strategies before core.
+		foreach (var b in _bootSupervision) b.Register(container);
 	}
 
 	public void Load(IInjectionContainer container)

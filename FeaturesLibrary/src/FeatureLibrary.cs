@@ -25,9 +25,7 @@ namespace FeaturesLibrary
         {
             foreach (var b in _bootFeatures)
             {
-                // The cast assumes the container also implements IInjectionContainerRegister; if
-                // it does not, an InvalidCastException is thrown.
-                b.Register((IInjectionContainerRegister)container);
+                b.Register(container);
             }
         }
 
