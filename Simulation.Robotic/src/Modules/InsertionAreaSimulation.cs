@@ -14,7 +14,7 @@ namespace Simulation.Robotic.Modules
         private IInsertionArea _insertionArea;
         private readonly ISimulationLoaderUserActions _simulationLoaderUserActions;
         /// <inheritdoc/>
-        public IModuleBase Module { get => ((ISubModule)_insertionArea).Module; set => ((ISubModule)_insertionArea).Module = value; }
+        public IModuleBase Module { get => _insertionArea.Module; set => _insertionArea.Module = value; }
         /// <inheritdoc/>
         public Func<bool> IsParentModuleSimulated
         {

@@ -71,10 +71,10 @@ namespace Simulation.Robotic.Modules
         #region ISubModule implementation
         public IModuleBase Module
         {
-            get => ((ISubModule)_ledsBlock).Module;
+            get => _ledsBlock.Module;
             set
             {
-                ((ISubModule)_ledsBlock).Module = value;
+                _ledsBlock.Module = value;
             }
         }
         #endregion

@@ -48,12 +48,12 @@ namespace Simulation.Robotic.Modules
         {
             add
             {
-                ((IModuleBase)_opticalModule).NotifyFeaturesInFault += value;
+                _opticalModule.NotifyFeaturesInFault += value;
             }
 
             remove
             {
-                ((IModuleBase)_opticalModule).NotifyFeaturesInFault -= value;
+                _opticalModule.NotifyFeaturesInFault -= value;
             }
         }
 
@@ -98,19 +98,19 @@ namespace Simulation.Robotic.Modules
 
         public void CheckStatus(MethodInfo methodInfo)
         {
-            ((IModuleBase)_opticalModule).CheckStatus(methodInfo);
+            _opticalModule.CheckStatus(methodInfo);
         }
 
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                ((INotifyPropertyChanged)_opticalModule).PropertyChanged += value;
+                _opticalModule.PropertyChanged += value;
             }
 
             remove
             {
-                ((INotifyPropertyChanged)_opticalModule).PropertyChanged -= value;
+                _opticalModule.PropertyChanged -= value;
             }
         }
 
@@ -329,7 +329,7 @@ namespace Simulation.Robotic.Modules
 
         public void SetFeaturesInFault(IManagedException reason)
         {
-            ((IModuleBase)_opticalModule).SetFeaturesInFault(reason);
+            _opticalModule.SetFeaturesInFault(reason);
         }
 
         public void NotifyAllChamberImagesGenerated(string jobID, string chipID, string chamberID, List<string> channelsID, int numberOfTiles)

@@ -65,12 +65,12 @@ namespace Simulation.Robotic.Modules
         {
             get
             {
-                return ((ISubModule)_pinch).Module;
+                return _pinch.Module;
             }
 
             set
             {
-                ((ISubModule)_pinch).Module = value;
+                _pinch.Module = value;
             }
         }
 

@@ -58,7 +58,7 @@ namespace Simulation.Robotic.Modules
         {
             if (!IsSimulated())
             {
-                ((IDisposable)_powerMeter).Dispose();
+                _powerMeter.Dispose();
             }
         }
 

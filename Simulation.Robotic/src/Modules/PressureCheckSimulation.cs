@@ -23,11 +23,11 @@ namespace Simulation.Robotic.Modules
         {
             get
             {
-                return ((ISubModule)_pressureCheck).Module;
+                return _pressureCheck.Module;
             }
             set
             {
-                ((ISubModule)_pressureCheck).Module = value;
+                _pressureCheck.Module = value;
             }
         }
 

@@ -37,11 +37,11 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     {
         add
         {
-            ((IModuleBase)_robot).NotifyFeaturesInFault += value;
+            _robot.NotifyFeaturesInFault += value;
         }
         remove
         {
-            ((IModuleBase)_robot).NotifyFeaturesInFault -= value;
+            _robot.NotifyFeaturesInFault -= value;
         }
     }
 
@@ -131,7 +131,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     {
         get
         {
-            return ((IModuleBase)_robot).Status;
+            return _robot.Status;
         }
     }
 
@@ -139,7 +139,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     {
         get
         {
-            return ((IModuleBase)_robot).IsReady;
+            return _robot.IsReady;
         }
     }
 
@@ -147,7 +147,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     {
         get
         {
-            return ((IModuleBase)_robot).IsStopped;
+            return _robot.IsStopped;
         }
     }
 
@@ -162,7 +162,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
 
     public void CheckStatus(MethodInfo methodInfo)
     {
-        ((IModuleBase)_robot).CheckStatus(methodInfo);
+        _robot.CheckStatus(methodInfo);
     }
 
     public CommonDataEnumTypes.LidStatus[] LidStatus
@@ -214,7 +214,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
 
     public void StopAll()
     {
-        ((IModuleBase)_robot).StopAll();
+        _robot.StopAll();
     }
 
     public float ComputeRubyTileZPosition(int r, float slope, float b0)
@@ -384,11 +384,11 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
     {
         add
         {
-            ((INotifyPropertyChanged)_robot).PropertyChanged += value;
+            _robot.PropertyChanged += value;
         }
         remove
         {
-            ((INotifyPropertyChanged)_robot).PropertyChanged -= value;
+            _robot.PropertyChanged -= value;
         }
     }
 
@@ -409,7 +409,7 @@ public class RobotSimulation : SimulationDecoratorBase, IRobot
 
     public void SetFeaturesInFault(IManagedException reasom)
     {
-        ((IModuleBase)_robot).SetFeaturesInFault(reasom);
+        _robot.SetFeaturesInFault(reasom);
     }
 
     public void CheckAndCloseOpenedLid(CommonDataEnumTypes.ThermoID thermo)
