@@ -143,8 +143,7 @@ namespace Controller.Common
         {
             // Chips of any type other than Ruby fall back to the S4NiO chamber set.
             var en = ChipType.Ruby == typeChip ? typeof(RubyChamber) : typeof(S4NiOChamber);
-            Dictionary<string, ChipFlags> data = Enum.GetNames(en).ToDictionary(t => t.ToString(), t => flag);
-            return data;
+            return Enum.GetNames(en).ToDictionary(t => t.ToString(), t => flag);
         }
     }
 
