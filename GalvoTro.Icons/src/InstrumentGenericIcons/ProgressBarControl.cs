@@ -326,8 +326,7 @@ DependencyProperty.Register("IndeterminateAnimationSpeed", typeof(double), typeo
         {
             // Left padding is doubled in place of adding the right padding, so the usable width is
             // exact only for symmetric padding; at zero width the result can go negative.
-            double maximiumValue = this.InnerContainer.ActualWidth - (this.InnerContainer.Padding.Left * 2);
-            return maximiumValue;
+            return this.InnerContainer.ActualWidth - (this.InnerContainer.Padding.Left * 2);
         }
 
         /// <summary>
