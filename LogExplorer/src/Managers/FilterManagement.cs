@@ -244,8 +244,7 @@ namespace LogExplorer.Managers
             var i = operatorType == OperatorType.Equals ? 4 : 5;
             // All lines blank means no condition at all, rather than empty parentheses.
             if (!canAdd) return string.Empty;
-            var filter2 = "(" + filter.Substring(0, filter.Length - i) + ")";
-            return filter2;
+            return "(" + filter.Substring(0, filter.Length - i) + ")";
         }
 
         public void Load(System.IO.BinaryReader binaryReader)
