@@ -177,8 +177,7 @@ namespace Parameters
                 {
                     ParameterList.Add(Parameter);
                 }
-                var x = (ParameterList, jsonParametersStruct.Key);
-                return x;
+                return (ParameterList, jsonParametersStruct.Key);
             }
             catch
             {
