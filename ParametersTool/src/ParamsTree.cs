@@ -71,7 +71,6 @@ public class ParamsTree
     /// </summary>
     static List<string> ParameterNodes(string parameterName)
     {
-        var names = parameterName.Split('.').ToList();
-        return names;
+        return parameterName.Split('.').ToList();
     }
 }
