@@ -140,17 +140,17 @@ namespace Utility
 		{
 			// With step 1: 2.4 gives 1 because its remainder 0.4 is under half a step, 2.6 gives
 			// 2, and anything below one step gives 0.
-			float num = continuousValue / step;
-			float num2 = continuousValue % step;
-			if (num < 1f)
+			float steps = continuousValue / step;
+			float remainder = continuousValue % step;
+			if (steps < 1f)
 			{
 				return 0u;
 			}
-			if (num2 < step / 2f)
+			if (remainder < step / 2f)
 			{
-				return (uint)(num - 1f);
+				return (uint)(steps - 1f);
 			}
-			return (uint)num;
+			return (uint)steps;
 		}
 	}
 }

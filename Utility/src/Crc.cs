@@ -10,47 +10,47 @@ namespace Utility
 		/// </summary>
 		public static ushort Crc16(List<byte> buffer)
 		{
-			int num = buffer.Count;
-			ushort num2 = ushort.MaxValue;
-			for (int i = 0; i < num; i++)
+			int length = buffer.Count;
+			ushort crc = ushort.MaxValue;
+			for (int i = 0; i < length; i++)
 			{
-				num2 = (ushort)(num2 ^ buffer[i]);
+				crc = (ushort)(crc ^ buffer[i]);
 				for (int j = 0; j < 8; j++)
 				{
-					ushort num3 = (ushort)(num2 & 1);
-					num2 = (ushort)(num2 >> 1);
-					if (num3 != 0)
+					ushort lowBit = (ushort)(crc & 1);
+					crc = (ushort)(crc >> 1);
+					if (lowBit != 0)
 					{
-						num2 = (ushort)(num2 ^ 0xA001);
+						crc = (ushort)(crc ^ 0xA001);
 					}
 				}
 			}
-			return num2;
+			return crc;
 		}
 
 		public static ushort Crc16(byte[] buffer, int bufferLen)
 		{
-			int num = buffer.Length;
+			int length = buffer.Length;
 			// Only the first bufferLen bytes count, capped at the array length.
-			if (bufferLen < num)
+			if (bufferLen < length)
 			{
-				num = bufferLen;
+				length = bufferLen;
 			}
-			ushort num2 = ushort.MaxValue;
-			for (int i = 0; i < num; i++)
+			ushort crc = ushort.MaxValue;
+			for (int i = 0; i < length; i++)
 			{
-				num2 = (ushort)(num2 ^ buffer[i]);
+				crc = (ushort)(crc ^ buffer[i]);
 				for (int j = 0; j < 8; j++)
 				{
-					ushort num3 = (ushort)(num2 & 1);
-					num2 = (ushort)(num2 >> 1);
-					if (num3 != 0)
+					ushort lowBit = (ushort)(crc & 1);
+					crc = (ushort)(crc >> 1);
+					if (lowBit != 0)
 					{
-						num2 = (ushort)(num2 ^ 0xA001);
+						crc = (ushort)(crc ^ 0xA001);
 					}
 				}
 			}
-			return num2;
+			return crc;
 		}
 	}
 }
