@@ -60,11 +60,10 @@ namespace Utility
 
 		public static float BytesToFloat(byte[] b32)
 		{
-			byte[] array = b32;
 			// Reverses the caller's array in place, so after the call its bytes are in the
 			// opposite order.
-			Array.Reverse(array);
-			return BitConverter.ToSingle(array);
+			Array.Reverse(b32);
+			return BitConverter.ToSingle(b32);
 		}
 
 		public static float BytesToFloat(List<byte> list)
