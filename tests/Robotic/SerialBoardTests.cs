@@ -7,6 +7,10 @@ using Robotic;
 using Robotic.BoardCommunication;
 using Robotic.Com232;
 using Robotic.IMF;
+using Robotic.InputOutputSensors;
+using Robotic.Robot;
+using Robotic.RoboticCommand;
+using Tests.InstrumentFeatures;
 using Xunit;
 
 namespace Tests.Robotic;
@@ -104,6 +108,22 @@ public class SerialBoardTests
         imf.SetColor(ImfArea.Status, 0, 255, 0);
 
         Assert.Equal(3, port.Sent.Count(f => f[1] == 0x41)); // the colour frame, tried three times
+    }
+
+    [Fact]
+    public void PinchOpenEndsWhenTheBoardReportsThePinchOpen()
+    {
+        var container = new InjectionContainer();
+        container.Register<IParametersManager, ParametersManager>();
+        new RoboticBoot().Register(container);
+        // Input states: bit 0 clear is the pinch open.
+        var port = new FakeBoardPort((code, _) => code == 0x51 ? new byte[] { 0x00 } : Array.Empty<byte>());
+        var board = container.Resolve<IBoardDriverFactory>().BoardDriver(ElectronicBoardID.RobotBoard);
+        ((SerialBoard)((BoardDriver)board).SerialBoard).SerialPortCom = port;
+        var pinch = new Pinch(container.Resolve<IParametersManager>(), new RoboticCmdManager(), Fake.Of<IInputOutputSensors>()) { PinchSensorBoardDriver = board };
+
+        Assert.True(pinch.MovePinch(PinchRequest.Open, CallingMode.Blocking, throwException: false).IsTerminatedSuccessfully);
+        Assert.False(pinch.MovePinch(PinchRequest.Close, CallingMode.Blocking, throwException: false).IsTerminatedSuccessfully);
     }
 
     private static byte[] Move(ref int motor, byte[] data)

@@ -119,7 +119,7 @@ namespace Robotic.Robot
             _pinchCommand = _cmdManager.RunCmd(() =>
             {
                 // The sensor status that marks this request as done.
-                CommonDataEnumTypes.PinchStatus state = (request == CommonDataEnumTypes.PinchRequest.Open) ? CommonDataEnumTypes.PinchStatus.NotOpen : CommonDataEnumTypes.PinchStatus.Open;
+                CommonDataEnumTypes.PinchStatus state = (request == CommonDataEnumTypes.PinchRequest.Open) ? CommonDataEnumTypes.PinchStatus.Open : CommonDataEnumTypes.PinchStatus.NotOpen;
                 Stopwatch sw = Stopwatch.StartNew();
                 //This command is sent to a solenoid valve
                 //SET PINCH STATE
