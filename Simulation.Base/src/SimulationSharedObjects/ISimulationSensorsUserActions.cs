@@ -78,8 +78,8 @@ public interface ISimulationSensorsUserActions
     void NotifySensorsModified();
 
     /// <summary>
-    /// Arguments follow the property order above: external, flap and internal sensors, lids 1 and 2
-    /// closed, locked, then unlocked, then the door.
+    /// Arguments: internal, flap and external sensors, lids 1 and 2 closed, locked, then unlocked,
+    /// then the door.
     /// </summary>
     event Action<bool, bool, bool, LidStatus, LidStatus, LidLockStatus, LidLockStatus, LidUnlockStatus,
         LidUnlockStatus, DoorStatus> SensorsModified;
