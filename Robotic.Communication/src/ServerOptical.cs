@@ -178,11 +178,11 @@ namespace Robotic.Communication
                 var allocatedException = new ManagedException(ErrorCodes.NotAuthorizedStatus, "Not authorized status");
                 throw allocatedException;
             }
+            _cameraBusy = true;
             Task.Run(() =>
             {
                 try
                 {
-                    _cameraBusy = true;
                     _opticalModule.PrepareCameraForCapture(ImageCapturedType.Standard);
                     _opticalModule.CaptureImage(currentInLed, ConvertIntToFlashLed(selectedLed));
                 }
