@@ -269,7 +269,7 @@ namespace Robotic.Loading
         /// 20 ms when a case asks for fast polling, and 250 ms otherwise. Exceptions inside a pass
         /// are only logged, so the loop keeps running.
         /// </summary>
-        private void InsertAreaPolling()
+        private void InsertAreaPolling(CancellationToken token)
         {
             Trace.TraceInformation("InsertAreaPolling - Start Monitoring");
 
@@ -281,15 +281,16 @@ namespace Robotic.Loading
 
 
             // Sensors cannot be read until the pressure board driver is assigned. The loop spins
-            // every 50 ms, with no timeout and no cancellation check.
+            // every 50 ms, with no timeout; a stop ends it by cancelling the task.
             while (_inputOutputSensors.LoadingPressureBoardDriver == null)
             {
                 //wait for loading board driver object to be assign.
+                token.ThrowIfCancellationRequested();
                 Thread.Sleep(50);
             }
             _inputOutputSensors.ReadInsertAreaAndDoorSensors(true);
 
-            while (!_monitoringInsertAreaToken.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 // ChangeInsertAreaStatusSafety takes the same lock, so a compare-and-set from
                 // outside never lands in the middle of a pass. Direct writes to
@@ -339,16 +340,17 @@ namespace Robotic.Loading
                                 // sets it back.
                                 if ((_insertionArea.IsNctInserted()) && _nctInsertionAvailable)
                                 {
+                                    // Barcodes are read once, on the transition to
+                                    // NctInInsertionArea, before the state moves on, so a failed
+                                    // read leaves the area empty and the next pass reads again.
+                                    // That state stays put until a command changes it.
+                                    List<string> barcodes = _barcodeReader.ReadBarcodes();
                                     currentInsertAreaStatus = InsertAreaCase.case4_NctInserted;
                                     if (currentInsertAreaStatus != previousCase)
                                     {
                                         previousCase = currentInsertAreaStatus;
                                         _imf.SetAreasStates(ImfEvent.NctFullyInserted);
                                     }
-                                    // Barcodes are read once, on the transition to
-                                    // NctInInsertionArea. That state stays put until a command
-                                    // changes it.
-                                    List<string> barcodes = _barcodeReader.ReadBarcodes();
                                     NCTInserted?.Invoke(barcodes);
                                 }
                                 else if (_insertionArea.IsUnknownObjectInserted())
@@ -1342,15 +1344,16 @@ namespace Robotic.Loading
             {
                 Trace.TraceInformation("Loading - StartMonitoring");
                 _monitoringInsertAreaToken = new CancellationTokenSource();
+                CancellationToken token = _monitoringInsertAreaToken.Token;
                 // The stored task is the continuation, not the polling task itself. The
                 // continuation runs only when polling faults: it reports the base exception and
                 // calls StopMonitoring so that monitoring can be restarted.
                 _monitoringInsertAreaTask = Task.Run(() =>
                 {
                     currentInsertAreaStatus = InsertAreaCase.Unknow;
-                    InsertAreaPolling();
+                    InsertAreaPolling(token);
                 },
-                _monitoringInsertAreaToken.Token)
+                token)
                 .ContinueWith(t =>
                 {
                     Trace.TraceWarning("InsertAreaPolling - Stop Monitoring");
