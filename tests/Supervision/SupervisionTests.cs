@@ -1,10 +1,14 @@
 using CommonDataEnumTypes;
 using CommonException;
+using CommonData.Interfaces;
 using DalFacade.Library.Interfaces.SupervisionPoco;
+using ErrorManager.Core.Handler;
+using FeaturesManagement;
 using Supervision.Management;
 using Supervision.Management.ETA;
 using Supervision.Management.Managers;
 using Supervision.Management.RequestAction;
+using Supervision.Management.WorkActions;
 using Robotic.Pressure;
 using Tests.InstrumentFeatures;
 using Xunit;
@@ -171,5 +175,37 @@ public sealed class SupervisionTests : IDisposable
         // The two jobs run on both thermocyclers at once: the second waits 35 s for the robot to unload the first, not a whole cycle.
         var gap = planner.GetChipETA("R2")!.Value - planner.GetChipETA("R1")!.Value;
         Assert.InRange(gap.TotalSeconds, 35 - 2, 35 + 2);
+    }
+
+    [Fact]
+    public void Bookings_KeepWhatTheNctAlreadyHeld_AndOrdersWithoutAThermocyclerAreRefused()
+    {
+        var location = _rig.Get<ILocationManager>();
+        Assert.True(location.BookWorkingTrayAndThermocycle(1, out _));
+        location.UnbookWorkingTray(1);
+        Assert.Equal(2, location.BookWorkingTray(2));
+        // The tray is taken by nct 2: the combined booking fails, and nct 1 keeps its thermocycler.
+        Assert.False(location.BookWorkingTrayAndThermocycle(1, out _));
+        Assert.Equal(ThermoID.TC1, location.GetBookedThermocyclerByNct(1));
+        location.UnbookWorkingTray(2);
+
+        var unload = new BeginUnloadThermocycler(_rig.Get<IErrorManager>(), _rig.Dal, Fake.Of<IManufacturingOrderDatasManager>(),
+            _rig.Get<IEstimTimeManager>(), location, _rig.Get<IFeaturesManager>());
+        Assert.False(unload.Prerequisite(Fake.Of<IManufacturingOrder>()));
+    }
+
+    [Fact]
+    public void EstimTask_FailsOnlyWhenItsOwnChipsHaveFailed()
+    {
+        var planner = new GalvoTro.TaskPlanner.TaskPlanner();
+        var task = new EstimTask(planner) { ChipsBarCode = { "A" } };
+        var other = new EstimTask(planner) { ChipsBarCode = { "B" } };
+        planner.Add(task);
+        planner.Add(other);
+        Assert.False(task.IsTaskFailed());
+
+        planner.Assign(other, new EstimResource { ResourceType = EstimResourceType.Chip, Name = "B", ChipState = ChipState.Failed });
+        Assert.False(task.IsTaskFailed());
+        Assert.True(other.IsTaskFailed());
     }
 }

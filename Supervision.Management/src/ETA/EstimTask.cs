@@ -128,11 +128,10 @@ namespace Supervision.Management.ETA
 
         public bool IsTaskFailed()
         {
-            // Checks every chip resource the planner holds, not only this task's chips. With no
-            // chip resources at all, All returns true, so the task reads as failed.
-            return ((System.Collections.IEnumerable)_manager.Resources).Cast<EstimResource>()
-                                  .Where(r => r.ResourceType == EstimResourceType.Chip)
-                                  .All(a => a.ChipState == CommonDataEnumTypes.ChipState.Failed);
+            // The task has failed when it has chips and every one of them has failed.
+            var chips = ((System.Collections.IEnumerable)_manager.Resources).Cast<EstimResource>()
+                                  .Where(r => r.ResourceType == EstimResourceType.Chip && ChipsBarCode.Contains(r.Name)).ToList();
+            return chips.Count > 0 && chips.All(a => a.ChipState == CommonDataEnumTypes.ChipState.Failed);
         }
     }
 }

@@ -392,6 +392,7 @@ namespace Supervision.Management.Managers
                 // Tray Booking
                 lock (_lockNctOnWorkingTray)
                 {
+                    ThermoID? heldBefore = GetBookedThermocyclerByNct(nctId);
                     thermocycler = BookThermocycler(nctId);
 
                     // No thermocycler was free, so the tray is left untouched and the method
@@ -402,14 +403,15 @@ namespace Supervision.Management.Managers
 
                         // If the tray is held by another nct, the thermocycler just booked is
                         // released, so a failed call leaves no half booking. A thermocycler this
-                        // nct already held before the call is released as well.
+                        // nct already held before the call stays booked.
                         if (book != null && book == nctId)
                         {
                             return true;
                         }
                         else
                         {
-                            UnbookThermocycler(thermocycler.Value);
+                            if (heldBefore == null)
+                                UnbookThermocycler(thermocycler.Value);
 
                             return false;
                         }

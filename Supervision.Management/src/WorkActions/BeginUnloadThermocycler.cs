@@ -82,9 +82,8 @@ namespace Supervision.Management.WorkActions
                 return false;
             }
 
-            // The thermocycler id is read with .Value before its HasValue check below, so a
-            // missing id throws here.
-            if (!(_featuresManager.FeatureIsAvailable(thermoId.Value == ThermoID.TC1 ? Features.Thermo1 : Features.Thermo2)))
+            // A missing thermocycler id fails the prerequisite before its feature is looked up.
+            if (!thermoId.HasValue || !(_featuresManager.FeatureIsAvailable(thermoId.Value == ThermoID.TC1 ? Features.Thermo1 : Features.Thermo2)))
             {
                 return false;
             }
