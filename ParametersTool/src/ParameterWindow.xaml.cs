@@ -189,13 +189,13 @@ public partial class ParameterWindow : BorderlessWindow
         if (ComboBoxUnit.SelectedIndex is 18 or 20)
         {
             // Positions are stored as one string, "x;y;z", e.g. "1;2.5;0".
-            parameter += "\"" + $"{TextBoxXValue.Text};{TextBoxYValue.Text};{TextBoxZValue.Text}" + @"""}";
+            parameter += JsonSerializer.Serialize($"{TextBoxXValue.Text};{TextBoxYValue.Text};{TextBoxZValue.Text}") + @"}";
         }
         else if (ComboBoxUnit.SelectedIndex == 25)
         {
             // Nine fields joined by ';': R1;G1;B1;R2;G2;B2;delay1;delay2;blink. Blink is written
             // as "true" or "false" through BooleanSelection.
-            parameter += @"""" + $"{TextBoxXValue.Text};" +
+            parameter += JsonSerializer.Serialize($"{TextBoxXValue.Text};" +
                 $"{TextBoxYValue.Text};" +
                 $"{TextBoxZValue.Text};" +
                 $"{TextBoxR2Value.Text};" +
@@ -203,7 +203,7 @@ public partial class ParameterWindow : BorderlessWindow
                 $"{TextBoxB2Value.Text};" +
                 $"{TextBoxDelay1Value.Text};" +
                 $"{TextBoxDelay2Value.Text};" +
-                $"{BooleanSelection[BlinkBoxValue.SelectedIndex]}" + @"""}";
+                $"{BooleanSelection[BlinkBoxValue.SelectedIndex]}") + @"}";
         }
         else if (ComboBoxUnit.SelectedIndex == 21)
         {
@@ -214,15 +214,15 @@ public partial class ParameterWindow : BorderlessWindow
         {
             var value = TextBoxValue.Text;
 
-            // Text accepted as a number goes in unquoted as a JSON number. Anything else is quoted
-            // as a JSON string, and quotes inside it are not escaped.
+            // Text accepted as a number goes in unquoted as a JSON number. Anything else goes in as
+            // a JSON string, with quotes and backslashes escaped.
             if (ConvertToNumber(ref value))
             {
                 parameter += value + @"}";
             }
             else
             {
-                parameter += "\"" + value + @"""}";
+                parameter += JsonSerializer.Serialize(value) + @"}";
             }
         }
 
