@@ -380,9 +380,9 @@ public partial class ParameterWindow : BorderlessWindow
     }
 
     /// <summary>
-    /// This uses the current culture for int and the invariant culture for float. If both float
-    /// tries fail, value is returned with commas turned into dots. For example, "3,5" is returned
-    /// as "3.5".
+    /// This uses the current culture for int and the invariant culture for float. If the first two
+    /// float tries fail, commas are turned into dots, so "3,5" is returned as "3.5"; text that
+    /// still does not parse is returned unchanged.
     /// </summary>
     static bool ConvertToNumber(ref string value)
     {
@@ -392,6 +392,7 @@ public partial class ParameterWindow : BorderlessWindow
         if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
             return true;
 
+        var original = value;
         // Turning dots into commas lets the invariant parse accept commas as group separators,
         // e.g. "1.000" becomes "1,000", which parses as 1000.
         value = value.Replace('.', ',');
@@ -399,6 +400,10 @@ public partial class ParameterWindow : BorderlessWindow
             return true;
 
         value = value.Replace(',', '.');
-        return float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+            return true;
+
+        value = original;
+        return false;
     }
 }
