@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Windows;
 using ParametersManager = Parameters.ParametersManager;
 using ExtensionMethods;
@@ -379,28 +380,33 @@ public partial class ParameterWindow : BorderlessWindow
 
     }
 
+    // A JSON number, with the white space JSON allows around a value.
+    static readonly Regex JsonNumber = new(@"\A[ \t\r\n]*-?(0|[1-9][0-9]*)(\.[0-9]+)?([eE][+-]?[0-9]+)?[ \t\r\n]*\z");
+
     /// <summary>
     /// This uses the current culture for int and the invariant culture for float. If the first two
     /// float tries fail, commas are turned into dots, so "3,5" is returned as "3.5"; text that
-    /// still does not parse is returned unchanged.
+    /// still does not parse is returned unchanged. The caller writes a number unquoted, so only
+    /// text in JSON number form counts: "+1", ".5", "5.", "007", NaN and Infinity stay text.
     /// </summary>
     static bool ConvertToNumber(ref string value)
     {
-        if (int.TryParse(value, out _))
+        if (int.TryParse(value, out _) && JsonNumber.IsMatch(value))
             return true;
 
-        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && JsonNumber.IsMatch(value))
             return true;
 
         var original = value;
-        // Turning dots into commas lets the invariant parse accept commas as group separators,
-        // e.g. "1.000" becomes "1,000", which parses as 1000.
+        // Turning dots into commas was meant to let the invariant parse accept commas as group
+        // separators, e.g. "1.000" as 1000, but NumberStyles.Float allows none and a comma is no
+        // JSON number, so this try does not succeed.
         value = value.Replace('.', ',');
-        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && JsonNumber.IsMatch(value))
             return true;
 
         value = value.Replace(',', '.');
-        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && JsonNumber.IsMatch(value))
             return true;
 
         value = original;
