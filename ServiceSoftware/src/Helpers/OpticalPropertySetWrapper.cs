@@ -36,6 +36,7 @@ namespace ServiceSoftware.Helpers
         private bool _isMainServiceActived;
         private bool _isSelectedLedEnabled;
         private bool _isWhiteLedSwitchOn;
+        private readonly object _moveLock = new object();
         #endregion
 
         public event PropertyChangedEventHandler? PropertyChanged;
@@ -163,12 +164,17 @@ namespace ServiceSoftware.Helpers
                 // A null selection reads no parameters and starts no move.
                 if (_selectedLed == null) return;
 
-                // Both moves run one after the other in this task. A failed Z move does not stop
-                // the LED move, because MoveChipToZOffset catches its own errors.
+                // Both moves run one after the other in this task, for the LED selected now, and the
+                // lock keeps a later selection's moves from running before these end. A failed Z
+                // move does not stop the LED move, because MoveChipToZOffset catches its own errors.
+                ILedElement led = _selectedLed;
                 Task.Run(() =>
                 {
-                    MoveChipToZOffset();
-                    GoToSelectedLedInternal();
+                    lock (_moveLock)
+                    {
+                        MoveChipToZOffset(led);
+                        GoToSelectedLedInternal(led);
+                    }
                 });
 
                 // While the white LED is on, gain and exposure keep the white-LED values, so only
@@ -205,7 +211,7 @@ namespace ServiceSoftware.Helpers
         /// Runs on a worker thread. It polls every 200 ms, and the loop ends only when the status
         /// leaves CmdRunning.
         /// </summary>
-        private void GoToSelectedLedInternal()
+        private void GoToSelectedLedInternal(ILedElement led)
         {
             try
             {
@@ -214,7 +220,7 @@ namespace ServiceSoftware.Helpers
                 // EnableSelectedLed does.
                 IsSelectedLedEnabled = false;
 
-                RoboticCmdPoco cmd = _communicationService.MoveLedOnCamera(_selectedLed.FlashLedID, CallingMode.Nonblocking);
+                RoboticCmdPoco cmd = _communicationService.MoveLedOnCamera(led.FlashLedID, CallingMode.Nonblocking);
 
                 while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
@@ -226,7 +232,7 @@ namespace ServiceSoftware.Helpers
 
                 if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
-                    Trace.TraceError($"{nameof(GoToSelectedLedInternal)} FlashLedID:{_selectedLed.FlashLedID} - {cmd.ErrorMessage}");
+                    Trace.TraceError($"{nameof(GoToSelectedLedInternal)} FlashLedID:{led.FlashLedID} - {cmd.ErrorMessage}");
                     // Shown through the UI dispatcher because this runs off the UI thread. A null
                     // message is shown as empty.
                     UiWorkerThread.UiThreadDispatcher.Dispatch(() => { _ = new CustomMessageBox("Error", cmd.ErrorMessage ?? "", nameof(GoToSelectedLedInternal), MessageButtons.Ok, MessageType.Error).ShowDialog(); });
@@ -235,7 +241,7 @@ namespace ServiceSoftware.Helpers
             }
             catch (Exception e)
             {
-                Trace.TraceError($"{nameof(GoToSelectedLedInternal)} FlashLedID:{_selectedLed.FlashLedID} - {e.Message}");
+                Trace.TraceError($"{nameof(GoToSelectedLedInternal)} FlashLedID:{led.FlashLedID} - {e.Message}");
                 ExceptionListener.ManageException(e, nameof(GoToSelectedLedInternal));
             }
             finally
@@ -249,11 +255,11 @@ namespace ServiceSoftware.Helpers
         /// IsSelectedLedEnabled. Errors are reported and swallowed, so the LED move that follows
         /// still runs.
         /// </summary>
-        private void MoveChipToZOffset()
+        private void MoveChipToZOffset(ILedElement led)
         {
             try
             {
-                RoboticCmdPoco cmd = _communicationService.MoveGrabbedChipToZOffset(_selectedLed.ZOffsetScan, CallingMode.Nonblocking);
+                RoboticCmdPoco cmd = _communicationService.MoveGrabbedChipToZOffset(led.ZOffsetScan, CallingMode.Nonblocking);
 
                 while (cmd.StatusCmd == RoboticStatusCmd.CmdInProgress)
                 {
@@ -263,13 +269,13 @@ namespace ServiceSoftware.Helpers
 
                 if (cmd.StatusCmd != RoboticStatusCmd.CmdTerminatedSuccesfully)
                 {
-                    Trace.TraceError($"{nameof(MoveChipToZOffset)} FlashLedID:{_selectedLed.FlashLedID} - {cmd.ErrorMessage}");
+                    Trace.TraceError($"{nameof(MoveChipToZOffset)} FlashLedID:{led.FlashLedID} - {cmd.ErrorMessage}");
                     UiWorkerThread.UiThreadDispatcher.Dispatch(() => { _ = new CustomMessageBox("Error", cmd.ErrorMessage ?? "", nameof(MoveChipToZOffset), MessageButtons.Ok, MessageType.Error).ShowDialog(); });
                 }
             }
             catch (Exception e)
             {
-                Trace.TraceError($"{nameof(MoveChipToZOffset)} FlashLedID:{_selectedLed.FlashLedID} - {e.Message}");
+                Trace.TraceError($"{nameof(MoveChipToZOffset)} FlashLedID:{led.FlashLedID} - {e.Message}");
                 ExceptionListener.ManageException(e, nameof(MoveChipToZOffset));
             }
         }
