@@ -1495,12 +1495,12 @@ namespace ServiceSoftware.UserControls
                 ActionInProgress = true;
                 // The work is started and not awaited, so ActionInProgress stays true until
                 // OnActionCompleted clears it. Exceptions thrown inside the task never reach this
-                // catch block.
+                // catch block; the continuation below reports them and clears ActionInProgress.
                 Task.Run(() =>
                 {
                     // The three conditions are mutually exclusive and give exactly one call. With
-                    // neither thermocycler selected, nothing is sent and ActionInProgress stays
-                    // true until a completion event arrives.
+                    // neither thermocycler selected, nothing is sent and no completion event will
+                    // arrive, so ActionInProgress is cleared at once.
                     if (_securityCtrl_TC1_Bench_Selected && !_securityCtrl_TC2_Bench_Selected)
                         _communicationService.CheckBimetalSafety(
                             new ThermoListPoco
@@ -1519,7 +1519,13 @@ namespace ServiceSoftware.UserControls
                             {
                                 thermoList = new List<ThermoID> { ThermoID.TC1, ThermoID.TC2 }
                             });
-                });
+                    if (!_securityCtrl_TC1_Bench_Selected && !_securityCtrl_TC2_Bench_Selected)
+                        ActionInProgress = false;
+                }).ContinueWith(t =>
+                {
+                    ExceptionListener.ManageException(t, nameof(ExecuteSecurityControl));
+                    ActionInProgress = false;
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
