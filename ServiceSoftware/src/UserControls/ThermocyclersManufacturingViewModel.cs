@@ -1565,13 +1565,14 @@ namespace ServiceSoftware.UserControls
             try
             {
                 ActionInProgress = true;
-                // The task is not awaited, so the finally block below clears ActionInProgress at
-                // once while the check is still running. From then on the buttons are gated only
-                // by the state that OnActionCompleted restores.
+                // The task is not awaited, so ActionInProgress stays true until OnActionCompleted
+                // clears it when the check ends. The task clears it itself when it sends nothing,
+                // and the continuation below reports a failure and clears it.
                 Task.Run(() =>
                 {
                         // The list is built in TC1, TC2 order from the current selections. If it
-                        // is empty, nothing is sent and only the status is refreshed.
+                        // is empty, nothing is sent, ActionInProgress is cleared and only the status
+                        // is refreshed.
                         var thermoListPoco = new List<ThermoID>();
 
                         if (Pressure_TC1_Bench_Selected)
@@ -1585,19 +1586,21 @@ namespace ServiceSoftware.UserControls
                                 {
                                     thermoList = thermoListPoco
                                 }, SettingsMode.InStorage);
+                        else
+                            ActionInProgress = false;
                     // Runs on the worker thread, so the color setters raise PropertyChanged off
                     // the UI thread.
                     UpdateManufacturingStatus();
-                    });
+                    }).ContinueWith(t =>
+                    {
+                        ExceptionListener.ManageException(t, nameof(ExecutePressureCtrlBench));
+                        ActionInProgress = false;
+                    }, TaskContinuationOptions.OnlyOnFaulted);
 
             }
             catch (Exception e)
             {
                 ExceptionListener.ManageException(e, nameof(ExecutePressureCtrlBench));
-            }
-            finally
-            {
-                ActionInProgress = false;
             }
         }
         private void ExecuteHoldingCtrlBench()
@@ -1606,8 +1609,9 @@ namespace ServiceSoftware.UserControls
             {
                 ActionInProgress = true;
                 // This follows the same pattern as the bench pressurization check: it is not
-                // awaited, ActionInProgress is cleared immediately by the finally block, and the
-                // status refresh runs on the worker thread.
+                // awaited, and the status refresh runs on the worker thread. The holding check
+                // runs to its end within the call and raises no completion event, so the
+                // continuation clears ActionInProgress when the task ends and reports a failure.
                 Task.Run(() =>
                 {
                     var thermoListPoco = new List<ThermoID>();
@@ -1624,16 +1628,16 @@ namespace ServiceSoftware.UserControls
                                 thermoList = thermoListPoco
                             }, SettingsMode.InStorage);
                     UpdateManufacturingStatus();
+                }).ContinueWith(t =>
+                {
+                    ExceptionListener.ManageException(t, nameof(ExecuteHoldingCtrlBench));
+                    ActionInProgress = false;
                 });
 
             }
             catch (Exception e)
             {
                 ExceptionListener.ManageException(e, nameof(ExecutePressureCtrlBench));
-            }
-            finally
-            {
-                ActionInProgress = false;
             }
         }
 
@@ -1659,17 +1663,19 @@ namespace ServiceSoftware.UserControls
                            {
                                thermoList = thermoListPoco
                            }, SettingsMode.Instrument);
+                   else
+                       ActionInProgress = false;
                    UpdateManufacturingStatus();
-               });
+               }).ContinueWith(t =>
+               {
+                   ExceptionListener.ManageException(t, nameof(ExecutePressureCtrlInstrument));
+                   ActionInProgress = false;
+               }, TaskContinuationOptions.OnlyOnFaulted);
 
             }
             catch (Exception e)
             {
                 ExceptionListener.ManageException(e, nameof(ExecutePressureCtrlInstrument));
-            }
-            finally
-            {
-                ActionInProgress = false;
             }
         }
         private void ExecuteHoldingCtrlInstrument()
@@ -1695,16 +1701,16 @@ namespace ServiceSoftware.UserControls
                                 thermoList = thermoListPoco
                             }, SettingsMode.Instrument);
                     UpdateManufacturingStatus();
+                }).ContinueWith(t =>
+                {
+                    ExceptionListener.ManageException(t, nameof(ExecuteHoldingCtrlInstrument));
+                    ActionInProgress = false;
                 });
 
             }
             catch (Exception e)
             {
                 ExceptionListener.ManageException(e, nameof(ExecuteHoldingCtrlInstrument));
-            }
-            finally
-            {
-                ActionInProgress = false;
             }
         }
 
