@@ -367,12 +367,19 @@ public class PressureManufacturingViewModel : NotifierBase
             RemainingTime = TimeSpan.FromMinutes(32);
             ActionInProgress = true;
             IsPressureTankRunning = true;
-            // Fire-and-forget: exceptions thrown inside the task are not caught by this try block,
-            // so if the check fails the flags stay set until a completion event arrives.
+            // Fire-and-forget: exceptions thrown inside the task are not caught by this try block.
+            // No completion event may follow a failed call, so the continuation below reports it
+            // and clears the countdown and flags as OnActionCompleted does.
             Task.Run(() =>
             {
                 _communicationService.CheckTankPressurization();
-            });
+            }).ContinueWith(t =>
+            {
+                ExceptionListener.ManageException(t, nameof(ExecuteTankControl));
+                RemainingTime = TimeSpan.Zero;
+                ActionInProgress = false;
+                IsPressureTankRunning = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (Exception ex)
         {
@@ -466,7 +473,15 @@ public class PressureManufacturingViewModel : NotifierBase
                         thermoList = [CommonDataEnumTypes.ThermoID.TC1, CommonDataEnumTypes.ThermoID.TC2]
                     });
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                // No completion event may follow a failed call, so the countdown and flags are
+                // cleared here as OnActionCompleted does.
+                ExceptionListener.ManageException(t, nameof(ExecutePressureControl));
+                RemainingTime = TimeSpan.Zero;
+                ActionInProgress = false;
+                IsPressureControlRunning = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (Exception ex)
         {
