@@ -1456,30 +1456,39 @@ namespace ServiceSoftware.Views.Pressure
 
             if (saveFileDialog.ShowDialog() == true)
             {
-                // Same lock as OnTick and ExecuteClear, so the lists cannot change between reading
-                // their count and writing their values.
-                lock (_lock)
+                // A file that cannot be written (open in another program, read-only folder) is
+                // reported, and the recording state below is still restored.
+                try
                 {
-                    // The CSV uses semicolons. Each row is the time followed by one value per
-                    // series in _pressurePoints, with one decimal place. Every row ends with a
-                    // trailing separator.
-                    var lines = new List<string> { "Time;Tank pressure (mbar);TC1 pressure (mbar);TC2 pressure (mbar)" };
-                        
-                    for (var i = 0; i < _datePoints.Count; i++)
+                    // Same lock as OnTick and ExecuteClear, so the lists cannot change between
+                    // reading their count and writing their values.
+                    lock (_lock)
                     {
-                        var line = $"{_datePoints[i]:T};";
-                        foreach (var series in _pressurePoints)
-                            line += $"{series.Value[i].ToString("0.0")};";
+                        // The CSV uses semicolons. Each row is the time followed by one value per
+                        // series in _pressurePoints, with one decimal place. Every row ends with a
+                        // trailing separator.
+                        var lines = new List<string> { "Time;Tank pressure (mbar);TC1 pressure (mbar);TC2 pressure (mbar)" };
+                        
+                        for (var i = 0; i < _datePoints.Count; i++)
+                        {
+                            var line = $"{_datePoints[i]:T};";
+                            foreach (var series in _pressurePoints)
+                                line += $"{series.Value[i].ToString("0.0")};";
 
-                        lines.Add(line);
+                            lines.Add(line);
+                        }
+
+                        System.IO.File.WriteAllLines(saveFileDialog.FileName, lines, Encoding.UTF8);
                     }
 
-                    System.IO.File.WriteAllLines(saveFileDialog.FileName, lines, Encoding.UTF8);
+                    // The message shows the default name, even if the user chose another file name
+                    // in the dialog.
+                    _informationBar.Enqueue("Pressure recording is saved in\n" + filename + ".");
                 }
-
-                // The message shows the default name, even if the user chose another file name in
-                // the dialog.
-                _informationBar.Enqueue("Pressure recording is saved in\n" + filename + ".");
+                catch (Exception ex)
+                {
+                    ExceptionListener.ManageException(ex, nameof(ExecuteSave));
+                }
             }
 
             _savePressures = saved;
