@@ -2685,10 +2685,10 @@ namespace DalFacade.Library
                             whereClause = "WHERE (" + whereClause + ") ";
                         }
 
-                        // The columns are selected straight from ChipsHistory, with no join to
-                        // Jobs. The JobName column is read from that row as it is.
-                        command.CommandText = "SELECT ChipsHistory.*" +
-                            "FROM ChipsHistory " +
+                        // ChipsHistory keeps only the JobId, so the job name is joined from
+                        // Jobs, as in the state-change and location-change queries.
+                        command.CommandText = "SELECT ChipsHistory.*, Jobs.Name as JobName " +
+                            "FROM ChipsHistory LEFT JOIN Jobs ON JobId = Jobs.Id " +
 
                             $"{whereClause}" +
 

@@ -62,6 +62,19 @@ public sealed class DalFacadeTests : IDisposable
     }
 
     [Fact]
+    public void ChipHistoryReadsTheJobName()
+    {
+        using var facade = Supervision();
+        var nct = facade.CreateNct(new List<string> { "C1", "", "" });
+        IChipDal Chip(string? job) => new ChipDal("C1", null, ChipType.Ruby, nct.Id, "PAS", job, null, null,
+            ChipState.NoJobDefined, RoboticLocation.Loader, RoboticLocation.NCT_1, 3, null, null,
+            ChipFlags.NotDone, ChipFlags.NotDone, ChipFlags.NotDone, new Dictionary<string, ChipFlags>(), false);
+        facade.CreateChipDal(Chip(null));
+        facade.AssociateChipJobNct(Chip("Run"), new JobDal("Run"), nct);
+        Assert.Equal(new string?[] { null, "Run" }, facade.GetChipsHistory(new List<string> { "C1" }).Select(h => h.JobId));
+    }
+
+    [Fact]
     public void RoboticParametersRoundTrip()
     {
         // Through the boot, as the robotic library does: the loader it loads is the one the facade gets.
