@@ -711,12 +711,8 @@ namespace DalFacade.Library
                 Connect();
                 Trace.TraceInformation($"{nameof(DalSupervisionFacade)}.{nameof(SetNctLiftSlot)}", $"ncdId={nctId}, location={slot}");
 
-                var transaction = _connection.BeginTransaction();
-
-
                 // Only lift slots from LS_1 to LS_8 are accepted. The check and the booking test
-                // run before the try, so a throw here leaves the transaction open without
-                // committing or rolling it back.
+                // run before the transaction begins, so a throw here leaves none open.
                 if (((int)slot < (int)LoaderLocation.Slot1) || ((int)slot > (int)LoaderLocation.Slot8))
                 {
                     throw new ManagedException($"DalSupervisionFacade.{nameof(SetNctLiftSlot)} - Slot {slot} invalid, ChipPlateId {nctId}");
@@ -733,6 +729,8 @@ namespace DalFacade.Library
                     throw new ManagedException($"DalSupervisionFacade.{nameof(SetNctLiftSlot)} - Slot {slot} alreay booked for slot {nctPlate.OriginalLiftSlotId}, ChipPlateId {nctId}");
 
                 }
+
+                var transaction = _connection.BeginTransaction();
 
                 try
                 {

@@ -75,6 +75,17 @@ public sealed class DalFacadeTests : IDisposable
     }
 
     [Fact]
+    public void RefusedLiftSlotLeavesLaterWritesCommitted()
+    {
+        using var facade = Supervision();
+        var nct = facade.CreateNct(new List<string> { "", "", "" });
+        Assert.ThrowsAny<Exception>(() => facade.SetNctLiftSlot(nct.Id, LoaderLocation.InsertPosition));
+        facade.SetNctLiftSlot(nct.Id, LoaderLocation.Slot2);
+        using var other = Supervision();
+        Assert.Equal(LoaderLocation.Slot2, other.GetNct(nct.Id).OriginalLiftSlotId);
+    }
+
+    [Fact]
     public void RoboticParametersRoundTrip()
     {
         // Through the boot, as the robotic library does: the loader it loads is the one the facade gets.
