@@ -71,8 +71,7 @@ namespace DalFacade.Library
         private void Connect()
         {
             // The connection is opened lazily and reused for the whole life of the instance. Calls
-            // are serialized by _lockObject, except for the public getters, which call Connect
-            // outside the lock.
+            // are serialized by _lockObject, and Connect is always called with it held.
             if (_connection != null)
             {
                 return;
@@ -764,34 +763,37 @@ namespace DalFacade.Library
         }
 
         /// <summary>
-        /// This returns null when no plate has the id, instead of throwing. It takes no lock.
+        /// This returns null when no plate has the id, instead of throwing.
         /// </summary>
         public INctDal GetNct(long nctId)
         {
-            Connect();
-
-            using (var command = new SQLiteCommand(this._connection))
+            lock (_lockObject)
             {
-                command.CommandText = "select * from NCT where Id = @nctId ";
-                command.Parameters.AddWithValue("nctId", nctId);
-                using (var reader = command.ExecuteReader())
-                {
-                    if (reader.Read())
-                    {
-                        return new NctDal(
-                            (long)reader["Id"],
-                            (LoaderLocation)reader["LoaderLocationId"],
-                           FromDbLoaderLocation(reader["OriginalLiftSlotId"]),
-                            (InProcessNctRequestAction)reader["InProcess"],
-                            DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLastChipAssociation"])),
-                            DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLoadIntoInstrument"])),
-                            FromDbStr(reader["PartitionProgram"]),
-                            FromDbStr(reader["ReleaseProgram"]),
-                            FromDbInt(reader["ChipBarcodesReadMask"]));
-                    }
+                Connect();
 
-                    Trace.TraceInformation($"SupervisionDal.{nameof(GetNct)} nctId={nctId} not found.");
-                    return null;
+                using (var command = new SQLiteCommand(this._connection))
+                {
+                    command.CommandText = "select * from NCT where Id = @nctId ";
+                    command.Parameters.AddWithValue("nctId", nctId);
+                    using (var reader = command.ExecuteReader())
+                    {
+                        if (reader.Read())
+                        {
+                            return new NctDal(
+                                (long)reader["Id"],
+                                (LoaderLocation)reader["LoaderLocationId"],
+                               FromDbLoaderLocation(reader["OriginalLiftSlotId"]),
+                                (InProcessNctRequestAction)reader["InProcess"],
+                                DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLastChipAssociation"])),
+                                DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLoadIntoInstrument"])),
+                                FromDbStr(reader["PartitionProgram"]),
+                                FromDbStr(reader["ReleaseProgram"]),
+                                FromDbInt(reader["ChipBarcodesReadMask"]));
+                        }
+
+                        Trace.TraceInformation($"SupervisionDal.{nameof(GetNct)} nctId={nctId} not found.");
+                        return null;
+                    }
                 }
             }
         }
@@ -801,30 +803,33 @@ namespace DalFacade.Library
         /// </summary>
         public INctDal GetNct(LoaderLocation loaderLocation)
         {
-            Connect();
-
-            using (var command = new SQLiteCommand(this._connection))
+            lock (_lockObject)
             {
-                command.CommandText = "select * from NCT where LoaderLocationId = @loaderLocationId ";
-                command.Parameters.AddWithValue("loaderLocationId", loaderLocation);
-                using (var reader = command.ExecuteReader())
-                {
-                    if (reader.Read())
-                    {
-                        return new NctDal(
-                            (long)reader["Id"],
-                            (LoaderLocation)reader["LoaderLocationId"],
-                            FromDbLoaderLocation(reader["OriginalLiftSlotId"]),
-                            (InProcessNctRequestAction)reader["InProcess"],
-                            DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLastChipAssociation"])),
-                            DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLoadIntoInstrument"])),
-                            FromDbStr(reader["PartitionProgram"]),
-                            FromDbStr(reader["ReleaseProgram"]),
-                            FromDbInt(reader["ChipBarcodesReadMask"]));
-                    }
+                Connect();
 
-                    Trace.TraceInformation($"SupervisionDal.{nameof(GetNct)} - No NCT found at loaderLocation={loaderLocation}.");
-                    return null;
+                using (var command = new SQLiteCommand(this._connection))
+                {
+                    command.CommandText = "select * from NCT where LoaderLocationId = @loaderLocationId ";
+                    command.Parameters.AddWithValue("loaderLocationId", loaderLocation);
+                    using (var reader = command.ExecuteReader())
+                    {
+                        if (reader.Read())
+                        {
+                            return new NctDal(
+                                (long)reader["Id"],
+                                (LoaderLocation)reader["LoaderLocationId"],
+                                FromDbLoaderLocation(reader["OriginalLiftSlotId"]),
+                                (InProcessNctRequestAction)reader["InProcess"],
+                                DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLastChipAssociation"])),
+                                DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeLoadIntoInstrument"])),
+                                FromDbStr(reader["PartitionProgram"]),
+                                FromDbStr(reader["ReleaseProgram"]),
+                                FromDbInt(reader["ChipBarcodesReadMask"]));
+                        }
+
+                        Trace.TraceInformation($"SupervisionDal.{nameof(GetNct)} - No NCT found at loaderLocation={loaderLocation}.");
+                        return null;
+                    }
                 }
             }
         }
@@ -1782,46 +1787,49 @@ namespace DalFacade.Library
 
         public IChipDal GetChipsByBarcode(string barCode, bool throwIfError = true)
         {
-            Connect();
-
-            using (var command = new SQLiteCommand(this._connection))
+            lock (_lockObject)
             {
-                command.CommandText = "select chips.*," +
-                    $"   (select Jobs.Name " +
-                    $"   from JOBS " +
-                    $"   where Chips.JobId = Jobs.Id) as JobName " +
-                    $"from Chips where BarCode = @barCode";
-                command.Parameters.AddWithValue("barCode", barCode);
-                using (var reader = command.ExecuteReader())
+                Connect();
+
+                using (var command = new SQLiteCommand(this._connection))
                 {
-                    if (reader.Read())
+                    command.CommandText = "select chips.*," +
+                        $"   (select Jobs.Name " +
+                        $"   from JOBS " +
+                        $"   where Chips.JobId = Jobs.Id) as JobName " +
+                        $"from Chips where BarCode = @barCode";
+                    command.Parameters.AddWithValue("barCode", barCode);
+                    using (var reader = command.ExecuteReader())
                     {
-                        return new ChipDal(
-                            (string)reader["BarCode"],
-                            FromDbStr(reader["UnloadedBarCode"]),
-                            (ChipType)reader["ChipKindId"],
-                            FromDbInt(reader["NctId"]),
-                            FromDbStr(reader["JobSteps"]),
-                            FromDbStr(reader["JobName"]),
-                            FromDbStr(reader["AmplificationProgram"]),
-                            FromDbStr(reader["ScanProgram"]),
-                            (ChipState)reader["ChipStateId"],
-                            FromDbRoboticLocation(reader["CurrentLocationId"]),
-                            FromDbRoboticLocation(reader["OriginalLocationId"]),
-                            FromDbInt(reader["ChambersMaskToScan"]),
-                            FromDbStr(reader["DateTimeAssociation"]) == null ? null : DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeAssociation"])),
-                            FromDbStr(reader["ETA"]) == null ? null : DalConstants.FromDBDateTime(FromDbStr(reader["ETA"])),
-                            FromDbChipFlags(reader["PartitionedFlag"]),
-                            FromDbChipFlags(reader["AmplifiedFlag"]),
-                            FromDbChipFlags(reader["ReleasedFlag"]),
-                            DalConstants.ConvertStringToDictionary(FromDbStr(reader["ChipChambersScanningStatus"])),
-                            FromDbBool(reader["Cancelled"]));
+                        if (reader.Read())
+                        {
+                            return new ChipDal(
+                                (string)reader["BarCode"],
+                                FromDbStr(reader["UnloadedBarCode"]),
+                                (ChipType)reader["ChipKindId"],
+                                FromDbInt(reader["NctId"]),
+                                FromDbStr(reader["JobSteps"]),
+                                FromDbStr(reader["JobName"]),
+                                FromDbStr(reader["AmplificationProgram"]),
+                                FromDbStr(reader["ScanProgram"]),
+                                (ChipState)reader["ChipStateId"],
+                                FromDbRoboticLocation(reader["CurrentLocationId"]),
+                                FromDbRoboticLocation(reader["OriginalLocationId"]),
+                                FromDbInt(reader["ChambersMaskToScan"]),
+                                FromDbStr(reader["DateTimeAssociation"]) == null ? null : DalConstants.FromDBDateTime(FromDbStr(reader["DateTimeAssociation"])),
+                                FromDbStr(reader["ETA"]) == null ? null : DalConstants.FromDBDateTime(FromDbStr(reader["ETA"])),
+                                FromDbChipFlags(reader["PartitionedFlag"]),
+                                FromDbChipFlags(reader["AmplifiedFlag"]),
+                                FromDbChipFlags(reader["ReleasedFlag"]),
+                                DalConstants.ConvertStringToDictionary(FromDbStr(reader["ChipChambersScanningStatus"])),
+                                FromDbBool(reader["Cancelled"]));
+                        }
+                        if (throwIfError)
+                        {
+                            throw new ManagedException(ErrorCodes.ChipNotFound, string.Format("Chip {0} not found", barCode), string.Format("Chip {0} not found in the database", barCode));
+                        }
+                        return null;
                     }
-                    if (throwIfError)
-                    {
-                        throw new ManagedException(ErrorCodes.ChipNotFound, string.Format("Chip {0} not found", barCode), string.Format("Chip {0} not found in the database", barCode));
-                    }
-                    return null;
                 }
             }
         }
@@ -1853,27 +1861,30 @@ namespace DalFacade.Library
 
         public IJobDal GetJob(string jobName, bool throwIfError = true)
         {
-            Connect();
-
-            using (var command = new SQLiteCommand(@"
-                            select * from Jobs 
-                            where Name=@jobName
-                            ", _connection))
+            lock (_lockObject)
             {
-                command.Parameters.Add(new SQLiteParameter("jobName", jobName));
-                using (var reader = command.ExecuteReader())
+                Connect();
+
+                using (var command = new SQLiteCommand(@"
+                                select * from Jobs 
+                                where Name=@jobName
+                                ", _connection))
                 {
-                    if (reader.Read())
+                    command.Parameters.Add(new SQLiteParameter("jobName", jobName));
+                    using (var reader = command.ExecuteReader())
                     {
-                        // The name returned is the argument as it was passed in, not a value read
-                        // back from the row.
-                        return new JobDal(jobName);
+                        if (reader.Read())
+                        {
+                            // The name returned is the argument as it was passed in, not a value read
+                            // back from the row.
+                            return new JobDal(jobName);
+                        }
+                        if (throwIfError)
+                        {
+                            throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", string.Format("Job {0} not found in the database", jobName));
+                        }
+                        return null;
                     }
-                    if (throwIfError)
-                    {
-                        throw new ManagedException(ErrorCodes.JobNotFound, "Run not found", string.Format("Job {0} not found in the database", jobName));
-                    }
-                    return null;
                 }
             }
         }
