@@ -372,48 +372,50 @@ namespace DalFacade.Library
         }
 
         /// <summary>
-        /// This inserts the chip and its first history row. It takes no lock, opens no connection
-        /// and begins no transaction, so the caller must have opened the connection and should hold
-        /// the lock.
+        /// This inserts the chip and its first history row under the lock. It opens no connection
+        /// and begins no transaction, so the caller must have opened the connection.
         /// </summary>
         public void CreateChipDal(IChipDal chip)
         {
-            // An empty job id stores NULL. A job name not present in Jobs throws before anything
-            // is inserted.
-            long? jobDalId = string.IsNullOrEmpty(chip.JobId) ? (long?)null : GetJobId(chip.JobId);
-            using (var command = new SQLiteCommand(@"
-                            INSERT INTO Chips (BarCode,UnloadedBarCode,ChipKindId,NctId,JobId,JobSteps,AmplificationProgram,ScanProgram,ChambersMaskToScan,ChipStateId,CurrentLocationId,OriginalLocationId,DateTimeAssociation,DateTimeModification,ETA,PartitionedFlag,AmplifiedFlag,ReleasedFlag,ChipChambersScanningStatus,Cancelled)
-                            VALUES
-                            (@barCode,@unloadedBarCode,@chipKindId,@nctId,@jobId,@jobSteps,@amplificationProgram,@scanProgram,@ChambersMaskToScan,@chipStateId,@currentLocationId,@originalLocationId,@dateTimeAssociation,@dateTimeModification,@ETA,@PartitionedFlag,@AmplifiedFlag,@ReleasedFlag, @ChipChambersScanningStatus,@cancelled)
-                            RETURNING Id -- Return Id AutoIncremented value
-                            ", _connection))
+            lock (_lockObject)
             {
-                command.Parameters.Add(new SQLiteParameter("barCode", chip.BarCode));
-                command.Parameters.Add(new SQLiteParameter("unloadedBarCode", chip.UnloadedBarcode));
-                command.Parameters.Add(new SQLiteParameter("chipKindId", chip.Kind));
-                command.Parameters.Add(new SQLiteParameter("nctId", chip.NctId));
-                command.Parameters.Add(new SQLiteParameter("jobId", jobDalId));
-                command.Parameters.Add(new SQLiteParameter("jobSteps", chip.JobStepsToString));
-                command.Parameters.Add(new SQLiteParameter("amplificationProgram", chip.AmplificationProgram));
-                command.Parameters.Add(new SQLiteParameter("scanProgram", chip.ScanProgram));
-                command.Parameters.Add(new SQLiteParameter("ChambersMaskToScan", chip.ChambersMaskToScan));
-                command.Parameters.Add(new SQLiteParameter("chipStateId", chip.State));
-                command.Parameters.Add(new SQLiteParameter("currentLocationId", chip.CurrentLocation));
-                command.Parameters.Add(new SQLiteParameter("originalLocationId", chip.OriginalLocation));
-                command.Parameters.Add(new SQLiteParameter("dateTimeAssociation", DalConstants.ToDBDateTime(chip.DateTimeAssociation)));
-                command.Parameters.Add(new SQLiteParameter("dateTimeModification", DalConstants.CurrentDateTime));
-                command.Parameters.Add(new SQLiteParameter("ETA", DalConstants.ToDBDateTime(chip.ETA)));
-                command.Parameters.Add(new SQLiteParameter("PartitionedFlag", chip.PartitionedFlag));
-                command.Parameters.Add(new SQLiteParameter("AmplifiedFlag", chip.AmplifiedFlag));
-                command.Parameters.Add(new SQLiteParameter("ReleasedFlag", chip.ReleasedFlag));
-                command.Parameters.Add(new SQLiteParameter("ChipChambersScanningStatus", DalConstants.ConvertDictionaryToString(chip.ChipChambersScanningStatus)));
-                command.Parameters.Add(new SQLiteParameter("cancelled", chip.Cancelled));
+                // An empty job id stores NULL. A job name not present in Jobs throws before anything
+                // is inserted.
+                long? jobDalId = string.IsNullOrEmpty(chip.JobId) ? (long?)null : GetJobId(chip.JobId);
+                using (var command = new SQLiteCommand(@"
+                                INSERT INTO Chips (BarCode,UnloadedBarCode,ChipKindId,NctId,JobId,JobSteps,AmplificationProgram,ScanProgram,ChambersMaskToScan,ChipStateId,CurrentLocationId,OriginalLocationId,DateTimeAssociation,DateTimeModification,ETA,PartitionedFlag,AmplifiedFlag,ReleasedFlag,ChipChambersScanningStatus,Cancelled)
+                                VALUES
+                                (@barCode,@unloadedBarCode,@chipKindId,@nctId,@jobId,@jobSteps,@amplificationProgram,@scanProgram,@ChambersMaskToScan,@chipStateId,@currentLocationId,@originalLocationId,@dateTimeAssociation,@dateTimeModification,@ETA,@PartitionedFlag,@AmplifiedFlag,@ReleasedFlag, @ChipChambersScanningStatus,@cancelled)
+                                RETURNING Id -- Return Id AutoIncremented value
+                                ", _connection))
+                {
+                    command.Parameters.Add(new SQLiteParameter("barCode", chip.BarCode));
+                    command.Parameters.Add(new SQLiteParameter("unloadedBarCode", chip.UnloadedBarcode));
+                    command.Parameters.Add(new SQLiteParameter("chipKindId", chip.Kind));
+                    command.Parameters.Add(new SQLiteParameter("nctId", chip.NctId));
+                    command.Parameters.Add(new SQLiteParameter("jobId", jobDalId));
+                    command.Parameters.Add(new SQLiteParameter("jobSteps", chip.JobStepsToString));
+                    command.Parameters.Add(new SQLiteParameter("amplificationProgram", chip.AmplificationProgram));
+                    command.Parameters.Add(new SQLiteParameter("scanProgram", chip.ScanProgram));
+                    command.Parameters.Add(new SQLiteParameter("ChambersMaskToScan", chip.ChambersMaskToScan));
+                    command.Parameters.Add(new SQLiteParameter("chipStateId", chip.State));
+                    command.Parameters.Add(new SQLiteParameter("currentLocationId", chip.CurrentLocation));
+                    command.Parameters.Add(new SQLiteParameter("originalLocationId", chip.OriginalLocation));
+                    command.Parameters.Add(new SQLiteParameter("dateTimeAssociation", DalConstants.ToDBDateTime(chip.DateTimeAssociation)));
+                    command.Parameters.Add(new SQLiteParameter("dateTimeModification", DalConstants.CurrentDateTime));
+                    command.Parameters.Add(new SQLiteParameter("ETA", DalConstants.ToDBDateTime(chip.ETA)));
+                    command.Parameters.Add(new SQLiteParameter("PartitionedFlag", chip.PartitionedFlag));
+                    command.Parameters.Add(new SQLiteParameter("AmplifiedFlag", chip.AmplifiedFlag));
+                    command.Parameters.Add(new SQLiteParameter("ReleasedFlag", chip.ReleasedFlag));
+                    command.Parameters.Add(new SQLiteParameter("ChipChambersScanningStatus", DalConstants.ConvertDictionaryToString(chip.ChipChambersScanningStatus)));
+                    command.Parameters.Add(new SQLiteParameter("cancelled", chip.Cancelled));
 
-                long? chipDbId = (long?)command.ExecuteScalar();
+                    long? chipDbId = (long?)command.ExecuteScalar();
+                }
+                // Each new chip starts with one history row. The call throws if the barcode matches no
+                // row or more than one.
+                KeepChipHistory(chip.BarCode);
             }
-            // Each new chip starts with one history row. The call throws if the barcode matches no
-            // row or more than one.
-            KeepChipHistory(chip.BarCode);
         }
 
         /// <summary>
