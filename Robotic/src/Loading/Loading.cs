@@ -340,10 +340,10 @@ namespace Robotic.Loading
                                 // sets it back.
                                 if ((_insertionArea.IsNctInserted()) && _nctInsertionAvailable)
                                 {
-                                    // Barcodes are read once, on the transition to
-                                    // NctInInsertionArea, before the state moves on, so a failed
-                                    // read leaves the area empty and the next pass reads again.
-                                    // That state stays put until a command changes it.
+                                    // Barcodes are read on the transition to NctInInsertionArea,
+                                    // before the state moves on, so a failed read leaves the area
+                                    // empty and the next pass reads again. NctInInsertionArea stays
+                                    // put until a command changes it.
                                     List<string> barcodes = _barcodeReader.ReadBarcodes();
                                     currentInsertAreaStatus = InsertAreaCase.case4_NctInserted;
                                     if (currentInsertAreaStatus != previousCase)
